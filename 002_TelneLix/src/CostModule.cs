@@ -37,7 +37,7 @@ namespace TelneLix
             for (int i = databases.GetLength(0) - 1; i > -1; i--)
             {
                 // 模板名
-                string moduleName = databases[i].Replace(Direction + "\\", "").Replace(".mdb", "");
+                string moduleName = Path.GetFileName(databases[i]).Replace(".mdb", "");
                 CatalogueNode moduleNode = new CatalogueNode(moduleName);
 
                 rootNode.Nodes.Add(moduleNode);

@@ -66,7 +66,7 @@ namespace TelneLix
                     fhrq.InnerText = bzrq.InnerText;
                 }
 
-                if (gtType == ApplicationType.Ge)
+                if (gtType == ApplicationType.Be)
                 {
                     XmlNode gxrq = root.SelectSingleNode("//TelneLix/Info/gxrq");
                     gxrq.InnerText = DateTime.Now.ToString("s");
@@ -266,7 +266,7 @@ namespace TelneLix
             return gcmc.Value;
         }
 
-        public decimal[] GetDecimalInfos(EngineeringNode en, string[] fields)
+        public decimal[] GetDecimalInfos(EngineeringNode en, params string[] fields)
         {
             string file = String.Format("{0}\\{1}", DeCompressDirection , en.FileName);
             XElement xe = XElement.Load(file);
@@ -355,7 +355,7 @@ namespace TelneLix
 
         public void GatherTree(EngineeringNode en, ApplicationType at)
         {
-            if (at == ApplicationType.Ge)
+            if (at == ApplicationType.Be)
             {
                 // The tree is summed first so that a1, a2, a3 and zzj read below are already the
                 // fresh totals for this node.
@@ -391,7 +391,7 @@ namespace TelneLix
                 }
 
                 xget = xinfo.Element("zzjd");
-                xget.Value = ponder.Common.CommonProc.ConvertToCapitalRMB(zzj);
+                xget.Value = TelneLix.Common.ConvertToCapitalRMB(zzj);
                 xe.Save(file);
             }
             else if (at == ApplicationType.Le)
@@ -682,7 +682,7 @@ namespace TelneLix
                 }
                 else
                 {
-                    string tname = (this.GtType == ApplicationType.Ge) ? ".删除的预算" : ".删除的清单";
+                    string tname = (this.GtType == ApplicationType.Be) ? ".删除的预算" : ".删除的清单";
                     String rname = PretreatmentFileName(ExtractGcmc(Root));
                     // Recycle name is the project name, the "#&#" separator, the item id, then the
                     // type suffix. An existing file with the same name is deleted first, because
@@ -836,7 +836,7 @@ namespace TelneLix
             list.Columns.Add("root", typeof(string));
             list.Columns.Add("date", typeof(DateTime));
 
-            string tname = (this.GtType == ApplicationType.Ge) ? ".删除的预算" : ".删除的清单";
+            string tname = (this.GtType == ApplicationType.Be) ? ".删除的预算" : ".删除的清单";
 
             string[] files = Directory.GetFiles(recycle + "\\", "*" + tname);
             foreach (string f in files)
@@ -888,7 +888,7 @@ namespace TelneLix
         //// 排除旧的恢复文件
         private void DislodgeOverdueRecycling(string recycle)
         {
-            string tname = (this.GtType == ApplicationType.Ge) ? ".删除的预算" : ".删除的清单";
+            string tname = (this.GtType == ApplicationType.Be) ? ".删除的预算" : ".删除的清单";
             string[] files = Directory.GetFiles(recycle + "\\", "*" + tname);
             for (int i = 0; i < files.Length; ++i)
             {

@@ -48,7 +48,7 @@ namespace TelneLix
         /// </summary>
         /// <param name="value">需要验证的字符串</param>
         /// <returns>是true 否false</returns>
-        public static bool IsNumeric(string value)
+        public static bool IsNumeric(this string value)
         {
             // Every part is optional, so an empty string, "+" or "." also returns true; a null
             // value throws.

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Windows.Forms;
 using System.Xml.Linq;
 using System.IO;
-using EngineeringManage;
+using TelneLix;
 
 namespace TelneLix
 {

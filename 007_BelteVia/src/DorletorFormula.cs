@@ -4,7 +4,7 @@ using System.Data;
 using System.Drawing;
 using System.Windows.Forms;
 
-namespace BelteVia
+namespace TelneLix
 {
     public class DorletorFormula : System.Windows.Forms.Form
     {

@@ -3,9 +3,8 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
-using ListBase;
 
-namespace BelteVia
+namespace TelneLix
 {
 	/// <summary>
 	/// Borderless, topmost popup that closes itself when the × label is clicked, when it loses

@@ -4,7 +4,6 @@ using System.Data.OleDb;
 using System.Windows.Forms;
 using System.Collections;
 using System.Collections.Generic;
-using QuotaLib;
 using TelneLix;
 
 namespace TelneLix

@@ -163,7 +163,7 @@ namespace TelneLix
             for (int i = 0; i < fileArray.GetLength(0); i++)
             {
                 //去掉扩展名
-                string key = fileArray[i].Replace(priceDirection + @"\Price", "");
+                string key = Path.GetFileName(fileArray[i]).Replace("Price", "");
                 // File names are expected as Price<date>.mdb directly in priceDirection.
                 // Convert.ToDateTime throws when the remaining text is not a date in the current
                 // culture.

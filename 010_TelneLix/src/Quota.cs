@@ -455,7 +455,7 @@ namespace TelneLix
 								}
 								if (AddModeAdd)
 								{
-									Hlx hlx = new Hlx(hlbClbh, hlbClmc, hlbCldw, hlbCljg, hlbJsjs, hlbClyl, hlbClbz, hlbIswz, hlbIsrs, hlbWjrx, hlbRgf, hlbClf, hlbJxf, hlbTpbh);
+									Hlx hlx = new Hlx(hlbClbh, hlbClmc, hlbCldw, hlbCljg, hlbJsjs, hlbClyl, hlbClbz, hlbIswz, hlbIsrs, hlbWjrx, hlbRgf, hlbClf, hlbJxf, hlbTpbh, UnaddExecuteMethod.Add);
 									quotaItem.Hlxs.Add(hlx);
 								}
 							}

@@ -185,7 +185,7 @@ namespace TelneLix
                     ifont.FontHeightInPoints = Int16.Parse(font.Substring(0, 2));
                     if (font.Substring(2) == "B")
                     {
-                        ifont.Boldweight = (short)FontBoldWeight.BOLD;
+                        ifont.Boldweight = (short)FontBoldWeight.Bold;
                     }
                     dict_font.Add(font, ifont);
                 }
@@ -199,32 +199,32 @@ namespace TelneLix
                 switch (style.Substring(3, 1))
                 {
                     case "C":
-                        current.VerticalAlignment = VerticalAlignment.CENTER;
+                        current.VerticalAlignment = VerticalAlignment.Center;
                         break;
                     case "B":
-                        current.VerticalAlignment = VerticalAlignment.BOTTOM;
+                        current.VerticalAlignment = VerticalAlignment.Bottom;
                         break;
                     default:
-                        current.VerticalAlignment = VerticalAlignment.TOP;
+                        current.VerticalAlignment = VerticalAlignment.Top;
                         break;
                 }
 
                 switch (style.Substring(4, 1))
                 {
                     case "C":
-                        current.Alignment = HorizontalAlignment.CENTER;
+                        current.Alignment = HorizontalAlignment.Center;
                         break;
                     case "R":
-                        current.Alignment = HorizontalAlignment.RIGHT;
+                        current.Alignment = HorizontalAlignment.Right;
                         break;
                     case "D":
-                        current.Alignment = HorizontalAlignment.DISTRIBUTED;
+                        current.Alignment = HorizontalAlignment.Distributed;
                         break;
                     case "F":
-                        current.Alignment = HorizontalAlignment.FILL;
+                        current.Alignment = HorizontalAlignment.Fill;
                         break;
                     default:
-                        current.Alignment = HorizontalAlignment.LEFT;
+                        current.Alignment = HorizontalAlignment.Left;
                         break;
                 }
 
@@ -233,52 +233,52 @@ namespace TelneLix
                 switch (style.Substring(8, 1))
                 {
                     case "B":
-                        current.BorderBottom = BorderStyle.THIN;
-                        current.BorderLeft = BorderStyle.NONE;
-                        current.BorderRight = BorderStyle.NONE;
-                        current.BorderTop = BorderStyle.NONE;
+                        current.BorderBottom = BorderStyle.Thin;
+                        current.BorderLeft = BorderStyle.None;
+                        current.BorderRight = BorderStyle.None;
+                        current.BorderTop = BorderStyle.None;
                         break;
                     case "L":
-                        current.BorderBottom = BorderStyle.NONE;
-                        current.BorderLeft = BorderStyle.THIN;
-                        current.BorderRight = BorderStyle.NONE;
-                        current.BorderTop = BorderStyle.NONE;
+                        current.BorderBottom = BorderStyle.None;
+                        current.BorderLeft = BorderStyle.Thin;
+                        current.BorderRight = BorderStyle.None;
+                        current.BorderTop = BorderStyle.None;
                         break;
                     case "R":
-                        current.BorderBottom = BorderStyle.NONE;
-                        current.BorderLeft = BorderStyle.NONE;
-                        current.BorderRight = BorderStyle.THIN;
-                        current.BorderTop = BorderStyle.NONE;
+                        current.BorderBottom = BorderStyle.None;
+                        current.BorderLeft = BorderStyle.None;
+                        current.BorderRight = BorderStyle.Thin;
+                        current.BorderTop = BorderStyle.None;
                         break;
                     case "A":
-                        current.BorderBottom = BorderStyle.THIN;
-                        current.BorderLeft = BorderStyle.THIN;
-                        current.BorderRight = BorderStyle.THIN;
-                        current.BorderTop = BorderStyle.THIN;
+                        current.BorderBottom = BorderStyle.Thin;
+                        current.BorderLeft = BorderStyle.Thin;
+                        current.BorderRight = BorderStyle.Thin;
+                        current.BorderTop = BorderStyle.Thin;
                         break;
                     case "S":
-                        current.BorderBottom = BorderStyle.NONE;
-                        current.BorderLeft = BorderStyle.THIN;
-                        current.BorderRight = BorderStyle.THIN;
-                        current.BorderTop = BorderStyle.NONE;
+                        current.BorderBottom = BorderStyle.None;
+                        current.BorderLeft = BorderStyle.Thin;
+                        current.BorderRight = BorderStyle.Thin;
+                        current.BorderTop = BorderStyle.None;
                         break;
                     case "M":
-                        current.BorderBottom = BorderStyle.NONE;
-                        current.BorderLeft = BorderStyle.THIN;
-                        current.BorderRight = BorderStyle.THIN;
-                        current.BorderTop = BorderStyle.THIN;
+                        current.BorderBottom = BorderStyle.None;
+                        current.BorderLeft = BorderStyle.Thin;
+                        current.BorderRight = BorderStyle.Thin;
+                        current.BorderTop = BorderStyle.Thin;
                         break;
                     case "W":
-                        current.BorderBottom = BorderStyle.THIN;
-                        current.BorderLeft = BorderStyle.THIN;
-                        current.BorderRight = BorderStyle.THIN;
-                        current.BorderTop = BorderStyle.NONE;
+                        current.BorderBottom = BorderStyle.Thin;
+                        current.BorderLeft = BorderStyle.Thin;
+                        current.BorderRight = BorderStyle.Thin;
+                        current.BorderTop = BorderStyle.None;
                         break;
                     case "H":
-                        current.BorderBottom = BorderStyle.THIN;
-                        current.BorderLeft = BorderStyle.THIN;
-                        current.BorderRight = BorderStyle.MEDIUM;
-                        current.BorderTop = BorderStyle.THIN;
+                        current.BorderBottom = BorderStyle.Thin;
+                        current.BorderLeft = BorderStyle.Thin;
+                        current.BorderRight = BorderStyle.Medium;
+                        current.BorderTop = BorderStyle.Thin;
                         break;
                     default:
                         break;
