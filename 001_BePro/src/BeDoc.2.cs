@@ -27,7 +27,7 @@ namespace BePro
                 if (row != null)
                 {
                     row[e.Column.ColumnName] = e.ProposedValue;
-                    this.f((int)row["xh"], e.Column.ColumnName);
+                    this.SepQutTableChangeEvent((int)row["xh"], e.Column.ColumnName);
                     // Band 1 mirror rows carry their own copy of the section's fbxh, so
                     // renumbering a section must also be pushed to each child item's mirror.
                     if (e.Column.ColumnName.ToLower() == "fbxh")
@@ -55,7 +55,7 @@ namespace BePro
                 if (row != null)
                 {
                     row[e.Column.ColumnName] = e.ProposedValue;
-                    this.f((int)row["xh"], e.Column.ColumnName);
+                    this.SepQutTableChangeEvent((int)row["xh"], e.Column.ColumnName);
                 }
                 this.SeparateQuotaTable.ColumnChanged += new DataColumnChangeEventHandler(this.SeparateQuotaTableColumn_Changed);
             }
@@ -490,8 +490,8 @@ namespace BePro
                 if (item.HasUnadd())
                 {
                     DataTable table = item.UnaddTable();
-                    // The dialog is shown only for ByHandshow; SyncUnadd runs for every method.
-                    if (unaddExecuteMethod == UnaddExecuteMethod.ByHandshow)
+                    // The dialog is shown only for BySet; SyncUnadd runs for every method.
+                    if (unaddExecuteMethod == UnaddExecuteMethod.BySet)
                     {
                         using (AskUnadd add = new AskUnadd(table, item.Rate))
                         {
@@ -538,13 +538,13 @@ namespace BePro
                     {
                         hlx.Cljg = 0M;
                     }
-                    // Discard lines are dropped. ByThisQuota lines are added and also recorded
+                    // Lose lines are dropped. Other lines are added and also recorded
                     // through AddToRelatedOther.
-                    if (hlx.Wjfs != UnaddExecuteMethod.Discard)
+                    if (hlx.Wjfs != UnaddExecuteMethod.Lose)
                     {
                         DataRow detail = this.AddDetail(quota, false);
                         this.InputHlx(detail, hlx, item.Debh == "B");
-                        if (hlx.Wjfs == UnaddExecuteMethod.ByThisQuota)
+                        if (hlx.Wjfs == UnaddExecuteMethod.Other)
                         {
                             this.AddToRelatedOther(hlx, detail, quota);
                         }

@@ -684,7 +684,7 @@ namespace BePro
             int result = 0;
             // Only unpriced materials whose method is AddToRelatedOther are inserted. For any
             // other input the method returns 0 and adds nothing.
-            if (unadd.Clbz == (byte)GljClbz.Wjj && unadd.Wjfs == UnaddExecuteMethod.AddToRelatedOther)
+            if (unadd.Clbz == (byte)GljClbz.Wjj && unadd.Wjfs == UnaddExecuteMethod.Other)
             {
                 DataRow detailRow = InsDetail(quota);
                 InputHlx(detailRow, unadd,false);
@@ -818,7 +818,7 @@ namespace BePro
             {
                 // An unpriced entry that goes to related others is forced to clbz Wjj and is not
                 // isrs.
-                if (hlx.Wjrx && hlx.Wjfs == UnaddExecuteMethod.AddToRelatedOther)
+                if (hlx.Wjrx && hlx.Wjfs == UnaddExecuteMethod.Other)
                 {
                     hlx.Clbz = (byte)GljClbz.Wjj;
                     hlx.Isrs = false;

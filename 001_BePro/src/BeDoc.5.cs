@@ -68,9 +68,9 @@ namespace BePro
             // The summary is rebuilt from scratch on each merge. Handlers stay detached until the
             // end, so edits made while merging trigger no per-column recalculation.
             Ds.Tables["Combine"].Rows.Clear();
-            if (d != null)
+            if (ProgressBarEvent != null)
             {
-                d(true, listDwgc.Count, 0, "工料机汇总：");
+                ProgressBarEvent(true, listDwgc.Count, 0, "工料机汇总：");
             }
 
             // This view is sorted on exactly the key columns passed to Find below, in the same
@@ -133,9 +133,9 @@ namespace BePro
                             Ds.Tables["Combine"].Rows.Add(newRow);
                         }
                     }
-                    if (d != null)
+                    if (ProgressBarEvent != null)
                     {
-                        d(true, listDwgc.Count, i + 1, "工料机汇总：");
+                        ProgressBarEvent(true, listDwgc.Count, i + 1, "工料机汇总：");
                     }
                 }
             }
@@ -181,9 +181,9 @@ namespace BePro
                 // Info "cc" holds the total of every row's difference, clbz 0 rows included.
                 Ds.Tables["Info"].Rows[0]["cc"] = totalCaic;
             }
-            if (d != null)
+            if (ProgressBarEvent != null)
             {
-                d(false, listDwgc.Count, listDwgc.Count, "工料机汇总：");
+                ProgressBarEvent(false, listDwgc.Count, listDwgc.Count, "工料机汇总：");
             }
             Ds.Tables["Combine"].ColumnChanged += new DataColumnChangeEventHandler(CombineColumn_Changed);
             Ds.Tables["Combine"].ColumnChanging += new DataColumnChangeEventHandler(this.CombineColumn_Changing);
@@ -226,9 +226,9 @@ namespace BePro
 
                 if (dtCombine.Rows.Count > 0)
                 {
-                    if (d != null)
+                    if (ProgressBarEvent != null)
                     {
-                        d(true, listDwgc.Count, 0, "价格回写：");
+                        ProgressBarEvent(true, listDwgc.Count, 0, "价格回写：");
                     }
                     for (int i = 0; i < listDwgc.Count; i++)
                     {
@@ -305,14 +305,14 @@ namespace BePro
                         bedoc.CalcCaic();
                         bedoc.SummaryCollect();
                         bedoc.Save();
-                        if (d != null)
+                        if (ProgressBarEvent != null)
                         {
-                            d(true, listDwgc.Count, i + 1, "价格回写：");
+                            ProgressBarEvent(true, listDwgc.Count, i + 1, "价格回写：");
                         }
                     }
-                    if (d != null)
+                    if (ProgressBarEvent != null)
                     {
-                        d(false, listDwgc.Count, listDwgc.Count, "价格回写：");
+                        ProgressBarEvent(false, listDwgc.Count, listDwgc.Count, "价格回写：");
                     }
                 }
             }

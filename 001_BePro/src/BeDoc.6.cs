@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Windows.Forms;
-using EngineeringManage;
-using QuotaLib;
 using TelneLix;
 
 namespace BePro
@@ -45,7 +43,7 @@ namespace BePro
                 foreach (string x in formula.Split(';'))
                 {
                     string str = x;
-                    if (TelneLix.Common.IsNumeric(str, ref v))
+                    if (TelneLix.Common.IsNumeric(str, out v))
                     {
                         //是数值,可能是子目序号或者公式值
                         string f = "L" + str.Replace(".", "_");

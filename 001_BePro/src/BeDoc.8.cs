@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Data.OleDb;
 using FlexCell;
-using CostModuleLib;
+using TelneLix;
 using NPOI.SS.UserModel;
 using NPOI.HSSF.UserModel;
 using NPOI.HSSF.Util;
@@ -361,7 +361,7 @@ namespace BePro
                 hrow["tpbh"] = hlx.Tpbh;
                 hrow["blog"] = hlx.Blog;
                 // Detail rows with Clbz 5 are also registered through AddToRelatedOther, with Wjrx
-                // set and Wjfs set to delete, so the related entry follows this row.
+                // set and Wjfs set to Lose, so the related entry follows this row.
                 if (hlx.Clbz == 5)
                 {
                     TelneLix.Hlx ghlx = new TelneLix.Hlx(hlx.Clbh);
@@ -371,7 +371,7 @@ namespace BePro
                     ghlx.Clyl = hlx.Clyl;
                     ghlx.Clbz = hlx.Clbz;
                     ghlx.Wjrx = true;
-                    ghlx.Wjfs=TelneLix.UnaddExecuteMethod.delete;
+                    ghlx.Wjfs=TelneLix.UnaddExecuteMethod.Lose;
                     AddToRelatedOther(ghlx, hrow, quota);
                 }
                 foreach (FjxEntry fjx in hlx.Fjxs)

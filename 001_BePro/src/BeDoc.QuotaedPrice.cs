@@ -543,11 +543,11 @@ namespace BePro
             }
 
 
-            if (this.d != null)
+            if (this.ProgressBarEvent != null)
             {
                 // The progress total counts all Quota rows, including added ones, because the
                 // per-item loop below visits each one once.
-                this.d(true, tableQuota.Rows.Count, 0, "单位报价：");
+                this.ProgressBarEvent(true, tableQuota.Rows.Count, 0, "单位报价：");
             }
 
             //造价分析（计算费用）
@@ -630,9 +630,9 @@ namespace BePro
 
                             bjje += (decimal)drvQuota["bjje"];//累加定额计算结果
 
-                            if (this.d != null)
+                            if (this.ProgressBarEvent != null)
                             {
-                                this.d(true, tableQuota.Rows.Count, ++intCurrentOp, "单位报价：");
+                                this.ProgressBarEvent(true, tableQuota.Rows.Count, ++intCurrentOp, "单位报价：");
                             }
                         }//foreach
                     }//using
@@ -641,9 +641,9 @@ namespace BePro
                 }//foreach
             }//using
 
-            if (this.d != null)
+            if (this.ProgressBarEvent != null)
             {
-                this.d(false, tableQuota.Rows.Count, intCurrentOp, "单位报价：");
+                this.ProgressBarEvent(false, tableQuota.Rows.Count, intCurrentOp, "单位报价：");
             }
 
             return dataSet;

@@ -9,8 +9,6 @@ namespace BePro
     partial class BeDoc
     {
         #region 设置接口
-        public Boolean Zjqz { get; set; }   //正讲取位
-        public decimal Fcsz { get; set; }       //附材税重
         #endregion
 
         private decimal RecursiveCollect(DataRow summary, int dady, DataTable calculate)
@@ -162,9 +160,9 @@ namespace BePro
         private List<string> CollectFormulaKeys(CollectClassification classification)
         {
             List<string> originKeys = new List<string>();
-            // DirectFees takes rows with an empty type; every other classification takes all typed
+            // summary takes rows with an empty type; every other classification takes all typed
             // rows.
-            string filter = (classification == CollectClassification.DirectFees) ? "type=''" : "type<>''";
+            string filter = (classification == CollectClassification.summary) ? "type=''" : "type<>''";
             using (DataView vw = new DataView(Ds.Tables["Collect"], filter, "", DataViewRowState.CurrentRows))
             {
                 foreach (DataRowView row in vw)

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows.Forms;
 using NPOI.HSSF.Util;
 using NPOI.HSSF.UserModel;
-using NPOI.HPSF;
 using NPOI.SS.UserModel;
 using NPOI.XSSF.UserModel;
 
@@ -12,10 +11,8 @@ namespace BePro
 {
     internal partial class BeDoc : IDisposable
     {
-        public delegate void ProgressBarEventHandler(int value, int maximum);
         public event ProgressBarEventHandler ProgressBarEvent;
 
-        public delegate void SepQutTableChangeEventHandler(int fbxh, int zmxh);
         public event SepQutTableChangeEventHandler SepQutTableChangeEvent;
 
         public DataSet Ds { get; private set; }

@@ -41,9 +41,6 @@ namespace BePro
         {
             get { return foBeDoc; }
         }
-        private EngineeringManage foManager;
-        private EngineeringNode foEngineeringRoot;
-        private BeDoc foBeDoc;
 
         #endregion // 字段
 
@@ -120,8 +117,8 @@ namespace BePro
             cmbDedh.DataSource = TelneLix.QuotaLib.QuotaTable(new byte[] { 1, 2, 3, 4, 5 });
             cmbDedh.ValueMember = "dedh";
             cmbDedh.DisplayMember = "demc";
-            // Assumes the quota table has at least one row; an empty table would make this throw.
-            cmbDedh.SelectedIndex = 0;
+            // With no quota book allowed (no dongle) the table is empty and nothing is selected.
+            if (cmbDedh.Items.Count > 0) cmbDedh.SelectedIndex = 0;
 
             InitializeSepQutGrid();
             cmbBcphs = new ComboBox();
@@ -315,7 +312,7 @@ namespace BePro
         {
             System.Windows.Forms.Application.RemoveMessageFilter(this);
 
-            if (foLoadingNode.Type == EngineeringType.Collect && tabBeDoc.SelectedTab.Name == "tbpCombine")
+            if (foLoadingNode.Type == EngineeringType.Root && tabBeDoc.SelectedTab.Name == "tbpCombine")
             {
                 // 先触发CellChanged事件，再强制保存当前页面
                 tvwCombine.Focus();
@@ -368,7 +365,7 @@ namespace BePro
         public void Save()
         {
             // 保存前先将当前编辑工程重新汇总，让写入文档的汇总数据总保持最新
-            if (foLoadingNode.Type == EngineeringType.Collect && tabBeDoc.SelectedTab.Name == "tbpCombine")
+            if (foLoadingNode.Type == EngineeringType.Root && tabBeDoc.SelectedTab.Name == "tbpCombine")
             {
                 // 先触发CellChanged事件，再强制保存当前页面
                 tvwCombine.Focus();
@@ -593,14 +590,14 @@ namespace BePro
                 tvwCombine.AfterSelect -= new TreeViewEventHandler(tvwCombine_AfterSelect);
 
                 // 如果加载的是单位工程，则联合后直接进行单位工程汇总，项目文件不用管这些
-                if (foLoadingNode.Type == EngineeringType.Project)
+                if (foLoadingNode.Type == EngineeringType.Dwgc)
                 {
                     if (foBeDoc.HasChanges())
                     {
                         foBeDoc.SummaryCollect();
                     }
                 }
-                else if (foLoadingNode.Type == EngineeringType.Collect)
+                else if (foLoadingNode.Type == EngineeringType.Root)
                 {
                     WholeCombineReWrite();
                     return;
@@ -618,13 +615,13 @@ namespace BePro
         {
             if (e.TabPage == tabBeDoc.TabPages["tbpCombine"])
             {
-                if (foLoadingNode.Type == EngineeringType.Collect)
+                if (foLoadingNode.Type == EngineeringType.Root)
                 {
                     MergeMultiCombine();
                 }
                 // Combine tools are disabled for collect nodes, whose combination is merged from
                 // unit projects.
-                tlsCombine.Enabled = (foLoadingNode.Type == EngineeringType.Collect ? false : true);
+                tlsCombine.Enabled = (foLoadingNode.Type == EngineeringType.Root ? false : true);
             }
             else if (e.TabPage == tabBeDoc.TabPages["tbpCollect"])
             {
@@ -660,7 +657,7 @@ namespace BePro
         {
             foreach (EngineeringNode node in engineeringNodes)
             {
-                if (node.Type == EngineeringType.Project)
+                if (node.Type == EngineeringType.Dwgc)
                 {
                     if (node.Gcid != nowGcid)
                         dwgcNode.Nodes.Add(node);

@@ -4,8 +4,6 @@ using System.Data;
 using System.IO;
 using System.Windows.Forms;
 using TelneLix;
-using ReportLib;
-using Common;
 using NPOI.SS.UserModel;
 
 namespace BePro
@@ -78,9 +76,9 @@ namespace BePro
             EngineeringNode loadingNode = foLoadingNode;
             // Non-unit nodes gather their subtree first, so the loaded file reflects the
             // children's current data.
-            if (en.Type != EngineeringType.DWGC)
+            if (en.Type != EngineeringType.Dwgc)
             {
-                foManager.GatherTree(en, ApplicationType.Bepro);
+                foManager.GatherTree(en, ApplicationType.Be);
             }
             string filename = foManager.DeCompressDirection + "\\" + en.FileName;
             foBeDoc.Load(filename, true);//加载单位工程BEC到窗体中
@@ -127,8 +125,8 @@ namespace BePro
             txtBeiz.Text = foBeDoc.Beiz;
             // For a new, unsaved project root opened from a Temp folder with an unknown quota
             // code, this falls back to the first quota and writes that value back to the document.
-            if (cmbDedh.SelectedValue == null && Engineering == "" && foManager.DeCompressDirection.Contains("\\Temp\\") &&
-                en.Type == EngineeringType.XMGC)
+            if (cmbDedh.SelectedValue == null && cmbDedh.Items.Count > 0 && Engineering == "" && foManager.DeCompressDirection.Contains("\\Temp\\") &&
+                en.Type == EngineeringType.Root)
             {
                 cmbDedh.SelectedIndex = 0;
                 foBeDoc.Dedh = cmbDedh.SelectedValue != null ? (string)cmbDedh.SelectedValue : foBeDoc.Dedh;
@@ -430,7 +428,7 @@ namespace BePro
             EngineeringNode node = (EngineeringNode)tvwManage.SelectedNode;
             // On success the new node is selected, loaded and put into label edit; a null result
             // leaves the tree unchanged.
-            EngineeringNode newNode = foManager.AddEngineering(node, EngineeringType.DXGC, BeDoc.NeedCopyInfoFileds(), BeDoc.NeedSetDateFields());
+            EngineeringNode newNode = foManager.AddEngineering(node, EngineeringType.Dxgc, BeDoc.NeedCopyInfoFileds(), BeDoc.NeedSetDateFields());
             if (newNode != null)
             {
                 node.Expand();
@@ -444,7 +442,7 @@ namespace BePro
         private void tsbManageDwgc_Click(object sender, EventArgs e)
         {
             EngineeringNode node = (EngineeringNode)tvwManage.SelectedNode;
-            if (node.Type != EngineeringType.DWGC)
+            if (node.Type != EngineeringType.Dwgc)
             {
                 // The loaded unit is saved before a child is created from the node, so values
                 // copied into the new unit come from its latest state.
@@ -454,7 +452,7 @@ namespace BePro
                 }
 
                 //修改后的新建工程，继续继承上次BEC中的信息，除了单位工程名称，工程编号（统计表、总造价汇总表）和（建筑面积、规费、税金）
-                EngineeringNode newNode = foManager.AddEngineering(node, EngineeringType.DWGC,
+                EngineeringNode newNode = foManager.AddEngineering(node, EngineeringType.Dwgc,
                     BeDoc.NeedCopyInfoFileds(), BeDoc.NeedSetDateFields());
                 if (newNode != null)
                 {
@@ -494,11 +492,11 @@ namespace BePro
             bool loadingOwner = //当前工程项被删除
                 foLoadingNode == node || node.Nodes.Find(foLoadingNode.Name, true).Length > 0;
             string msg = "确定要删除单位工程「" + node.Gcmc + "」吗？";
-            if (node.Type != EngineeringType.DWGC)
+            if (node.Type != EngineeringType.Dwgc)
             {
                 if (node.Nodes.Count > 0)
                 {
-                    if (node.Type == EngineeringType.XMGC)
+                    if (node.Type == EngineeringType.Root)
                     {
                         msg = "在项目的根上执行删除，将删除所有的单项、单位工程，仅保留根。确定要继续吗？";
                     }
@@ -522,7 +520,7 @@ namespace BePro
 
             if (dr == DialogResult.OK)
             {
-                if (loadingOwner && foLoadingNode.Type == EngineeringType.DWGC)
+                if (loadingOwner && foLoadingNode.Type == EngineeringType.Dwgc)
                 {
                     foBeDoc.Save();
                 }
@@ -541,7 +539,7 @@ namespace BePro
                 }
                 else if (removeLoading)
                 {
-                    foManager.GatherTree(foLoadingNode, ApplicationType.Bepro);
+                    foManager.GatherTree(foLoadingNode, ApplicationType.Be);
                     string filename = foManager.DeCompressDirection + "\\" + foLoadingNode.FileName;
                     foBeDoc.Load(filename, true);//加载单位工程BEC到窗体中
                 }
@@ -602,7 +600,7 @@ namespace BePro
                 }
                 else if (loadingOwner) //当前工程节点被剪切以后要重新加载
                 {
-                    foManager.GatherTree(foLoadingNode, ApplicationType.Bepro);
+                    foManager.GatherTree(foLoadingNode, ApplicationType.Be);
                     string filename = foManager.DeCompressDirection + "\\" + foLoadingNode.FileName;
                     foBeDoc.Load(filename, true); //加载单位工程BEC到窗体中
                 }
@@ -620,7 +618,7 @@ namespace BePro
             {
                 EngineeringNode target = tvwManage.SelectedNode as EngineeringNode;
                 // Units cannot contain children, so pasting onto a unit does nothing.
-                if (target.Type != EngineeringType.DWGC)
+                if (target.Type != EngineeringType.Dwgc)
                 {
                     foManager.Paste(target, Global.PasteDirection);
                     // Images are set again for the whole subtree, so pasted nodes get the right
@@ -631,7 +629,7 @@ namespace BePro
                     // subtree, so only then is the loaded file rebuilt.
                     if (foLoadingNode == foEngineeringRoot || foLoadingNode == target)
                     {
-                        foManager.GatherTree(foLoadingNode, ApplicationType.Bepro);
+                        foManager.GatherTree(foLoadingNode, ApplicationType.Be);
                         string filename = foManager.DeCompressDirection + "\\" + foLoadingNode.FileName;
                         foBeDoc.Load(filename, true);//加载单位工程BEC到窗
                                                      //因为粘贴时会修改定额库信息为当前计算机记录数最多的版本用于计算。
@@ -670,7 +668,7 @@ namespace BePro
                                 node.ExpandAll();
                                 if (foLoadingNode == foEngineeringRoot || foLoadingNode == node) //被影响的是当前编辑工程
                                 {
-                                    foManager.GatherTree(foLoadingNode, ApplicationType.Bepro);
+                                    foManager.GatherTree(foLoadingNode, ApplicationType.Be);
                                     string filename = foManager.DeCompressDirection + "\\" + foLoadingNode.FileName;
                                     foBeDoc.Load(filename, true);//加载单位工程BEC到窗
                                 }
@@ -709,10 +707,10 @@ namespace BePro
         private void tvwManage_AfterSelect(object sender, TreeViewEventArgs e)
         {
             EngineeringNode node = e.Node as EngineeringNode;
-            bool xmgc = node.Type == EngineeringType.XMGC;
+            bool xmgc = node.Type == EngineeringType.Root;
             // Despite the name, dwgc is true for every type except a unit; this gates adding
             // units, pasting and restoring.
-            bool dwgc = node.Type != EngineeringType.DWGC;
+            bool dwgc = node.Type != EngineeringType.Dwgc;
             tsbManageLoad.Enabled = node != foLoadingNode;
             tsbManageDxgc.Enabled = xmgc;
             tsbManageDwgc.Enabled = dwgc;
@@ -762,12 +760,12 @@ namespace BePro
                 cmiManageDelete.Enabled = tsbManageDelete.Enabled;
                 // The project root cannot be moved, and the first or last sibling cannot move past
                 // the end.
-                cmiManagerUp.Enabled = et != EngineeringType.XMGC && e.Node.PrevNode != null;
-                cmiManagerDn.Enabled = et != EngineeringType.XMGC && e.Node.NextNode != null;
+                cmiManagerUp.Enabled = et != EngineeringType.Root && e.Node.PrevNode != null;
+                cmiManagerDn.Enabled = et != EngineeringType.Root && e.Node.NextNode != null;
                 cmiManageCopy.Enabled = tsbManageCopy.Enabled;
                 cmiManagePaste.Enabled = tsbManagePaste.Enabled;
                 // A whole calculation is offered only for the unit that is currently loaded.
-                cmiWholeCalc.Enabled = et == EngineeringType.DWGC && e.Node == foLoadingNode;
+                cmiWholeCalc.Enabled = et == EngineeringType.Dwgc && e.Node == foLoadingNode;
                 cmiManageRecycle.Enabled = tsbManageRecycle.Enabled;
                 cmsManage.Show(MousePosition.X, MousePosition.Y);
             }

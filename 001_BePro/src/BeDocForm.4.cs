@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.IO;
 using FlexCell;
-using GLib;
 using TelneLix;
 using Microsoft.Win32;
 										 
@@ -34,7 +33,7 @@ namespace BePro {
 						break;
 					}
 
-					if (n.Type == EngineeringType.Unit) {
+					if (n.Type == EngineeringType.Dxgc) {
 						foreach (EngineeringNode engineeringNode in n.Nodes) {
 							if (engineeringNode.Gcid == foLoadingNode.Gcid) {
 								foLoadingNode = engineeringNode;
@@ -65,7 +64,7 @@ namespace BePro {
 						break;
 					}
 
-					if (n.Type == EngineeringType.Unit) {
+					if (n.Type == EngineeringType.Dxgc) {
 						foreach (EngineeringNode engineeringNode in n.Nodes) {
 							if (engineeringNode.Gcid == foLoadingNode.Gcid) {
 								foLoadingNode = engineeringNode;
@@ -300,7 +299,7 @@ namespace BePro {
 			foBeDoc.Iszd = chkNameTitle.Checked;
             // These report options change printed content, so the selected report is reloaded at
             // once. The B5 option does not trigger a reload.
-            ShowReport(tvwReport.SelectedNode as ReportNode, reload: true);
+            ShowReport(tvwReport.SelectedNode as ReportNode, setParameter: true);
         }
 
 		private void txtNameTitle_TextChanged(object sender, EventArgs e) {
@@ -309,12 +308,12 @@ namespace BePro {
 
 		private void chkPrintDate_CheckedChanged(object sender, EventArgs e) {
 			foBeDoc.Dyrq = chkPrintDate.Checked;
-            ShowReport(tvwReport.SelectedNode as ReportNode, reload: true);
+            ShowReport(tvwReport.SelectedNode as ReportNode, setParameter: true);
         }
 
 		private void chkPrintSoft_CheckedChanged(object sender, EventArgs e) {
 			foBeDoc.Dyrj = chkPrintSoft.Checked;
-            ShowReport(tvwReport.SelectedNode as ReportNode, reload: true);
+            ShowReport(tvwReport.SelectedNode as ReportNode, setParameter: true);
         }
 
 		private void chkPrintByB5_CheckedChanged(object sender, EventArgs e) {
@@ -375,7 +374,7 @@ namespace BePro {
 
 		private void tvwQuotaCatalogue_AfterSelect(object sender, TreeViewEventArgs e) {
 			QuotaCatalogueNode quotaCatalogueNode = (QuotaCatalogueNode)e.Node;
-			if (quotaCatalogueNode.Type == QuotaCatalogueNodeType.GLJ) {
+			if (quotaCatalogueNode.Type == QuotaCatalogueNodeType.Glj) {
 				ShowGljList(quotaCatalogueNode);
 			}
 			else {
@@ -426,13 +425,13 @@ namespace BePro {
 			QuotaViewItemType type;
 			// User quotas come from a per-standard user file. Other nodes read the official rate
 			// book.
-			if (catalogueNode.Type == QuotaCatalogueNodeType.USER) {
-				type = QuotaViewItemType.USER;
+			if (catalogueNode.Type == QuotaCatalogueNodeType.UserQuota) {
+				type = QuotaViewItemType.UserQuota;
 				using (var userQuota = new UserQuota(Global.UserQuotaFile(catalogueNode.Dedh))) {
 					basicQuotaItemList = userQuota.BasicQuotaItemList();
 				}
 			} else {
-				type = QuotaViewItemType.NORMAL;
+				type = QuotaViewItemType.Quota;
 				using (Quota quota = QuotaLib.CreateQuota(catalogueNode.Dedh)) {
 					basicQuotaItemList = quota.BasicQuotaItemList(catalogueNode);
 				}
@@ -473,7 +472,7 @@ namespace BePro {
 			lvwQuotaItem.Columns[3].Text = "单价";
 
 			foreach (BasicGlj basicGlj in basicGljList) {
-				var quotaViewItem = new QuotaViewItem(basicGlj.Clbh, dedh, QuotaViewItemType.GLJ);
+				var quotaViewItem = new QuotaViewItem(basicGlj.Clbh, dedh, QuotaViewItemType.Glj);
 				quotaViewItem.SubItems.Add(basicGlj.Clmc);
 				quotaViewItem.SubItems.Add(basicGlj.Cldw);
 				// Iswz items show "*****" when Clbz is 1 and "?" otherwise. A zero price shows "-"
@@ -498,11 +497,11 @@ namespace BePro {
 				// Assumes an item is selected when the right button is released.
 				QuotaViewItem quotaViewItem = lvwQuotaItem.SelectedItems[0] as QuotaViewItem;
 				QuotaItem quotaItem = null;
-				if (quotaViewItem.Type == QuotaViewItemType.NORMAL) {
+				if (quotaViewItem.Type == QuotaViewItemType.Quota) {
 					using (Quota quotaLib = QuotaLib.CreateQuota(quotaViewItem.Dedh)) {
 						quotaItem = quotaLib.FindQuotaItem(quotaViewItem.Text, foBeDoc.Isss, foBeDoc.Istd);
 					}
-				} else if (quotaViewItem.Type == QuotaViewItemType.USER) {
+				} else if (quotaViewItem.Type == QuotaViewItemType.UserQuota) {
 					using (var userQuota = new UserQuota(Global.UserQuotaFile(quotaViewItem.Dedh))) {
 						quotaItem = userQuota.FindQuotaItem(quotaViewItem.Text);
 					}
@@ -523,7 +522,7 @@ namespace BePro {
 			// A double click always lands on an item, so SelectedItems[0] is expected to exist.
 			QuotaViewItem quotaViewItem = lvwQuotaItem.SelectedItems[0] as QuotaViewItem;
 			switch (quotaViewItem.Type) {
-				case QuotaViewItemType.NORMAL:
+				case QuotaViewItemType.Quota:
 					using (Quota quota = QuotaLib.CreateQuota(quotaViewItem.Dedh)) {
 						QuotaItem quotaItem = quota.FindQuotaItem(quotaViewItem.Text, foBeDoc.Isss, foBeDoc.Istd);
 						if (quotaItem != null) {
@@ -531,7 +530,7 @@ namespace BePro {
 						}
 					}
 					break;
-				case QuotaViewItemType.USER:
+				case QuotaViewItemType.UserQuota:
 					using (var userQuota = new UserQuota(Global.UserQuotaFile(quotaViewItem.Dedh))) {
 						QuotaItem quotaItem = userQuota.FindQuotaItem(quotaViewItem.Text);
 						if (quotaItem != null) {
@@ -539,7 +538,7 @@ namespace BePro {
 						}
 					}
 					break;
-				case QuotaViewItemType.GLJ:
+				case QuotaViewItemType.Glj:
 					Glj glj = null;
 					using (Quota quota = QuotaLib.CreateQuota(quotaViewItem.Dedh)) {
 						glj = quota.FindGlj(quotaViewItem.Text);
@@ -610,7 +609,7 @@ namespace BePro {
 			if (e.KeyCode == Keys.Delete) {
 				if (lvwQuotaItem.SelectedItems.Count > 0) {
 					QuotaViewItem quotaViewItem = lvwQuotaItem.SelectedItems[0] as QuotaViewItem;
-					if (quotaViewItem.Type == QuotaViewItemType.USER) {
+					if (quotaViewItem.Type == QuotaViewItemType.UserQuota) {
 						var caption = "是否确认要删除此项用户定额？ ";
 						DialogResult result = MessageBox.Show(caption, "确认", MessageBoxButtons.YesNo, MessageBoxIcon.Warning);
 						if (result == DialogResult.Yes) {

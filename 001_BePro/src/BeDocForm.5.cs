@@ -5,6 +5,7 @@ namespace BePro {
     using System.Drawing;
     using System.Windows.Forms;
     using FlexCell;
+    using static FlexCell.Grid;
     using TelneLix;
 
     internal partial class BeDocForm : Form, IMessageFilter
@@ -892,7 +893,7 @@ namespace BePro {
                                     quota2.Save();
                                 }
                                 QuotaCatalogueNode selectedNode = this.tvwQuotaCatalogue.SelectedNode as QuotaCatalogueNode;
-                                if ((selectedNode != null) && ((selectedNode.Type == QuotaCatalogueNodeType.ListLevel3) && (selectedNode.Dedh == sourceItem.Dedh)))
+                                if ((selectedNode != null) && ((selectedNode.Type == QuotaCatalogueNodeType.UserQuota) && (selectedNode.Dedh == sourceItem.Dedh)))
                                 {
                                     this.ShowQuotaList(selectedNode);
                                 }

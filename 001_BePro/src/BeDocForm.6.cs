@@ -4,7 +4,6 @@ using System.Data;
 using System.Windows.Forms;
 using FlexCell;
 using TelneLix;
-using EngineeringManage;
 using System.IO;
 using System.Drawing;
 namespace BePro
@@ -51,7 +50,7 @@ namespace BePro
                             List<BasicQuotaItem> items = quota.FindQuotaByWord(frm.txtFindText.Text);
                             foreach (BasicQuotaItem item in items)
                             {
-                                QuotaViewItem viIt = new QuotaViewItem(item.Debh, db);
+                                QuotaViewItem viIt = new QuotaViewItem(item.Debh, db, QuotaViewItemType.Quota);
                                 if (databases.Count > 1) viIt.Group = group;
                                 viIt.SubItems.Add(item.Xmmc);
                                 viIt.SubItems.Add(item.Dedw);

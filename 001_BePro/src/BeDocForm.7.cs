@@ -10,26 +10,6 @@ namespace BePro
 {
     internal partial class BeDocForm : Form, IMessageFilter
     {
-        private TabControl tabBeDoc;
-        private TabPage tbpProject;
-        private DataGridView dgvDetail;
-        internal TreeView tvwCombine;
-        internal TextBox txtHistory;
-        internal TextBox txtSeekPrice;
-        internal ComboBox cmbPrice;
-        internal ToolStripButton tsbCombineRowDel;
-        internal ToolStripButton tsbAntiLook;
-        private ListView lvwPrice;
-        private BackgroundWorker AsyncPrice;
-        private DataGridViewTextBoxColumn dr_clmc;
-        private ContextMenuStrip cmsCombine;
-        private ToolStripMenuItem ddiPriceRemove;
-        private ToolStripMenuItem ddiPriceHistory;
-        private FlexCell.Grid grdSepQut;
-        private FlexCell.Grid grdCmbOth;
-        private DataGridViewTextBoxColumn beiz;
-        private DataGridViewCheckBoxColumn isdy;
-        private BeDoc foBeDoc;
 
         private void SetCmbOthRowStyle(DataView CmbOthView, int iRow) {
             // Detach the SetCellText handler while restyling so that changing Locked, colours or

@@ -2,14 +2,9 @@ using System;
 using System.Data;
 using System.Windows.Forms;
 using TelneLix;
-using TelneLix.ReportLib;
-using TelneLix.ListBase;
-using TelneLix.LayoutLib;
-using TelneLix.PriceLib;
 using FlexCell;
 using System.Data.Common;
 using Microsoft.Reporting.WinForms;
-using TelneLix.Common;
 using System.Data.SqlClient;
 
 namespace BePro

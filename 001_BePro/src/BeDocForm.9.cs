@@ -14,24 +14,6 @@ namespace BePro
 {
     internal partial class BeDocForm : Form, IMessageFilter
     {
-        #region 字段
-
-        private bool foDogLegal;
-        private EngineeringManage foManager;
-        private BeDoc foBeDoc;
-
-        private EngineeringNode foLoadingNode; //加载时的当时被选定节点
-
-        #endregion
-
-        private TreeView tvwReport;
-        private ReportViewer reportViewer;
-        private ColumnHeader bh;
-        private ColumnHeader mc;
-        private ColumnHeader dw;
-        private ColumnHeader dj;
-        internal ReportDs ReportDs;
-
         #region 自定义函数
 
         /// <summary>
@@ -652,15 +634,6 @@ namespace BePro
 
         #endregion
 
-        private Timer Timer;
-        private DataGridViewTextBoxColumn xsxh;
-        private DataGridViewTextBoxColumn fymc;
-        private DataGridViewTextBoxColumn jsgs;
-        private DataGridViewTextBoxColumn rate;
-        private DataGridViewTextBoxColumn fees;
-        private DataGridViewComboBoxColumn code;
-        private DataGridViewTextBoxColumn beiz;
-        private DataGridViewCheckBoxColumn isdy;
         private delegate void OtherEquipDelRowHandler(DataRow dataRow);
 
         private delegate DataRow OtherEquipAddRowHandler(DataRow dataRow);

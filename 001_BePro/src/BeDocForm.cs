@@ -3,12 +3,11 @@ using System.Collections.Generic;
 using System.Data;
 using System.Drawing;
 using System.Windows.Forms;
-using EngineeringManage;
+using TelneLix;
 using FlexCell;
+using ComboBox = System.Windows.Forms.ComboBox;
 using Microsoft.Reporting.WinForms;
 using NPOI.HSSF.UserModel;
-using PriceLib;
-using QuotaLib;
 
 namespace BePro
 {

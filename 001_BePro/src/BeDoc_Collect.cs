@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Data;
 using System.Windows.Forms;
-using TelneLix.CostModule;
+using static TelneLix.CostModule;
 
 namespace BePro
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Threading;
 using System.Windows.Forms;
+using TelneLix;
 
 namespace BePro
 {
@@ -14,8 +15,8 @@ namespace BePro
         /// <returns></returns>
         public void Analyse()
         {
-            if (d != null)
-                d(true, 100, 0, "工料机分析：");
+            if (ProgressBarEvent != null)
+                ProgressBarEvent(true, 100, 0, "工料机分析：");
 
             //清除起有空格的材料条目
             Ds.Tables["Combine"].ColumnChanging -= new DataColumnChangeEventHandler(CombineColumn_Changing);
@@ -137,12 +138,12 @@ namespace BePro
                         }
                     }
 
-                    if (d != null)
-                        d(true, dvQuota.Count, ++i, "工料机分析：");
+                    if (ProgressBarEvent != null)
+                        ProgressBarEvent(true, dvQuota.Count, ++i, "工料机分析：");
                 }
 
-                if (d != null)
-                    d(false, dvQuota.Count, i, "工料机分析：");
+                if (ProgressBarEvent != null)
+                    ProgressBarEvent(false, dvQuota.Count, i, "工料机分析：");
             }
 
             {

@@ -1,6 +1,6 @@
 using System;
 using System.Data;
-using TelneLix.CostModule;
+using static TelneLix.CostModule;
 
 namespace BePro
 {

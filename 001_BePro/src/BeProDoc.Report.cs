@@ -6,8 +6,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using TelneLix;
 using System.Drawing.Printing;
-using TDBComboBoxWrap;
-using TDBComboBoxWrap.Code;
 
 namespace BePro
 {
@@ -259,10 +257,10 @@ namespace BePro
                 }
             }
 
-            ReportType _type = ReportType.SHUIDIAN;
+            ReportType _type = ReportType.Dw;
             if (foBeDoc.Dwgc != true)
             {
-                _type = foLoadingNode == foEngineeringRoot ? ReportType.LOADING : ReportType.NONLOADING;
+                _type = foLoadingNode == foEngineeringRoot ? ReportType.Xm : ReportType.Dx;
             }
 
             // The tree is rebuilt from ReportTree each time, so titles and child nodes below
@@ -389,10 +387,10 @@ namespace BePro
             CheckReportNode_Children(e.Node as ReportNode);
             CheckReportNode_ParentBrother(e.Node as ReportNode);
 
-            ReportType _type = ReportType.SHUIDIAN;
+            ReportType _type = ReportType.Dw;
             if (foBeDoc.Dwgc != true)
             {
-                _type = foLoadingNode == foEngineeringRoot ? ReportType.LOADING : ReportType.NONLOADING;
+                _type = foLoadingNode == foEngineeringRoot ? ReportType.Xm : ReportType.Dx;
             }
 
             ReportNode father_root = e.Node as ReportNode;
@@ -412,9 +410,9 @@ namespace BePro
         /// <param name="node"></param>
         private void CheckReportNode_Children(ReportNode node)
         {
-            // A checked SINGLE node clears all its descendants; an unchecked one leaves them as
+            // A checked Only node clears all its descendants; an unchecked one leaves them as
             // they are.
-            if (node.CheckMode == CheckMode.SINGLE)
+            if (node.CheckMode == CheckMode.Only)
             {
                 if (node.Checked)
                 {
@@ -425,7 +423,7 @@ namespace BePro
                     }
                 }
             }
-            else if (node.CheckMode == CheckMode.LINKAGE)
+            else if (node.CheckMode == CheckMode.All)
             {
                 foreach (ReportNode child in node.Nodes)
                 {
@@ -444,11 +442,11 @@ namespace BePro
             ReportNode type_rn = node.Parent as ReportNode;
             if (type_rn != null)
             {
-                if (type_rn.CheckMode == CheckMode.SINGLE)
+                if (type_rn.CheckMode == CheckMode.Only)
                 {
                     if (node.Checked)
                     {
-                        // In SINGLE mode a checked child clears its parent and every sibling, so
+                        // In Only mode a checked child clears its parent and every sibling, so
                         // at most one entry under that parent stays ticked.
                         type_rn.Checked = false;
 
@@ -462,9 +460,9 @@ namespace BePro
                         }
                     }
                 }
-                else if (type_rn.CheckMode == CheckMode.LINKAGE)
+                else if (type_rn.CheckMode == CheckMode.All)
                 {
-                    // In LINKAGE mode the parent and all siblings follow the changed node, so the
+                    // In All mode the parent and all siblings follow the changed node, so the
                     // whole group is either ticked or unticked together.
                     type_rn.Checked = node.Checked;
 

@@ -11,6 +11,7 @@ namespace BePro
     using System.Runtime.InteropServices;
     using System.Text.RegularExpressions;
     using System.Windows.Forms;
+    using TelneLix;
 
     /// <summary>
     /// MDI shell in which each open project is a BeDocForm child. It also runs the licence check,
@@ -1170,7 +1171,7 @@ namespace BePro
                             DirectoryInfo renameDirectory = new DirectoryInfo(decompressDirection);
                             renameDirectory.MoveTo(suffName);
 
-                            manager = new TelneLix.EngineeringManage(suffName, DPath, CPath, TelneLix.ApplicationType.Bepro);
+                            manager = new TelneLix.EngineeringManage(suffName, DPath, CPath, TelneLix.ApplicationType.Be);
                         }
                     }
                 }
@@ -1182,7 +1183,7 @@ namespace BePro
                     // declined; in that case the old directory is still in place.
                     try
                     {
-                        manager = new TelneLix.EngineeringManage(engineering, decompressDirection, DPath, CPath, TelneLix.ApplicationType.Bepro);
+                        manager = new TelneLix.EngineeringManage(engineering, decompressDirection, DPath, CPath, TelneLix.ApplicationType.Be);
                     }
                     catch
                     {
@@ -1195,7 +1196,7 @@ namespace BePro
                 // New projects live in a GUID-named folder under the temp directory. SaveAsGtbx
                 // recognises this case by the folder's parent.
                 string decompressDirection = string.Format("{0}\\{1}", Global.TempDirection, Guid.NewGuid());
-                manager = new TelneLix.EngineeringManage(decompressDirection, DPath, CPath, TelneLix.ApplicationType.Bepro);
+                manager = new TelneLix.EngineeringManage(decompressDirection, DPath, CPath, TelneLix.ApplicationType.Be);
             }
             return manager;
         }
@@ -1426,7 +1427,7 @@ namespace BePro
 
                 string DPath = Global.SysDataDirection + "\\BeTemplate.dxgc";
                 string CPath = Global.SysDataDirection + "\\BeTemplate.dwgc";
-                TelneLix.EngineeringManage manager = new TelneLix.EngineeringManage(decompressDirection, DPath, CPath, TelneLix.ApplicationType.Bepro);
+                TelneLix.EngineeringManage manager = new TelneLix.EngineeringManage(decompressDirection, DPath, CPath, TelneLix.ApplicationType.Be);
 
                 Dictionary<int, string> dictionary = new Dictionary<int, string>();
                 this.ImportBeProManager(connection, manager, dictionary);
@@ -1770,7 +1771,7 @@ namespace BePro
                 {
                     while (oleDbDataReader.Read())
                     {
-                        TelneLix.EngineeringType engineeringType = ((bool)oleDbDataReader["dwgc"]) ? TelneLix.EngineeringType.Qd : TelneLix.EngineeringType.Ml;
+                        TelneLix.EngineeringType engineeringType = ((bool)oleDbDataReader["dwgc"]) ? TelneLix.EngineeringType.Dwgc : TelneLix.EngineeringType.Dxgc;
                         string engineering = manager.Root;
                         if (guid != "")
                         {
@@ -1782,7 +1783,7 @@ namespace BePro
                         {
                             dictionary.Add((int)oleDbDataReader["gcid"], engineering);
                         }
-                        if(engineeringType != TelneLix.EngineeringType.Qd)
+                        if(engineeringType != TelneLix.EngineeringType.Dwgc)
                         {
                             if (engineering != "")
                             {
@@ -3053,7 +3054,7 @@ namespace BePro
 
             foreach (TelneLix.EngineeringNode item in root.Nodes)
             {
-                this.SaveAsGtb_InsertInfo(connection, gcid, 1, dady++, item.Type == TelneLix.EngineeringType.Qd);
+                this.SaveAsGtb_InsertInfo(connection, gcid, 1, dady++, item.Type == TelneLix.EngineeringType.Dwgc);
                 dictionary.Add(path + item.FileName, gcid);
 
                 int topGcid = gcid++;

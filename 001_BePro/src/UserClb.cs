@@ -2,9 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using System.IO;
-using BeDoc;
-using BeDocForm;
+using static BePro.BeDoc;
+using static BePro.BeDocForm;
 using System.Data;
+using TelneLix;
 
 namespace BePro
 {

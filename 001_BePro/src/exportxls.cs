@@ -201,8 +201,8 @@ namespace BePro
 			if (!this.foBeDoc.Dwgc)
 			{
 				this.bookxname = "ys_gchz";
-				empty = ((type == TelneLix.EngineeringType.Single) ? "（项目汇总）" : "（单项汇总）");
-				base.Text = ((type == TelneLix.EngineeringType.Single) ? "工程项目汇总导出为Excel" : "单项工程汇总导出为Excel");
+				empty = ((type == TelneLix.EngineeringType.Root) ? "（项目汇总）" : "（单项汇总）");
+				base.Text = ((type == TelneLix.EngineeringType.Root) ? "工程项目汇总导出为Excel" : "单项工程汇总导出为Excel");
 			}
 			string empty2;
 			if (string.IsNullOrEmpty(Global.ExportXlsDir))

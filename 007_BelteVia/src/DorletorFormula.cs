@@ -12,7 +12,7 @@ namespace TelneLix
         private System.Windows.Forms.Button btnCalculate;
         private System.Windows.Forms.Button btnCancel;
         private System.Windows.Forms.Label label1;
-        internal System.Windows.Forms.TextBox txtDorletorFomula;
+        public System.Windows.Forms.TextBox txtDorletorFomula;
 
         public decimal Value { get; private set; }
 

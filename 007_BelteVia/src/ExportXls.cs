@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Windows.Forms;
+using TelneLix;
 
 namespace BelteVia;
 
@@ -195,7 +196,7 @@ internal class ExportXls : Form
         fmLeDoc = fmdoc;
         this.list_checked = list_checked;
         string text;
-        if (type == TelneLix.EngineeringType.Unit)
+        if (type == TelneLix.EngineeringType.Dwgc)
         {
             // The string converts implicitly to an XName, which picks the matching template
             // element in ExportExcel.xml at export time.
@@ -205,9 +206,9 @@ internal class ExportXls : Form
         }
         else
         {
-            bookxname = (type == TelneLix.EngineeringType.Project) ? "qd_gcxm" : "qd_dxgc";
-            text = ((type != TelneLix.EngineeringType.Project) ? "（单项汇总）" : "（项目汇总）");
-            Text = ((type == TelneLix.EngineeringType.Project) ? "导出（工程项目）报价汇总" : "导出（单项工程）报价汇总");
+            bookxname = (type == TelneLix.EngineeringType.Root) ? "qd_gcxm" : "qd_dxgc";
+            text = ((type != TelneLix.EngineeringType.Root) ? "（单项汇总）" : "（项目汇总）");
+            Text = ((type == TelneLix.EngineeringType.Root) ? "导出（工程项目）报价汇总" : "导出（单项工程）报价汇总");
         }
 
         // A folder chosen earlier through Browse takes precedence over the general open path.

@@ -58,7 +58,7 @@ namespace BelteVia
             }
             // Opens the source project and expands it into the working folder, using the system
             // templates as the skeleton for engineering and unit files.
-            TelneLix.EngineeringManage gtbx = new TelneLix.EngineeringManage(budget, gebh, Global.SysDataDirection + @"\BeTemplate.dxgc", Global.SysDataDirection + @"\BeTemplate.dwgc", TelneLix.ApplicationType.Budget);
+            TelneLix.EngineeringManage gtbx = new TelneLix.EngineeringManage(budget, gebh, Global.SysDataDirection + @"\BeTemplate.dxgc", Global.SysDataDirection + @"\BeTemplate.dwgc", TelneLix.ApplicationType.Be);
 
             // The target project goes next to the source under the same "$" prefix with the
             // ".gtlx" extension. The same numbered fallback keeps it from colliding with an
@@ -72,7 +72,7 @@ namespace BelteVia
             }
             // Creates the empty target project from the LeProject templates. Units are added to it
             // later by the tree walk.
-            TelneLix.EngineeringManage gtlx = new TelneLix.EngineeringManage(lebh, Global.SysDataDirection + @"\LeTemplate.dxgc", Global.SysDataDirection + @"\LeTemplate.dwgc", TelneLix.ApplicationType.LeProject);
+            TelneLix.EngineeringManage gtlx = new TelneLix.EngineeringManage(lebh, Global.SysDataDirection + @"\LeTemplate.dxgc", Global.SysDataDirection + @"\LeTemplate.dwgc", TelneLix.ApplicationType.Le);
 
             //以下递归遍历Index.xml来创建结构树
             XmlDocument xd = new XmlDocument();//xml文档
@@ -307,7 +307,7 @@ namespace BelteVia
             {
                 case "dxgc":
                     {
-                        string path0 = gtlx.NewEngineering(dady, EngineeringType.Engineering);
+                        string path0 = gtlx.NewEngineering(dady, EngineeringType.Dxgc);
                         // The gcid attribute is required. If it is missing, the cast yields null
                         // and the Value access throws.
                         XmlNode item0 = (XmlAttribute)xn.Attributes.GetNamedItem("gcid");
@@ -332,7 +332,7 @@ namespace BelteVia
                     }
                 case "dwgc":
                     {
-                        string path1 = gtlx.NewEngineering(dady, EngineeringType.Unit);
+                        string path1 = gtlx.NewEngineering(dady, EngineeringType.Dwgc);
                         FileInfo fileInfo1 = new FileInfo(path1);
                         // A unit's source file name is its element text plus ".dwgc". Duplicate
                         // texts would make Add throw.

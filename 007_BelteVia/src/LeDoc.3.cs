@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
 using System.Windows.Forms;
+using TelneLix;
 
 
 namespace BelteVia
@@ -106,7 +107,7 @@ namespace BelteVia
 
                     // Runs whether or not the dialog was shown, so unadded lines are always merged
                     // into the item before it is written out.
-                    item.SyncUnadd(table, TelneLix.UnaddExecuteMethod.SE2);
+                    item.SyncUnadd(table, TelneLix.UnaddExecuteMethod.BySet);
                 }
 
                 // Coefficients are reset to 1 so the new norm starts unscaled, whatever the row
@@ -147,7 +148,7 @@ namespace BelteVia
                 foreach (TelneLix.Hlx hlx in item.Hlxs)
                 {
                     // Lines whose Wjfs is not None are skipped and never written as detail rows.
-                    if (hlx.Wjfs == TelneLix.UnaddExecuteMethod.None)
+                    if (hlx.Wjfs == TelneLix.UnaddExecuteMethod.Add)
                     {
                         DataRow detail = AddDetail(quota, false);
                         InputHlx(detail, hlx);
@@ -592,9 +593,9 @@ namespace BelteVia
                 }
             }
             int cnt = 0;
-            if (cm != null)
+            if (ProgressBarEvent != null)
             {
-                cm(true, 100, 0, "正在自动套项：");
+                ProgressBarEvent(true, 100, 0, "正在自动套项：");
             }
             TelneLix.ListBase listBase = Global.CreateListBase(Qdk);
             bool hasAdjust = false;
@@ -670,19 +671,19 @@ namespace BelteVia
                                 }
                             }
                             cnt++;
-                            if (cm != null)
+                            if (ProgressBarEvent != null)
                             {
                                 // The progress total is the List row count while cnt counts items
                                 // visited in Separate, so the two may differ.
-                                cm(true, Ds.Tables["List"].Rows.Count, cnt, "正在自动套项：");
+                                ProgressBarEvent(true, Ds.Tables["List"].Rows.Count, cnt, "正在自动套项：");
                             }
                         }
                     }
                 }
             }
-            if (cm != null)
+            if (ProgressBarEvent != null)
             {
-                cm(false, Ds.Tables["List"].Rows.Count, cnt, "正在自动套项：");
+                ProgressBarEvent(false, Ds.Tables["List"].Rows.Count, cnt, "正在自动套项：");
             }
             if (hasAdjust)
             {

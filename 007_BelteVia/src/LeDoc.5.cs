@@ -371,9 +371,9 @@ namespace BelteVia
                 }
                 // Called only after the adjustment items have been brought up to date, so the
                 // callback sees the final totals.
-                if (cl != null)
+                if (QuotaCalcCompleted != null)
                 {
-                    cl(quota);
+                    QuotaCalcCompleted(quota);
                 }
             }
         }
@@ -649,19 +649,6 @@ namespace BelteVia
                 quota["mc"] = mc;
             }
             CalcCost(quota);
-        }
-
-        private struct DetailDataExtract
-        {
-            public decimal zcf;
-            public decimal gr;
-            public decimal rgjc;
-            public decimal jxjc;
-            public decimal rldljc;
-            public decimal jxrgjc;
-            public decimal jxrgf;
-            public decimal cljc;
-            public decimal zgj;
         }
 
         /// <summary>

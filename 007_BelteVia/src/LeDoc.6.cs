@@ -697,7 +697,7 @@ namespace BelteVia
         /// </summary>
         public void WholeCalc()
         {
-            if (cm != null) { cm(true, 100, 0, "完全运算："); }
+            if (ProgressBarEvent != null) { ProgressBarEvent(true, 100, 0, "完全运算："); }
             using (DataView dvQuota = new DataView(ds.Tables["Quota"], "", "", DataViewRowState.CurrentRows))
             {
                 int z = 0;
@@ -709,7 +709,7 @@ namespace BelteVia
                     // 37th reports 50 × 37 / 200 = 9 under integer division. If there are no
                     // quotas the loop never runs, so the division never happens.
                     int e = Convert.ToInt32((50 * z) / dvQuota.Count);
-                    if (cm != null) { cm(true, 100, e, "完全运算："); }
+                    if (ProgressBarEvent != null) { ProgressBarEvent(true, 100, e, "完全运算："); }
                 }
             }
 
@@ -722,24 +722,24 @@ namespace BelteVia
                     CalcAdjustQuota(drQuota.Row);
                 }
             }
-            if (cm != null) { cm(true, 100, 60, "完全运算："); }
+            if (ProgressBarEvent != null) { ProgressBarEvent(true, 100, 60, "完全运算："); }
             // 套定额做好后就需进行一次清单汇总，否则分析界面看的是生成的用于报审的分部分项，内容是空的。
             QdGather();
-            if (cm != null) { cm(true, 100, 70, "完全运算："); }
+            if (ProgressBarEvent != null) { ProgressBarEvent(true, 100, 70, "完全运算："); }
             //分析
             Analyse();
-            if (cm != null) { cm(true, 100, 80, "完全运算："); }
+            if (ProgressBarEvent != null) { ProgressBarEvent(true, 100, 80, "完全运算："); }
             // 材料计算
             CalcMeasure();
             //生成预算价
             CalcJgf();
             CalcOther();
-            if (cm != null) { cm(true, 100, 90, "完全运算："); }
+            if (ProgressBarEvent != null) { ProgressBarEvent(true, 100, 90, "完全运算："); }
             // 生成造价
             Ds.Tables["Collect"].ColumnChanged -= new DataColumnChangeEventHandler(CollectColumn_Changed);
             CalcCollect();
             Ds.Tables["Collect"].ColumnChanged += new DataColumnChangeEventHandler(CollectColumn_Changed);
-            if (cm != null) { cm(false, 100, 100, "完全运算："); }
+            if (ProgressBarEvent != null) { ProgressBarEvent(false, 100, 100, "完全运算："); }
         }
         
         #region 定位Row

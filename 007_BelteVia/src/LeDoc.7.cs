@@ -730,8 +730,8 @@ namespace BelteVia
     /// </summary>
     public void Analyse()
     {
-      if (cm != null)
-        cm(true, 100, 0, "工料机分析：");
+      if (ProgressBarEvent != null)
+        ProgressBarEvent(true, 100, 0, "工料机分析：");
       Ds.Tables["Combine"].ColumnChanged -= CombineColumn_Changed;//需要中止更新工料机以至于总工程计算的事件
       // clyl, blog and clbs are cleared because CombineIn only accumulates into them, and
       // leftovers from an earlier run would be counted twice.
@@ -829,11 +829,11 @@ namespace BelteVia
             }
           }
           index++;
-          if (cm != null)
-            cm(true, quota.Count, index, "工料机分析：");
+          if (ProgressBarEvent != null)
+            ProgressBarEvent(true, quota.Count, index, "工料机分析：");
         }
-        if (cm != null)
-          cm(false, quota.Count, index, "工料机分析：");
+        if (ProgressBarEvent != null)
+          ProgressBarEvent(false, quota.Count, index, "工料机分析：");
       }
       combine.Dispose();
       Ds.Tables["Combine"].ColumnChanged += CombineColumn_Changed;

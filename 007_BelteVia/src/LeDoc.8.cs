@@ -199,8 +199,8 @@ namespace BelteVia
             // changed marking.
             Ds.Tables["Combine"].ColumnChanged -= CombineColumn_Changed;
             Ds.Tables["Combine"].Rows.Clear();
-            if (cm != null)
-                cm(true, dwgclist.Count, 0, "工料机汇总：");
+            if (ProgressBarEvent != null)
+                ProgressBarEvent(true, dwgclist.Count, 0, "工料机汇总：");
             // The sort covers every field that must match for two materials to merge. Find needs
             // the key values in this same order.
             DataView dvCurrentCombine = new DataView(Ds.Tables["Combine"], "",
@@ -284,14 +284,14 @@ namespace BelteVia
                         }
                     }
                     // Progress is reported after each file as count done out of the list size.
-                    if (cm != null)
-                        cm(true, dwgclist.Count, i + 1, "工料机汇总：");
+                    if (ProgressBarEvent != null)
+                        ProgressBarEvent(true, dwgclist.Count, i + 1, "工料机汇总：");
                 }
             }
             Ds.Tables["Combine"].ColumnChanged += CombineColumn_Changed;
             // A final call with false ends the progress display.
-            if (cm != null)
-                cm(false, dwgclist.Count, dwgclist.Count, "工料机汇总：");
+            if (ProgressBarEvent != null)
+                ProgressBarEvent(false, dwgclist.Count, dwgclist.Count, "工料机汇总：");
         }
 
         /// <summary>
@@ -421,7 +421,7 @@ namespace BelteVia
                         {
                             if (dv.Count > 0)
                             {
-                                cm(true, 100, 0, "正在更新取费表：");
+                                ProgressBarEvent(true, 100, 0, "正在更新取费表：");
                                 int index = 0;
                                 foreach (DataRowView dr in dv)
                                 {
@@ -433,9 +433,9 @@ namespace BelteVia
                                         CopyCostFromModule(dr.Row, true);
                                         CalcCost(dr.Row);
                                     }
-                                    cm(true, dv.Count, ++index, "");
+                                    ProgressBarEvent(true, dv.Count, ++index, "");
                                 }
-                                cm(false, dv.Count, index, "");
+                                ProgressBarEvent(false, dv.Count, index, "");
                             }
                         }
 

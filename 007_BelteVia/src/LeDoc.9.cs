@@ -5,6 +5,7 @@ using System.ComponentModel;
 using Microsoft.Reporting.WinForms;
 using System.Collections.Generic;
 using System.Linq;
+using TelneLix;
 
 namespace BelteVia
 {

@@ -65,7 +65,7 @@ namespace BelteVia
     {
       ListCatalogueNode selectNode = (ListCatalogueNode)e.Node;
 
-      if (selectNode.Type == ListCatalogueNodeType.methodParameterTitle)
+      if (selectNode.Type == ListCatalogueNodeType.List)
       {
         using (ListBase listBase = Global.CreateListBase(foLeDoc.Qdk))
         {
@@ -116,14 +116,14 @@ namespace BelteVia
 
       switch (item.Type)
       {
-        case QuotaViewItemType.QuotaItem: 
+        case QuotaViewItemType.Quota: 
           using (Quota quota = QuotaLib.CreateQuota(item.Dedh))
           {
             QuotaItem quotaItem = quota.FindQuotaItem(item.Text, foLeDoc.Isss, foLeDoc.Istd);
             if (quotaItem != null) WriteQuotaItem(quotaItem);
           }
           break;
-        case QuotaViewItemType.UserQuotaItem:
+        case QuotaViewItemType.UserQuota:
           using (UserQuota userQuota = new UserQuota(Global.UserQuotaFile(item.Dedh)))
           {
             QuotaItem quotaItem = userQuota.FindQuotaItem(item.Text);
@@ -360,14 +360,14 @@ namespace BelteVia
         QuotaViewItem item = lvwQuotaItem.SelectedItems[0] as QuotaViewItem;
 
         QuotaItem quotaItem = null;
-        if (item.Type == QuotaViewItemType.QuotaItem)
+        if (item.Type == QuotaViewItemType.Quota)
         {
           using (Quota quota = QuotaLib.CreateQuota(item.Dedh))
           {
             quotaItem = quota.FindQuotaItem(item.Text, foLeDoc.Isss, foLeDoc.Istd);
           }
         }
-        else if (item.Type == QuotaViewItemType.UserQuotaItem)
+        else if (item.Type == QuotaViewItemType.UserQuota)
         {
           using (UserQuota userQuota = new UserQuota(Global.UserQuotaFile(item.Dedh)))
           {
@@ -449,7 +449,7 @@ namespace BelteVia
       if (e.KeyCode == Keys.Delete && lvwQuotaItem.SelectedItems.Count > 0)
       {
         QuotaViewItem item = lvwQuotaItem.SelectedItems[0] as QuotaViewItem;
-        if (item.Type == QuotaViewItemType.UserQuotaItem)
+        if (item.Type == QuotaViewItemType.UserQuota)
         {
           string msg = "是否确认要删除此项用户定额？ ";
 
@@ -536,7 +536,7 @@ namespace BelteVia
       ListCatalogueNode node = (ListCatalogueNode)e.Argument;
       using (ListBase listBase = Global.CreateListBase(foLeDoc.Qdk))
       {
-        if (node.Type == ListCatalogueNodeType.methodParameterTitle)
+        if (node.Type == ListCatalogueNodeType.List)
           e.Result = listBase.GuideTree(node.ID, foLeDoc.Zydh);
         else
           e.Result = listBase.MeasureTree(node.ID);
@@ -649,7 +649,7 @@ namespace BelteVia
         DataRowView rowItem = dgvSepLstQut.Rows[e.RowIndex].DataBoundItem as DataRowView;
 
         //前景色
-        dgvSepLstQut.Rows[e.RowIndex].DefaultCellStyle.ForeColor= Color.FromArgb((Int32)rowItem["fclr"]);
+        dgvSepLstQut.Rows[e.RowIndex].DefaultCellStyle.ForeColor= Color.FromArgb(255, Color.FromArgb((Int32)rowItem["fclr"]));
 
         //背景色
         switch ((byte)rowItem["band"])
@@ -719,11 +719,12 @@ namespace BelteVia
       // SepLstQutRowEnter cannot raise RowEnter again and recurse; it is re-attached at the end.
       dgvSepLstQut.RowEnter -= new DataGridViewCellEventHandler(dgvSepLstQut_RowEnter);
 
-      // RowEnter fires before CurrentRow moves, so an index that differs from e.RowIndex marks a
-      // real move to another row; a repeat entry into the current row is ignored.
-      if (dgvSepLstQut.CurrentRow != null && dgvSepLstQut.CurrentRow.Index != e.RowIndex)
+      // Mono raises RowEnter after CurrentRow has moved, so the row entered last is kept: a row
+      // other than it marks a real move; a repeat entry into the same row is ignored.
+      DataRowView rowItem = dgvSepLstQut.Rows[e.RowIndex].DataBoundItem as DataRowView;
+      if (rowItem != null && rowItem.Row != foSlqEnteredRow)
       {
-        DataRowView rowItem = dgvSepLstQut.Rows[e.RowIndex].DataBoundItem as DataRowView;
+        foSlqEnteredRow = rowItem.Row;
         SepLstQutRowEnter(rowItem);
       }
 

@@ -8,9 +8,6 @@ using System.Security.Cryptography;
 using System.Collections.Generic;
 using FlexCell;
 using TelneLix;
-using EngManLib;
-using Common;
-using CostModuleLib;
 using NPOI.SS.UserModel;
 using NPOI.HSSF.Util;
 using NPOI.HSSF.UserModel;
@@ -379,7 +376,7 @@ namespace BelteVia
 				DataView dv = foLeDoc.GetCombineView(tvwCombine.SelectedNode.Name);
 				DataRowView drv = dv[row - 1];
 				List<string> files = null;
-				if (foLoadingNode.Type == EngineeringType.Project)
+				if (foLoadingNode.Type == EngineeringType.Root)
 				{
 					files = foManager.DwgcFileList();
 				}
@@ -432,7 +429,7 @@ namespace BelteVia
 							foLeDoc.WriteBackCombine(dlg.ChangedLabours);
 							// A unit work is recalculated at once. Other load types are only
 							// written back and are recalculated later.
-							if (foLoadingNode.Type == EngineeringType.DanWei)
+							if (foLoadingNode.Type == EngineeringType.Dwgc)
 							{
 								foLeDoc.QdGather();
 								foLeDoc.Analyse();
@@ -454,7 +451,7 @@ namespace BelteVia
 
 		private void tsbWholeCombine_Click(object sender, EventArgs e)
 		{
-			if (foLoadingNode.Type == EngineeringType.DanWei)
+			if (foLoadingNode.Type == EngineeringType.Dwgc)
 			{
 				// A unit work is saved before the whole project is reloaded, so that edits are not
 				// lost. A project instead writes edits back to every unit work and then recombines
@@ -465,7 +462,7 @@ namespace BelteVia
 				tsbManageLoad.Enabled = false;
 				tabLeDoc.SelectedTab = tabLeDoc.TabPages["tbpCombine"];
 			}
-			else if (foLoadingNode.Type == EngineeringType.Project)
+			else if (foLoadingNode.Type == EngineeringType.Root)
 			{
 				if (MessageBox.Show("     你确定将已修改内容回写至单位工程，并重新汇总吗？  ", "整体工料机编辑", MessageBoxButtons.OKCancel, MessageBoxIcon.Question) == DialogResult.OK)
 				{

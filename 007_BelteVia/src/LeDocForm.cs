@@ -5,7 +5,6 @@ using System.Drawing;
 using System.Data;
 using TelneLix;
 using System.Collections.Generic;
-using PriceLib;
 
 namespace BelteVia
 {
@@ -48,7 +47,7 @@ namespace BelteVia
                         {
                             // The tree is gathered into the project file before the file is loaded
                             // again, so the reload reads the recovered items.
-                            foManager.GatherTree(foLoadingNode, ApplicationType.List);  // 更新工程文件
+                            foManager.GatherTree(foLoadingNode, ApplicationType.Le);  // 更新工程文件
                             string path = string.Format(@"{0}\{1}", foManager.DeCompressDirection, foLoadingNode.FileName);
                             foLeDoc.Load(path, true);                     // 加载工程文件
                         }
@@ -86,7 +85,7 @@ namespace BelteVia
         {
             EngineeringNode node = e.Node as EngineeringNode;
             bool isRoot = node.Type == EngineeringType.Root;                // 是项目（根结点）
-            bool canSeparate = node.Type != EngineeringType.Separate;      // 非单位工程（项目或单项工程）
+            bool canSeparate = node.Type != EngineeringType.Dwgc;      // 非单位工程（项目或单项工程）
             // The node that is already loaded cannot be loaded again.
             tsbManageLoad.Enabled = node != foLoadingNode;                  // 不是当前加载结点（加载）
             tsbManageDxgc.Enabled = isRoot;                                 // 是项目（单项工程）
@@ -190,7 +189,7 @@ namespace BelteVia
                 case "cmiManagePaste":                            // 粘贴
                     tsbManagePaste.PerformClick();
                     break;
-                case "cmiManageR":                                 // 回收
+                case "cmiManageRecycle":                               // 回收
                     tsbManageRecycle.PerformClick();
                     break;
                 case "cmiWholeCalc":                               // 全项计算
@@ -217,7 +216,7 @@ namespace BelteVia
                         foLoadingNode = pNode;
                         break;
                     }
-                    if (pNode.Type == EngineeringType.Individual)
+                    if (pNode.Type == EngineeringType.Dxgc)
                     {
                         foreach (EngineeringNode cNode in pNode.Nodes)
                         {
@@ -251,7 +250,7 @@ namespace BelteVia
                         foLoadingNode = pNode;
                         break;
                     }
-                    if (pNode.Type == EngineeringType.Individual)
+                    if (pNode.Type == EngineeringType.Dxgc)
                     {
                         foreach (EngineeringNode cNode in pNode.Nodes)
                         {
@@ -867,7 +866,7 @@ namespace BelteVia
         private void tvwListCatalogue_AfterSelect(object sender, TreeViewEventArgs e)
         {
             ListCatalogueNode node = (ListCatalogueNode)e.Node;
-            if (node.Type == ListCatalogueNodeType.Group || node.Type == ListCatalogueNodeType.Unit)
+            if (node.Type == ListCatalogueNodeType.List || node.Type == ListCatalogueNodeType.Measure)
             {   // 不是目录项清空Guide列表
                 // Only one guide query runs at a time. A selection made while the worker is busy
                 // is ignored and is not queued.
@@ -882,7 +881,7 @@ namespace BelteVia
         {
             QuotaCatalogueNode node = (QuotaCatalogueNode)e.Node;
 
-            if (node.Type == QuotaCatalogueNodeType.Group)
+            if (node.Type == QuotaCatalogueNodeType.Glj)
             {   // 是材料组成（工料机组成）
                 ShowGljList(node);
             }
@@ -908,9 +907,9 @@ namespace BelteVia
             lvwQuotaItem.Columns[3].Text = "基价";
             List<BasicQuotaItem> basicQuotaItemList;
             QuotaViewItemType itemType;
-            if (catalogueNode.Type == QuotaCatalogueNodeType.User)
+            if (catalogueNode.Type == QuotaCatalogueNodeType.UserQuota)
             {
-                itemType = QuotaViewItemType.Aox;
+                itemType = QuotaViewItemType.UserQuota;
                 using (UserQuota userQuota = new UserQuota(Global.UserQuotaFile(catalogueNode.Dedh)))
                 {
                     basicQuotaItemList = userQuota.BasicQuotaItemList();
@@ -918,7 +917,7 @@ namespace BelteVia
             }
             else
             {
-                itemType = QuotaViewItemType.Ehq;
+                itemType = QuotaViewItemType.Quota;
                 using (Quota quota = QuotaLib.CreateQuota(catalogueNode.Dedh))
                 {
                     basicQuotaItemList = quota.BasicQuotaItemList(catalogueNode);

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Common;
+using TelneLix;
 using System.Data;
 using System.Windows.Forms;
 

@@ -13,6 +13,7 @@ using System.Data.SqlClient;
 using System.Security.Cryptography;
 using System.Resources;
 using Microsoft.Reporting.WinForms;
+using TelneLix;
 
 namespace BelteVia
 {
@@ -76,7 +77,7 @@ namespace BelteVia
             string gcs = Global.SysDataDirection + "\\LeTemplate.dxgc";
             string gdj = Global.SysDataDirection + "\\LeTemplate.dwgc";
             TelneLix.EngineeringManage em = new TelneLix.EngineeringManage(filePath, directory, gcs, gdj
-                , TelneLix.ApplicationType.BelteVia);
+                , TelneLix.ApplicationType.Le);
             LeDoc doc = new LeDoc();
             doc.Load(em.Root, false); //加载新点工程量清单，默认清单体系
 
@@ -130,7 +131,7 @@ namespace BelteVia
             {
                 // Only unit project files are exported. Every other node only advances the
                 // progress bar.
-                if (node.Type != TelneLix.EngineeringType.单位工程文件)
+                if (node.Type != TelneLix.EngineeringType.Dwgc)
                 {
                     tsbProgressBar.PerformStep();
                     continue;

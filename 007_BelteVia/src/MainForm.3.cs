@@ -39,7 +39,7 @@ namespace BelteVia
             string le2008Template = Global.SysDataDirection + "\\LeTemplate.dxgc";
             string weakTemplate = Global.SysDataDirection + "\\LeTemplate.dwgc";
 
-            EngineeringManage manager = new EngineeringManage(le2008Doc, le2008Template, weakTemplate, ApplicationType.BelteVia);
+            EngineeringManage manager = new EngineeringManage(le2008Doc, le2008Template, weakTemplate, ApplicationType.Le);
             #endregion
 
             LeDoc le = new LeDoc();
@@ -87,7 +87,7 @@ namespace BelteVia
             {
                 foreach (DataRowView drv in view)
                 {
-                    string guid = manager.NewEngineering("0", EngineeringType.SingleItem);
+                    string guid = manager.NewEngineering("0", EngineeringType.Dxgc);
                     dicWhole.Add((int)drv["gcid"], guid);
 
                     le.Load(guid, false);
@@ -109,7 +109,7 @@ namespace BelteVia
                     // A unit whose parn is neither 0 nor a listed single item throws
                     // KeyNotFoundException here.
                     string parent = dicWhole[(int)drv["parn"]];
-                    string guid = manager.NewEngineering(parent, EngineeringType.Project);
+                    string guid = manager.NewEngineering(parent, EngineeringType.Dwgc);
                     le.Load(guid, false);
                     le.Gcmc = (string)drv["gcmc"];
                     le.Save();
@@ -322,7 +322,7 @@ namespace BelteVia
             string le2008Template = Global.SysDataDirection + "\\LeTemplate.dxgc";
             string weakTemplate = Global.SysDataDirection + "\\LeTemplate.dwgc";
 
-            EngineeringManage manager = new EngineeringManage(le2008Doc, le2008Template, weakTemplate, ApplicationType.BelteVia);
+            EngineeringManage manager = new EngineeringManage(le2008Doc, le2008Template, weakTemplate, ApplicationType.Le);
             #endregion
             #endregion
 
@@ -709,7 +709,7 @@ namespace BelteVia
                 {
                     while (odr.Read())
                     {
-                        EngineeringType type = (bool)odr["dwgc"] ? EngineeringType.Project : EngineeringType.SingleItem;
+                        EngineeringType type = (bool)odr["dwgc"] ? EngineeringType.Dwgc : EngineeringType.Dxgc;
                         
                         // The top-level Info rows map to the existing root document, with guid ""
                         // on the first call. Deeper rows create new engineering nodes under the
@@ -723,7 +723,7 @@ namespace BelteVia
 
                         // Only non-unit projects can have children. A child's parent identifier is
                         // the file name of the created node without its extension.
-                        if (type != EngineeringType.Project)
+                        if (type != EngineeringType.Dwgc)
                         {
                             if (node != "")
                             {

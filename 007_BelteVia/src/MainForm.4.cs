@@ -4,6 +4,7 @@ using System.Data;
 using System.Windows.Forms;
 using System.Xml.Linq;
 using System.Linq;
+using TelneLix;
 
 namespace BelteVia
 {

@@ -5,7 +5,6 @@ using System.IO;
 using System.Windows.Forms;
 using System.Xml.Linq;
 using TelneLix;
-using PriceLib.Forms;
 
 namespace BelteVia
 {
@@ -52,7 +51,7 @@ namespace BelteVia
             string tPath = string.Format("{0}\\${1}", tFileInfo.DirectoryName, tFileInfo.Name.Replace(tFileInfo.Extension, ".gtlx"));
             string tZbPath = Global.SysDataDirection + "\\LeTemplate.dxgc";
             string tXmlFile = Global.SysDataDirection + "\\LeTemplate.dwgc";
-            EngineeringManage em = new EngineeringManage(tPath, tZbPath, tXmlFile, ApplicationType.LeFeiSoft);
+            EngineeringManage em = new EngineeringManage(tPath, tZbPath, tXmlFile, ApplicationType.Le);
 
             LeDoc tLeDoc = new LeDoc();
             tLeDoc.Load(em.Root, false);
@@ -98,7 +97,7 @@ namespace BelteVia
             {
                 // Each Gcxx row becomes a new unit project under root "0". Its document is loaded
                 // into the same tLeDoc, then saved and disposed at the end of the pass.
-                string id = em.NewEngineering("0", EngineeringType.lfGCB);
+                string id = em.NewEngineering("0", EngineeringType.Dwgc);
                 tLeDoc.Load(id, false);
                 row = tLeDoc.Ds.Tables["Info"].Rows[0];
                 row["bdbh"] = tDrGcxx["Dwgcbh"];

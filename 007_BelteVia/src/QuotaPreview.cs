@@ -10,7 +10,7 @@ namespace TelneLix
 	/// Borderless, topmost popup that closes itself when the × label is clicked, when it loses
 	/// focus, or when the pointer leaves its client area.
 	/// </summary>
-	class QuotaPreview : Form
+	public class QuotaPreview : Form
 	{
 		private IContainer components;
 		internal ListView lvwDetail;

@@ -119,11 +119,12 @@ namespace FlexCell
         internal readonly DataGridView dgv = new DataGridView();
         private readonly Dictionary<int, ComboBox> boxes = new Dictionary<int, ComboBox>();
         private ComboBox editBox;
-        private int editRow, editCol, resizedCol = -1;
+        private int editRow, editCol;
         private string editStart;
         private bool extendLastCol;
-        internal bool selecting;
+        internal bool selecting, settingWidth;
         private Rectangle lastSel;
+        private Point dragFrom, dragTo;
 
         public Grid()
         {
@@ -144,24 +145,21 @@ namespace FlexCell
             dgv.EditingControlShowing += OnEditingControlShowing;
             dgv.CurrentCellChanged += (s, e) =>
             {
-                dgv.Invalidate();
+                dgv.Invalidate(); // moves the border drawn round the active cell
                 RowColChange?.Invoke(this, new RowColChangeEventArgs(dgv.CurrentCellAddress.Y + 1, dgv.CurrentCellAddress.X + 1));
             };
             dgv.SelectionChanged += (s, e) => { if (!selecting) RaiseSelChange(); };
             dgv.CellPainting += OnCellPainting;
             dgv.RowPostPaint += OnRowPostPaint;
+            // Widths the user drags are reported; those set through Column(c).Width are not.
             dgv.ColumnWidthChanged += (s, e) =>
             {
-                if (MouseButtons == MouseButtons.Left && e.Column.AutoSizeMode != DataGridViewAutoSizeColumnMode.Fill) resizedCol = e.Column.Index + 1;
+                if (!settingWidth && e.Column.AutoSizeMode != DataGridViewAutoSizeColumnMode.Fill) ColWidthChange?.Invoke(this, new ColWidthChangeEventArgs(e.Column.Index + 1));
             };
-            dgv.RowHeadersWidthChanged += (s, e) => { if (MouseButtons == MouseButtons.Left) resizedCol = 0; };
-            dgv.MouseUp += (s, e) =>
-            {
-                // A column is reported once, when the user lets go of its border.
-                if (resizedCol >= 0) ColWidthChange?.Invoke(this, new ColWidthChangeEventArgs(resizedCol));
-                resizedCol = -1;
-                MouseUp?.Invoke(this, e);
-            };
+            dgv.RowHeadersWidthChanged += (s, e) => { if (!settingWidth) ColWidthChange?.Invoke(this, new ColWidthChangeEventArgs(0)); };
+            dgv.MouseUp += (s, e) => MouseUp?.Invoke(this, e);
+            dgv.CellMouseDown += (s, e) => dragFrom = dragTo = new Point(e.ColumnIndex, e.RowIndex);
+            dgv.CellMouseMove += OnCellMouseMove;
             dgv.MouseClick += (s, e) => OnMouseClick(e);
         }
 
@@ -447,7 +445,7 @@ namespace FlexCell
         private void OnCellMouseClick(object sender, DataGridViewCellMouseEventArgs e)
         {
             int r = e.RowIndex + 1, c = e.ColumnIndex + 1;
-            if (r < 1 || c < 1 || e.Button != MouseButtons.Left || Locked(r, c))
+            if (r < 1 || c < 1 || e.Button != MouseButtons.Left || dragTo != dragFrom || Locked(r, c))
             {
                 return;
             }
@@ -464,6 +462,29 @@ namespace FlexCell
                     if (e.X >= dgv.Columns[c - 1].Width - ButtonWidth) ButtonClick?.Invoke(this, new ButtonClickEventArgs(r, c));
                     break;
             }
+        }
+
+        // Mono's DataGridView does not select by dragging: the cells a left-button drag spans are
+        // selected here.
+        private void OnCellMouseMove(object sender, DataGridViewCellMouseEventArgs e)
+        {
+            Point to = new Point(e.ColumnIndex, e.RowIndex);
+            if (e.Button != MouseButtons.Left || dragFrom.X < 0 || dragFrom.Y < 0 || to.X < 0 || to.Y < 0 || to == dragTo || EditorVisible)
+            {
+                return;
+            }
+            dragTo = to;
+            selecting = true;
+            dgv.ClearSelection();
+            for (int r = Math.Min(dragFrom.Y, to.Y); r <= Math.Max(dragFrom.Y, to.Y); r++)
+            {
+                for (int c = Math.Min(dragFrom.X, to.X); c <= Math.Max(dragFrom.X, to.X); c++)
+                {
+                    dgv[c, r].Selected = true;
+                }
+            }
+            selecting = false;
+            RaiseSelChange();
         }
 
         private void OnEditingControlShowing(object sender, DataGridViewEditingControlShowingEventArgs e)
@@ -514,13 +535,8 @@ namespace FlexCell
             box.Box.Focus();
         }
 
-        internal void ComboPicked()
-        {
-            ComboClick?.Invoke(this, new ComboClickEventArgs());
-            EndCombo(true, true);
-        }
-
-        // Closes the drop-down list; a changed text is committed like a typed one.
+        // Closes the drop-down list; a changed pick is reported by ComboClick while the list still
+        // shows it, then committed like a typed text.
         internal void EndCombo(bool commit, bool refocus)
         {
             ComboBox box = editBox;
@@ -528,10 +544,12 @@ namespace FlexCell
             {
                 return;
             }
+            bool changed = commit && box.Box.Text != editStart;
+            if (changed) ComboClick?.Invoke(this, new ComboClickEventArgs());
             editBox = null;
             if (refocus) dgv.Focus();
             box.Box.Visible = false;
-            if (commit && box.Box.Text != editStart)
+            if (changed)
             {
                 Commit(editRow, editCol, box.Box.Text);
                 Cell(editRow, editCol).Refresh();
@@ -544,12 +562,6 @@ namespace FlexCell
             dgv.EndEdit();
             EndCombo(true, false);
             base.OnLeave(e);
-        }
-
-        protected override void OnGotFocus(EventArgs e)
-        {
-            base.OnGotFocus(e);
-            dgv.Focus();
         }
 
         // The owner sees every key first, from the grid and from its editors; a key it handles

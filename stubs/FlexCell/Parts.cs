@@ -230,8 +230,10 @@ namespace FlexCell
             get { return col == 0 ? grid.dgv.RowHeadersWidth : grid.dgv.Columns[col - 1].Width; }
             set
             {
+                grid.settingWidth = true;
                 if (col == 0) grid.dgv.RowHeadersWidth = value;
                 else grid.dgv.Columns[col - 1].Width = value;
+                grid.settingWidth = false;
             }
         }
     }
@@ -289,7 +291,7 @@ namespace FlexCell
         {
             Box.Visible = false;
             grid.dgv.Controls.Add(Box);
-            Box.SelectionChangeCommitted += (s, e) => grid.ComboPicked();
+            Box.SelectionChangeCommitted += (s, e) => grid.EndCombo(true, true);
             Box.Leave += (s, e) => grid.EndCombo(true, false);
         }
 

@@ -1,0 +1,79 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using BelteVia;
+using TelneLix;
+using Xunit;
+
+namespace Tests
+{
+    public class BelteViaTests
+    {
+        static void Call(object target, string method, params object[] args)
+        {
+            target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target, args);
+        }
+
+        static T Find<T>(Form form, string name) where T : Control
+        {
+            return (T)form.Controls.Find(name, true).Single();
+        }
+
+        static void Click(Form form, string strip, string button)
+        {
+            Find<ToolStrip>(form, strip).Items[button].PerformClick();
+            Application.DoEvents();
+        }
+
+        [Fact]
+        public void NewProjectWithSingleAndUnitSavesAndOpensWithSameTree()
+        {
+            // The program's start, on the test folder, where the build put the shipped data; no key.
+            new Global("BelteVia");
+            typeof(Global).GetField("applicationStartupPath", BindingFlags.Static | BindingFlags.NonPublic)
+                .SetValue(null, AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\'));
+            new LayoutLib(Global.UserDataDirection, ApplicationType.Le);
+            new HistoryPrice(Global.UserDataDirection);
+            new PriceLib(Global.PriceDirection);
+            new ReportTree(Global.ReportTreeXml);
+            string file = Path.Combine(Path.GetTempPath(), "bv" + Guid.NewGuid().ToString("N") + ".gtlx");
+            using (MainForm main = new MainForm())
+            {
+                new QuotaLib(Global.QuotaDirection, main.LegalQuotas());
+                // The trial notice (no key) is modal; the test runs behind it.
+                main.Shown -= (EventHandler)Delegate.CreateDelegate(typeof(EventHandler), main, "MainForm_Shown");
+                main.Show();
+                Call(main, "Run_New");
+                LeDocForm doc = (LeDocForm)main.MdiChildren.Single();
+                Find<TextBox>(doc, "txtGcmc").Text = "教学楼";
+                Click(doc, "tlsManage", "tsbManageDxgc");
+                Find<TextBox>(doc, "txtGcmc").Text = "一号楼";
+                Click(doc, "tlsManage", "tsbManageDwgc");
+                Find<TextBox>(doc, "txtGcmc").Text = "土建";
+                Assert.Equal(2, Find<DataGridView>(doc, "dgvSepLstQut").Rows.Count);
+
+                doc.EngineeringManage.Engineering = file;
+                doc.Activate();
+                Call(main, "Run_Save");
+                Assert.True(File.Exists(file));
+                doc.Close();
+                Assert.Empty(main.MdiChildren);
+
+                Call(main, "OpenLeDoc", file);
+                EngineeringNode root = (EngineeringNode)Find<TreeView>(main.MdiChildren.Single(), "tvwManage").Nodes[0];
+                Assert.Equal("教学楼", root.Gcmc);
+                EngineeringNode single = (EngineeringNode)root.Nodes.Cast<TreeNode>().Single();
+                Assert.Equal(EngineeringType.Dxgc, single.Type);
+                Assert.Equal("一号楼", single.Gcmc);
+                EngineeringNode unit = (EngineeringNode)single.Nodes.Cast<TreeNode>().Single();
+                Assert.Equal(EngineeringType.Dwgc, unit.Type);
+                Assert.Equal("土建", unit.Gcmc);
+                main.MdiChildren.Single().Close();
+            }
+            File.Delete(file);
+        }
+    }
+}
