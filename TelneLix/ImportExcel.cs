@@ -57,7 +57,7 @@ namespace TelneLix
             btnBrowse.Click += btnBrowse_Click;
             cmbSheet = new ComboBox { Location = new Point(590, 6), Size = new Size(120, 20), DropDownStyle = ComboBoxStyle.DropDownList };
             cmbSheet.SelectedIndexChanged += (s, e) => { if (cmbSheet.SelectedIndex >= 0) ReadSheet(); };
-            nudFirstRow = new NumericUpDown { Location = new Point(790, 6), Size = new Size(60, 21), Minimum = 1, Maximum = 65536 };
+            nudFirstRow = new NumericUpDown { Location = new Point(790, 6), Size = new Size(60, 21), Minimum = 1, Maximum = 1048576 };
             pnlFile.Controls.AddRange(new Control[] { new Label { Text = "文件：", Location = new Point(8, 9), AutoSize = true }, txtFile, btnBrowse,
                 new Label { Text = "工作表：", Location = new Point(542, 9), AutoSize = true }, cmbSheet,
                 new Label { Text = "数据起始行：", Location = new Point(716, 9), AutoSize = true }, nudFirstRow });
