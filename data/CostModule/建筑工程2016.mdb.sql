@@ -7,13 +7,13 @@ INSERT INTO Catalogue VALUES
 
 CREATE TABLE CostModule (Id INT PRIMARY KEY, CatID INT, ParentID INT, Sn SMALLINT, Name TEXT, Formula TEXT, Rate CURRENCY, FeeCode TEXT, Notes TEXT, Precalc BIT, Print BIT);
 INSERT INTO CostModule VALUES
- (1, 2, 0, 1, '直接费', 'A', 100, 'A', NULL, 0, 1),
- (2, 2, 1, 1, '其中：人工费', 'A1', 100, 'A1', NULL, 0, 1),
- (3, 2, 0, 2, '管理费', 'A1', 25, 'B', NULL, 0, 1),
- (4, 2, 0, 3, '利润', 'A1', 20, 'C', NULL, 0, 1),
- (5, 2, 0, 4, '税金', 'A+B+C', 9, 'D', NULL, 0, 1),
- (6, 2, 0, 5, '工程造价', 'A+B+C+D', 100, 'E', NULL, 0, 1),
- (7, 3, 0, 1, '直接费', 'A', 100, 'A', NULL, 0, 1),
- (8, 3, 0, 2, '管理费', 'A1', 20, 'B', NULL, 0, 1),
- (9, 3, 0, 3, '税金', 'A+B', 9, 'C', NULL, 0, 1),
- (10, 3, 0, 4, '工程造价', 'A+B+C', 100, 'D', NULL, 0, 1);
+ (1, 2, 0, 1, '直接费', 'A', 100, NULL, NULL, 0, 1),
+ (2, 2, 1, 1, '其中：人工费', 'A1', 100, NULL, NULL, 0, 1),
+ (3, 2, 0, 2, '管理费', 'A1', 25, 'GLF', NULL, 0, 1),
+ (4, 2, 0, 3, '利润', 'A1', 20, 'LR', NULL, 0, 1),
+ (5, 2, 0, 4, '税金', 'A+GLF+LR', 9, 'SJ', NULL, 0, 1),
+ (6, 2, 0, 5, '工程造价', 'A+GLF+LR+SJ', 100, 'ZZJ', NULL, 0, 1),
+ (7, 3, 0, 1, '直接费', 'A', 100, NULL, NULL, 0, 1),
+ (8, 3, 0, 2, '管理费', 'A1', 20, 'GLF', NULL, 0, 1),
+ (9, 3, 0, 3, '税金', 'A+GLF', 9, 'SJ', NULL, 0, 1),
+ (10, 3, 0, 4, '工程造价', 'A+GLF+SJ', 100, 'ZZJ', NULL, 0, 1);
