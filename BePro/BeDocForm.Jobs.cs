@@ -164,6 +164,7 @@ namespace BePro
                         drv["scjg"] = e.ClickedItem.Name == "ddiPriceHistory" ? HistoryPrice.ReadPrice((string)drv["clbh"], (decimal)drv["scjg"]) : drv["cljg"];
                         grdCmbOth.Cell(row, 6).Refresh();
                         grdCmbOth.Cell(row, 7).Refresh();
+                        grdCmbOth.Cell(row, 9).Refresh();
                         SetCmbOthRowStyle(view, row);
                     }
                     break;

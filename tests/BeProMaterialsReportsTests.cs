@@ -1,0 +1,388 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using BePro;
+using TelneLix;
+using Xunit;
+
+namespace Tests
+{
+    // BePro's materials, prices, fees, reports and .gtb files, worked through MainForm and BeDocForm as a user works them.
+    public class BeProMaterialsReportsTests : IDisposable
+    {
+        const BindingFlags Any = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
+        readonly List<string> messages = new List<string>();
+        readonly Timer answer = new Timer { Interval = 200, Enabled = true };
+        readonly string dir = Path.Combine(Path.GetTempPath(), "bp7" + Guid.NewGuid().ToString("N"));
+        readonly MainForm main;
+        BeDocForm doc;
+
+        // The program's start on the test folder, with the book a 2024 key would allow; a new project with one unit
+        // holding 4-1 ×10 (brick, water, mortar, mixer) and 1-3 ×2 (excavator).
+        public BeProMaterialsReportsTests()
+        {
+            new Global("BePro");
+            typeof(Global).GetField("applicationStartupPath", BindingFlags.Static | BindingFlags.NonPublic)
+                .SetValue(null, AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\'));
+            new QuotaLib(Global.QuotaDirection, new List<string> { "De24", "De16" });
+            new PriceLib(Global.PriceDirection);
+            new CostModule(Global.CostModuleDireection);
+            new HistoryPrice(Global.UserDataDirection);
+            new LayoutLib(Global.UserDataDirection, ApplicationType.Be);
+            new ReportTree(Global.ReportTreeXml);
+            Directory.CreateDirectory(dir);
+            // Message boxes are answered with their first button (OK, Yes) and kept.
+            answer.Tick += delegate
+            {
+                foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name.Contains("MessageBox")).ToList())
+                {
+                    messages.Add(string.Join(" ", box.Controls.Cast<Control>().Select(c => c.Text)));
+                    box.Controls.OfType<Button>().First().PerformClick();
+                }
+            };
+            main = new MainForm();
+            main.Show();
+            Application.DoEvents();
+            Call(main, "Run_New");
+            doc = (BeDocForm)main.MdiChildren.Single();
+            Application.DoEvents();
+            NewUnit(null);
+            Quota(2, "4-1", "10");
+            Click("tlsProject", "tsbAddQuota");
+            Quota(3, "1-3", "2");
+        }
+
+        public void Dispose()
+        {
+            foreach (BeDocForm form in main.MdiChildren)
+            {
+                form.EngineeringManage.Engineering = Path.Combine(dir, Guid.NewGuid() + ".gtbx");
+                form.Close();
+            }
+            main.Dispose();
+            answer.Dispose();
+            Directory.Delete(dir, true);
+        }
+
+        static object Call(object target, string method, params object[] args)
+        {
+            return target.GetType().GetMethod(method, Any).Invoke(target, args);
+        }
+
+        static T Field<T>(object target, string name)
+        {
+            Type type = target.GetType();
+            while (type.GetField(name, Any) == null) type = type.BaseType;
+            return (T)type.GetField(name, Any).GetValue(target);
+        }
+
+        T Find<T>(string name) where T : Control
+        {
+            return (T)doc.Controls.Find(name, true).Single();
+        }
+
+        BeDoc Doc { get { return doc.ActiveBeDoc; } }
+
+        void Click(string strip, string button)
+        {
+            Find<ToolStrip>(strip).Items[button].PerformClick();
+            Application.DoEvents();
+        }
+
+        void Tab(string page)
+        {
+            TabControl tab = Find<TabControl>("tabBeDoc");
+            tab.SelectedTab = tab.TabPages[page];
+            Application.DoEvents();
+        }
+
+        // A unit below the project root (the loaded unit is saved first), on the given default book.
+        void NewUnit(string dedh)
+        {
+            TreeView tree = Find<TreeView>("tvwManage");
+            tree.SelectedNode = tree.Nodes[0];
+            Click("tlsManage", "tsbManageDwgc");
+            if (dedh != null) Find<ComboBox>("cmbDedh").SelectedValue = dedh;
+            Tab("tbpProject");
+        }
+
+        // Typing a quota code and its quantity into a row of the bill of quantities.
+        void Quota(int row, string code, string quantity)
+        {
+            FlexCell.Grid grid = Find<FlexCell.Grid>("grdSepQut");
+            Call(doc, "SepQutGrid_SetCellText", grid, new FlexCell.Grid.SetCellTextEventArgs(row, 2, code));
+            Call(doc, "SepQutGrid_SetCellText", grid, new FlexCell.Grid.SetCellTextEventArgs(row, 5, quantity));
+        }
+
+        // The analysis page on the given node of the material tree.
+        FlexCell.Grid Materials(string node)
+        {
+            Tab("tbpCombine");
+            TreeView tree = Find<TreeView>("tvwCombine");
+            tree.SelectedNode = tree.Nodes.Find(node, true).First();
+            Application.DoEvents();
+            return Find<FlexCell.Grid>("grdCmbOth");
+        }
+
+        // A user's edit of a cell of the analysis grid.
+        void Type(FlexCell.Grid grid, int row, int col, string text)
+        {
+            Call(doc, "CmbOthGrid_SetCellText", grid, new FlexCell.Grid.SetCellTextEventArgs(row, col, text));
+            Call(doc, "CmbOthGrid_CellChange", grid, new FlexCell.Grid.CellChangeEventArgs(row, col));
+        }
+
+        DataRow[] Rows(string table, string sort)
+        {
+            return Doc.Ds.Tables[table].Select("", sort);
+        }
+
+        // Runs an action on the next dialog of type T once it shows.
+        void OnDialog<T>(Action<T> act) where T : Form
+        {
+            Timer timer = new Timer { Interval = 300, Enabled = true };
+            timer.Tick += delegate
+            {
+                T form = Application.OpenForms.OfType<T>().FirstOrDefault();
+                if (form == null) return;
+                timer.Dispose();
+                act(form);
+            };
+        }
+
+        // Answers the next file dialog with a path, as typed into its file name box.
+        void OnFileDialog(string path)
+        {
+            Timer timer = new Timer { Interval = 300, Enabled = true };
+            timer.Tick += delegate
+            {
+                Form form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "DialogForm");
+                if (form == null) return;
+                timer.Dispose();
+                FileDialog dialog = Field<FileDialog>(form, "owner");
+                Field<ComboBox>(dialog, "fileNameComboBox").Text = path;
+                Field<Button>(dialog, "openSaveButton").PerformClick();
+            };
+        }
+
+        // Fee template 建筑工程2024/一般计税法/<class> picked from the fee page.
+        void ChooseFees(int cls)
+        {
+            Tab("tbpCollect");
+            TreeView tree = Find<TreeView>("tvwCostModule");
+            tree.SelectedNode = tree.Nodes[0].Nodes[0].Nodes[0].Nodes[cls];
+            Call(doc, "lblSelectCostRule_Click", tree, EventArgs.Empty);
+        }
+
+        [Fact]
+        public void MarketPricesKeepTheirHistoryAndTheMenuResetsThem()
+        {
+            FlexCell.Grid grid = Materials("cl");
+            Assert.Equal(new[] { "标准砖 240×115×53", "水", "水泥砂浆 M5" }, Enumerable.Range(1, 3).Select(r => grid.Cell(r, 2).Text));
+            Type(grid, 1, 6, "400");
+            Type(grid, 2, 6, "五元");           // not a number: the price stays
+            Assert.Equal("400.00", grid.Cell(1, 6).Text);
+            Assert.Equal("1047.20", grid.Cell(1, 7).Text);
+            Assert.Equal("5.00", grid.Cell(2, 6).Text);
+            Assert.Equal(400m, HistoryPrice.ReadPrice("De24.1003", 0m));
+
+            ToolStripMenuItem price = (ToolStripMenuItem)Field<ContextMenuStrip>(doc, "cmsCombine").Items["cmiCombinePrice"];
+            grid.Range(1, 6, 1, 6).SelectCells();
+            Call(doc, "cmiCombinePrice_DropDownItemClicked", price, new ToolStripItemClickedEventArgs(price.DropDownItems["ddiPriceRemove"]));
+            Assert.Equal("380.00", grid.Cell(1, 6).Text);
+            Call(doc, "cmiCombinePrice_DropDownItemClicked", price, new ToolStripItemClickedEventArgs(price.DropDownItems["ddiPriceHistory"]));
+            Assert.Equal("400.00", grid.Cell(1, 6).Text);
+
+            ContextMenuStrip menu = Field<ContextMenuStrip>(doc, "cmsCombine");
+            Call(doc, "cmsCombine_ItemClicked", menu, new ToolStripItemClickedEventArgs(menu.Items["cmiCombineOrderByCost"]));
+            Assert.Equal(new[] { "标准砖 240×115×53", "水泥砂浆 M5", "水" }, Enumerable.Range(1, 3).Select(r => grid.Cell(r, 2).Text));
+            Tab("tbpCollect");
+            Assert.Equal(1047.20m, Doc.Cc);
+        }
+
+        [Fact]
+        public void OtherMaterialsAndEquipmentAreAddedMovedDeletedAndPasted()
+        {
+            FlexCell.Grid grid = Materials("Other");
+            Click("tlsCombine", "tsbCombineRowAdd");
+            Type(grid, 1, 1, "钢管"); Type(grid, 1, 2, "t"); Type(grid, 1, 3, "2"); Type(grid, 1, 4, "5000");
+            Click("tlsCombine", "tsbCombineRowAdd");
+            Type(grid, 2, 1, "扣件"); Type(grid, 2, 3, "100"); Type(grid, 2, 4, "x");
+            Assert.Equal(new[] { "钢管:10000", "扣件:0" }, Rows("Other", "xhao").Select(r => r["clmc"] + ":" + r["hjje"]));
+            grid.Range(2, 1, 2, 1).SelectCells();
+            Click("tlsCombine", "tsbCombineRowUp");
+            Assert.Equal(new[] { "扣件", "钢管" }, Rows("Other", "xhao").Select(r => r["clmc"]));
+            grid.Range(1, 1, 1, 1).SelectCells();
+            Click("tlsCombine", "tsbCombineRowDel");
+            Assert.Equal("钢管", Rows("Other", "xhao").Single()["clmc"]);
+
+            grid = Materials("cl");
+            grid.Range(1, 0, 2, 0).SelectCells();
+            Click("tlsCombine", "tsbGljCopy");
+            Materials("Equip");
+            Click("tlsCombine", "tsbGljPaste");
+            Assert.Equal(new[] { "标准砖 240×115×53:19896.80", "水:52.50" }, Rows("Equip", "xhao").Select(r => r["clmc"] + ":" + r["hjje"]));
+            Tab("tbpCollect");
+            Assert.Equal(10000m, Doc.Qtf);
+            Assert.Equal(19949.30m, Doc.Sbf);
+        }
+
+        [Fact]
+        public void AMaterialIsTracedBackToItsQuotaRow()
+        {
+            FlexCell.Grid grid = Materials("cl");
+            grid.Range(1, 2, 1, 2).SelectCells();
+            int listed = 0;
+            OnDialog<AntiLook>(dialog =>
+            {
+                listed = ((DataGridView)dialog.Controls.Find("DataGridView", true).Single()).Rows.Count;
+                ((Button)dialog.Controls.Find("btnPositioning", true).Single()).PerformClick();
+            });
+            Click("tlsCombine", "tsbAntiLook");
+            Assert.Equal(1, listed);
+            Assert.Equal("tbpProject", Find<TabControl>("tabBeDoc").SelectedTab.Name);
+            Assert.Equal(2, Find<FlexCell.Grid>("grdSepQut").ActiveCell.Row);
+            Assert.Equal("标准砖 240×115×53", Find<DataGridView>("dgvDetail").CurrentCell.Value);
+        }
+
+        [Fact]
+        public void LabourPriceOfA2016BookIsWrittenIntoTheQuotaContent()
+        {
+            NewUnit("De16");
+            Quota(2, "4-1", "5");
+            Assert.Equal(17427.15m, Doc.A);
+            Materials("rg");
+            decimal[] listed = null;
+            OnDialog<LabourPrice>(dialog =>
+            {
+                DataGridView grid = dialog.Controls.OfType<DataGridView>().Single();
+                listed = grid.Rows.Cast<DataGridViewRow>().Select(r => (decimal)r.Cells["clyl"].Value).ToArray();
+                grid.Rows[0].Cells["scjg"].Value = 100m;
+                dialog.Controls.OfType<Button>().First().PerformClick();
+            });
+            Click("tlsCombine", "tsbLabourPrice");
+            Assert.Equal(new[] { 60m }, listed);
+            Assert.Equal(100m, (decimal)Doc.Ds.Tables["Detail"].Select("clbh='0001'").Single()["cljg"]);
+            Assert.Equal(17427.15m + 60 * 20, Doc.A);
+        }
+
+        [Fact]
+        public void UserMaterialsAndAnExcelTableJoinTheOtherAndEquipmentLists()
+        {
+            File.WriteAllText(Path.Combine(Global.UserDataDirection, "UserClb.xml"), "<DocumentElement>" +
+                "<UserClb><clbh>U1</clbh><clmc>防水卷材</clmc><cldw>m2</cldw><cljg>35</cljg></UserClb>" +
+                "<UserClb><clbh>U2</clbh><clmc>密封胶</clmc><cldw>支</cldw><cljg>12.5</cljg></UserClb></DocumentElement>");
+            Materials("Other");
+            OnDialog<UserClb>(dialog =>
+            {
+                DataGridView grid = (DataGridView)dialog.Controls.Find("dgvUserClb", true).Single();
+                ToolStrip tools = dialog.Controls.OfType<ToolStrip>().Single(t => t.Items.ContainsKey("tsbToDoc"));
+                grid.CurrentCell = grid.Rows[1].Cells[1];
+                tools.Items["tsbToDoc"].PerformClick();
+                grid.CurrentCell = grid.Rows[0].Cells[1];
+                tools.Items["tsbToDoc"].PerformClick();
+                dialog.Close();
+            });
+            Click("tlsCombine", "tsbUserClb");
+            Assert.Equal(new[] { "密封胶:12.5", "防水卷材:35" }, Rows("Other", "xhao").Select(r => r["clmc"] + ":" + r["cljg"]));
+
+            // An equipment table from Excel: the heading row and a row whose quantity is not a number stay out.
+            string xls = Path.Combine(dir, "设备.xls");
+            var book = new NPOI.HSSF.UserModel.HSSFWorkbook();
+            var sheet = book.CreateSheet("设备");
+            string[][] cells = { new[] { "名称", "单位", "数量", "单价" }, new[] { "水泵", "台", "2", "3500" },
+                new[] { "风机", "台", "二", "900" }, new[] { "闸阀 DN50", "个", "4", "260" } };
+            for (int r = 0; r < cells.Length; r++)
+                for (int c = 0; c < 4; c++)
+                    (sheet.GetRow(r) ?? sheet.CreateRow(r)).CreateCell(c).SetCellValue(cells[r][c]);
+            using (FileStream fs = File.Create(xls)) book.Write(fs);
+            Materials("Equip");
+            OnFileDialog(xls);
+            Click("tlsCombine", "tsbImportXls");
+            Assert.Equal(new[] { "水泵:7000", "闸阀 DN50:1040" }, Rows("Equip", "xhao").Select(r => r["clmc"] + ":" + (decimal)r["hjje"]));
+        }
+
+        [Fact]
+        public void MarketPriceLookupFillsThePriceOfTheMaterial()
+        {
+            FlexCell.Grid grid = Materials("cl");
+            ComboBox period = Find<ComboBox>("cmbPrice");
+            Assert.Equal(new object[] { "2024-12", "2025-03" }, period.Items.Cast<object>());
+            TreeView tree = Find<TreeView>("tvwPrice");
+            for (int i = 0; i < 50 && tree.Nodes.Count == 0; i++) { System.Threading.Thread.Sleep(50); Application.DoEvents(); }
+            tree.SelectedNode = tree.Nodes[0].Nodes.Cast<TreeNode>().Single(n => n.Text == "砖瓦");
+            ListView list = Find<ListView>("lvwPrice");
+            ListViewItem item = list.Items.Cast<ListViewItem>().Single();
+            Assert.Equal(new[] { "标准砖 240×115×53", "千块", "380.00", "429.40" }, item.SubItems.Cast<ListViewItem.ListViewSubItem>().Take(4).Select(s => s.Text));
+            grid.Range(1, 2, 1, 2).SelectCells();
+            item.Selected = true;
+            ContextMenuStrip menu = Field<ContextMenuStrip>(doc, "cmsPrice");
+            Call(doc, "cmsPrice_ItemClicked", menu, new ToolStripItemClickedEventArgs(menu.Items["cmiPriceUseHsjg"]));
+            Assert.Equal("429.40", grid.Cell(1, 6).Text);
+
+            Find<TextBox>("txtSeekPrice").Text = "水泥";
+            Find<Button>("btnSeekPrice").PerformClick();
+            Assert.Equal(new[] { "水泥 32.5", "水泥 42.5" }, list.Items.Cast<ListViewItem>().Select(i => i.Text));
+        }
+
+        [Fact]
+        public void WholeProjectPricesGoBackToTheUnitsAndAUnitCopiesAnotherUnitsFees()
+        {
+            ChooseFees(0);
+            NewUnit(null);
+            Quota(2, "4-1", "5");
+            Tab("tbpCollect");
+            TreeNode copy = Find<TreeView>("tvwCostModule").Nodes[1];
+            Assert.Equal(2, copy.Nodes.Count);    // the first unit and 其它项目...
+            Call(doc, "tvwCostModule_NodeMouseDoubleClick", copy, new TreeNodeMouseClickEventArgs(copy.Nodes[0], MouseButtons.Left, 2, 0, 0));
+            Assert.Equal("建筑工程2024/一般计税法/一类工程", Doc.Qfms);
+            Assert.Equal(6, Find<DataGridView>("dgvCollect").Rows.Count);
+
+            Tab("tbpInfo");
+            TreeView tree = Find<TreeView>("tvwManage");
+            tree.SelectedNode = tree.Nodes[0];
+            Click("tlsManage", "tsbManageLoad");
+            FlexCell.Grid grid = Materials("cl");
+            int brick = Enumerable.Range(1, grid.Rows - 1).Single(r => grid.Cell(r, 2).Text.StartsWith("标准砖"));
+            Assert.Equal("78.540", grid.Cell(brick, 4).Text);    // 52.36 + 26.18 from the two units
+            Type(grid, brick, 6, "410");
+            Tab("tbpInfo");
+            foreach (EngineeringNode unit in tree.Nodes[0].Nodes)
+            {
+                tree.SelectedNode = unit;
+                Click("tlsManage", "tsbManageLoad");
+                Assert.Equal(410m, (decimal)Doc.Ds.Tables["Combine"].Select("clbh='De24.1003'").Single()["scjg"]);
+            }
+        }
+
+        [Fact]
+        public void FeeTemplateIsChosenEditedAndTheTotalRounded()
+        {
+            ChooseFees(0);
+            DataGridView fees = Find<DataGridView>("dgvCollect");
+            Assert.Equal(new[] { "直接费", "其中：人工费", "管理费", "利润", "税金", "工程造价" }, fees.Rows.Cast<DataGridViewRow>().Select(r => ((string)r.Cells["fymc"].Value).Trim()));
+            Assert.Equal(46754.30m, Doc.A);
+            Assert.Equal(58755.69m, Doc.Zzj);    // A + 28% and 22% of A1 14300, taxed 9%
+
+            fees.CurrentCell = fees.Rows[4].Cells["fymc"];
+            Click("tlsCost", "tsbCollectInsertRow");
+            DataGridViewRow added = fees.CurrentRow;
+            added.Cells["fymc"].Value = "安全文明施工费";
+            added.Cells["jsgs"].Value = "A";
+            added.Cells["rate"].Value = 2m;
+            added.Cells["code"].Value = "AQCS";
+            Assert.Equal(935.09m, (decimal)added.Cells["fees"].Value);
+            DataGridViewCell total = fees.Rows.Cast<DataGridViewRow>().Single(r => (string)r.Cells["fymc"].Value == "工程造价").Cells["jsgs"];
+            total.Value = "A+GLF+LR+SJ+";    // a formula that does not parse: the fee is 0 and the row marked
+            Assert.Equal(0m, Doc.Zzj);
+            total.Value = "A+GLF+LR+SJ+AQCS";
+            Assert.Equal(59690.78m, Doc.Zzj);
+
+            Find<CheckBox>("chkNoChange").Checked = true;
+            Assert.Equal(59691m, Doc.Zzj);
+        }
+    }
+}
