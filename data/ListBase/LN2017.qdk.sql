@@ -3,7 +3,7 @@ CREATE TABLE zylb (zybh TINYINT PRIMARY KEY, zylb TEXT, keys TEXT);
 INSERT INTO zylb VALUES (1, '建筑工程', '0101;0104'), (2, '装饰装修工程', '0111;0112');
 
 CREATE TABLE zydh (zydh TINYINT PRIMARY KEY, zymc TEXT, mrde TEXT, kxde TEXT);
-INSERT INTO zydh VALUES (0, '2024定额指引', 'De24', 'De16');
+INSERT INTO zydh VALUES (0, '2024定额指引', 'De24', 'De24;De16');
 
 CREATE TABLE dedh (dedh TEXT, zybh TINYINT, zydh TINYINT);
 INSERT INTO dedh VALUES ('De24', 1, 0), ('De24', 2, 0);

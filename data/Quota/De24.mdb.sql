@@ -2,7 +2,7 @@
 CREATE TABLE Sxb (dedh TEXT, demc TEXT, delb TINYINT, xjws TINYINT, kzsl BIT, kzcd BIT, isss BIT, istd BIT, jxpc TEXT, jxjx TEXT, imag TINYINT);
 INSERT INTO Sxb VALUES ('De24', '2024建筑工程消耗量定额', 1, 3, 0, 0, 0, 1, '', '', 1);
 
--- 目录：mllx 1 卷册，2 章，6 工料机（chao 为材料标志）
+-- 目录：mllx 1 卷册，2 章，5 用户定额，6 工料机（chao 为材料标志）
 CREATE TABLE deml (ID INT PRIMARY KEY, Parent INT, mllx TINYINT, mlmc TEXT, have BIT, chao TINYINT, mlsm MEMO);
 INSERT INTO deml VALUES
  (1, 0, 1, '第一章 土石方工程', 0, 0, '本章包括人工土方、机械土方。土壤类别按一、二类土综合考虑。'),
@@ -13,7 +13,8 @@ INSERT INTO deml VALUES
  (9, 0, 1, '工料机', 0, 0, NULL),
  (10, 9, 6, '人工', 1, 1, NULL),
  (11, 9, 6, '机械', 1, 2, NULL),
- (12, 9, 6, '材料', 1, 3, NULL);
+ (12, 9, 6, '材料', 1, 3, NULL),
+ (13, 0, 5, '用户定额', 1, 0, NULL);
 
 CREATE TABLE dezy (zyid INT PRIMARY KEY, zynr MEMO);
 INSERT INTO dezy VALUES (1, '挖土、装土、修整底边'), (2, '清理基槽、调制砂浆、砌砖'), (3, '挖掘机挖土、清底修边');
