@@ -317,8 +317,9 @@ namespace BelteVia
             tsbSaveAsUserQuota = Tsb(tlsProject, "tsbSaveAsUserQuota", "存为用户定额", tsbSaveAsUserQuota_Click);
             tsbFontColor = Tsb(tlsProject, "tsbFontColor", "颜色", tsbFontColor_Click);
             tlsProject.Items.Add(new ToolStripSeparator());
-            tsbFindListInTree = Tsb(tlsProject, "tsbFindListInTree", "定位清单", null);
-            tsbFindQuotaInTree = Tsb(tlsProject, "tsbFindQuotaInTree", "定位定额", null);
+            tsbFindListInTree = Tsb(tlsProject, "tsbFindListInTree", "定位清单", tsbFindListInTree_Click);
+            tsbFindQuotaInTree = Tsb(tlsProject, "tsbFindQuotaInTree", "定位定额", tsbFindQuotaInTree_Click);
+            tsbQuotaFind = Tsb(tlsProject, "tsbQuotaFind", "查询定额", tsbQuotaFind_Click);
             tsbAutoSetQuotaItem = Tsb(tlsProject, "tsbAutoSetQuotaItem", "自动套项", tsbAutoSetQuotaItem_Click);
             tsbPromoteQuota = Tsb(tlsProject, "tsbPromoteQuota", "推广", tsbPromoteQuota_Click);
             tsbSelectCost = Tsb(tlsProject, "tsbSelectCost", "取费", tsbSelectCost_Click);
@@ -361,6 +362,9 @@ namespace BelteVia
             cmiDorletorFormula = Cmi(cmsSepLstQut, "cmiDorletorFormula", "工程量计算式");
             cmiSaveAsUserQuota = Cmi(cmsSepLstQut, "cmiSaveAsUserQuota", "存为用户定额");
             cmiFontColor = Cmi(cmsSepLstQut, "cmiFontColor", "字体颜色");
+            cmiFindListInTree = Cmi(cmsSepLstQut, "cmiFindListInTree", "定位清单");
+            cmiFindQuotaInTree = Cmi(cmsSepLstQut, "cmiFindQuotaInTree", "定位定额");
+            cmiQuotaFind = Cmi(cmsSepLstQut, "cmiQuotaFind", "查询定额");
             cmsSepLstQut.Items.Add(new ToolStripSeparator());
             cmiAutoSetQuotaItem = Cmi(cmsSepLstQut, "cmiAutoSetQuotaItem", "自动套项");
             cmiSelectCost = Cmi(cmsSepLstQut, "cmiSelectCost", "选择取费");

@@ -67,6 +67,7 @@ namespace BelteVia
             cmbPrice.Items.AddRange(PriceLib.QuarterArray());
 
             dgvSepLstQut.DataSource = foLeDoc.SepLstQutTable;
+            txtBeiz.DataBindings.Add("Text", foLeDoc.SepLstQutTable, "beiz");
             dgvDetail.DataSource = foLeDoc.DetailResolveTable;
             SetComboColumn(dr_jsjs, foLeDoc.TzxmJsjsEnum, "jsjs");
             SetComboColumn(lqc_code, foLeDoc.CostCodeEnum, "code");
@@ -732,6 +733,110 @@ namespace BelteVia
                 int qdid = IsTable(slq, "Separate") ? 0 : (int)slq["qdid"];
                 foLeDoc.ListQuotaClipBoard_Paste(((MainForm)MdiParent).global_ListQuotaClipBoard, fbid, qdid, zmid);
             }
+        }
+
+        /// <summary>
+        /// 查询定额：在定额列表中列出当前定额中名称含有输入文字的子目
+        /// </summary>
+        private void tsbQuotaFind_Click(object sender, EventArgs e)
+        {
+            string dedh = cmbQuota.SelectedValue as string ?? foLeDoc.Dedh;
+            string word = Microsoft.VisualBasic.Interaction.InputBox("名称中含有：", "查询定额", "").Trim();
+            if (word == "" || !QuotaLib.IsExist(dedh))
+                return;
+            rdbQuota.Checked = true;
+            lvwQuotaItem.Items.Clear();
+            lvwQuotaItem.Columns[3].Text = "基价";
+            using (Quota quota = QuotaLib.CreateQuota(dedh))
+            {
+                foreach (BasicQuotaItem item in quota.FindQuotaByWord(word))
+                {
+                    QuotaViewItem viewItem = new QuotaViewItem(item.Debh, dedh, QuotaViewItemType.Quota) { Name = item.Deid.ToString(), ToolTipText = item.Gznr };
+                    viewItem.SubItems.AddRange(new string[] { item.Xmmc, item.Dedw, item.Dedj.ToString("f2") });
+                    lvwQuotaItem.Items.Add(viewItem);
+                }
+            }
+        }
+
+        /// <summary>
+        /// 沿目录路径（自上而下的目录号）在树中逐级找到节点，未加载下级的节点先加载；找不到时为 null
+        /// </summary>
+        private static TreeNode FindPath(TreeView tree, IEnumerable<int> path, Action<TreeNode> addChildren)
+        {
+            TreeNode node = null;
+            foreach (int id in path)
+            {
+                if (node != null && node.Nodes.Count == 0)
+                    addChildren(node);
+                TreeNode[] nodes = (node == null ? tree.Nodes : node.Nodes).Find(id.ToString(), false);
+                if (nodes.Length == 0)
+                    return null;
+                node = nodes[0];
+            }
+            return node;
+        }
+
+        /// <summary>
+        /// 在清单目录树中找到当前清单（子目所在的清单）
+        /// </summary>
+        private void tsbFindListInTree_Click(object sender, EventArgs e)
+        {
+            DataRow slq = CurrentSlq();
+            DataRow list = IsTable(slq, "Quota") ? slq.GetParentRow("ListQuota") : slq;
+            string qdbm = IsTable(list, "List") ? (string)list["bh"] : "";
+            using (ListBase listBase = Global.CreateListBase(foLeDoc.Qdk))
+            {
+                int mlid = qdbm == "" ? 0 : listBase.QdbmToMlid(ref qdbm);
+                if (mlid > 0)
+                {
+                    rdbList.Checked = true;
+                    cmbList.SelectedValue = listBase.MlidToZybh(mlid);
+                    TreeNode node = FindPath(tvwListCatalogue, listBase.GetQdmlPath(mlid), parent => listBase.AddCatalogueNode((ListCatalogueNode)parent));
+                    TreeNode[] items = node == null ? new TreeNode[0] : node.Nodes.Find(qdbm, false);
+                    if (items.Length > 0)
+                    {
+                        tvwListCatalogue.SelectedNode = items[0];
+                        items[0].EnsureVisible();
+                        return;
+                    }
+                }
+            }
+            MessageBox.Show("未在清单库中查找到指定的清单项目。", "消息", MessageBoxButtons.OK, MessageBoxIcon.Information);
+        }
+
+        /// <summary>
+        /// 在定额目录树中找到当前子目，并在定额列表中选中它
+        /// </summary>
+        private void tsbFindQuotaInTree_Click(object sender, EventArgs e)
+        {
+            DataRow quota = CurrentQuota();
+            string dedh = quota == null || (string)quota["bh"] == "" ? "" : (string)quota["dedh"];
+            if (QuotaLib.IsExist(dedh))
+            {
+                rdbQuota.Checked = true;
+                cmbQuota.SelectedValue = dedh;
+                if (cmbQuota.SelectedValue as string != dedh)
+                    ShowQuotaCatalogue(dedh);
+                QuotaCatalogueNode node;
+                using (Quota library = QuotaLib.CreateQuota(dedh))
+                {
+                    node = (QuotaCatalogueNode)FindPath(tvwQuotaCatalogue, library.GetDemlPath((int)quota["mlid"]), parent => library.AddCatalogueNode((QuotaCatalogueNode)parent));
+                }
+                if (node != null)
+                {
+                    tvwQuotaCatalogue.SelectedNode = node;
+                    node.EnsureVisible();
+                    ShowQuotaList(node);
+                    ListViewItem[] items = lvwQuotaItem.Items.Find(quota["deid"].ToString(), false);
+                    if (items.Length > 0)
+                    {
+                        items[0].Selected = true;
+                        items[0].EnsureVisible();
+                        return;
+                    }
+                }
+            }
+            MessageBox.Show("未在定额库中查找到指定的定额子目。", "消息", MessageBoxButtons.OK, MessageBoxIcon.Information);
         }
 
         private void tsbImportExcel_Click(object sender, EventArgs e)
