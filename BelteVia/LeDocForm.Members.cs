@@ -80,9 +80,13 @@ namespace BelteVia
             {
                 labels[i].DataBindings.Add("Text", foLeDoc.Ds, "Info." + columns[i], true, DataSourceUpdateMode.Never, null, "#,##0.00元");
             }
-            infQdrj.DataBindings.Add("Text", foLeDoc, "Qdrj", true, DataSourceUpdateMode.Never, null, "#,##0.00元");
-            infJjzb.DataBindings.Add("Text", foLeDoc, "Jjzb");
-            infZzjd.DataBindings.Add("Text", foLeDoc, "Zzjd");
+            // Mono 的绑定不响应 INotifyPropertyChanged，计算值改变时直接写入标签
+            foLeDoc.PropertyChanged += (sender, e) =>
+            {
+                infQdrj.Text = foLeDoc.Qdrj.ToString("#,##0.00元");
+                infJjzb.Text = foLeDoc.Jjzb;
+                infZzjd.Text = foLeDoc.Zzjd;
+            };
 
             LayoutLib.SetLayout(this);
             LoadEngineering(foEngineeringRoot, false);

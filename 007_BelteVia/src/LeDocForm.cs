@@ -325,6 +325,8 @@ namespace BelteVia
 
         private void cmbQdgf_SelectedIndexChanged(object sender, EventArgs e)
         {
+            if (cmbQdgf.SelectedItem == null)
+                return;     // 尚未选定规范的工程退回到空选时
             // Confirmation is asked only for a unit work that already has bill items, because
             // those items would be recoded.
             if (foLeDoc.Dwgc && foLeDoc.IsExistList())

@@ -1,0 +1,240 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using BelteVia;
+using TelneLix;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// BelteVia's project tree, information, bill and quota-detail jobs, worked through the document form as a user
+    /// would. There is no key: QuotaLib gets the books a key would allow, and the checks that need the key are
+    /// tried for their refusal and then from just behind them.
+    /// </summary>
+    public class BelteViaBillTests
+    {
+        static object Call(object target, string method, params object[] args)
+        {
+            return target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(target, args);
+        }
+
+        static T Field<T>(object target, string name)
+        {
+            return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
+        }
+
+        static T Find<T>(Form form, string name) where T : Control
+        {
+            return (T)form.Controls.Find(name, true).Single();
+        }
+
+        static void Click(Form form, string strip, string button)
+        {
+            Find<ToolStrip>(form, strip).Items[button].PerformClick();
+            Application.DoEvents();
+        }
+
+        static readonly List<string> Messages = new List<string>();
+        static readonly Queue<Action<Form>> Dialogs = new Queue<Action<Form>>();
+
+        /// <summary>
+        /// Answers the modal windows as a user would: a message box with its first button (OK, Yes), keeping its
+        /// text in Messages; any other dialog with the next action queued in Dialogs.
+        /// </summary>
+        static Timer Answering()
+        {
+            Messages.Clear();
+            Dialogs.Clear();
+            Timer timer = new Timer { Interval = 50, Enabled = true };
+            timer.Tick += delegate
+            {
+                Form modal = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
+                if (modal == null)
+                    return;
+                if (modal.GetType().Name.Contains("MessageBox"))
+                {
+                    Messages.Add(string.Join(" ", modal.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic)
+                        .Where(f => f.FieldType == typeof(string)).Select(f => f.GetValue(modal))));
+                    modal.Controls.OfType<Button>().OrderBy(b => b.Left).First().PerformClick();
+                }
+                else if (Dialogs.Count > 0)
+                    Dialogs.Dequeue()(modal);
+            };
+            return timer;
+        }
+
+        /// <summary>
+        /// The program's start on the test folder, where the build put the shipped data; QuotaLib gets the given books.
+        /// </summary>
+        static MainForm Start(params string[] books)
+        {
+            new Global("BelteVia");
+            typeof(Global).GetField("applicationStartupPath", BindingFlags.Static | BindingFlags.NonPublic)
+                .SetValue(null, AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\'));
+            new LayoutLib(Global.UserDataDirection, ApplicationType.Le);
+            new HistoryPrice(Global.UserDataDirection);
+            new PriceLib(Global.PriceDirection);
+            new ReportTree(Global.ReportTreeXml);
+            new QuotaLib(Global.QuotaDirection, books.ToList());
+            MainForm main = new MainForm();
+            main.Shown -= (EventHandler)Delegate.CreateDelegate(typeof(EventHandler), main, "MainForm_Shown");
+            main.Show();
+            return main;
+        }
+
+        /// <summary>
+        /// A new project on the LN2017 standard with one single item holding one unit, the unit loaded.
+        /// </summary>
+        static LeDocForm NewUnit(MainForm main)
+        {
+            Call(main, "Run_New");
+            LeDocForm doc = (LeDocForm)main.MdiChildren.Last();
+            Application.DoEvents();
+            Find<TextBox>(doc, "txtGcmc").Text = "教学楼";
+            Find<ComboBox>(doc, "cmbQdgf").SelectedItem = "LN2017";
+            Click(doc, "tlsManage", "tsbManageDxgc");
+            Find<TextBox>(doc, "txtGcmc").Text = "一号楼";
+            Click(doc, "tlsManage", "tsbManageDwgc");
+            Find<TextBox>(doc, "txtGcmc").Text = "土建";
+            return doc;
+        }
+
+        static EngineeringNode Node(LeDocForm doc, string gcmc)
+        {
+            return All(Find<TreeView>(doc, "tvwManage").Nodes).Single(n => n.Gcmc == gcmc);
+        }
+
+        static IEnumerable<EngineeringNode> All(TreeNodeCollection nodes)
+        {
+            return nodes.Cast<EngineeringNode>().SelectMany(n => new[] { n }.Concat(All(n.Nodes)));
+        }
+
+        static void Select(LeDocForm doc, string gcmc)
+        {
+            Find<TreeView>(doc, "tvwManage").SelectedNode = Node(doc, gcmc);
+            Application.DoEvents();
+        }
+
+        [Fact]
+        public void ProjectTreeAddsLoadsMovesRenamesDeletesAndRefusesKeyedActions()
+        {
+            using (Answering())
+            using (MainForm main = Start("De24", "De16"))
+            {
+                LeDocForm doc = NewUnit(main);
+                EngineeringManage manager = doc.EngineeringManage;
+                Select(doc, "一号楼");
+                Click(doc, "tlsManage", "tsbManageDwgc");
+                Find<TextBox>(doc, "txtGcmc").Text = "装饰";
+                EngineeringNode single = Node(doc, "一号楼");
+                Assert.Equal(new[] { "土建", "装饰" }, single.Nodes.Cast<EngineeringNode>().Select(n => n.Gcmc));
+                // A new unit takes the standard from its parents and starts with one section and one list.
+                LeDoc leDoc = Field<LeDoc>(doc, "foLeDoc");
+                Assert.Equal("LN2017", leDoc.Qdk);
+                Assert.Equal(2, Find<DataGridView>(doc, "dgvSepLstQut").Rows.Count);
+
+                // Move the unit up, rename it in the tree; an empty name is refused and editing starts again.
+                Call(doc, "cmiManagerUp_Click", null, EventArgs.Empty);
+                Assert.Equal(new[] { "装饰", "土建" }, single.Nodes.Cast<EngineeringNode>().Select(n => n.Gcmc));
+                NodeLabelEditEventArgs empty = new NodeLabelEditEventArgs(Node(doc, "装饰"), "");
+                Call(doc, "tvwManage_AfterLabelEdit", null, empty);
+                Assert.True(empty.CancelEdit);
+                Call(doc, "tvwManage_AfterLabelEdit", null, new NodeLabelEditEventArgs(Node(doc, "装饰"), "安装"));
+                Assert.Equal("安装", leDoc.Gcmc);
+                Assert.Equal("安装", single.Nodes[0].Text);
+
+                // Load the root: it shows no bill pages; then load the unit again.
+                Select(doc, "教学楼");
+                Click(doc, "tlsManage", "tsbManageLoad");
+                Assert.False(leDoc.Dwgc);
+                Assert.DoesNotContain(Find<TabControl>(doc, "tabLeDoc").TabPages.Cast<TabPage>(), p => p.Name == "tbpProject");
+                Select(doc, "土建");
+                Click(doc, "tlsManage", "tsbManageLoad");
+                Assert.True(leDoc.Dwgc);
+                Assert.Equal("土建", Find<TextBox>(doc, "txtGcmc").Text);
+
+                // Delete a unit to the recycle folder (after the warning).
+                Select(doc, "安装");
+                Click(doc, "tlsManage", "tsbManageDelete");
+                Assert.Contains("安装", Messages.Last());
+                Assert.Equal(new[] { "土建" }, single.Nodes.Cast<EngineeringNode>().Select(n => n.Gcmc));
+                RecyclingFileInfo deleted = manager.RecyclingFileInfos(Global.RecycleDirection).Single(r => r.dwgc == "安装");
+
+                // Without a key, restore, copy, cut and paste refuse and change nothing.
+                Select(doc, "一号楼");
+                Messages.Clear();
+                foreach (string button in new[] { "tsbManageRecycle", "tsbManageCopy", "tsbManageCut", "tsbManagePaste" })
+                    Click(doc, "tlsManageAssistant", button);
+                Assert.Equal(4, Messages.Count(m => m.Contains("加密狗")));
+                Assert.Single(single.Nodes);
+
+                // Behind the key check: restore from the recycle folder, copy the single item and paste it under the root.
+                manager.Recovery(single, deleted.file);
+                Assert.Equal(new[] { "土建", "安装" }, single.Nodes.Cast<EngineeringNode>().Select(n => n.Gcmc));
+                manager.Copy(single, Global.PasteDirection);
+                manager.Paste(Node(doc, "教学楼"), Global.PasteDirection);
+                Assert.Equal(2, Node(doc, "教学楼").Nodes.Count);
+                Assert.Equal(4, All(Node(doc, "教学楼").Nodes).Count(n => n.Type == EngineeringType.Dwgc));
+                doc.EngineeringManage.Engineering = Path.Combine(Path.GetTempPath(), "bv" + Guid.NewGuid().ToString("N") + ".gtlx");
+                doc.Close();
+                File.Delete(doc.EngineeringManage.Engineering);
+            }
+        }
+
+        [Fact]
+        public void InformationAndListStandardAreKeptAndTheStandardNeedsItsQuotaBook()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "bv" + Guid.NewGuid().ToString("N") + ".gtlx");
+            using (Answering())
+            using (MainForm main = Start())
+            {
+                // No key: no quota book, so the standard cannot be chosen.
+                Call(main, "Run_New");
+                LeDocForm doc = (LeDocForm)main.MdiChildren.Single();
+                Application.DoEvents();
+                ComboBox cmbQdgf = Find<ComboBox>(doc, "cmbQdgf");
+                cmbQdgf.SelectedItem = "LN2017";
+                Assert.Contains("未安装此清单规范对应的定额", Messages.Single());
+                Assert.Null(cmbQdgf.SelectedItem);
+
+                // With the books a key gives: the standard, its guide chapter and default book, then the specialty.
+                new QuotaLib(Global.QuotaDirection, new List<string> { "De24", "De16" });
+                cmbQdgf.SelectedItem = "LN2017";
+                Assert.Equal("2024定额指引", Find<ComboBox>(doc, "cmbZydh").Text);
+                Assert.Equal("De24", Find<ComboBox>(doc, "cmbDedh").SelectedValue);
+                Find<ComboBox>(doc, "cmbZybh").SelectedIndex = 1;
+
+                // Project and bidder information; a quantity that is not a number goes back to the last one.
+                Find<TextBox>(doc, "txtGcmc").Text = "教学楼";
+                Find<TextBox>(doc, "txtJsdw").Text = "市教育局";
+                Find<TextBox>(doc, "txtSgqy").Text = "市建一公司";
+                Find<NumericUpDown>(doc, "nudSggq").Value = 180;
+                Find<ComboBox>(doc, "cmbDblx").SelectedIndex = 1;
+                Find<TextBox>(doc, "txtJzmj").Text = "1200";
+                Find<TextBox>(doc, "txtJzmj").Text = "12o0";
+                Assert.Equal("1200.00", Find<TextBox>(doc, "txtJzmj").Text);
+                doc.EngineeringManage.Engineering = file;
+                Call(main, "Run_Save");
+                doc.Close();
+
+                Call(main, "OpenLeDoc", file);
+                doc = (LeDocForm)main.MdiChildren.Single();
+                Application.DoEvents();
+                Assert.Equal("LN2017", Find<ComboBox>(doc, "cmbQdgf").SelectedItem);
+                Assert.Equal("装饰装修工程", Find<ComboBox>(doc, "cmbZybh").Text);
+                Assert.Equal("市教育局", Find<TextBox>(doc, "txtJsdw").Text);
+                Assert.Equal("市建一公司", Find<TextBox>(doc, "txtSgqy").Text);
+                Assert.Equal(180, Find<NumericUpDown>(doc, "nudSggq").Value);
+                Assert.Equal("投标保函", Find<ComboBox>(doc, "cmbDblx").Text);
+                Assert.Equal("1200.00", Find<TextBox>(doc, "txtJzmj").Text);
+                doc.Close();
+            }
+            File.Delete(file);
+        }
+    }
+}
