@@ -120,6 +120,75 @@ namespace Tests
             Application.DoEvents();
         }
 
+        /// <summary>
+        /// Puts the cursor on the first row of the bill grid that matches, as a click on it would.
+        /// </summary>
+        static DataRowView Row(LeDocForm doc, Func<DataRowView, bool> match)
+        {
+            DataGridView grid = Find<DataGridView>(doc, "dgvSepLstQut");
+            DataGridViewRow row = grid.Rows.Cast<DataGridViewRow>().First(r => match((DataRowView)r.DataBoundItem));
+            grid.CurrentCell = row.Cells["slq_bh"];
+            Application.DoEvents();
+            return (DataRowView)row.DataBoundItem;
+        }
+
+        /// <summary>
+        /// The bill grid as text, one row a line: code, name, quantity, unit price, amount.
+        /// </summary>
+        static string[] Bill(LeDocForm doc)
+        {
+            return Find<DataGridView>(doc, "dgvSepLstQut").Rows.Cast<DataGridViewRow>().Select(r => (DataRowView)r.DataBoundItem)
+                .Select(v => string.Format("{0} {1} {2:0.##} {3:0.##} {4:0.##}", v["bh"], v["mc"], v["gcyl"], v["dj"], v["hj"]).Trim()).ToArray();
+        }
+
+        static void DoubleClick(LeDocForm doc, string handler, TreeNode node)
+        {
+            Call(doc, handler, node.TreeView, new TreeNodeMouseClickEventArgs(node, MouseButtons.Left, 2, 0, 0));
+            Application.DoEvents();
+        }
+
+        /// <summary>
+        /// Picks the guide for a list in the list catalogue, and waits for the guide tree it fills in the background.
+        /// </summary>
+        static TreeNode Guide(LeDocForm doc, string qdbm, string debh)
+        {
+            TreeView catalogue = Find<TreeView>(doc, "tvwListCatalogue");
+            catalogue.SelectedNode = catalogue.Nodes.Find(qdbm, true).Single();
+            TreeView guide = Find<TreeView>(doc, "tvwGuide");
+            for (int i = 0; i < 100 && guide.GetNodeCount(true) == 0; i++)
+            {
+                System.Threading.Thread.Sleep(20);
+                Application.DoEvents();
+            }
+            return Nest(guide.Nodes).OfType<GuideCkzmNode>().First(n => n.Debh == debh);
+        }
+
+        static IEnumerable<TreeNode> Nest(TreeNodeCollection nodes)
+        {
+            return nodes.Cast<TreeNode>().SelectMany(n => new[] { n }.Concat(Nest(n.Nodes)));
+        }
+
+        static IEnumerable<Control> Nest(Control.ControlCollection controls)
+        {
+            return controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Nest(c.Controls)).Concat(c is ListView ? ((ListView)c).Items.Cast<ListViewItem>()
+                .Select(i => new Label { Text = string.Join(" ", i.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(t => t.Text)) }) : new Control[0]));
+        }
+
+        /// <summary>
+        /// Shows a chapter of the quota book and double-clicks one of its quotas in the quota list.
+        /// </summary>
+        static void LibraryQuota(LeDocForm doc, string mlid, string debh)
+        {
+            Find<RadioButton>(doc, "rdbQuota").Checked = true;
+            TreeView catalogue = Find<TreeView>(doc, "tvwQuotaCatalogue");
+            catalogue.SelectedNode = catalogue.Nodes.Find(mlid, true).Single();
+            ListView quotas = Find<ListView>(doc, "lvwQuotaItem");
+            quotas.SelectedItems.Clear();
+            quotas.Items.Cast<ListViewItem>().Single(i => i.Text == debh).Selected = true;
+            Call(doc, "lvwQuotaItem_DoubleClick", quotas, EventArgs.Empty);
+            Application.DoEvents();
+        }
+
         [Fact]
         public void ProjectTreeAddsLoadsMovesRenamesDeletesAndRefusesKeyedActions()
         {
@@ -235,6 +304,111 @@ namespace Tests
                 doc.Close();
             }
             File.Delete(file);
+        }
+
+        [Fact]
+        public void BillRowsComeFromTheCatalogueGuideAndQuotaBookAndAreEditedMovedFoundAndDeleted()
+        {
+            using (Answering())
+            using (MainForm main = Start("De24", "De16"))
+            {
+                LeDocForm doc = NewUnit(main);
+                Find<TabControl>(doc, "tabLeDoc").SelectedTab = Find<TabPage>(doc, "tbpProject");
+                // A list from the catalogue fills the new unit's empty list; a quota from its guide, one from the book.
+                Row(doc, v => (byte)v["band"] == 1);
+                DoubleClick(doc, "tvwListCatalogue_NodeMouseDoubleClick", Find<TreeView>(doc, "tvwListCatalogue").Nodes.Find("010101002", true).Single());
+                DoubleClick(doc, "tvwGuide_NodeMouseDoubleClick", Guide(doc, "010101002", "1-1"));
+                LibraryQuota(doc, "2", "1-2");
+                // The list's quantity goes to its quotas in their unit; names and codes are edited in the grid.
+                Row(doc, v => (byte)v["band"] == 1)["gcyl"] = 500m;
+                Row(doc, v => (byte)v["band"] == 0)["mc"] = "土石方工程";
+                Assert.Equal(new[] { "土石方工程 0 0 0", "010101002001 挖一般土方 500 0 0", "1-1 人工挖土方 一、二类土 5 0 0", "1-2 人工挖土方 三类土 5 0 0" }, Bill(doc));
+
+                // A quota needs a list or quota row: on a section the book's quota is refused with a message.
+                LibraryQuota(doc, "5", "4-1");
+                Assert.Contains("请先在分部分项表中指定要写入定额的清单或子目", Messages.Last());
+
+                // Add a section (it comes with an empty list), type a list code, add a quota row under it and search the book.
+                Click(doc, "tlsProject", "tsbAddSeparate");
+                Row(doc, v => (byte)v["band"] == 0 && (string)v["mc"] == "")["mc"] = "砌筑工程";
+                Row(doc, v => (byte)v["band"] == 1 && (string)v["bh"] == "")["bh"] = "010401001";
+                Dialogs.Enqueue(box => { box.Controls.OfType<TextBox>().Single().Text = "砂浆"; box.Controls.OfType<Button>().First(b => b.Text == "OK").PerformClick(); });
+                Click(doc, "tlsProject", "tsbQuotaFind");
+                ListView found = Find<ListView>(doc, "lvwQuotaItem");
+                Assert.Equal(new[] { "4-1" }, found.Items.Cast<ListViewItem>().Select(i => i.Text));
+                found.Items[0].Selected = true;
+                Call(doc, "lvwQuotaItem_DoubleClick", found, EventArgs.Empty);
+                Click(doc, "tlsProject", "tsbAddQuota");
+                Assert.Equal(new[] { "砌筑工程 0 0 0", "010401001001 砖基础 0 0 0", "4-1 砖基础 M5水泥砂浆 0 0 0", "0 0 0" }, Bill(doc).Skip(4));
+
+                // Find the rows' list and quota in the catalogue trees.
+                Row(doc, v => (string)v["bh"] == "1-2");
+                Click(doc, "tlsProject", "tsbFindListInTree");
+                Assert.Equal("010101002", Find<TreeView>(doc, "tvwListCatalogue").SelectedNode.Name);
+                Click(doc, "tlsProject", "tsbFindQuotaInTree");
+                Assert.Equal("1-2", Find<ListView>(doc, "lvwQuotaItem").SelectedItems.Cast<ListViewItem>().Single().Text);
+
+                // Move a section and a quota, delete the empty quota and the first section with its rows.
+                Row(doc, v => (string)v["bh"] == "1-2");
+                Click(doc, "tlsProject", "tsbSlqRowUp");
+                Row(doc, v => (string)v["mc"] == "砌筑工程");
+                Click(doc, "tlsProject", "tsbSlqRowUp");
+                Assert.Equal(new[] { "砌筑工程", "010401001001", "4-1", "0", "土石方工程", "010101002001", "1-2", "1-1" }, Bill(doc).Select(b => b.Split(' ')[0]));
+                Row(doc, v => (byte)v["band"] == 2 && (string)v["bh"] == "");
+                Click(doc, "tlsProject", "tsbSlqDelete");
+                Row(doc, v => (string)v["mc"] == "土石方工程");
+                Click(doc, "tlsProject", "tsbSlqDelete");
+                Assert.Equal(new[] { "砌筑工程", "010401001001", "4-1" }, Bill(doc).Select(b => b.Split(' ')[0]));
+                doc.EngineeringManage.Engineering = Path.Combine(Path.GetTempPath(), "bv" + Guid.NewGuid().ToString("N") + ".gtlx");
+                doc.Close();
+                File.Delete(doc.EngineeringManage.Engineering);
+            }
+        }
+
+        [Fact]
+        public void QuotaBookIsBrowsedPreviewedAndAQuotaKeptAsUserQuotaIsUsedAndDeleted()
+        {
+            using (Answering())
+            using (MainForm main = Start("De24", "De16"))
+            {
+                File.Delete(Global.UserQuotaFile("De24"));
+                LeDocForm doc = NewUnit(main);
+                Find<TabControl>(doc, "tabLeDoc").SelectedTab = Find<TabPage>(doc, "tbpProject");
+                Row(doc, v => (byte)v["band"] == 1);
+                LibraryQuota(doc, "2", "1-2");
+                ListView quotas = Find<ListView>(doc, "lvwQuotaItem");
+                Assert.Equal(new[] { "1-1", "1-2" }, quotas.Items.Cast<ListViewItem>().Select(i => i.Text));
+
+                // Right clicks preview the quota and the chapter's explanation.
+                List<string> shown = new List<string>();
+                Action<Form> look = form => { shown.Add(string.Join(" ", Nest(form.Controls).Select(c => c.Text))); form.Close(); };
+                Dialogs.Enqueue(look);
+                Call(doc, "lvwQuotaItem_MouseClick", quotas, new MouseEventArgs(MouseButtons.Right, 1, 0, 0, 0));
+                Dialogs.Enqueue(look);
+                TreeNode chapter = Find<TreeView>(doc, "tvwQuotaCatalogue").Nodes.Find("1", false).Single();
+                Call(doc, "tvwQuotaCatalogue_NodeMouseClick", null, new TreeNodeMouseClickEventArgs(chapter, MouseButtons.Right, 1, 0, 0));
+                Assert.Contains("人工挖土方 三类土", shown[0]);
+                Assert.Contains("综合工日", shown[0]);
+                Assert.Contains("土壤类别按一、二类土综合考虑", shown[1]);
+
+                // Keep the quota in the document as a user quota; it is listed under the user quotas and used from there.
+                Row(doc, v => (string)v["bh"] == "1-2")["mc"] = "人工挖土方 三类土 湿土";
+                Click(doc, "tlsProject", "tsbSaveAsUserQuota");
+                LibraryQuota(doc, "13", "1-2");
+                Assert.Equal("人工挖土方 三类土 湿土", quotas.Items[0].SubItems[1].Text);
+                Assert.Equal(2, Bill(doc).Count(b => b.StartsWith("1-2 人工挖土方 三类土 湿土")));
+
+                // The Del key deletes it from the user quotas after asking.
+                quotas.Items[0].Selected = true;
+                Call(doc, "lvwQuotaItem_KeyDown", quotas, new KeyEventArgs(Keys.Delete));
+                Assert.Contains("删除此项用户定额", Messages.Last());
+                Assert.Empty(quotas.Items);
+                using (UserQuota userQuota = new UserQuota(Global.UserQuotaFile("De24")))
+                    Assert.False(userQuota.Exists("1-2"));
+                doc.EngineeringManage.Engineering = Path.Combine(Path.GetTempPath(), "bv" + Guid.NewGuid().ToString("N") + ".gtlx");
+                doc.Close();
+                File.Delete(doc.EngineeringManage.Engineering);
+            }
         }
     }
 }
