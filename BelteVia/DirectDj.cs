@@ -153,7 +153,7 @@ namespace BelteVia
                     }
                     catch (Exception) { }
                     value = value * (decimal)fee["rate"] / 100;
-                    int index = Array.IndexOf(codes, (string)fee["code"]);
+                    int index = Array.IndexOf(codes, ((string)fee["code"]).ToLower());
                     if (index >= 0)
                         fees[index] += value;
                     string column = string.Format("L{0}", fee["fyxh"]);

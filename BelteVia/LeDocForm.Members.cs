@@ -73,7 +73,9 @@ namespace BelteVia
             SetComboColumn(lqc_code, foLeDoc.CostCodeEnum, "code");
             SetComboColumn(code, foLeDoc.CollectCodeEnum, "code");
 
-            // 计价信息
+            LayoutLib.SetLayout(this);
+            LoadEngineering(foEngineeringRoot, false);
+            // 计价信息（Mono 绑定到空表后不再跟随行的改变，故在加载后绑定）
             Label[] labels = { infQdf, infCsf, infQtf, infGf, infAqwm, infZzj };
             string[] columns = { "qdf", "csf", "qtf", "gf", "aqwm", "zzj" };
             for (int i = 0; i < labels.Length; i++)
@@ -81,15 +83,15 @@ namespace BelteVia
                 labels[i].DataBindings.Add("Text", foLeDoc.Ds, "Info." + columns[i], true, DataSourceUpdateMode.Never, null, "#,##0.00元");
             }
             // Mono 的绑定不响应 INotifyPropertyChanged，计算值改变时直接写入标签
-            foLeDoc.PropertyChanged += (sender, e) =>
+            PropertyChangedEventHandler calculated = (sender, e) =>
             {
                 infQdrj.Text = foLeDoc.Qdrj.ToString("#,##0.00元");
                 infJjzb.Text = foLeDoc.Jjzb;
                 infZzjd.Text = foLeDoc.Zzjd;
             };
+            foLeDoc.PropertyChanged += calculated;
+            calculated(null, null);
 
-            LayoutLib.SetLayout(this);
-            LoadEngineering(foEngineeringRoot, false);
             if (cmbPrice.Items.Count > 0)
             {
                 cmbPrice.SelectedIndex = cmbPrice.Items.Count - 1;

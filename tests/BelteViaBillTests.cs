@@ -41,6 +41,7 @@ namespace Tests
 
         static readonly List<string> Messages = new List<string>();
         static readonly Queue<Action<Form>> Dialogs = new Queue<Action<Form>>();
+        static bool answering;
 
         /// <summary>
         /// Answers the modal windows as a user would: a message box with its first button (OK, Yes), keeping its
@@ -50,20 +51,27 @@ namespace Tests
         {
             Messages.Clear();
             Dialogs.Clear();
+            answering = false;
             Timer timer = new Timer { Interval = 50, Enabled = true };
             timer.Tick += delegate
             {
                 Form modal = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
                 if (modal == null)
                     return;
+                Console.WriteLine("MODAL " + modal.GetType().Name + " " + modal.Text + " queue " + Dialogs.Count);
                 if (modal.GetType().Name.Contains("MessageBox"))
                 {
                     Messages.Add(string.Join(" ", modal.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic)
                         .Where(f => f.FieldType == typeof(string)).Select(f => f.GetValue(modal))));
                     modal.Controls.OfType<Button>().OrderBy(b => b.Left).First().PerformClick();
                 }
-                else if (Dialogs.Count > 0)
-                    Dialogs.Dequeue()(modal);
+                else if (Dialogs.Count > 0 && !answering)
+                {
+                    // The answer runs after this tick: it may open a message box of its own.
+                    Action<Form> answer = Dialogs.Dequeue();
+                    answering = true;
+                    modal.BeginInvoke((Action)(() => { answering = false; answer(modal); }));
+                }
             };
             return timer;
         }
@@ -186,6 +194,26 @@ namespace Tests
             quotas.SelectedItems.Clear();
             quotas.Items.Cast<ListViewItem>().Single(i => i.Text == debh).Selected = true;
             Call(doc, "lvwQuotaItem_DoubleClick", quotas, EventArgs.Empty);
+            Application.DoEvents();
+        }
+
+        /// <summary>
+        /// In the fee program dialog: picks a node (the tree's root when the id is not found) and presses OK.
+        /// </summary>
+        static Action<Form> PickCost(string id)
+        {
+            return form =>
+            {
+                TreeView tree = Nest(form.Controls).OfType<TreeView>().Single();
+                tree.SelectedNode = tree.Nodes.Find(id, true).FirstOrDefault() ?? tree.Nodes[0];
+                Nest(form.Controls).OfType<Button>().Single(b => b.Text == "确定").PerformClick();
+            };
+        }
+
+        static void Menu(LeDocForm doc, string menu, string item)
+        {
+            ContextMenuStrip strip = Field<ContextMenuStrip>(doc, menu);
+            Call(doc, menu + "_ItemClicked", strip, new ToolStripItemClickedEventArgs(strip.Items[item]));
             Application.DoEvents();
         }
 
@@ -377,7 +405,7 @@ namespace Tests
                 Row(doc, v => (byte)v["band"] == 1);
                 LibraryQuota(doc, "2", "1-2");
                 ListView quotas = Find<ListView>(doc, "lvwQuotaItem");
-                Assert.Equal(new[] { "1-1", "1-2" }, quotas.Items.Cast<ListViewItem>().Select(i => i.Text));
+                Assert.Equal(new[] { "1-1", "1-2", "1-4" }, quotas.Items.Cast<ListViewItem>().Select(i => i.Text));
 
                 // Right clicks preview the quota and the chapter's explanation.
                 List<string> shown = new List<string>();
@@ -405,6 +433,148 @@ namespace Tests
                 Assert.Empty(quotas.Items);
                 using (UserQuota userQuota = new UserQuota(Global.UserQuotaFile("De24")))
                     Assert.False(userQuota.Exists("1-2"));
+                doc.EngineeringManage.Engineering = Path.Combine(Path.GetTempPath(), "bv" + Guid.NewGuid().ToString("N") + ".gtlx");
+                doc.Close();
+                File.Delete(doc.EngineeringManage.Engineering);
+            }
+        }
+
+        [Fact]
+        public void FeeProgramPricesQuotasIsPromotedAndTheProjectIsRecalculatedAndAListPricedDirectly()
+        {
+            using (Answering())
+            using (MainForm main = Start("De24", "De16"))
+            {
+                LeDocForm doc = NewUnit(main);
+                Find<TabControl>(doc, "tabLeDoc").SelectedTab = Find<TabPage>(doc, "tbpProject");
+                Row(doc, v => (byte)v["band"] == 1);
+                DoubleClick(doc, "tvwListCatalogue_NodeMouseDoubleClick", Find<TreeView>(doc, "tvwListCatalogue").Nodes.Find("010101002", true).Single());
+                DoubleClick(doc, "tvwGuide_NodeMouseDoubleClick", Guide(doc, "010101002", "1-1"));
+                LibraryQuota(doc, "2", "1-2");
+                Row(doc, v => (byte)v["band"] == 1)["gcyl"] = 500m;
+
+                // The fee program for all quotas: the catalogue's root is refused, then the building program is taken.
+                Dialogs.Enqueue(PickCost("0"));
+                Dialogs.Enqueue(PickCost("2"));
+                Click(doc, "tlsProject", "tsbSelectCost");
+                Assert.Contains("请选择一个取费程序", Messages.Single());
+                Assert.Equal(new[] { "010101002001 挖一般土方 500 103.13 51565", "1-1 人工挖土方 一、二类土 5 4125 20625", "1-2 人工挖土方 三类土 5 6187.5 30937.5" }, Bill(doc).Skip(1));
+
+                // The first quota's overhead rate raised in its cost table, then promoted to the second quota.
+                Row(doc, v => (string)v["bh"] == "1-1");
+                Find<TabControl>(doc, "tabProject").SelectedTab = Find<TabPage>(doc, "tpgCost");
+                Application.DoEvents();
+                DataView costs = (DataView)Find<DataGridView>(doc, "dgvCost").DataSource;
+                costs.Cast<DataRowView>().Single(c => (string)c["fymc"] == "管理费")["rate"] = 20m;
+                Dialogs.Enqueue(form => { Nest(form.Controls).OfType<ListView>().Single().Items[0].Checked = true; Nest(form.Controls).OfType<Button>().Single(b => b.Text == "推广").PerformClick(); });
+                Find<Button>(doc, "btnPromoteCost").PerformClick();
+                Assert.Equal(new[] { "010101002001 挖一般土方 500 107.25 53625", "1-1 人工挖土方 一、二类土 5 4290 21450", "1-2 人工挖土方 三类土 5 6435 32175" }, Bill(doc).Skip(1));
+
+                // A list without quotas priced directly: all of its price goes to material here.
+                Click(doc, "tlsProject", "tsbAddList");
+                DataRowView list = Row(doc, v => (byte)v["band"] == 1 && (string)v["bh"] == "");
+                list["bh"] = "010401001";
+                list["gcyl"] = 10m;
+                Dialogs.Enqueue(form => { Nest(form.Controls).OfType<NumericUpDown>().First().Value = 400m; Nest(form.Controls).OfType<Button>().Single(b => b.Text == "确定").PerformClick(); });
+                Menu(doc, "cmsSepLstQut", "cmiAdjustQddj");
+                Assert.Equal("010401001001 砖基础 10 400 4000", Bill(doc).Last());
+
+                // The whole calculation fills the fee summary; the root gathers the total and shows it in words.
+                Menu(doc, "cmsManage", "cmiWholeCalc");
+                LeDoc leDoc = Field<LeDoc>(doc, "foLeDoc");
+                Assert.Equal(57625m, leDoc.Qdf);
+                Assert.Equal("78,997.75元", Find<Label>(doc, "infZzj").Text);
+                Select(doc, "教学楼");
+                Click(doc, "tlsManage", "tsbManageLoad");
+                Assert.Equal("78,997.75元", Find<Label>(doc, "infZzj").Text);
+                Assert.Equal("柒万捌仟玖佰玖拾柒元柒角伍分", Find<Label>(doc, "infZzjd").Text);
+                doc.EngineeringManage.Engineering = Path.Combine(Path.GetTempPath(), "bv" + Guid.NewGuid().ToString("N") + ".gtlx");
+                doc.Close();
+                File.Delete(doc.EngineeringManage.Engineering);
+            }
+        }
+
+        [Fact]
+        public void QuotaDetailMaterialsTypeCoefficientsCostTableAndListFeaturesAreEdited()
+        {
+            using (Answering())
+            using (MainForm main = Start("De24", "De16"))
+            {
+                LeDocForm doc = NewUnit(main);
+                Find<TabControl>(doc, "tabLeDoc").SelectedTab = Find<TabPage>(doc, "tbpProject");
+                Row(doc, v => (byte)v["band"] == 1);
+                DoubleClick(doc, "tvwListCatalogue_NodeMouseDoubleClick", Find<TreeView>(doc, "tvwListCatalogue").Nodes.Find("010101002", true).Single());
+                Dialogs.Enqueue(PickCost("2"));
+                Click(doc, "tlsProject", "tsbSelectCost");
+                LibraryQuota(doc, "2", "1-1");
+                Row(doc, v => (byte)v["band"] == 1)["gcyl"] = 100m;
+                Row(doc, v => (string)v["bh"] == "1-1");
+                LeDoc leDoc = Field<LeDoc>(doc, "foLeDoc");
+                DataRow quota = leDoc.Ds.Tables["Quota"].Rows.Cast<DataRow>().Single();
+                TabControl pages = Find<TabControl>(doc, "tabProject");
+                DataGridView details = Find<DataGridView>(doc, "dgvDetail");
+                Func<string, DataRowView> detail = clbh => details.Rows.Cast<DataGridViewRow>().Select(r => (DataRowView)r.DataBoundItem).Single(v => (string)v["clbh"] == clbh);
+
+                // Materials: add water from the book's material list, change the labour's amount, then restore and delete.
+                pages.SelectedTab = Find<TabPage>(doc, "tpgDetail");
+                Click(doc, "tlsDetail", "tsbDrAppend");
+                details.CurrentCell = details.Rows[1].Cells["dr_clbh"];
+                LibraryQuota(doc, "12", "1004");
+                detail("1004")["clyl"] = 2m;
+                detail("0001")["clyl"] = 35m;
+                Assert.Equal(3850m + 10m, (decimal)quota["rgf"] + (decimal)quota["clf"]);
+                details.CurrentCell = details.Rows[0].Cells["dr_clbh"];
+                Click(doc, "tlsDetail", "tsbRecovery");
+                details.CurrentCell = details.Rows[1].Cells["dr_clbh"];
+                Click(doc, "tlsDetail", "tsbDrDelete");
+                Assert.Equal(new[] { "0001 30" }, details.Rows.Cast<DataGridViewRow>().Select(r => (DataRowView)r.DataBoundItem).Select(v => string.Format("{0} {1:0.##}", v["clbh"], v["clyl"])));
+                Assert.Equal(3300m, (decimal)quota["rgf"] + (decimal)quota["clf"]);
+
+                // Type, coefficients and the cost lock.
+                Find<ComboBox>(doc, "cmbZmlb").SelectedIndex = 1;
+                Find<NumericUpDown>(doc, "nudRgxs").Value = 1.1m;
+                Find<CheckBox>(doc, "chkLockCost").Checked = true;
+                Assert.Equal(1, (byte)quota["zmlb"]);
+                Assert.Equal(3630m, (decimal)quota["rgf"]);
+                Assert.True((bool)quota["sdqf"]);
+
+                // The cost table: a row added, given a formula and rate, moved up and deleted.
+                pages.SelectedTab = Find<TabPage>(doc, "tpgCost");
+                DataGridView costs = Find<DataGridView>(doc, "dgvCost");
+                Click(doc, "tlsDetail", "tsbDrAppend");
+                DataRowView cost = costs.Rows.Cast<DataGridViewRow>().Select(r => (DataRowView)r.DataBoundItem).Last();
+                cost["fymc"] = "风险费";
+                cost["jsgs"] = "RGF";
+                cost["rate"] = 5m;
+                cost["code"] = "FX";
+                Assert.Equal(181.5m, (decimal)quota["fx"]);
+                costs.CurrentCell = costs.Rows[costs.Rows.Count - 1].Cells[0];
+                Click(doc, "tlsDetail", "tsbDrRowUp");
+                Assert.Equal("风险费", ((DataRowView)costs.Rows[costs.Rows.Count - 2].DataBoundItem)["fymc"]);
+                costs.CurrentCell = costs.Rows[costs.Rows.Count - 2].Cells[0];
+                Click(doc, "tlsDetail", "tsbDrDelete");
+                Assert.Equal(0m, (decimal)quota["fx"]);
+
+                // The list's features: a description typed, a feature added and moved up; and its notes.
+                Row(doc, v => (byte)v["band"] == 1);
+                pages.SelectedTab = Find<TabPage>(doc, "tpgFeature");
+                DataGridView features = Find<DataGridView>(doc, "dgvFeature");
+                ((DataRowView)features.Rows[0].DataBoundItem)["tzms"] = "三类土";
+                Click(doc, "tlsDetail", "tsbDrAppend");
+                ((DataRowView)features.Rows[3].DataBoundItem)["tzmc"] = "地下水位";
+                features.CurrentCell = features.Rows[3].Cells["ft_tzmc"];
+                Click(doc, "tlsDetail", "tsbDrRowUp");
+                pages.SelectedTab = Find<TabPage>(doc, "tpgNotes");
+                TextBox notes = Find<TextBox>(doc, "txtBeiz");
+                notes.Focus();
+                notes.Text = "含场内运输";
+                Find<DataGridView>(doc, "dgvSepLstQut").Focus();
+                Application.DoEvents();
+                Assert.Equal("1.土壤类别:三类土。\r\n2.挖土深度。\r\n3.地下水位。\r\n4.弃土运距。\r\n含场内运输", leDoc.XmtzString(leDoc.Ds.Tables["List"].DefaultView[0]));
+                Row(doc, v => (byte)v["band"] == 0);
+                Assert.Equal("", notes.Text);
+                Row(doc, v => (byte)v["band"] == 1);
+                Assert.Equal("含场内运输", notes.Text);
                 doc.EngineeringManage.Engineering = Path.Combine(Path.GetTempPath(), "bv" + Guid.NewGuid().ToString("N") + ".gtlx");
                 doc.Close();
                 File.Delete(doc.EngineeringManage.Engineering);

@@ -388,10 +388,9 @@ namespace BelteVia
 			}
 			string expr = "";
 			if (ctbm != "") {
-				// The type alias is assumed to exist in CostType, because viewType[0] is read
-				// without a count check.
+				// A type alias the chosen fee program does not have leaves the view unfiltered.
 				using (DataView viewType = new DataView(ds.Tables["CostType"], string.Format("ctbm='{0}'", (ctbm ?? "").Replace("'", "''")), "", DataViewRowState.CurrentRows)) {
-					expr = string.Format("ctid={0}", viewType[0]["ctid"]);
+					expr = viewType.Count > 0 ? string.Format("ctid={0}", viewType[0]["ctid"]) : "";
 				}
 			} else {
 				// 按照表达式判断得知

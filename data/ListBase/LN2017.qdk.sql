@@ -44,8 +44,8 @@ INSERT INTO csxm VALUES
 CREATE TABLE CostCatalogue (ID SMALLINT PRIMARY KEY, ParentID SMALLINT, GroupLevel TEXT, Notes TEXT, Have BIT, TypeAlias TEXT, TypeFilter TEXT);
 INSERT INTO CostCatalogue VALUES
  (1, 0, '2017清单计价', '', 0, NULL, NULL),
- (2, 1, '建筑工程', '一般计税法', 1, NULL, NULL),
- (3, 1, '装饰装修工程', '一般计税法', 1, NULL, NULL);
+ (2, 1, '建筑工程', '一般计税法', 1, '建筑工程', NULL),
+ (3, 1, '装饰装修工程', '一般计税法', 1, '装饰装修工程', NULL);
 
 CREATE TABLE CostRule (ID INT PRIMARY KEY, ParentID INT, CatID INT, Sn SMALLINT, Name TEXT, Formula TEXT, Rate CURRENCY, FeeCode TEXT, Notes TEXT);
 -- CatID 1 为清单计价模板（费用汇总，数字引用前面的行），2、3 为子目取费模板（按子目的人材机计费）
@@ -81,4 +81,5 @@ CREATE TABLE CostTranslation (CostModule TEXT, ModID SMALLINT, CatID INT);
 INSERT INTO CostTranslation VALUES ('建筑工程2016', 2, 2);
 
 CREATE TABLE Qdbm_CostType (Qdbm_Head TEXT, TypeAlias TEXT);
-INSERT INTO Qdbm_CostType VALUES ('0101', '土石方工程'), ('0104', '砌筑工程');
+-- 清单编码前缀对应的费用类型（子目取费模板的 TypeAlias）
+INSERT INTO Qdbm_CostType VALUES ('0101', '建筑工程'), ('0104', '建筑工程'), ('0111', '装饰装修工程'), ('0112', '装饰装修工程');
