@@ -725,6 +725,10 @@ namespace BelteVia
                     rows.Insert(0, slq);
                 }
             }
+            if (rows.Count == 0 && CurrentSlq() != null && !IsTable(CurrentSlq(), "Separate"))
+            {
+                rows.Add(CurrentSlq());
+            }
             foLeDoc.ListQuotaClipBoard_Copy(rows, ((MainForm)MdiParent).global_ListQuotaClipBoard);
             tsbPasteListQuota.Enabled = rows.Count > 0;
         }
@@ -738,6 +742,7 @@ namespace BelteVia
                 int zmid = IsTable(slq, "Quota") ? (int)slq["zmid"] : 0;
                 int qdid = IsTable(slq, "Separate") ? 0 : (int)slq["qdid"];
                 foLeDoc.ListQuotaClipBoard_Paste(((MainForm)MdiParent).global_ListQuotaClipBoard, fbid, qdid, zmid);
+                foLeDoc.WholeCalc();
             }
         }
 

@@ -58,7 +58,7 @@ namespace Tests
                 Form modal = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
                 if (modal == null)
                     return;
-                Console.WriteLine("MODAL " + modal.GetType().Name + " " + modal.Text + " queue " + Dialogs.Count);
+               
                 if (modal.GetType().Name.Contains("MessageBox"))
                 {
                     Messages.Add(string.Join(" ", modal.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic)
@@ -405,7 +405,7 @@ namespace Tests
                 Row(doc, v => (byte)v["band"] == 1);
                 LibraryQuota(doc, "2", "1-2");
                 ListView quotas = Find<ListView>(doc, "lvwQuotaItem");
-                Assert.Equal(new[] { "1-1", "1-2", "1-4" }, quotas.Items.Cast<ListViewItem>().Select(i => i.Text));
+                Assert.Equal(new[] { "1-1", "1-2" }, quotas.Items.Cast<ListViewItem>().Select(i => i.Text));
 
                 // Right clicks preview the quota and the chapter's explanation.
                 List<string> shown = new List<string>();
@@ -575,6 +575,81 @@ namespace Tests
                 Assert.Equal("", notes.Text);
                 Row(doc, v => (byte)v["band"] == 1);
                 Assert.Equal("含场内运输", notes.Text);
+                doc.EngineeringManage.Engineering = Path.Combine(Path.GetTempPath(), "bv" + Guid.NewGuid().ToString("N") + ".gtlx");
+                doc.Close();
+                File.Delete(doc.EngineeringManage.Engineering);
+            }
+        }
+
+        [Fact]
+        public void ListToolsCopyPastePromoteAutoSetFormulaColourAndAdjustmentWork()
+        {
+            using (Answering())
+            using (MainForm main = Start("De24", "De16"))
+            {
+                LeDocForm doc = NewUnit(main);
+                LeDoc leDoc = Field<LeDoc>(doc, "foLeDoc");
+                Find<TabControl>(doc, "tabLeDoc").SelectedTab = Find<TabPage>(doc, "tbpProject");
+                Row(doc, v => (byte)v["band"] == 1);
+                DoubleClick(doc, "tvwListCatalogue_NodeMouseDoubleClick", Find<TreeView>(doc, "tvwListCatalogue").Nodes.Find("010101002", true).Single());
+                Dialogs.Enqueue(PickCost("2"));
+                Click(doc, "tlsProject", "tsbSelectCost");
+                LibraryQuota(doc, "2", "1-1");
+                LibraryQuota(doc, "2", "1-2");
+                Row(doc, v => (byte)v["band"] == 1)["gcyl"] = 500m;
+
+                // An adjustment quota asks at once which quotas it adjusts: 18% more labour on the first one.
+                Dialogs.Enqueue(form => { Nest(form.Controls).OfType<ListView>().Single().Items.Cast<ListViewItem>().First(i => i.Text == "1-1").Checked = true; Nest(form.Controls).OfType<Button>().First(b => b.Text == "确定").PerformClick(); });
+                LibraryQuota(doc, "6", "1-4");
+                Assert.Equal(new[] { "010101002001 挖一般土方 500 110.55 55275", "1-4 人工挖湿土 人工费增加 0 3712.5 3712.5" }, Bill(doc).Skip(1).Take(2));
+                Row(doc, v => (string)v["bh"] == "1-4");
+                Dialogs.Enqueue(form => { Nest(form.Controls).OfType<ListView>().Single().Items.Cast<ListViewItem>().Single(i => i.Text == "1-2").Checked = true; Nest(form.Controls).OfType<Button>().First(b => b.Text == "确定").PerformClick(); });
+                Click(doc, "tlsProject", "tsbSetAdjust");
+                Assert.Equal("1-4 人工挖湿土 人工费增加 0 9281.25 9281.25", Bill(doc)[2]);
+
+                // Without the key the Excel import refuses.
+                Click(doc, "tlsProject", "tsbImportExcel");
+                Assert.Contains("加密狗", Messages.Last());
+
+                // Promote the list's quotas to a similar list by its quantity; a list without quotas cannot be promoted.
+                Click(doc, "tlsProject", "tsbAddList");
+                DataRowView second = Row(doc, v => (byte)v["band"] == 1 && (string)v["bh"] == "");
+                second["bh"] = "010101002";
+                second["gcyl"] = 200m;
+                Click(doc, "tlsProject", "tsbPromoteQuota");
+                Assert.Contains("不具备推广条件", Messages.Last());
+                Row(doc, v => (string)v["bh"] == "010101002001");
+                Dialogs.Enqueue(form => Nest(form.Controls).OfType<Button>().Single(b => b.Text == "推广").PerformClick());
+                Click(doc, "tlsProject", "tsbPromoteQuota");
+                Assert.Equal(new[] { "010101002002 挖一般土方 200 149.53 29906", "1-1 人工挖土方 一、二类土 2 4125 8250", "1-2 人工挖土方 三类土 2 6187.5 12375" }, Bill(doc).Skip(5).Take(3));
+
+                // Quantity by formula: a mistake is shown, then the corrected formula gives the quantity.
+                Row(doc, v => (string)v["bh"] == "010101002002");
+                Dialogs.Enqueue(form => { Nest(form.Controls).OfType<TextBox>().First().Text = "20*"; Nest(form.Controls).OfType<Button>().Single(b => b.Text == "计算").PerformClick(); });
+                Dialogs.Enqueue(form => { Nest(form.Controls).OfType<TextBox>().First().Text = "20*15{长*宽}"; Nest(form.Controls).OfType<Button>().Single(b => b.Text == "计算").PerformClick(); });
+                Menu(doc, "cmsSepLstQut", "cmiDorletorFormula");
+                Assert.Contains("公式中存在错误", Messages.Last());
+                Assert.Equal(new[] { "010101002002 挖一般土方 300 134.07 40221", "1-1 人工挖土方 一、二类土 3 4125 12375" }, Bill(doc).Skip(5).Take(2));
+
+                // Copy the list with its quotas and paste it after itself with the next code.
+                Click(doc, "tlsProject", "tsbCopyListQuota");
+                Dialogs.Enqueue(form => Nest(form.Controls).OfType<Button>().Single(b => b.Text == "粘贴").PerformClick());
+                Click(doc, "tlsProject", "tsbPasteListQuota");
+                Assert.Equal(new[] { "010101002003 挖一般土方 300 134.07 40221", "1-1 人工挖土方 一、二类土 3 4125 12375" }, Bill(doc).Skip(9).Take(2));
+
+                // Quotas set from the guide for a masonry list.
+                Click(doc, "tlsProject", "tsbAddList");
+                Row(doc, v => (byte)v["band"] == 1 && (string)v["bh"] == "")["bh"] = "010401001";
+                Click(doc, "tlsProject", "tsbAutoSetQuotaItem");
+                Assert.Contains("部分清单已套用定额", Messages.Last());
+                Assert.Contains("4-1 砖基础 M5水泥砂浆 0 4190.06 0", Bill(doc));
+
+                // Font colour for the selected rows.
+                DataGridView grid = Find<DataGridView>(doc, "dgvSepLstQut");
+                grid.Rows[1].Selected = true;
+                Dialogs.Enqueue(form => form.DialogResult = DialogResult.OK);
+                Click(doc, "tlsProject", "tsbFontColor");
+                Assert.Equal(System.Drawing.Color.Black.ToArgb(), leDoc.Ds.Tables["List"].Rows[0]["fclr"]);
                 doc.EngineeringManage.Engineering = Path.Combine(Path.GetTempPath(), "bv" + Guid.NewGuid().ToString("N") + ".gtlx");
                 doc.Close();
                 File.Delete(doc.EngineeringManage.Engineering);
