@@ -406,6 +406,9 @@ namespace Tests
                 LibraryQuota(doc, "2", "1-2");
                 ListView quotas = Find<ListView>(doc, "lvwQuotaItem");
                 Assert.Equal(new[] { "1-1", "1-2" }, quotas.Items.Cast<ListViewItem>().Select(i => i.Text));
+                Find<ComboBox>(doc, "cmbQuota").SelectedValue = "De16";
+                Assert.All(Find<TreeView>(doc, "tvwQuotaCatalogue").Nodes.Cast<QuotaCatalogueNode>(), n => Assert.Equal("De16", n.Dedh));
+                Find<ComboBox>(doc, "cmbQuota").SelectedValue = "De24";
 
                 // Right clicks preview the quota and the chapter's explanation.
                 List<string> shown = new List<string>();
@@ -650,6 +653,16 @@ namespace Tests
                 Dialogs.Enqueue(form => form.DialogResult = DialogResult.OK);
                 Click(doc, "tlsProject", "tsbFontColor");
                 Assert.Equal(System.Drawing.Color.Black.ToArgb(), leDoc.Ds.Tables["List"].Rows[0]["fclr"]);
+
+                // Without the key, quantities stop being editable once there are more than ten lists.
+                DataGridViewCellCancelEventArgs edit = new DataGridViewCellCancelEventArgs(grid.Columns["slq_gcyl"].Index, 1);
+                Call(doc, "dgvSepLstQut_CellBeginEdit", grid, edit);
+                Assert.False(edit.Cancel);
+                while (leDoc.ListRowCount() <= 10)
+                    Click(doc, "tlsProject", "tsbAddList");
+                Call(doc, "dgvSepLstQut_CellBeginEdit", grid, edit);
+                Assert.True(edit.Cancel);
+                Assert.Contains("试用版清单数量超过限制行数", Messages.Last());
                 doc.EngineeringManage.Engineering = Path.Combine(Path.GetTempPath(), "bv" + Guid.NewGuid().ToString("N") + ".gtlx");
                 doc.Close();
                 File.Delete(doc.EngineeringManage.Engineering);
