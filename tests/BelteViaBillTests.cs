@@ -406,9 +406,6 @@ namespace Tests
                 LibraryQuota(doc, "2", "1-2");
                 ListView quotas = Find<ListView>(doc, "lvwQuotaItem");
                 Assert.Equal(new[] { "1-1", "1-2" }, quotas.Items.Cast<ListViewItem>().Select(i => i.Text));
-                Find<ComboBox>(doc, "cmbQuota").SelectedValue = "De16";
-                Assert.All(Find<TreeView>(doc, "tvwQuotaCatalogue").Nodes.Cast<QuotaCatalogueNode>(), n => Assert.Equal("De16", n.Dedh));
-                Find<ComboBox>(doc, "cmbQuota").SelectedValue = "De24";
 
                 // Right clicks preview the quota and the chapter's explanation.
                 List<string> shown = new List<string>();
@@ -436,6 +433,9 @@ namespace Tests
                 Assert.Empty(quotas.Items);
                 using (UserQuota userQuota = new UserQuota(Global.UserQuotaFile("De24")))
                     Assert.False(userQuota.Exists("1-2"));
+                // The other book a key allows is browsed the same way.
+                Find<ComboBox>(doc, "cmbQuota").SelectedValue = "De16";
+                Assert.Equal(new[] { "De16", "De16", "De16" }, Find<TreeView>(doc, "tvwQuotaCatalogue").Nodes.Cast<QuotaCatalogueNode>().Select(n => n.Dedh));
                 doc.EngineeringManage.Engineering = Path.Combine(Path.GetTempPath(), "bv" + Guid.NewGuid().ToString("N") + ".gtlx");
                 doc.Close();
                 File.Delete(doc.EngineeringManage.Engineering);
