@@ -58,7 +58,6 @@ namespace Tests
                 Form modal = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
                 if (modal == null)
                     return;
-               
                 if (modal.GetType().Name.Contains("MessageBox"))
                 {
                     Messages.Add(string.Join(" ", modal.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic)
@@ -109,7 +108,27 @@ namespace Tests
             Find<TextBox>(doc, "txtGcmc").Text = "一号楼";
             Click(doc, "tlsManage", "tsbManageDwgc");
             Find<TextBox>(doc, "txtGcmc").Text = "土建";
+            Find<TabControl>(doc, "tabLeDoc").SelectedTab = Find<TabPage>(doc, "tbpProject");
             return doc;
+        }
+
+        /// <summary>
+        /// Closes the document as a user would, saving it to a file that is then removed.
+        /// </summary>
+        static void Discard(LeDocForm doc)
+        {
+            doc.EngineeringManage.Engineering = Path.Combine(Path.GetTempPath(), "bv" + Guid.NewGuid().ToString("N") + ".gtlx");
+            doc.Close();
+            File.Delete(doc.EngineeringManage.Engineering);
+        }
+
+        /// <summary>
+        /// Double-clicks a list of the list catalogue into the bill, on the grid's first list row.
+        /// </summary>
+        static void CatalogueList(LeDocForm doc, string qdbm)
+        {
+            Row(doc, v => (byte)v["band"] == 1);
+            DoubleClick(doc, "tvwListCatalogue_NodeMouseDoubleClick", Find<TreeView>(doc, "tvwListCatalogue").Nodes.Find(qdbm, true).Single());
         }
 
         static EngineeringNode Node(LeDocForm doc, string gcmc)
@@ -277,9 +296,7 @@ namespace Tests
                 manager.Paste(Node(doc, "教学楼"), Global.PasteDirection);
                 Assert.Equal(2, Node(doc, "教学楼").Nodes.Count);
                 Assert.Equal(4, All(Node(doc, "教学楼").Nodes).Count(n => n.Type == EngineeringType.Dwgc));
-                doc.EngineeringManage.Engineering = Path.Combine(Path.GetTempPath(), "bv" + Guid.NewGuid().ToString("N") + ".gtlx");
-                doc.Close();
-                File.Delete(doc.EngineeringManage.Engineering);
+                Discard(doc);
             }
         }
 
@@ -341,10 +358,8 @@ namespace Tests
             using (MainForm main = Start("De24", "De16"))
             {
                 LeDocForm doc = NewUnit(main);
-                Find<TabControl>(doc, "tabLeDoc").SelectedTab = Find<TabPage>(doc, "tbpProject");
                 // A list from the catalogue fills the new unit's empty list; a quota from its guide, one from the book.
-                Row(doc, v => (byte)v["band"] == 1);
-                DoubleClick(doc, "tvwListCatalogue_NodeMouseDoubleClick", Find<TreeView>(doc, "tvwListCatalogue").Nodes.Find("010101002", true).Single());
+                CatalogueList(doc, "010101002");
                 DoubleClick(doc, "tvwGuide_NodeMouseDoubleClick", Guide(doc, "010101002", "1-1"));
                 LibraryQuota(doc, "2", "1-2");
                 // The list's quantity goes to its quotas in their unit; names and codes are edited in the grid.
@@ -387,9 +402,7 @@ namespace Tests
                 Row(doc, v => (string)v["mc"] == "土石方工程");
                 Click(doc, "tlsProject", "tsbSlqDelete");
                 Assert.Equal(new[] { "砌筑工程", "010401001001", "4-1" }, Bill(doc).Select(b => b.Split(' ')[0]));
-                doc.EngineeringManage.Engineering = Path.Combine(Path.GetTempPath(), "bv" + Guid.NewGuid().ToString("N") + ".gtlx");
-                doc.Close();
-                File.Delete(doc.EngineeringManage.Engineering);
+                Discard(doc);
             }
         }
 
@@ -401,7 +414,6 @@ namespace Tests
             {
                 File.Delete(Global.UserQuotaFile("De24"));
                 LeDocForm doc = NewUnit(main);
-                Find<TabControl>(doc, "tabLeDoc").SelectedTab = Find<TabPage>(doc, "tbpProject");
                 Row(doc, v => (byte)v["band"] == 1);
                 LibraryQuota(doc, "2", "1-2");
                 ListView quotas = Find<ListView>(doc, "lvwQuotaItem");
@@ -436,9 +448,7 @@ namespace Tests
                 // The other book a key allows is browsed the same way.
                 Find<ComboBox>(doc, "cmbQuota").SelectedValue = "De16";
                 Assert.Equal(new[] { "De16", "De16", "De16" }, Find<TreeView>(doc, "tvwQuotaCatalogue").Nodes.Cast<QuotaCatalogueNode>().Select(n => n.Dedh));
-                doc.EngineeringManage.Engineering = Path.Combine(Path.GetTempPath(), "bv" + Guid.NewGuid().ToString("N") + ".gtlx");
-                doc.Close();
-                File.Delete(doc.EngineeringManage.Engineering);
+                Discard(doc);
             }
         }
 
@@ -449,9 +459,7 @@ namespace Tests
             using (MainForm main = Start("De24", "De16"))
             {
                 LeDocForm doc = NewUnit(main);
-                Find<TabControl>(doc, "tabLeDoc").SelectedTab = Find<TabPage>(doc, "tbpProject");
-                Row(doc, v => (byte)v["band"] == 1);
-                DoubleClick(doc, "tvwListCatalogue_NodeMouseDoubleClick", Find<TreeView>(doc, "tvwListCatalogue").Nodes.Find("010101002", true).Single());
+                CatalogueList(doc, "010101002");
                 DoubleClick(doc, "tvwGuide_NodeMouseDoubleClick", Guide(doc, "010101002", "1-1"));
                 LibraryQuota(doc, "2", "1-2");
                 Row(doc, v => (byte)v["band"] == 1)["gcyl"] = 500m;
@@ -491,9 +499,7 @@ namespace Tests
                 Click(doc, "tlsManage", "tsbManageLoad");
                 Assert.Equal("78,997.75元", Find<Label>(doc, "infZzj").Text);
                 Assert.Equal("柒万捌仟玖佰玖拾柒元柒角伍分", Find<Label>(doc, "infZzjd").Text);
-                doc.EngineeringManage.Engineering = Path.Combine(Path.GetTempPath(), "bv" + Guid.NewGuid().ToString("N") + ".gtlx");
-                doc.Close();
-                File.Delete(doc.EngineeringManage.Engineering);
+                Discard(doc);
             }
         }
 
@@ -504,9 +510,7 @@ namespace Tests
             using (MainForm main = Start("De24", "De16"))
             {
                 LeDocForm doc = NewUnit(main);
-                Find<TabControl>(doc, "tabLeDoc").SelectedTab = Find<TabPage>(doc, "tbpProject");
-                Row(doc, v => (byte)v["band"] == 1);
-                DoubleClick(doc, "tvwListCatalogue_NodeMouseDoubleClick", Find<TreeView>(doc, "tvwListCatalogue").Nodes.Find("010101002", true).Single());
+                CatalogueList(doc, "010101002");
                 Dialogs.Enqueue(PickCost("2"));
                 Click(doc, "tlsProject", "tsbSelectCost");
                 LibraryQuota(doc, "2", "1-1");
@@ -578,9 +582,7 @@ namespace Tests
                 Assert.Equal("", notes.Text);
                 Row(doc, v => (byte)v["band"] == 1);
                 Assert.Equal("含场内运输", notes.Text);
-                doc.EngineeringManage.Engineering = Path.Combine(Path.GetTempPath(), "bv" + Guid.NewGuid().ToString("N") + ".gtlx");
-                doc.Close();
-                File.Delete(doc.EngineeringManage.Engineering);
+                Discard(doc);
             }
         }
 
@@ -592,9 +594,7 @@ namespace Tests
             {
                 LeDocForm doc = NewUnit(main);
                 LeDoc leDoc = Field<LeDoc>(doc, "foLeDoc");
-                Find<TabControl>(doc, "tabLeDoc").SelectedTab = Find<TabPage>(doc, "tbpProject");
-                Row(doc, v => (byte)v["band"] == 1);
-                DoubleClick(doc, "tvwListCatalogue_NodeMouseDoubleClick", Find<TreeView>(doc, "tvwListCatalogue").Nodes.Find("010101002", true).Single());
+                CatalogueList(doc, "010101002");
                 Dialogs.Enqueue(PickCost("2"));
                 Click(doc, "tlsProject", "tsbSelectCost");
                 LibraryQuota(doc, "2", "1-1");
@@ -663,9 +663,7 @@ namespace Tests
                 Call(doc, "dgvSepLstQut_CellBeginEdit", grid, edit);
                 Assert.True(edit.Cancel);
                 Assert.Contains("试用版清单数量超过限制行数", Messages.Last());
-                doc.EngineeringManage.Engineering = Path.Combine(Path.GetTempPath(), "bv" + Guid.NewGuid().ToString("N") + ".gtlx");
-                doc.Close();
-                File.Delete(doc.EngineeringManage.Engineering);
+                Discard(doc);
             }
         }
     }
