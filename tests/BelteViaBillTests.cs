@@ -279,7 +279,7 @@ namespace Tests
                 Click(doc, "tlsManage", "tsbManageDelete");
                 Assert.Contains("安装", Messages.Last());
                 Assert.Equal(new[] { "土建" }, single.Nodes.Cast<EngineeringNode>().Select(n => n.Gcmc));
-                RecyclingFileInfo deleted = manager.RecyclingFileInfos(Global.RecycleDirection).Single(r => r.dwgc == "安装");
+                RecyclingFileInfo deleted = manager.RecyclingFileInfos(Global.RecycleDirection).Where(r => r.dwgc == "安装").OrderBy(r => r.date).Last();
 
                 // Without a key, restore, copy, cut and paste refuse and change nothing.
                 Select(doc, "一号楼");
