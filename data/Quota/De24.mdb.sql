@@ -2,18 +2,20 @@
 CREATE TABLE Sxb (dedh TEXT, demc TEXT, delb TINYINT, xjws TINYINT, kzsl BIT, kzcd BIT, isss BIT, istd BIT, jxpc TEXT, jxjx TEXT, imag TINYINT);
 INSERT INTO Sxb VALUES ('De24', '2024建筑工程消耗量定额', 1, 3, 0, 0, 0, 1, '', '', 1);
 
--- 目录：mllx 1 卷册，2 章，6 工料机（chao 为材料标志）
+-- 目录：mllx 1 卷册，2 章，5 用户定额，6 工料机（chao 为材料标志）
 CREATE TABLE deml (ID INT PRIMARY KEY, Parent INT, mllx TINYINT, mlmc TEXT, have BIT, chao TINYINT, mlsm MEMO);
 INSERT INTO deml VALUES
  (1, 0, 1, '第一章 土石方工程', 0, 0, '本章包括人工土方、机械土方。土壤类别按一、二类土综合考虑。'),
  (2, 1, 2, '一、人工土方', 1, 0, NULL),
  (3, 1, 2, '二、机械土方', 1, 0, NULL),
+ (6, 1, 2, '三、土方调整', 1, 0, NULL),
  (4, 0, 1, '第四章 砌筑工程', 0, 0, '本章砂浆按现场搅拌编制。'),
  (5, 4, 2, '一、砖基础', 1, 0, NULL),
  (9, 0, 1, '工料机', 0, 0, NULL),
  (10, 9, 6, '人工', 1, 1, NULL),
  (11, 9, 6, '机械', 1, 2, NULL),
- (12, 9, 6, '材料', 1, 3, NULL);
+ (12, 9, 6, '材料', 1, 3, NULL),
+ (13, 0, 5, '用户定额', 1, 0, NULL);
 
 CREATE TABLE dezy (zyid INT PRIMARY KEY, zynr MEMO);
 INSERT INTO dezy VALUES (1, '挖土、装土、修整底边'), (2, '清理基槽、调制砂浆、砌砖'), (3, '挖掘机挖土、清底修边');
@@ -23,7 +25,8 @@ INSERT INTO deb VALUES
  (1, 2, '1-1', '人工挖土方 一、二类土', '100m3', '010101002', 3300, 0, 0, 0, 1, NULL, 0, 0, 0, 5),
  (2, 2, '1-2', '人工挖土方 三类土', '100m3', '010101002', 4950, 0, 0, 0, 1, NULL, 0, 0, 0, 5),
  (3, 3, '1-3', '挖掘机挖土方 斗容量1m3', '1000m3', '010101002', 550, 0, 3600, 0, 3, NULL, 0, 0, 0, 5),
- (4, 5, '4-1', '砖基础 M5水泥砂浆', '10m3', '010401001', 1320, 2466.93, 58.5, 0, 2, NULL, 0, 0, 0, NULL);
+ (4, 5, '4-1', '砖基础 M5水泥砂浆', '10m3', '010401001', 1320, 2466.93, 58.5, 0, 2, NULL, 0, 0, 0, NULL),
+ (5, 6, '1-4', '人工挖湿土 人工费增加', '%', '', 0, 0, 0, 0, 1, NULL, 0, 0, 1, 5);
 
 -- 工料机：clbz 1 人工，2 机械，3 材料，4 半成品
 CREATE TABLE clb (clbh TEXT COLLATE NOCASE PRIMARY KEY, clmc TEXT, cldw TEXT, cljg CURRENCY, clbz TINYINT, iswz BIT, isrs BIT, rgf CURRENCY, clf CURRENCY, jxf CURRENCY);
@@ -43,7 +46,8 @@ INSERT INTO hlb VALUES
  (1, '0001', '', 30, 0, 1),
  (2, '0001', '', 45, 0, 1),
  (3, '0001', '', 5, 0, 1), (3, '3001', '', 3, 0, 2),
- (4, '0001', '', 12, 0, 1), (4, '1003', '', 5.236, 0, 2), (4, '4001', '', 2.36, 0, 3), (4, '1004', '', 1.05, 0, 4), (4, '3002', '', 0.39, 0, 5);
+ (4, '0001', '', 12, 0, 1), (4, '1003', '', 5.236, 0, 2), (4, '4001', '', 2.36, 0, 3), (4, '1004', '', 1.05, 0, 4), (4, '3002', '', 0.39, 0, 5),
+ (5, '0001', '人工费', 18, 0, 1);
 
 -- 配合比及机械台班组成
 CREATE TABLE bcphl (bcph TEXT COLLATE NOCASE, clbh TEXT COLLATE NOCASE, clyl DOUBLE);
