@@ -64,6 +64,6 @@ CREATE TABLE hsb (deid INT, bha TEXT COLLATE NOCASE, bhb TEXT COLLATE NOCASE, yl
 CREATE TABLE Xmmcb (debh1 TEXT COLLATE NOCASE, debh2 TEXT COLLATE NOCASE, Ysf BIT, mc_l TEXT, mc_m CURRENCY, mc_r TEXT, rate CURRENCY);
 
 -- 含未计价材料（clbz 5）的子目：输入时按“未计价项处理方式”计入、计入其它或忽略
-INSERT INTO deb VALUES (7, 5, '4-3', '砖砌检查井 M5水泥砂浆', '座', '010401011', 330, 1208, 0, 0, 2, NULL, 0, 0, 0, NULL);
+INSERT INTO deb VALUES (7, 5, '4-3', '砖砌检查井', '座', '010401011', 330, 1208, 0, 0, 2, NULL, 0, 0, 0, NULL);
 INSERT INTO clb VALUES ('5001', '铸铁井盖', '套', 0, 5, 0, 0, 0, 0, 0);
 INSERT INTO hlb VALUES (7, '0001', '', 3, 0, 1), (7, '1003', '', 0.8, 0, 2), (7, '4001', '', 4.52, 0, 3), (7, '5001', '', 1, 0, 4);
