@@ -115,9 +115,10 @@ namespace BePro
 
         private void tsbWholeCombine_Click(object sender, EventArgs e)
         {
-            // 单位工程先保存，再载入项目根节点的工料机汇总
+            // 单位工程先离开工料机页面并保存，再载入项目根节点，进入其工料机页面时汇总
             if (foLoadingNode.Type == EngineeringType.Dwgc)
             {
+                tabBeDoc.SelectedTab = tbpInfo;
                 Save();
                 LoadEngineering(foEngineeringRoot, true);
                 tvwManage.SelectedNode = foEngineeringRoot;

@@ -40,7 +40,7 @@ namespace Tests
             {
                 foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name.Contains("MessageBox")).ToList())
                 {
-                    messages.Add(string.Join(" ", box.Controls.Cast<Control>().Select(c => c.Text)));
+                    messages.Add(Field<string>(box, "msgbox_text"));
                     box.Controls.OfType<Button>().First().PerformClick();
                 }
             };
@@ -129,7 +129,7 @@ namespace Tests
         }
 
         // A user's edit of a cell of the analysis grid.
-        void Type(FlexCell.Grid grid, int row, int col, string text)
+        void Edit(FlexCell.Grid grid, int row, int col, string text)
         {
             Call(doc, "CmbOthGrid_SetCellText", grid, new FlexCell.Grid.SetCellTextEventArgs(row, col, text));
             Call(doc, "CmbOthGrid_CellChange", grid, new FlexCell.Grid.CellChangeEventArgs(row, col));
@@ -182,8 +182,8 @@ namespace Tests
         {
             FlexCell.Grid grid = Materials("cl");
             Assert.Equal(new[] { "标准砖 240×115×53", "水", "水泥砂浆 M5" }, Enumerable.Range(1, 3).Select(r => grid.Cell(r, 2).Text));
-            Type(grid, 1, 6, "400");
-            Type(grid, 2, 6, "五元");           // not a number: the price stays
+            Edit(grid, 1, 6, "400");
+            Edit(grid, 2, 6, "五元");           // not a number: the price stays
             Assert.Equal("400.00", grid.Cell(1, 6).Text);
             Assert.Equal("1047.20", grid.Cell(1, 7).Text);
             Assert.Equal("5.00", grid.Cell(2, 6).Text);
@@ -194,6 +194,9 @@ namespace Tests
             Call(doc, "cmiCombinePrice_DropDownItemClicked", price, new ToolStripItemClickedEventArgs(price.DropDownItems["ddiPriceRemove"]));
             Assert.Equal("380.00", grid.Cell(1, 6).Text);
             Call(doc, "cmiCombinePrice_DropDownItemClicked", price, new ToolStripItemClickedEventArgs(price.DropDownItems["ddiPriceHistory"]));
+            Assert.Equal("400.00", grid.Cell(1, 6).Text);
+            Call(doc, "cmiCombinePrice_DropDownItemClicked", price, new ToolStripItemClickedEventArgs(price.DropDownItems["ddiPriceRemove"]));
+            Call(doc, "cmiCombinePrice_DropDownItemClicked", price, new ToolStripItemClickedEventArgs(price.DropDownItems["ddiPriceAllHistory"]));
             Assert.Equal("400.00", grid.Cell(1, 6).Text);
 
             ContextMenuStrip menu = Field<ContextMenuStrip>(doc, "cmsCombine");
@@ -208,9 +211,9 @@ namespace Tests
         {
             FlexCell.Grid grid = Materials("Other");
             Click("tlsCombine", "tsbCombineRowAdd");
-            Type(grid, 1, 1, "钢管"); Type(grid, 1, 2, "t"); Type(grid, 1, 3, "2"); Type(grid, 1, 4, "5000");
+            Edit(grid, 1, 1, "钢管"); Edit(grid, 1, 2, "t"); Edit(grid, 1, 3, "2"); Edit(grid, 1, 4, "5000");
             Click("tlsCombine", "tsbCombineRowAdd");
-            Type(grid, 2, 1, "扣件"); Type(grid, 2, 3, "100"); Type(grid, 2, 4, "x");
+            Edit(grid, 2, 1, "扣件"); Edit(grid, 2, 3, "100"); Edit(grid, 2, 4, "x");
             Assert.Equal(new[] { "钢管:10000", "扣件:0" }, Rows("Other", "xhao").Select(r => r["clmc"] + ":" + r["hjje"]));
             grid.Range(2, 1, 2, 1).SelectCells();
             Click("tlsCombine", "tsbCombineRowUp");
@@ -341,15 +344,16 @@ namespace Tests
             Assert.Equal("建筑工程2024/一般计税法/一类工程", Doc.Qfms);
             Assert.Equal(6, Find<DataGridView>("dgvCollect").Rows.Count);
 
-            Tab("tbpInfo");
-            TreeView tree = Find<TreeView>("tvwManage");
-            tree.SelectedNode = tree.Nodes[0];
-            Click("tlsManage", "tsbManageLoad");
+            Materials("cl");
+            doc.EngineeringManage.Engineering = Path.Combine(dir, "项目.gtbx");
+            Click("tlsCombine", "tsbWholeCombine");    // the unit is saved and the project's analysis opens
+            Assert.Equal(EngineeringType.Root, ((EngineeringNode)Find<TreeView>("tvwManage").SelectedNode).Type);
             FlexCell.Grid grid = Materials("cl");
             int brick = Enumerable.Range(1, grid.Rows - 1).Single(r => grid.Cell(r, 2).Text.StartsWith("标准砖"));
             Assert.Equal("78.540", grid.Cell(brick, 4).Text);    // 52.36 + 26.18 from the two units
-            Type(grid, brick, 6, "410");
-            Tab("tbpInfo");
+            Edit(grid, brick, 6, "410");
+            Tab("tbpInfo");    // leaving the page writes the prices back to the units
+            TreeView tree = Find<TreeView>("tvwManage");
             foreach (EngineeringNode unit in tree.Nodes[0].Nodes)
             {
                 tree.SelectedNode = unit;
@@ -383,6 +387,146 @@ namespace Tests
 
             Find<CheckBox>("chkNoChange").Checked = true;
             Assert.Equal(59691m, Doc.Zzj);
+        }
+
+        [Fact]
+        public void ReportsArePreviewedAndTickedAndPrintingIsRefusedWithoutAKey()
+        {
+            Tab("tbpInfo");
+            Find<NumericUpDown>("nudHlws").Value = 2;
+            ChooseFees(0);
+            Tab("tbpReport");
+            TreeView tree = Find<TreeView>("tvwReport");
+            var viewer = Field<Microsoft.Reporting.WinForms.ReportViewer>(doc, "reportViewer");
+            Assert.EndsWith("dw0-0.rdlc", viewer.LocalReport.ReportPath);
+            Assert.Equal("58755.69", viewer.LocalReport.Parameters["gczj"].Single());
+            Assert.Equal("土建工程", viewer.LocalReport.Parameters["fmbt"].Single());
+            Find<CheckBox>("chkPrintSoft").Checked = true;
+            Assert.Equal("〈预算好帮手制作〉", viewer.LocalReport.Parameters["yshbs"].Single());
+
+            ReportNode budget = tree.Nodes.Cast<ReportNode>().Single(n => n.Table == "Fbfx");
+            tree.SelectedNode = budget;
+            Assert.EndsWith("dw3-0.rdlc", viewer.LocalReport.ReportPath);
+            DataTable rows = (DataTable)viewer.LocalReport.DataSources.Single().Value;
+            Assert.Equal(new[] { "分部", "4-1", "1-3" }, rows.Rows.Cast<DataRow>().Select(r => r["bh"]));
+            Assert.Contains(@"<Format>0.00;-0.00;\</Format>", File.ReadAllText(viewer.LocalReport.ReportPath));    // quantities to Hlws places
+
+            // 材料汇总表 ticks one of its two layouts: ticking the two-column one unticks the one-column one.
+            ReportNode materials = tree.Nodes.Cast<ReportNode>().Single(n => n.Table == "Cl_1");
+            materials.Checked = true;
+            materials.Nodes[0].Checked = true;
+            Assert.False(materials.Checked);
+            string saved = File.ReadAllText(Global.ReportTreeXml);
+            Assert.Contains("rdlc=\"dw5-0\" table=\"Cl_1\" infeed=\"false\" gcyl=\"false\" check=\"false\"", saved);
+            Assert.Contains("rdlc=\"dw5-1\" table=\"Cl_2\" infeed=\"true\" gcyl=\"false\" check=\"true\"", saved);
+            materials.Nodes[0].Checked = false;
+
+            Find<Button>("btnPrint").PerformClick();
+            Find<Button>("btnPrints").PerformClick();
+            var export = new Microsoft.Reporting.WinForms.ReportExportEventArgs();
+            Call(doc, "reportViewer_ReportExport", viewer, export);
+            Assert.Equal(DialogResult.Cancel, viewer.PrintDialog());
+            Assert.True(export.Cancel);
+            Application.DoEvents();
+            Assert.Equal(4, messages.Count(m => m.Contains("未发现星桥加密狗")));
+        }
+
+        [Fact]
+        public void TickedReportsAreExportedToAnExcelFile()
+        {
+            ChooseFees(0);
+            Edit(Materials("cl"), 1, 6, "400");
+            Tab("tbpReport");
+            Find<Button>("btnExcel").PerformClick();
+            Application.DoEvents();
+            Assert.Contains(messages, m => m.Contains("未发现星桥加密狗"));
+
+            // Behind the key check: the dialog btnExcel opens, with the reports ticked in the tree.
+            List<string> ticked = new List<string>();
+            foreach (ReportNode node in Find<TreeView>("tvwReport").Nodes)
+                Call(doc, "RecursiveReportTreeChecked", node, ticked);
+            string xls = Path.Combine(dir, "土建.xls");
+            using (ExportXls export = new ExportXls(Doc, doc, ticked, EngineeringType.Dwgc))
+            {
+                export.Show();
+                ((RadioButton)export.Controls.Find("rdb_Xls", true).Single()).Checked = true;
+                ((TextBox)export.Controls.Find("txtXlsPath", true).Single()).Text = xls;
+                Call(export, "btnExport_Click", export, EventArgs.Empty);
+            }
+            NPOI.SS.UserModel.IWorkbook book;
+            using (FileStream fs = File.OpenRead(xls)) book = new NPOI.HSSF.UserModel.HSSFWorkbook(fs);
+            Func<string, int, string> line = (sheet, row) => string.Join("|", book.GetSheet(sheet).GetRow(row).Cells.Select(c => c.StringCellValue));
+            Assert.Equal("工程造价：58755.69元||", line("封面", 3));
+            Assert.Equal("1|直接费|A||46754.30", line("费用汇总表", 3));
+            Assert.Equal("5|工程造价|A+GLF+LR+SJ||58755.69", line("费用汇总表", 8));
+            Assert.Equal("2|4-1|砖基础 M5水泥砂浆|10m3|10.0000|3845.43|38454.30|13200.00|24669.30|585.00", line("分部分项工程预算表", 4));
+            Assert.Equal("合    计||||||46754.30|14300.00|24669.30|7785.00", line("分部分项工程预算表", 6));
+            Assert.Equal("1|标准砖 240×115×53|千块|52.3600|380.00|400.00|20.00|1047.20", line("材料价差表", 3));
+            Assert.Equal("合    计|||||||1047.20", line("材料价差表", 4));
+        }
+
+        [Fact]
+        public void AProjectSavedAsGtbComesBackByImport()
+        {
+            ChooseFees(0);
+            Find<TextBox>("txtGcmc").Text = "土建";
+            string gtb = Path.Combine(dir, "旧版.gtb");
+            OnFileDialog(gtb);
+            main.GetType().GetMethod("SaveAsGtb", Any, null, Type.EmptyTypes, null).Invoke(main, null);
+            doc.EngineeringManage.Engineering = Path.Combine(dir, "新版.gtbx");
+            doc.Close();
+
+            Call(main, "OpenBeDoc", gtb);
+            doc = (BeDocForm)main.MdiChildren.Single();
+            TreeView tree = Find<TreeView>("tvwManage");
+            Assert.Equal("土建", tree.Nodes[0].Nodes[0].Text);
+            tree.SelectedNode = tree.Nodes[0].Nodes[0];
+            Click("tlsManage", "tsbManageLoad");
+            Assert.Equal(new[] { "4-1:10", "1-3:2" }, Rows("Quota", "zmid").Select(r => r["bh"] + ":" + (decimal)r["gcyl"]));
+            Assert.Equal("建筑工程2024/一般计税法/一类工程", Doc.Qfms);
+            Assert.Equal(58755.69m, Doc.Zzj);
+
+            // A file that is no .gtb database is refused.
+            string bad = Path.Combine(dir, "坏.gtb");
+            File.WriteAllText(bad, "not a database");
+            Call(main, "OpenBeDoc", bad);
+            Application.DoEvents();
+            Assert.Single(main.MdiChildren);
+            Assert.Contains(messages, m => m.Contains("文件出现严重错误"));
+        }
+
+        [Fact]
+        public void ProgramSettingsForUnpricedItemsQuantitiesSpecialCharactersAndTheFileAssociation()
+        {
+            ToolStripItem[] tools = main.Controls.OfType<ToolStrip>().SelectMany(t => t.Items.Cast<ToolStripItem>()).ToArray();
+            ToolStripComboBox unadd = (ToolStripComboBox)tools.Single(t => t.Name == "tscUnaddMothed");
+            unadd.SelectedIndex = 1;    // 计入其它: the unpriced manhole cover goes to the other-material list
+            Click("tlsProject", "tsbAddQuota");
+            Quota(4, "4-2", "3");
+            Assert.Equal("铸铁井盖:3", Rows("Other", "xhao").Select(r => r["clmc"] + ":" + (decimal)r["clyl"]).Single());
+            unadd.SelectedIndex = 2;    // 全部忽略: left out
+            Click("tlsProject", "tsbAddQuota");
+            Quota(5, "4-2", "1");
+            Assert.Single(Doc.Ds.Tables["Detail"].Select("clbh='5001'"));
+            Assert.Single(Rows("Other", "xhao"));
+
+            ((ToolStripButton)tools.Single(t => t.Name == "tsbAutoTurnDorletor")).Checked = true;
+            Quota(2, "4-1", "250");    // 250 m3 in a 10m3 quota
+            Assert.Equal(25m, (decimal)Doc.Ds.Tables["Quota"].Select("bh='4-1'").Single()["gcyl"]);
+            ((ToolStripButton)tools.Single(t => t.Name == "tsbAutoTurnDorletor")).Checked = false;
+
+            Tab("tbpInfo");
+            TextBox remark = Find<TextBox>("txtBeiz");
+            remark.Text = "钢筋";
+            remark.SelectionStart = 2;
+            doc.ActiveControl = remark;
+            ToolStripDropDownItem special = (ToolStripDropDownItem)tools.Single(t => t.Name == "tsbSpecialChar");
+            Call(main, "tsbSpecialChar_DropDownItemClicked", special, new ToolStripItemClickedEventArgs(special.DropDownItems[0]));
+            Assert.Equal("钢筋Φ", Doc.Beiz);
+
+            Call(main, "mnuCreategtbxAssociation_Click", main, EventArgs.Empty);
+            Assert.Equal("BePro.gtbx", Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Classes\.gtbx").GetValue(""));
+            Assert.EndsWith("\"%1\"", (string)Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Classes\BePro.gtbx\shell\open\command").GetValue(""));
         }
     }
 }
