@@ -502,11 +502,11 @@ namespace Tests
             ToolStripComboBox unadd = (ToolStripComboBox)tools.Single(t => t.Name == "tscUnaddMothed");
             unadd.SelectedIndex = 1;    // 计入其它: the unpriced manhole cover goes to the other-material list
             Click("tlsProject", "tsbAddQuota");
-            Quota(4, "4-2", "3");
+            Quota(4, "4-3", "3");
             Assert.Equal("铸铁井盖:3", Rows("Other", "xhao").Select(r => r["clmc"] + ":" + (decimal)r["clyl"]).Single());
             unadd.SelectedIndex = 2;    // 全部忽略: left out
             Click("tlsProject", "tsbAddQuota");
-            Quota(5, "4-2", "1");
+            Quota(5, "4-3", "1");
             Assert.Single(Doc.Ds.Tables["Detail"].Select("clbh='5001'"));
             Assert.Single(Rows("Other", "xhao"));
 
