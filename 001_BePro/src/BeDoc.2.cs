@@ -125,8 +125,7 @@ namespace BePro
                         {
                             this.InputQuotaItem(changedRow, item, Global.MyUnaddExecuteMethod);
                             // Accepting here makes the loaded item the row's original version. A
-                            // later invalid code rolled back by RejectChanges then returns to this
-                            // item's bh.
+                            // later invalid code returns to this item's original bh.
                             changedRow.AcceptChanges();
                             return;
                         }
@@ -135,8 +134,7 @@ namespace BePro
                         // row keeps the invalid bh and gets the first message.
                         if (changedRow.RowState == DataRowState.Modified)
                         {
-                            changedRow.RejectChanges();
-                            debh = (string)changedRow["bh"];
+                            debh = (string)changedRow["bh", DataRowVersion.Original];
                             changedRow["bh"] = debh;
                             message = string.Format("    输入的定额编号不存在，请查证后重新输入。本子目行的默认定额\r\n为\"{0}\"，如与期望的不一致，可在编号前明确输入想要定额的代号。", dedh);
                         }

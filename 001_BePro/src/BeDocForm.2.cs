@@ -187,6 +187,9 @@ namespace BePro
             MainForm mForm = (MainForm)this.MdiParent;
             mForm.slbGeneralNote.Text = "工程信息：双击项目管理树的节点，可打开节点代表的工程。";
 
+            // 加载工程保存文件名和项目选择菜单; before the bindings, which Mono does not refresh if made while Info has no row
+            LoadEngineering(foEngineeringRoot, true);
+
             // 绑定工程信息
             lblGxrq.DataBindings.Add("Text", foBeDoc.Ds, "info.gxrq");
             txtBzje.DataBindings.Add("Text", foBeDoc.Ds, "info.bzje", true, 
@@ -278,8 +281,6 @@ namespace BePro
             colCode.DisplayMember = "Describe";
 
             // -----------------------------------------------
-            // 加载工程保存文件名和项目选择菜单
-            LoadEngineering(foEngineeringRoot, true);
 
             // A brand-new empty project starts in label edit on the root, so the user names it
             // first; that name later becomes the default file name.

@@ -426,6 +426,7 @@ namespace BePro
         private void tsbManageDxgc_Click(object sender, EventArgs e)
         {
             EngineeringNode node = (EngineeringNode)tvwManage.SelectedNode;
+            if (node == foLoadingNode) foBeDoc.Save();
             // On success the new node is selected, loaded and put into label edit; a null result
             // leaves the tree unchanged.
             EngineeringNode newNode = foManager.AddEngineering(node, EngineeringType.Dxgc, BeDoc.NeedCopyInfoFileds(), BeDoc.NeedSetDateFields());
@@ -531,6 +532,8 @@ namespace BePro
                 // The loaded node is gone, so the selected node is loaded without a save prompt.
                 if (nodes.Length == 0) //当前工程（nodes下标0节点）已经被删掉，加载选中的工程
                 {
+                    // Mono leaves no node selected when the selected one is removed; the root is loaded then.
+                    if (tvwManage.SelectedNode == null) tvwManage.SelectedNode = foEngineeringRoot;
                     if ((EngineeringNode)tvwManage.SelectedNode != null)
                     {
                         LoadEngineering((EngineeringNode)tvwManage.SelectedNode, false);
@@ -592,6 +595,7 @@ namespace BePro
                 TreeNode[] nodes = tvwManage.Nodes.Find(foLoadingNode.Name, true);
                 if (nodes.Length == 0)
                 {
+                    if (tvwManage.SelectedNode == null) tvwManage.SelectedNode = foEngineeringRoot;
                     if ((EngineeringNode)tvwManage.SelectedNode != null)
                     {
                         LoadEngineering((EngineeringNode)tvwManage.SelectedNode, false);

@@ -526,6 +526,7 @@ namespace BePro {
                     this.tbcDetail.TabPages.Insert(0, this.tpgDetail);
                 }
                 this.tbcDetail.SelectTab(this.tpgDetail);
+                this.tpgDetail.Show(); // Mono leaves a page inserted at the selected index hidden
                 this.ShowQuotaRelatedInfo(separateQuotaDataRow);
                 this.SetDetailTool(this.dgvDetail, this.dgvDetail.CurrentRow);
             }

@@ -58,3 +58,11 @@ INSERT INTO bcpb VALUES ('1003', '', '1001,1002');
 CREATE TABLE hsb (deid INT, bha TEXT COLLATE NOCASE, bhb TEXT COLLATE NOCASE, ylb DOUBLE);
 
 CREATE TABLE Xmmcb (debh1 TEXT COLLATE NOCASE, debh2 TEXT COLLATE NOCASE, Ysf BIT, mc_l TEXT, mc_m CURRENCY, mc_r TEXT, rate CURRENCY);
+
+-- 用户定额频道（mllx 5），含未计价材料（wjrx）及综合费用（clbz 7）的子目，调整子目（tzxm：含量为所调整子目按 jsjs 取值的百分比）
+INSERT INTO deml VALUES (6, 4, 2, '二、砌体加筋', 1, 0, NULL), (7, 1, 2, '三、土方调整', 1, 0, NULL), (8, 0, 5, '用户定额', 1, 0, NULL);
+INSERT INTO deb VALUES
+ (5, 6, '4-2', '砌体加筋 φ6.5', 't', '010515001', 1650, 0, 0, 297, NULL, NULL, 0, 0, 0, NULL),
+ (6, 7, '1-4', '人工土方 深度超过1.5m 人工增加', '项', '', 0, 0, 0, 0, NULL, NULL, 0, 0, 1, NULL);
+INSERT INTO clb VALUES ('1006', '钢筋 HPB300 φ6.5', 't', 0, 3, 0, 0, 0, 0, 0), ('9001', '综合费用', '元', 1, 7, 0, 0, 0, 0, 0);
+INSERT INTO hlb VALUES (5, '0001', '', 15, 0, 1), (5, '1006', '', 1.02, 1, 2), (5, '9001', '', 297, 0, 3), (6, '0001', '人工费', 10, 0, 1);

@@ -55,9 +55,10 @@ namespace FlexCell
             set { grid.Dgc(Row, Col).Style.BackColor = value; }
         }
 
+        // Colours come as ARGB numbers whose alpha may be 0 (e.g. 0 for black); text is drawn opaque.
         public Color ForeColor
         {
-            set { grid.Dgc(Row, Col).Style.ForeColor = value; }
+            set { grid.Dgc(Row, Col).Style.ForeColor = Color.FromArgb(255, value); }
         }
 
         public CellTypeEnum CellType
