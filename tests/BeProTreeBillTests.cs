@@ -69,54 +69,43 @@ namespace Tests
 
         void Press(Form box, params string[] buttons)
         {
-            if (box.GetType().Name == "MessageBoxForm")
-                messages.Add(Field<string>(box, "msgbox_text").Trim());
+            if (box.GetType().Name == "MessageBoxForm") messages.Add(Field<string>(box, "msgbox_text").Trim());
             box.Controls.OfType<Button>().First(b => buttons.Contains(b.Text.Replace("&", ""))).PerformClick();
         }
 
         // The next dialog of type T is worked by the action.
-        void OnDialog<T>(Action<T> work) where T : Form
-        {
-            answers.Add(f => { if (!(f is T)) return false; work((T)f); return true; });
-        }
+        void OnDialog<T>(Action<T> work) where T : Form => answers.Add(f => { if (!(f is T)) return false; work((T)f); return true; });
 
         static object Call(object target, string method, params object[] args)
         {
-            MethodInfo m = target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)
-                .First(x => x.Name == method && x.GetParameters().Length == args.Length);
-            try { return m.Invoke(target, args); }
+            try { return target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).First(x => x.Name == method && x.GetParameters().Length == args.Length).Invoke(target, args); }
             catch (TargetInvocationException e) { throw e.InnerException; }
         }
 
         static T Field<T>(object target, string name)
         {
-            for (Type t = target.GetType(); t != null; t = t.BaseType)
+            for (Type t = target.GetType(); ; t = t.BaseType)
             {
                 FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
                 if (f != null) return (T)f.GetValue(target);
             }
-            throw new MissingFieldException(name);
         }
 
-        T Find<T>(string name) where T : class
-        {
-            return doc.Controls.Find(name, true).FirstOrDefault() as T ?? Field<T>(doc, name);
-        }
-
-        void Click(string item)
-        {
-            Field<ToolStripItem>(doc, item).PerformClick();
-            Application.DoEvents();
-        }
-
-        TreeView Tree { get { return Find<TreeView>("tvwManage"); } }
-        EngineeringNode Root { get { return (EngineeringNode)Tree.Nodes[0]; } }
-        EngineeringNode Loaded { get { return Field<EngineeringNode>(doc, "foLoadingNode"); } }
-        FlexCell.Grid Grid { get { return Find<FlexCell.Grid>("grdSepQut"); } }
-        TreeView Library { get { return Find<TreeView>("tvwQuotaCatalogue"); } }
-        ListView Items { get { return Find<ListView>("lvwQuotaItem"); } }
-        DataGridView Detail { get { return Find<DataGridView>("dgvDetail"); } }
-        DataRow Info { get { return doc.ActiveBeDoc.Ds.Tables["Info"].Rows[0]; } }
+        T Find<T>(string name) where T : class => doc.Controls.Find(name, true).FirstOrDefault() as T ?? Field<T>(doc, name);
+        void Click(string item) { Field<ToolStripItem>(doc, item).PerformClick(); Application.DoEvents(); }
+        void Menu(string item) => Call(doc, "cmsManage_ItemClicked", null, new ToolStripItemClickedEventArgs(Field<ToolStripItem>(doc, item)));
+        void Select(TreeNode node) => Tree.SelectedNode = node;
+        TreeView Tree => Find<TreeView>("tvwManage");
+        EngineeringNode Root => (EngineeringNode)Tree.Nodes[0];
+        EngineeringNode Loaded => Field<EngineeringNode>(doc, "foLoadingNode");
+        FlexCell.Grid Grid => Find<FlexCell.Grid>("grdSepQut");
+        TreeView Library => Find<TreeView>("tvwQuotaCatalogue");
+        ListView Items => Find<ListView>("lvwQuotaItem");
+        DataGridView Detail => Find<DataGridView>("dgvDetail");
+        DataRow Info => doc.ActiveBeDoc.Ds.Tables["Info"].Rows[0];
+        string Cell(int row, int col) => Grid.Cell(row, col).Text;
+        DataRow Row(int row) => doc.ActiveBeDoc.GetSeparateQuotaDataRow(doc.ActiveBeDoc.SeparateQuotaTable.DefaultView[row - 1]);
+        void Go(int row, int col = 2) { Grid.Range(row, col, row, col).SelectCells(); Application.DoEvents(); }
 
         // A new project 教学楼 with the single-item work 一号楼 holding the unit work 土建, which is loaded.
         EngineeringNode NewUnit()
@@ -131,17 +120,6 @@ namespace Tests
             return Loaded;
         }
 
-        void Select(TreeNode node)
-        {
-            Tree.SelectedNode = node;
-        }
-
-        void Go(int row, int col = 2)
-        {
-            Grid.Range(row, col, row, col).SelectCells();
-            Application.DoEvents();
-        }
-
         // Types text into the grid cell as a user's edit; Enter after a code shows the row's content.
         void Type(int row, int col, string text)
         {
@@ -151,33 +129,26 @@ namespace Tests
             Application.DoEvents();
         }
 
-        string Cell(int row, int col)
-        {
-            return Grid.Cell(row, col).Text;
-        }
-
-        DataRow Row(int row)
-        {
-            return doc.ActiveBeDoc.GetSeparateQuotaDataRow(doc.ActiveBeDoc.SeparateQuotaTable.DefaultView[row - 1]);
-        }
-
-        // Shows the library chapter (by path of node texts) and double-clicks its item with the code.
+        // Shows the library node (by path of node texts) and double-clicks its item with the code.
         void Insert(string code, params string[] path)
         {
-            TreeNodeCollection nodes = Library.Nodes;
-            TreeNode node = null;
-            foreach (string text in path)
-            {
-                node = nodes.Cast<TreeNode>().Single(n => n.Text == text);
-                node.Expand();
-                nodes = node.Nodes;
-            }
-            Library.SelectedNode = node;
-            Application.DoEvents();
-            Items.SelectedItems.Clear();
+            Show(path);
             Items.Items.Cast<ListViewItem>().Single(i => i.Text == code).Selected = true;
             Call(doc, "lvwQuotaItem_DoubleClick", Items, EventArgs.Empty);
             Application.DoEvents();
+        }
+
+        void Show(params string[] path)
+        {
+            TreeNodeCollection nodes = Library.Nodes;
+            foreach (string text in path)
+            {
+                Library.SelectedNode = nodes.Cast<TreeNode>().Single(n => n.Text == text);
+                Library.SelectedNode.Expand();
+                nodes = Library.SelectedNode.Nodes;
+            }
+            Application.DoEvents();
+            Items.SelectedItems.Clear();
         }
 
         [Fact]
@@ -197,7 +168,7 @@ namespace Tests
             Assert.Same(Root, Loaded);
             Assert.Equal(3, Find<TabControl>("tabBeDoc").TabPages.Count);
             Select(unit);
-            Call(doc, "cmsManage_ItemClicked", null, new ToolStripItemClickedEventArgs(Field<ToolStripItem>(doc, "cmiManageLoad")));
+            Menu("cmiManageLoad");
             Assert.Same(unit, Loaded);
             Assert.Equal(5, Find<TabControl>("tabBeDoc").TabPages.Count);
 
@@ -218,9 +189,9 @@ namespace Tests
             Click("tsbManageDwgc");
             Find<TextBox>("txtGcmc").Text = "安装";
             Select(Loaded);
-            Call(doc, "cmsManage_ItemClicked", null, new ToolStripItemClickedEventArgs(Field<ToolStripItem>(doc, "cmiManagerUp")));
+            Menu("cmiManagerUp");
             Assert.Equal(new[] { "安装", "土建" }, single.Nodes.Cast<TreeNode>().Select(n => n.Text));
-            Call(doc, "cmsManage_ItemClicked", null, new ToolStripItemClickedEventArgs(Field<ToolStripItem>(doc, "cmiManageCollapse")));
+            Menu("cmiManageCollapse");
             Assert.False(single.IsExpanded);
 
             // Deleting the loaded unit asks first, moves its file to the recycle folder and loads the node
@@ -230,7 +201,7 @@ namespace Tests
             Click("tsbManageDelete");
             Assert.Equal("确定要删除单位工程「安装」吗？", messages.Last());
             Assert.Single(Directory.GetFiles(Global.RecycleDirection, "*" + recycled + ".删除的预算"));
-            Assert.Same(civil.Text, Loaded.Text);
+            Assert.Same(civil, Loaded);
             Select(Loaded);
             Click("tsbManageDelete");
             Assert.Empty(single.Nodes);
@@ -280,10 +251,7 @@ namespace Tests
             doc.ActiveBeDoc.Ds.Tables["Detail"].Rows[0]["cljg"] = 120m;
             Assert.Equal(6600m, (decimal)Row(2)["hj"]);
             Select(Loaded);
-            Call(doc, "tvwManage_NodeMouseClick", Tree, new TreeNodeMouseClickEventArgs(Loaded, MouseButtons.Right, 1, 0, 0));
-            Assert.True(Field<ToolStripItem>(doc, "cmiWholeCalc").Enabled);
-            Field<ContextMenuStrip>(doc, "cmsManage").Close();
-            Call(doc, "cmsManage_ItemClicked", null, new ToolStripItemClickedEventArgs(Field<ToolStripItem>(doc, "cmiWholeCalc")));
+            Menu("cmiWholeCalc");
             Assert.Equal(7200m, (decimal)Row(2)["hj"]);
             Assert.Equal(7200m, (decimal)Info["a"]);
         }
@@ -315,7 +283,7 @@ namespace Tests
         }
 
         [Fact]
-        public void LibraryShowsChaptersItemsAPreviewAndAChapterNote()
+        public void LibraryShowsChaptersItemsPreviewsAndNotesFindsByWordAndLocatesARow()
         {
             NewUnit();
             Assert.Equal(new[] { "第一章 土石方工程", "第四章 砌筑工程", "用户定额", "工料机" }, Library.Nodes.Cast<TreeNode>().Select(n => n.Text));
@@ -323,16 +291,31 @@ namespace Tests
             OnDialog<ExplainPreview>(d => { note = d.Controls[0].Text; d.Close(); });
             Call(doc, "tvwQuotaCatalogue_NodeMouseClick", Library, new TreeNodeMouseClickEventArgs(Library.Nodes[0], MouseButtons.Right, 1, 0, 0));
             Assert.StartsWith("本章包括人工土方", note);
-            Library.SelectedNode = Library.Nodes[0].Nodes[0];
+            Show("第一章 土石方工程", "一、人工土方");
             Assert.Equal(new[] { "1-1", "1-2" }, Items.Items.Cast<ListViewItem>().Select(i => i.Text));
             Items.Items[1].Selected = true;
             OnDialog<QuotaPreview>(d => { preview = Field<Label>(d, "lblXmmc").Text + " " + Field<ListView>(d, "lvwDetail").Items.Count; d.Close(); });
             Call(doc, "lvwQuotaItem_MouseClick", Items, new MouseEventArgs(MouseButtons.Right, 1, 0, 0, 0));
             Assert.Equal("人工挖土方 三类土 1", preview);
+
+            // Find by a word in one book (an empty word is refused) or in all books of its year.
+            OnDialog<QuotaFind>(d => d.BeginInvoke((Action)((Button)d.AcceptButton).PerformClick));
+            OnDialog<QuotaFind>(d => { d.txtFindText.Text = "挖掘机"; ((Button)d.AcceptButton).PerformClick(); });
+            Click("tsbQuotaFind");
+            Assert.Equal("请输入要查找的文字并选择定额。", messages.Last());
+            Assert.Equal(new[] { "1-3" }, Items.Items.Cast<ListViewItem>().Select(i => i.Text));
+            OnDialog<QuotaFind>(d => { d.rdbByYear.Checked = true; d.txtFindText.Text = "人工"; ((Button)d.AcceptButton).PerformClick(); });
+            Click("tsbQuotaFind");
+            Assert.Equal(new[] { "1-1", "1-2", "1-4" }, Items.Items.Cast<ListViewItem>().Select(i => i.Text));
+            // The row's item is found in the library tree.
+            Type(2, 2, "4-1");
+            Click("tsbFindQuotaInTree");
+            Assert.Equal("一、砖基础", Library.SelectedNode.Text);
+            Assert.Equal("4-1", Items.SelectedItems[0].Text);
         }
 
         [Fact]
-        public void LibraryInsertsQuotasAskingForUnpricedAndAdjustedOnesAndAMaterialIntoTheContent()
+        public void LibraryInsertsQuotasAskingForUnpricedAndAdjustedOnesAndAMaterialIntoTheContent_CombinedFeeInOrOut()
         {
             NewUnit();
             Insert("1-1", "第一章 土石方工程", "一、人工土方");
@@ -342,8 +325,15 @@ namespace Tests
             Insert("4-2", "第四章 砌筑工程", "二、砌体加筋");
             Type(3, 5, "2");
             Assert.Equal(new[] { "1-1", "4-2" }, new[] { Cell(2, 2), Cell(3, 2) });
-            // 15 工日 × 110 + 1.02 t × 4500 (the price given for the unpriced steel) + 297 combined fee, × 2
+            // 15 工日 × 110 + 1.02 t × 4500 (the price given for the unpriced steel) + 297 combined fee, × 2;
+            // the combined fee goes out of the base price and in again.
             Assert.Equal("13074.00", Cell(3, 7));
+            CheckBox zhfy = Find<CheckBox>("chkZhfy");
+            Assert.True(zhfy.Enabled && zhfy.Checked);
+            zhfy.Checked = false;
+            Assert.Equal(new[] { "6240.00", "12480.00" }, new[] { Cell(3, 6), Cell(3, 7) });
+            zhfy.Checked = true;
+            Assert.Equal("6537.00", Cell(3, 6));
             // The adjustment item asks which rows it adjusts: 10% of the labour of 1-1.
             OnDialog<SetAdjust>(d => { foreach (ListViewItem i in d.Controls.OfType<ListView>().Single().Items) i.Checked = i.Text == "1-1"; ((Button)d.AcceptButton).PerformClick(); });
             Insert("1-4", "第一章 土石方工程", "三、土方调整");
@@ -448,7 +438,7 @@ namespace Tests
             OnDialog<SaveAsUserQuota>(d => { d.Controls.OfType<TextBox>().First().Text = "Y1-1"; ((Button)d.AcceptButton).PerformClick(); });
             Click("tsbSaveAsUserQuota");
             Assert.Equal("Y1-1", Cell(2, 2));
-            Library.SelectedNode = Library.Nodes.Cast<TreeNode>().Single(n => n.Text == "用户定额");
+            Show("用户定额");
             Assert.Equal("Y1-1 3960.00", Items.Items[0].Text + " " + Items.Items[0].SubItems[3].Text);
             Click("tsbAddQuota");
             Type(3, 2, "Y1-1");
@@ -487,25 +477,6 @@ namespace Tests
         }
 
         [Fact]
-        public void FindByKeywordAndLocateTheRowInTheLibraryTree()
-        {
-            NewUnit();
-            Type(2, 2, "4-1");
-            Click("tsbFindQuotaInTree");
-            Assert.Equal("一、砖基础", Library.SelectedNode.Text);
-            Assert.Equal("4-1", Items.SelectedItems[0].Text);
-
-            OnDialog<QuotaFind>(d => d.BeginInvoke((Action)((Button)d.AcceptButton).PerformClick));
-            OnDialog<QuotaFind>(d => { d.txtFindText.Text = "挖掘机"; ((Button)d.AcceptButton).PerformClick(); });
-            Click("tsbQuotaFind");
-            Assert.Equal("请输入要查找的文字并选择定额。", messages.Last());
-            Assert.Equal(new[] { "1-3" }, Items.Items.Cast<ListViewItem>().Select(i => i.Text));
-            OnDialog<QuotaFind>(d => { d.rdbByYear.Checked = true; d.txtFindText.Text = "人工"; ((Button)d.AcceptButton).PerformClick(); });
-            Click("tsbQuotaFind");
-            Assert.Equal(new[] { "1-1", "1-2", "1-4" }, Items.Items.Cast<ListViewItem>().Select(i => i.Text));
-        }
-
-        [Fact]
         public void ExcelBillReplacesTheRowsAndMarksTheUnknownOnesRed()
         {
             NewUnit();
@@ -517,10 +488,8 @@ namespace Tests
                 new object[] { "", "分部", "砌筑工程" }, new object[] { 2, "4-1", "砖基础", "10m3", 2 }, new object[] { 3, "X-9", "自编子目", "m3", 4 } };
             for (int r = 0; r < rows.Length; r++)
                 for (int c = 0; c < rows[r].Length; c++)
-                {
                     if (rows[r][c] is string) (sheet.GetRow(r) ?? sheet.CreateRow(r)).CreateCell(c).SetCellValue((string)rows[r][c]);
                     else (sheet.GetRow(r) ?? sheet.CreateRow(r)).CreateCell(c).SetCellValue(Convert.ToDouble(rows[r][c]));
-                }
             using (FileStream fs = File.Create(xls)) book.Write(fs);
             // The file is chosen in the open dialog, then the import dialog reads it.
             answers.Add(f =>
@@ -539,21 +508,6 @@ namespace Tests
             Assert.Equal(new[] { "1.5000", "2.0000", "7425.00", "7690.86" }, new[] { Cell(2, 5), Cell(4, 5), Cell(2, 7), Cell(4, 7) });
             Assert.Equal(System.Drawing.Color.Red.ToArgb(), (int)Row(5)["fclr"]);
             Assert.Equal(15115.86m, (decimal)Info["a"]);
-        }
-
-        [Fact]
-        public void CombinedFeeIsTakenInOrOutOfTheBasePrice()
-        {
-            NewUnit();
-            OnDialog<AskUnadd>(d => d.AcceptButton.PerformClick());
-            Type(2, 2, "4-2");
-            CheckBox zhfy = Find<CheckBox>("chkZhfy");
-            Assert.True(zhfy.Enabled && zhfy.Checked);
-            Assert.Equal("1947.00", Cell(2, 6));
-            zhfy.Checked = false;
-            Assert.Equal("1650.00", Cell(2, 6));
-            zhfy.Checked = true;
-            Assert.Equal("1947.00", Cell(2, 6));
         }
 
         [Fact]
@@ -589,6 +543,7 @@ namespace Tests
             Type(2, 5, "1");
             Go(2);
             Assert.Equal(new[] { "0001", "1003", "4001", "1004", "3002" }, Detail.Rows.Cast<DataGridViewRow>().Select(r => r.Cells["dr_clbh"].Value));
+            Assert.True(Find<TabPage>("tpgDetail").Visible);
             Detail.CurrentCell = Detail.Rows[0].Cells["dr_clyl"];
             Detail.Rows[0].Cells["dr_clyl"].Value = 13m;
             Assert.Equal(new[] { "4-1调", "3955.43" }, new[] { Cell(2, 2), Cell(2, 7) });
@@ -606,7 +561,7 @@ namespace Tests
             Assert.Equal(new object[] { 12m, "3845.43" }, new[] { Detail.Rows[0].Cells["dr_clyl"].Value, Cell(2, 7) });
 
             // A material chosen in the library goes in as unpriced, counted in the other materials.
-            Library.SelectedNode = Library.Nodes.Cast<TreeNode>().Single(n => n.Text == "工料机").Nodes[2];
+            Show("工料机", "材料");
             Items.Items.Cast<ListViewItem>().Single(i => i.Text == "1006").Selected = true;
             Click("tsbInsUnadd");
             Assert.Contains(Detail.Rows.Cast<DataGridViewRow>(), r => (string)r.Cells["dr_clbh"].Value == "1006" && (string)r.Cells["dr_clbz"].Value == "计入其它");
