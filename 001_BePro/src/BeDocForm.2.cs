@@ -187,7 +187,8 @@ namespace BePro
             MainForm mForm = (MainForm)this.MdiParent;
             mForm.slbGeneralNote.Text = "工程信息：双击项目管理树的节点，可打开节点代表的工程。";
 
-            // 加载工程保存文件名和项目选择菜单; before the bindings, which Mono does not refresh if made while Info has no row
+            // 加载工程保存文件名和项目选择菜单
+            // (before the bindings below: Mono does not refresh a binding made while Info has no row)
             LoadEngineering(foEngineeringRoot, true);
 
             // 绑定工程信息
