@@ -434,7 +434,7 @@ namespace Tests
                 // Keep the quota in the document as a user quota; it is listed under the user quotas and used from there.
                 Row(doc, v => (string)v["bh"] == "1-2")["mc"] = "人工挖土方 三类土 湿土";
                 Click(doc, "tlsProject", "tsbSaveAsUserQuota");
-                LibraryQuota(doc, "13", "1-2");
+                LibraryQuota(doc, "8", "1-2");
                 Assert.Equal("人工挖土方 三类土 湿土", quotas.Items[0].SubItems[1].Text);
                 Assert.Equal(2, Bill(doc).Count(b => b.StartsWith("1-2 人工挖土方 三类土 湿土")));
 

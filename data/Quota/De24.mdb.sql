@@ -11,11 +11,11 @@ INSERT INTO deml VALUES
  (6, 1, 2, '三、土方调整', 1, 0, NULL),
  (4, 0, 1, '第四章 砌筑工程', 0, 0, '本章砂浆按现场搅拌编制。'),
  (5, 4, 2, '一、砖基础', 1, 0, NULL),
+ (8, 0, 5, '用户定额', 1, 0, NULL),
  (9, 0, 1, '工料机', 0, 0, NULL),
  (10, 9, 6, '人工', 1, 1, NULL),
  (11, 9, 6, '机械', 1, 2, NULL),
- (12, 9, 6, '材料', 1, 3, NULL),
- (13, 0, 5, '用户定额', 1, 0, NULL);
+ (12, 9, 6, '材料', 1, 3, NULL);
 
 CREATE TABLE dezy (zyid INT PRIMARY KEY, zynr MEMO);
 INSERT INTO dezy VALUES (1, '挖土、装土、修整底边'), (2, '清理基槽、调制砂浆、砌砖'), (3, '挖掘机挖土、清底修边');
@@ -67,3 +67,11 @@ CREATE TABLE Xmmcb (debh1 TEXT COLLATE NOCASE, debh2 TEXT COLLATE NOCASE, Ysf BI
 INSERT INTO deb VALUES (7, 5, '4-3', '砖砌检查井', '座', '010401011', 330, 1208, 0, 0, 2, NULL, 0, 0, 0, NULL);
 INSERT INTO clb VALUES ('5001', '铸铁井盖', '套', 0, 5, 0, 0, 0, 0, 0);
 INSERT INTO hlb VALUES (7, '0001', '', 3, 0, 1), (7, '1003', '', 0.8, 0, 2), (7, '4001', '', 4.52, 0, 3), (7, '5001', '', 1, 0, 4);
+
+-- 含未计价材料（wjrx）及综合费用（clbz 7）的子目，调整子目（tzxm：含量为所调整子目按 jsjs 取值的百分比）
+INSERT INTO deml VALUES (14, 4, 2, '二、砌体加筋', 1, 0, NULL);
+INSERT INTO deb VALUES
+ (8, 14, '4-2', '砌体加筋 φ6.5', 't', '010515001', 1650, 0, 0, 297, NULL, NULL, 0, 0, 0, NULL),
+ (9, 6, '1-5', '人工土方 深度超过1.5m 人工增加', '项', '', 0, 0, 0, 0, NULL, NULL, 0, 0, 1, NULL);
+INSERT INTO clb VALUES ('1006', '钢筋 HPB300 φ6.5', 't', 0, 3, 0, 0, 0, 0, 0), ('9001', '综合费用', '元', 1, 7, 0, 0, 0, 0, 0);
+INSERT INTO hlb VALUES (8, '0001', '', 15, 0, 1), (8, '1006', '', 1.02, 1, 2), (8, '9001', '', 297, 0, 3), (9, '0001', '人工费', 10, 0, 1);
