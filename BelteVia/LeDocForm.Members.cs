@@ -195,7 +195,8 @@ namespace BelteVia
             chkNoChange.Checked = foLeDoc.Zjqz;
             ShowListBase();
 
-            // 单位工程显示全部Page，项目根另显示工料机汇总
+            // 单位工程显示全部Page，项目根另显示工料机汇总（焦点先离开页面，Mono 移除含焦点的页面会出错）
+            tvwManage.Select();
             tabLeDoc.TabPages.Clear();
             foreach (TabPage page in new TabPage[] { tbpInfo, tbpProject, tbpMeasure, tbpOther, tbpCombine, tbpCollect, tbpReport })
             {

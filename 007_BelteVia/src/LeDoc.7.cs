@@ -22,7 +22,6 @@ namespace BelteVia
       if (deleted != null && deleted.RowState != DataRowState.Deleted)
       {
         int index = 1;
-        decimal Csf1 = 0, Csf2 = 0, aqwm = 0;
         deleted.Delete();
         // The handler is detached while csxh is renumbered, so the rewrites do not fire
         // MeasureColumn_Changed once per row.
@@ -34,22 +33,10 @@ namespace BelteVia
           {
             // Numbering restarts at 1 in csxh order, which closes the gap left by the deleted row.
             rowView["csxh"] = index++;
-            string[] xh = ((string)rowView["bm"]).Split('.');
-            // The first segment of bm decides the group: "1" adds to Csf1, and anything else adds
-            // to Csf2.
-            if (xh[0] == "1")
-              Csf1 += (decimal)rowView["je"];
-            else
-              Csf2 += (decimal)rowView["je"];
-            if ((bool)rowView["aqwm"])
-              aqwm += (decimal)rowView["je"];
           }
         }
         Ds.Tables["Measure"].ColumnChanged += MeasureColumn_Changed;
-        this.Csf1 = decimal.Round(Csf1, 2, MidpointRounding.AwayFromZero);
-        this.Csf2 = decimal.Round(Csf2, 2, MidpointRounding.AwayFromZero);
-        this.Csf = this.Csf1 + this.Csf2;
-        this.Aqwm = aqwm;
+        CalcMeasure();
       }
     }
 

@@ -232,7 +232,7 @@ namespace BelteVia
                 int seedNumber = 0;
                 if (rows.Count() > 0)
                 {
-                    seedNumber = Convert.ToInt32(rows[0][fieldName]);
+                    seedNumber = Math.Max(0, Convert.ToInt32(rows[0][fieldName]));
                 }
                 table.Columns[fieldName].AutoIncrementSeed = seedNumber + 1;
                 table.Columns[fieldName].AutoIncrementStep = 1;

@@ -3,10 +3,10 @@ CREATE TABLE zylb (zybh TINYINT PRIMARY KEY, zylb TEXT, keys TEXT);
 INSERT INTO zylb VALUES (1, '建筑工程', '0101;0104'), (2, '装饰装修工程', '0111;0112');
 
 CREATE TABLE zydh (zydh TINYINT PRIMARY KEY, zymc TEXT, mrde TEXT, kxde TEXT);
-INSERT INTO zydh VALUES (1, '2024定额指引', 'De24', 'De16');
+INSERT INTO zydh VALUES (0, '2024定额指引', 'De24', 'De16');
 
 CREATE TABLE dedh (dedh TEXT, zybh TINYINT, zydh TINYINT);
-INSERT INTO dedh VALUES ('De24', 1, 1), ('De24', 2, 1);
+INSERT INTO dedh VALUES ('De24', 1, 0), ('De24', 2, 0);
 
 -- 清单目录：mllx 0 专业根，2 章，3 节；have 表示节点下有清单项
 CREATE TABLE qdml (ID INT PRIMARY KEY, parentID INT, zybh TINYINT, mllx TINYINT, mlmc TEXT, have BIT);
@@ -27,10 +27,10 @@ INSERT INTO qdxm VALUES
 -- 定额指引：ckzm 为默认定额（dedh 表）中的子目编号
 CREATE TABLE xmzy (qdid INT, zydh TINYINT, gkey INT, gprn INT, gcnr TEXT, ckzm TEXT);
 INSERT INTO xmzy VALUES
- (2, 1, 1, 0, '土方开挖', ''),
- (2, 1, 2, 1, '人工挖土方', '1-1;1-2'),
- (2, 1, 3, 1, '机械挖土方', '1-3'),
- (3, 1, 4, 0, '砖基础', '4-1');
+ (2, 0, 1, 0, '土方开挖', ''),
+ (2, 0, 2, 1, '人工挖土方', '1-1;1-2'),
+ (2, 0, 3, 1, '机械挖土方', '1-3'),
+ (3, 0, 4, 0, '砖基础', '4-1');
 
 -- 措施项目：zybh -1 为各专业通用
 CREATE TABLE csxm (ID INT PRIMARY KEY, ParentID INT, zybh SMALLINT, csbm TEXT COLLATE NOCASE, csmc TEXT, csdw TEXT, jscs BIT, ismr BIT);
@@ -48,16 +48,26 @@ INSERT INTO CostCatalogue VALUES
  (3, 1, '装饰装修工程', '一般计税法', 1, NULL, NULL);
 
 CREATE TABLE CostRule (ID INT PRIMARY KEY, ParentID INT, CatID INT, Sn SMALLINT, Name TEXT, Formula TEXT, Rate CURRENCY, FeeCode TEXT, Notes TEXT);
+-- CatID 1（清单计价模板）为费用汇总程序；其下 CatID 2、3（子目取费模板）为子目取费程序
 INSERT INTO CostRule VALUES
- (1, 0, 2, 1, '分部分项工程费', 'QDF', 100, 'A', ''),
- (2, 0, 2, 2, '措施项目费', 'CSF', 100, 'B', ''),
- (3, 0, 2, 3, '其他项目费', 'QTF', 100, 'C', ''),
- (4, 0, 2, 4, '规费', 'RGF', 18, 'D', ''),
- (5, 0, 2, 5, '税金', 'A+B+C+D', 9, 'E', ''),
- (6, 0, 2, 6, '工程造价', 'A+B+C+D+E', 100, 'F', ''),
- (7, 0, 3, 1, '分部分项工程费', 'QDF', 100, 'A', ''),
- (8, 0, 3, 2, '税金', 'A', 9, 'B', ''),
- (9, 0, 3, 3, '工程造价', 'A+B', 100, 'C', '');
+ (1, 0, 1, 1, '分部分项工程费', 'QDF', 100, '', ''),
+ (2, 0, 1, 2, '措施项目费', 'CSF', 100, '', ''),
+ (3, 0, 1, 3, '其他项目费', 'QTF', 100, '', ''),
+ (4, 0, 1, 4, '规费', 'RGF', 18, 'GF', ''),
+ (5, 0, 1, 5, '税金', '1+2+3+4', 9, 'SJ', ''),
+ (6, 0, 1, 6, '工程造价', '1+2+3+4+5', 100, 'ZZJ', ''),
+ (7, 0, 2, 1, '人工费', 'RGF', 100, 'RGF', ''),
+ (8, 0, 2, 2, '材料费', 'CLF', 100, 'CLF', ''),
+ (9, 0, 2, 3, '机械费', 'JXF', 100, 'JXF', ''),
+ (10, 0, 2, 4, '管理费', 'RGF+JXF', 20, 'GLF', ''),
+ (11, 0, 2, 5, '利润', 'RGF+JXF', 16, 'LR', ''),
+ (12, 0, 2, 6, '综合单价', '1+2+3+4+5', 100, 'DJ', ''),
+ (13, 0, 3, 1, '人工费', 'RGF', 100, 'RGF', ''),
+ (14, 0, 3, 2, '材料费', 'CLF', 100, 'CLF', ''),
+ (15, 0, 3, 3, '机械费', 'JXF', 100, 'JXF', ''),
+ (16, 0, 3, 4, '管理费', 'RGF+JXF', 15, 'GLF', ''),
+ (17, 0, 3, 5, '利润', 'RGF+JXF', 12, 'LR', ''),
+ (18, 0, 3, 6, '综合单价', '1+2+3+4+5', 100, 'DJ', '');
 
 CREATE TABLE Rate (ID INT PRIMARY KEY, CatID INT, Zybh SMALLINT, Csbm TEXT COLLATE NOCASE, Name TEXT, Formula TEXT, Rate CURRENCY, Notes TEXT, csxm BIT);
 INSERT INTO Rate VALUES
