@@ -204,6 +204,7 @@ namespace BelteVia
             tbpReport = new TabPage("报表") { Name = "tbpReport" };
             tabLeDoc.TabPages.AddRange(new TabPage[] { tbpInfo, tbpProject, tbpMeasure, tbpOther, tbpCombine, tbpCollect, tbpReport });
             tabLeDoc.SelectedIndexChanged += tabLeDoc_SelectedIndexChanged;
+            tabLeDoc.Deselected += tabLeDoc_Deselected;
             foreach (TabPage page in tabLeDoc.TabPages)
             {
                 page.Size = tabLeDoc.DisplayRectangle.Size;

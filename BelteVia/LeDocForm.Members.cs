@@ -1044,6 +1044,21 @@ namespace BelteVia
             }
         }
 
+        /// <summary>
+        /// 离开单位工程的工料机汇总：价格回写过的子目重新汇总到清单，并重算措施、甲供与费用汇总
+        /// </summary>
+        private void tabLeDoc_Deselected(object sender, TabControlEventArgs e)
+        {
+            if (e.TabPage == foCombinePage && foLeDoc.Dwgc && foLeDoc.NeedAnalyse)
+            {
+                foLeDoc.QdGather();
+                foLeDoc.Analyse();
+                foLeDoc.CalcMeasure();
+                foLeDoc.CalcJgf();
+                foLeDoc.CalcCollect();
+            }
+        }
+
         private void tvwCombine_AfterSelect(object sender, TreeViewEventArgs e)
         {
             if (tabLeDoc.SelectedTab == foCombinePage)

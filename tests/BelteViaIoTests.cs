@@ -185,6 +185,77 @@ namespace Tests
             }
         }
 
+        /// <summary>Waits for the write-back the grid starts on its own thread for a price or flag edit.</summary>
+        static void WaitWriteBack(DataRow list)
+        {
+            for (int i = 0; i < 100 && !(bool)list["gather"]; i++)
+                System.Threading.Thread.Sleep(50);
+            System.Threading.Thread.Sleep(200);
+            Application.DoEvents();
+        }
+
+        static void Menu(Form form, string handler, ToolStripItem item)
+        {
+            Call(form, handler, item.Owner, new ToolStripItemClickedEventArgs(item));
+        }
+
+        [Fact]
+        public void MaterialPricesAreEditedTakenFromHistoryAndMarketAndReachTheBill()
+        {
+            using (MainForm main = Start())
+            {
+                LeDocForm doc = NewUnit(main);
+                LeDoc ld = (LeDoc)Field(doc, "foLeDoc");
+                DataRow brickList = ld.Ds.Tables["List"].Select("bh = '010401001001'")[0];
+                decimal before = (decimal)brickList["hj"], qdf = ld.Qdf;
+                // J50: the materials page lists the bricks at 380; the user types 400.
+                Page(doc, "tbpCombine");
+                FlexCell.Grid grid = Find<FlexCell.Grid>(doc, "grdCombine");
+                Assert.Equal("标准砖 240×115×53", grid.Cell(1, 3).Text);
+                grid.Range(1, 7, 1, 7).SelectCells();
+                Call(grid, "Commit", 1, 7, "abc");
+                Assert.Equal("380.00", grid.Cell(1, 7).Text);
+                Call(grid, "Commit", 1, 7, "400");
+                WaitWriteBack(brickList);
+                Assert.Equal("4188.80", grid.Cell(1, 8).Text);
+                Assert.Equal(400m, HistoryPrice.ReadPrice("De24.1003", 0m));
+                // Flag the mortar as an estimated price: it shows under 暂估材料 and in the other items.
+                Call(grid, "Commit", 3, 10, "True");
+                Find<TreeView>(doc, "tvwCombine").SelectedNode = Find<TreeView>(doc, "tvwCombine").Nodes[0].Nodes["zg"];
+                Assert.Equal(2, grid.Rows);
+                Assert.Equal("水泥砂浆 M5", grid.Cell(1, 3).Text);
+                Find<TreeView>(doc, "tvwCombine").SelectedNode = Find<TreeView>(doc, "tvwCombine").Nodes[0].Nodes["cl"];
+                // Leaving the page sums the new brick price into the bill and the totals.
+                Page(doc, "tbpOther");
+                // 20 m3 of brick base take 10.472 thousand bricks: 209.44 more, give or take the unit price's rounding.
+                Assert.InRange((decimal)brickList["hj"] - before, 209m, 210m);
+                Assert.Equal(qdf + 209.44m, ld.Qdf);
+                Grid(doc, "dgvOther").CurrentCell = Grid(doc, "dgvOther").Rows[2].Cells[1];
+                Assert.Equal("水泥砂浆 M5", Grid(doc, "dgvOtherSub").Rows[0].Cells["os_mc"].Value);
+
+                // J51: back to the book price, then the history price again.
+                Page(doc, "tbpCombine");
+                grid.Range(1, 7, 1, 7).SelectCells();
+                ToolStripMenuItem price = (ToolStripMenuItem)((ContextMenuStrip)Field(doc, "cmsCombine")).Items["cmiCombinePrice"];
+                Menu(doc, "cmiCombinePrice_DropDownItemClicked", price.DropDownItems["ddiPriceRemove"]);
+                Assert.Equal("380.00", grid.Cell(1, 7).Text);
+                Menu(doc, "cmiCombinePrice_DropDownItemClicked", price.DropDownItems["ddiPriceHistory"]);
+                Assert.Equal("400.00", grid.Cell(1, 7).Text);
+
+                // J52: the market price of the quarter, without tax and with tax.
+                Find<TextBox>(doc, "txtSeekPrice").Text = "砖";
+                Find<Button>(doc, "btnSeekPrice").PerformClick();
+                ListView prices = Find<ListView>(doc, "lvwPrice");
+                Assert.Equal("标准砖 240×115×53", prices.Items.Cast<ListViewItem>().Single().Text);
+                prices.Items[0].Selected = true;
+                ContextMenuStrip menu = prices.ContextMenuStrip;
+                Menu(doc, "cmsPrice_ItemClicked", menu.Items["cmiPriceUseBhsjg"]);
+                Assert.Equal("380.00", grid.Cell(1, 7).Text);
+                Menu(doc, "cmsPrice_ItemClicked", menu.Items["cmiPriceUseHsjg"]);
+                Assert.Equal("429.40", grid.Cell(1, 7).Text);
+            }
+        }
+
         [Fact]
         public void Explore()
         {
@@ -192,21 +263,21 @@ namespace Tests
             {
                 LeDocForm doc = NewUnit(main);
                 LeDoc ld = (LeDoc)Field(doc, "foLeDoc");
-                foreach (DataRow r in ld.Ds.Tables["List"].Rows) Console.WriteLine("LIST " + r["bh"] + " " + r["mc"] + " " + r["gcyl"] + " " + r["dj"] + " " + r["hj"]);
-                foreach (DataRow r in ld.Ds.Tables["Quota"].Rows) Console.WriteLine("QUOTA " + r["bh"] + " " + r["mc"] + " " + r["gcyl"] + " " + r["dj"]);
+                Page(doc, "tbpCombine");
+                FlexCell.Grid grid = Find<FlexCell.Grid>(doc, "grdCombine");
+                for (int r = 1; r < grid.Rows; r++) Console.WriteLine(string.Join("|", Enumerable.Range(1, 15).Select(c => grid.Cell(r, c).Text)));
+                foreach (DataRow r in ld.Ds.Tables["List"].Rows) Console.WriteLine("LIST " + r["bh"] + " " + r["dj"] + " " + r["hj"] + " gather=" + r["gather"]);
                 Console.WriteLine("qdf=" + ld.Qdf + " zzj=" + ld.Zzj);
-                TabControl tab = Find<TabControl>(doc, "tabLeDoc");
-                foreach (TabPage p in tab.TabPages) Console.WriteLine("TAB " + p.Name);
-                tab.SelectedTab = tab.TabPages["tbpCombine"];
+                grid.Range(1, 7, 1, 7).SelectCells();
+                Call(grid, "Commit", 1, 7, "400");
+                System.Threading.Thread.Sleep(1000);
                 Application.DoEvents();
-                foreach (DataRow r in ld.Ds.Tables["Combine"].Rows) Console.WriteLine("CB " + r["clbh"] + " " + r["clmc"] + " " + r["clyl"] + " " + r["scjg"]);
-                foreach (DataRow r in ld.Ds.Tables["Measure"].Rows) Console.WriteLine("CS " + r["csxh"] + " " + r["bm"] + " " + r["mc"] + " " + r["gs"] + " " + r["bl"] + " " + r["js"] + " " + r["je"]);
-                foreach (DataRow r in ld.Ds.Tables["Collect"].Rows) Console.WriteLine("FY " + r["xsxh"] + " " + r["fymc"] + " " + r["jsgs"] + " " + r["rate"] + " " + r["fees"] + " " + r["code"]);
-                foreach (DataRow r in ld.Ds.Tables["Other"].Rows) Console.WriteLine("OT " + r["otid"] + " " + r["xh"] + " " + r["mc"] + " " + r["je"]);
-                Console.WriteLine("qdf=" + ld.Qdf + " csf=" + ld.Csf + " qtf=" + ld.Qtf + " zzj=" + ld.Zzj);
-                TreeView tm = Find<TreeView>(doc, "tvwMeasure");
-                foreach (TreeNode n in tm.Nodes) { Console.WriteLine("TM " + n.Text + " " + n.GetType().Name); foreach (TreeNode c in n.Nodes) Console.WriteLine("  TM " + c.Text + " " + c.GetType().Name); }
-                foreach (ListViewItem it in Find<ListView>(doc, "lvwMeasureRate").Items) Console.WriteLine("MR " + it.Text + " " + it.SubItems[1].Text);
+                for (int r = 1; r < grid.Rows; r++) Console.WriteLine(string.Join("|", Enumerable.Range(1, 15).Select(c => grid.Cell(r, c).Text)));
+                foreach (DataRow r in ld.Ds.Tables["List"].Rows) Console.WriteLine("LIST " + r["bh"] + " " + r["dj"] + " " + r["hj"] + " gather=" + r["gather"]);
+                foreach (DataRow r in ld.Ds.Tables["Quota"].Rows) Console.WriteLine("Q " + r["bh"] + " " + r["dj"]);
+                Console.WriteLine("qdf=" + ld.Qdf + " zzj=" + ld.Zzj + " hist=" + File.ReadAllText(HistoryPrice.HistoryPriceXml));
+                Page(doc, "tbpProject");
+                foreach (DataRow r in ld.Ds.Tables["List"].Rows) Console.WriteLine("LIST " + r["bh"] + " " + r["dj"] + " " + r["hj"] + " gather=" + r["gather"]);
             }
         }
     }
