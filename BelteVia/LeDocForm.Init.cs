@@ -203,6 +203,8 @@ namespace BelteVia
             tbpCollect = new TabPage("费用汇总") { Name = "tbpCollect" };
             tbpReport = new TabPage("报表") { Name = "tbpReport" };
             tabLeDoc.TabPages.AddRange(new TabPage[] { tbpInfo, tbpProject, tbpMeasure, tbpOther, tbpCombine, tbpCollect, tbpReport });
+            foreach (TabPage page in tabLeDoc.TabPages)
+                components.Add(page);
             tabLeDoc.SelectedIndexChanged += tabLeDoc_SelectedIndexChanged;
             tabLeDoc.Deselected += tabLeDoc_Deselected;
             foreach (TabPage page in tabLeDoc.TabPages)

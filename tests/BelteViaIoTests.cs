@@ -79,22 +79,33 @@ namespace Tests
             Call(main, "Run_New");
             LeDocForm doc = (LeDocForm)main.MdiChildren.Last();
             Find<TextBox>(doc, "txtGcmc").Text = "教学楼";
+            AddUnit(doc, "土建", 100m, 20m);
+            return doc;
+        }
+
+        /// <summary>A unit under the project root with a dig (1-1) and a brick base (4-1) list, priced by the fee program 建筑工程.</summary>
+        static void AddUnit(LeDocForm doc, string name, decimal dig, decimal brick)
+        {
+            TreeView tree = Find<TreeView>(doc, "tvwManage");
+            tree.SelectedNode = tree.Nodes[0];
+            // The unit shown so far is saved when asked.
+            if (tree.Nodes[0].Nodes.Count > 0)
+                OnModal(f => f.DialogResult = DialogResult.Yes);
             Click(doc, "tlsManage", "tsbManageDwgc");
-            Find<TextBox>(doc, "txtGcmc").Text = "土建";
+            Find<TextBox>(doc, "txtGcmc").Text = name;
             Find<ComboBox>(doc, "cmbQdgf").SelectedItem = "LN2017";
             Application.DoEvents();
-            TabControl tab = Find<TabControl>(doc, "tabLeDoc");
-            tab.SelectedTab = tab.TabPages["tbpProject"];
-            Application.DoEvents();
+            Page(doc, "tbpProject");
+            Grid(doc, "dgvSepLstQut").CurrentCell = Grid(doc, "dgvSepLstQut").Rows[0].Cells["slq_bh"];
             LeDoc ld = (LeDoc)Field(doc, "foLeDoc");
             DataRow list = ld.Ds.Tables["List"].Rows[0];
             using (ListBase lb = Global.CreateListBase("LN2017"))
             {
                 ld.InputListItem(list, lb.ListItem(0, "010101002"), false);
-                list["gcyl"] = 100m;
+                list["gcyl"] = dig;
                 DataRow list2 = ld.AddList((int)list["qdid"], 0);
                 ld.InputListItem(list2, lb.ListItem(0, "010401001"), false);
-                list2["gcyl"] = 20m;
+                list2["gcyl"] = brick;
                 using (Quota quota = QuotaLib.CreateQuota("De24"))
                 {
                     ld.InputQuotaItem(ld.AddQuota(0, (int)list["qdid"]), quota.FindQuotaItem("1-1", false, false), false, false);
@@ -104,12 +115,11 @@ namespace Tests
             // The fee program for all quotas (dialog 选择取费程序: 建筑工程).
             OnModal(f =>
             {
-                TreeView tree = (TreeView)f.Controls[0];
-                tree.SelectedNode = tree.Nodes.Find("2", true)[0];
+                TreeView costs = (TreeView)f.Controls[0];
+                costs.SelectedNode = costs.Nodes.Find("2", true)[0];
                 ((Button)f.Controls.Cast<Control>().First(c => c.Text == "确定")).PerformClick();
             });
             Click(doc, "tlsProject", "tsbSelectCost");
-            return doc;
         }
 
         static DataGridView Grid(Form form, string name)
@@ -185,15 +195,6 @@ namespace Tests
             }
         }
 
-        /// <summary>Waits for the write-back the grid starts on its own thread for a price or flag edit.</summary>
-        static void WaitWriteBack(DataRow list)
-        {
-            for (int i = 0; i < 100 && !(bool)list["gather"]; i++)
-                System.Threading.Thread.Sleep(50);
-            System.Threading.Thread.Sleep(200);
-            Application.DoEvents();
-        }
-
         static void Menu(Form form, string handler, ToolStripItem item)
         {
             Call(form, handler, item.Owner, new ToolStripItemClickedEventArgs(item));
@@ -216,7 +217,6 @@ namespace Tests
                 Call(grid, "Commit", 1, 7, "abc");
                 Assert.Equal("380.00", grid.Cell(1, 7).Text);
                 Call(grid, "Commit", 1, 7, "400");
-                WaitWriteBack(brickList);
                 Assert.Equal("4188.80", grid.Cell(1, 8).Text);
                 Assert.Equal(400m, HistoryPrice.ReadPrice("De24.1003", 0m));
                 // Flag the mortar as an estimated price: it shows under 暂估材料 and in the other items.
@@ -257,27 +257,73 @@ namespace Tests
         }
 
         [Fact]
-        public void Explore()
+        public void MaterialsAreTracedToQuotasLabourPricedAndEditedAcrossTheProject()
         {
             using (MainForm main = Start())
             {
                 LeDocForm doc = NewUnit(main);
                 LeDoc ld = (LeDoc)Field(doc, "foLeDoc");
+                // J53: the bricks come from quota 4-1; 定位 jumps to it in the bill.
                 Page(doc, "tbpCombine");
                 FlexCell.Grid grid = Find<FlexCell.Grid>(doc, "grdCombine");
-                for (int r = 1; r < grid.Rows; r++) Console.WriteLine(string.Join("|", Enumerable.Range(1, 15).Select(c => grid.Cell(r, c).Text)));
-                foreach (DataRow r in ld.Ds.Tables["List"].Rows) Console.WriteLine("LIST " + r["bh"] + " " + r["dj"] + " " + r["hj"] + " gather=" + r["gather"]);
-                Console.WriteLine("qdf=" + ld.Qdf + " zzj=" + ld.Zzj);
+                grid.Range(1, 3, 1, 3).SelectCells();
+                OnModal(f =>
+                {
+                    DataGridView rows = (DataGridView)f.Controls.Find("DataGridView", false)[0];
+                    Assert.Equal(new[] { "", "4-1" }, rows.Rows.Cast<DataGridViewRow>().Select(r => (string)((DataRowView)r.DataBoundItem)["debh"]));
+                    rows.CurrentCell = rows.Rows[1].Cells[2];
+                    ((Button)f.Controls.Cast<Control>().Single(c => c.Text == "在分部分项表中定位")).PerformClick();
+                });
+                Click(doc, "tlsCombine", "tsbAntiLook");
+                Assert.Equal("tbpProject", Find<TabControl>(doc, "tabLeDoc").SelectedTab.Name);
+                Assert.Equal("4-1", Grid(doc, "dgvSepLstQut").CurrentRow.Cells["slq_bh"].Value);
+
+                // J54: the labour tool is for the 2008-2016 books; on De24 it only explains.
+                Page(doc, "tbpCombine");
+                string said = null;
+                OnModal(f => { said = f.Text; f.Close(); });
+                Click(doc, "tlsCombine", "tsbLabourPrice");
+                Assert.Equal("消息", said);
+                // On a unit of the 2016 book the labour price is raised from 110 to 130.
+                ld.Dedh = "De16";
+                DataRow digList = ld.Ds.Tables["List"].Select("bh = '010101002001'")[0];
+                decimal dig = (decimal)digList["hj"];
+                OnModal(f =>
+                {
+                    DataGridView labours = (DataGridView)f.Controls[0];
+                    Assert.Equal("综合工日", labours.Rows[0].Cells["clmc"].Value);
+                    labours.Rows[0].Cells["scjg"].Value = 130m;
+                    ((Button)f.Controls.Cast<Control>().Single(c => c.Text == "确定")).PerformClick();
+                });
+                Click(doc, "tlsCombine", "tsbLabourPrice");
+                Assert.Equal(130m, ld.Ds.Tables["Combine"].Select("clmc = '综合工日'")[0]["scjg"]);
+                Assert.True((decimal)digList["hj"] > dig);
+                ld.Dedh = "De24";
+
+                // J55: a second unit; on the project the bricks of both units are one row, re-priced for both.
+                AddUnit(doc, "二号楼", 50m, 10m);
+                // From the unit's materials, 整体工料机 saves it and shows the project's.
+                string file = Path.Combine(Path.GetTempPath(), "bv" + Guid.NewGuid().ToString("N") + ".gtlx");
+                doc.EngineeringManage.Engineering = file;
+                Page(doc, "tbpCombine");
+                Click(doc, "tlsCombine", "tsbWholeCombine");
+                Assert.True(File.Exists(file));
+                File.Delete(file);
+                TreeView tree = Find<TreeView>(doc, "tvwManage");
+                Assert.Equal("tbpCombine", Find<TabControl>(doc, "tabLeDoc").SelectedTab.Name);
+                Assert.Equal("标准砖 240×115×53", grid.Cell(1, 3).Text);
+                Assert.Equal("15.708", grid.Cell(1, 5).Text);
                 grid.Range(1, 7, 1, 7).SelectCells();
-                Call(grid, "Commit", 1, 7, "400");
-                System.Threading.Thread.Sleep(1000);
-                Application.DoEvents();
-                for (int r = 1; r < grid.Rows; r++) Console.WriteLine(string.Join("|", Enumerable.Range(1, 15).Select(c => grid.Cell(r, c).Text)));
-                foreach (DataRow r in ld.Ds.Tables["List"].Rows) Console.WriteLine("LIST " + r["bh"] + " " + r["dj"] + " " + r["hj"] + " gather=" + r["gather"]);
-                foreach (DataRow r in ld.Ds.Tables["Quota"].Rows) Console.WriteLine("Q " + r["bh"] + " " + r["dj"]);
-                Console.WriteLine("qdf=" + ld.Qdf + " zzj=" + ld.Zzj + " hist=" + File.ReadAllText(HistoryPrice.HistoryPriceXml));
-                Page(doc, "tbpProject");
-                foreach (DataRow r in ld.Ds.Tables["List"].Rows) Console.WriteLine("LIST " + r["bh"] + " " + r["dj"] + " " + r["hj"] + " gather=" + r["gather"]);
+                Call(grid, "Commit", 1, 7, "420");
+                OnModal(f => f.DialogResult = DialogResult.OK);
+                Click(doc, "tlsCombine", "tsbWholeCombine");
+                Assert.Equal("420.00", grid.Cell(1, 7).Text);
+                foreach (EngineeringNode unit in tree.Nodes[0].Nodes)
+                {
+                    LeDoc saved = new LeDoc();
+                    saved.Load(doc.EngineeringManage.DeCompressDirection + "\\" + unit.FileName, false);
+                    Assert.Equal(420m, saved.Ds.Tables["Detail"].Select("clmc = '标准砖 240×115×53'")[0]["scjg"]);
+                }
             }
         }
     }

@@ -258,7 +258,7 @@ namespace BelteVia
 			// A new quota starts in the document's own quota library.
 			row1["dedh"] = Dedh;
 			ds.Tables["Quota"].Rows.Add(row1);
-			SepLstQutTable.Rows.Add(2, row1["zmid"], fsn, ssn, t, "", "", "", 0, 0, 0, "", false, 0);
+			SepLstQutTable.Rows.Add(2, row1["zmid"], fsn, ssn, row1["zmxh"], "", "", "", 0, 0, 0, "", false, 0);
 			list["gather"] = true;
 			QdGather();
 			return row1;

@@ -170,10 +170,9 @@ namespace BelteVia
                         e.Column.ColumnName == "iszg" ||
                         e.Column.ColumnName == "ispb")
                     {
-                        // The write-back runs on its own thread per edit, with the edited row as
-                        // its argument.
-                        Thread thWriteBackCombine = new Thread(WriteBackCombine);
-                        thWriteBackCombine.Start(e.Row);
+                        // The write-back runs at once: write-backs on threads of their own changed the
+                        // tables at the same time and broke their indexes.
+                        WriteBackCombine(e.Row);
                     }
                 }
                 else

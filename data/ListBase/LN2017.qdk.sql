@@ -3,7 +3,7 @@ CREATE TABLE zylb (zybh TINYINT PRIMARY KEY, zylb TEXT, keys TEXT);
 INSERT INTO zylb VALUES (1, '建筑工程', '0101;0104'), (2, '装饰装修工程', '0111;0112');
 
 CREATE TABLE zydh (zydh TINYINT PRIMARY KEY, zymc TEXT, mrde TEXT, kxde TEXT);
-INSERT INTO zydh VALUES (0, '2024定额指引', 'De24', 'De16');
+INSERT INTO zydh VALUES (0, '2024定额指引', 'De24', 'De24;De16');
 
 CREATE TABLE dedh (dedh TEXT, zybh TINYINT, zydh TINYINT);
 INSERT INTO dedh VALUES ('De24', 1, 0), ('De24', 2, 0);
@@ -44,30 +44,32 @@ INSERT INTO csxm VALUES
 CREATE TABLE CostCatalogue (ID SMALLINT PRIMARY KEY, ParentID SMALLINT, GroupLevel TEXT, Notes TEXT, Have BIT, TypeAlias TEXT, TypeFilter TEXT);
 INSERT INTO CostCatalogue VALUES
  (1, 0, '2017清单计价', '', 0, NULL, NULL),
- (2, 1, '建筑工程', '一般计税法', 1, NULL, NULL),
- (3, 1, '装饰装修工程', '一般计税法', 1, NULL, NULL);
+ (2, 1, '建筑工程', '一般计税法', 1, '建筑工程', NULL),
+ (3, 1, '装饰装修工程', '一般计税法', 1, '装饰装修工程', NULL);
 
 CREATE TABLE CostRule (ID INT PRIMARY KEY, ParentID INT, CatID INT, Sn SMALLINT, Name TEXT, Formula TEXT, Rate CURRENCY, FeeCode TEXT, Notes TEXT);
--- CatID 1（清单计价模板）为费用汇总程序；其下 CatID 2、3（子目取费模板）为子目取费程序
+-- CatID 1 为清单计价模板（费用汇总，数字引用前面的行），2、3 为子目取费模板（按子目的人材机计费）
 INSERT INTO CostRule VALUES
  (1, 0, 1, 1, '分部分项工程费', 'QDF', 100, '', ''),
  (2, 0, 1, 2, '措施项目费', 'CSF', 100, '', ''),
  (3, 0, 1, 3, '其他项目费', 'QTF', 100, '', ''),
- (4, 0, 1, 4, '规费', 'RGF', 18, 'GF', ''),
+ (4, 0, 1, 4, '规费', 'R', 18, 'GF', ''),
  (5, 0, 1, 5, '税金', '1+2+3+4', 9, 'SJ', ''),
  (6, 0, 1, 6, '工程造价', '1+2+3+4+5', 100, 'ZZJ', ''),
  (7, 0, 2, 1, '人工费', 'RGF', 100, 'RGF', ''),
  (8, 0, 2, 2, '材料费', 'CLF', 100, 'CLF', ''),
  (9, 0, 2, 3, '机械费', 'JXF', 100, 'JXF', ''),
- (10, 0, 2, 4, '管理费', 'RGF+JXF', 20, 'GLF', ''),
- (11, 0, 2, 5, '利润', 'RGF+JXF', 16, 'LR', ''),
- (12, 0, 2, 6, '综合单价', '1+2+3+4+5', 100, 'DJ', ''),
- (13, 0, 3, 1, '人工费', 'RGF', 100, 'RGF', ''),
- (14, 0, 3, 2, '材料费', 'CLF', 100, 'CLF', ''),
- (15, 0, 3, 3, '机械费', 'JXF', 100, 'JXF', ''),
- (16, 0, 3, 4, '管理费', 'RGF+JXF', 15, 'GLF', ''),
- (17, 0, 3, 5, '利润', 'RGF+JXF', 12, 'LR', ''),
- (18, 0, 3, 6, '综合单价', '1+2+3+4+5', 100, 'DJ', '');
+ (10, 0, 2, 4, '管理费', 'RGF+JXF', 15, 'GLF', ''),
+ (11, 0, 2, 5, '利润', 'RGF+JXF', 10, 'LR', ''),
+ (17, 0, 2, 6, '综合单价', '1+2+3+4+5', 100, 'DJ', ''),
+ (18, 0, 2, 7, '合价', '6*DORLETOR', 100, 'HJ', ''),
+ (12, 0, 3, 1, '人工费', 'RGF', 100, 'RGF', ''),
+ (13, 0, 3, 2, '材料费', 'CLF', 100, 'CLF', ''),
+ (14, 0, 3, 3, '机械费', 'JXF', 100, 'JXF', ''),
+ (15, 0, 3, 4, '管理费', 'RGF', 20, 'GLF', ''),
+ (16, 0, 3, 5, '利润', 'RGF', 12, 'LR', ''),
+ (19, 0, 3, 6, '综合单价', '1+2+3+4+5', 100, 'DJ', ''),
+ (20, 0, 3, 7, '合价', '6*DORLETOR', 100, 'HJ', '');
 
 CREATE TABLE Rate (ID INT PRIMARY KEY, CatID INT, Zybh SMALLINT, Csbm TEXT COLLATE NOCASE, Name TEXT, Formula TEXT, Rate CURRENCY, Notes TEXT, csxm BIT);
 INSERT INTO Rate VALUES
@@ -79,4 +81,5 @@ CREATE TABLE CostTranslation (CostModule TEXT, ModID SMALLINT, CatID INT);
 INSERT INTO CostTranslation VALUES ('建筑工程2016', 2, 2);
 
 CREATE TABLE Qdbm_CostType (Qdbm_Head TEXT, TypeAlias TEXT);
-INSERT INTO Qdbm_CostType VALUES ('0101', '土石方工程'), ('0104', '砌筑工程');
+-- 清单编码前缀对应的费用类型（子目取费模板的 TypeAlias）
+INSERT INTO Qdbm_CostType VALUES ('0101', '建筑工程'), ('0104', '建筑工程'), ('0111', '装饰装修工程'), ('0112', '装饰装修工程');
