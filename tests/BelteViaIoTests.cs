@@ -326,5 +326,57 @@ namespace Tests
                 }
             }
         }
+
+        [Fact]
+        public void FeeSummaryTemplateIsChosenAndItsRowsEdited()
+        {
+            using (MainForm main = Start())
+            {
+                LeDocForm doc = NewUnit(main);
+                LeDoc ld = (LeDoc)Field(doc, "foLeDoc");
+                Page(doc, "tbpCollect");
+                DataGridView rows = Grid(doc, "dgvCollect");
+                Func<string, DataRow> fee = name => ld.Ds.Tables["Collect"].Select(string.Format("fymc = '{0}'", name))[0];
+                // J56: the fee program brought the summary; choosing the template again asks first, No keeps the rows.
+                TreeView modules = Find<TreeView>(doc, "tvwCollectModule");
+                modules.SelectedNode = modules.Nodes[0].Nodes[0];
+                fee("税金")["rate"] = 3m;
+                OnModal(f => f.DialogResult = DialogResult.No);
+                Call(doc, "lblSelectCostRule_Click", null, EventArgs.Empty);
+                Assert.Equal(3m, fee("税金")["rate"]);
+                OnModal(f => f.DialogResult = DialogResult.Yes);
+                Call(doc, "tvwCollectModule_NodeMouseDoubleClick", null, null);
+                Assert.Equal(9m, fee("税金")["rate"]);
+                Assert.Equal(new[] { "1", "2", "3", "4", "5", "6" }, rows.Rows.Cast<DataGridViewRow>().Select(r => (string)r.Cells["xsxh"].Value));
+                decimal zzj = ld.Zzj;
+                Assert.Equal((decimal)fee("工程造价")["fees"], zzj);
+
+                // J57: a row inserted after 其他项目费 renumbers the later rows, and the sums that ran over its place take it in.
+                rows.CurrentCell = rows.Rows[2].Cells["fymc"];
+                Click(doc, "tlsCollect", "tsbCollectInsertRow");
+                Assert.Equal("1+2+3+4+5", fee("税金")["jsgs"]);
+                Assert.Equal("1+2+3+4+5+6", fee("工程造价")["jsgs"]);
+                DataRow added = ld.Ds.Tables["Collect"].Select("xsxh = '4'")[0];
+                added["fymc"] = "创优费";
+                added["jsgs"] = "QDF";
+                added["rate"] = 2m;
+                Assert.Equal(Math.Round(ld.Qdf * 0.02m, 2), added["fees"]);
+                Assert.Equal(zzj + (decimal)added["fees"] + Math.Round((decimal)added["fees"] * 0.09m, 2), ld.Zzj, 0);
+                // A formula naming nothing known counts 0.
+                added["jsgs"] = "QDF+XYZ";
+                Assert.Equal(0m, added["fees"]);
+                rows.CurrentCell = rows.Rows[3].Cells["fymc"];
+                Click(doc, "tlsCollect", "tsbCollectRowMoveUp");
+                Assert.Equal("3", added["xsxh"]);
+                rows.CurrentCell = rows.Rows[2].Cells["fymc"];
+                Click(doc, "tlsCollect", "tsbCollectAppendSub");
+                Assert.Equal("3.1", ld.Ds.Tables["Collect"].Select("dady = " + added["fyid"])[0]["xsxh"]);
+                rows.CurrentCell = rows.Rows.Cast<DataGridViewRow>().Single(r => (string)r.Cells["xsxh"].Value == "3").Cells["fymc"];
+                Click(doc, "tlsCollect", "tsbCollectDeleteRow");
+                Assert.Equal(6, rows.Rows.Count);
+                Assert.Equal("1+2+3+4", fee("税金")["jsgs"]);
+                Assert.Equal(zzj, ld.Zzj);
+            }
+        }
     }
 }
