@@ -378,5 +378,71 @@ namespace Tests
                 Assert.Equal(zzj, ld.Zzj);
             }
         }
+
+        [Fact]
+        public void ReportsArePreviewedPrintedAndExportedFromBehindTheKeyCheck()
+        {
+            using (MainForm main = Start())
+            {
+                LeDocForm doc = NewUnit(main);
+                LeDoc ld = (LeDoc)Field(doc, "foLeDoc");
+                Find<TextBox>(doc, "txtJsdw").Text = "市教育局";
+                Page(doc, "tbpReport");
+                TreeView tree = Find<TreeView>(doc, "tvwReport");
+                Microsoft.Reporting.WinForms.ReportViewer viewer = Find<Microsoft.Reporting.WinForms.ReportViewer>(doc, "reportViewer");
+                // J58: the bid version lists the priced reports; the bill report shows the lists with 4-place quantities.
+                Assert.Equal("单位工程费用汇总表", tree.Nodes[0].Nodes[1].Text);
+                tree.SelectedNode = tree.Nodes[0].Nodes[2];
+                Assert.EndsWith("tb2-0.rdlc", viewer.LocalReport.ReportPath);
+                Assert.Equal("土建", viewer.LocalReport.Parameters["gcmc"][0]);
+                DataTable bill = (DataTable)viewer.LocalReport.DataSources.Single().Value;
+                Assert.Equal(new[] { "", "010101002001", "010401001001" }, bill.Rows.Cast<DataRow>().Select(r => (string)r["bh"]));
+                Assert.Contains("<Format>0.0000;-0.0000;\\</Format>", File.ReadAllText(viewer.LocalReport.ReportPath));
+                // The preparation version has the unpriced bill.
+                Find<RadioButton>(doc, "rdbQdbz").Checked = true;
+                Assert.Equal("分部分项工程量清单", tree.Nodes[0].Nodes[1].Text);
+                Find<RadioButton>(doc, "rdbQdbj").Checked = true;
+                tree.Nodes[0].Nodes[6].Checked = true;
+
+                // J59, J60: without a key printing and export refuse.
+                int refused = 0;
+                OnModal(f => { refused++; f.Close(); });
+                Find<Button>(doc, "btnPrints").PerformClick();
+                OnModal(f => { refused++; f.Close(); });
+                Find<Button>(doc, "btnExcel").PerformClick();
+                Assert.Equal(2, refused);
+                // Behind the check: each ticked report is prepared and sent to the printer (the stand-in renders no page).
+                List<ReportNode> ticked = (List<ReportNode>)Call(doc, "CheckedReports", tree.Nodes, new List<ReportNode>());
+                Assert.Equal(new[] { "tb0-0", "tb1-0", "tb2-0", "tb3-0", "tb4-0", "tb5-0" }, ticked.Select(n => n.Rdlc));
+                foreach (ReportNode node in ticked)
+                {
+                    Call(doc, "PrepareReport", node);
+                    using (ReportNoPreview report = new ReportNoPreview(viewer.LocalReport, node.Infeed))
+                        report.Run();
+                }
+                Assert.Equal("Rcj", viewer.LocalReport.DataSources.Single().Name);
+                // ... and exported to an .xls workbook, one sheet per ticked report.
+                string xls = Path.Combine(Path.GetTempPath(), "bv" + Guid.NewGuid().ToString("N") + ".xls");
+                using (ExportXls export = new ExportXls(ld, doc, ticked.ConvertAll(n => n.Rdlc), EngineeringType.Dwgc, true))
+                {
+                    ((TextBox)Field(export, "txtXlsPath")).Text = xls;
+                    // 导出 writes the file, and the same button, now 完成, closes the dialog.
+                    OnModal(f => { ((Button)Field(f, "btnExport")).PerformClick(); ((Button)Field(f, "btnExport")).PerformClick(); });
+                    export.ShowDialog();
+                }
+                using (FileStream stream = File.OpenRead(xls))
+                {
+                    NPOI.HSSF.UserModel.HSSFWorkbook book = new NPOI.HSSF.UserModel.HSSFWorkbook(stream);
+                    Assert.Equal(new[] { "封面", "单位工程费用汇总表", "分部分项工程量清单与计价表", "措施项目清单与计价表", "其他项目清单与计价表", "人材机汇总表" },
+                        Enumerable.Range(0, book.NumberOfSheets).Select(i => book.GetSheetName(i)));
+                    Assert.Equal("招 标 人：市教育局", book.GetSheet("封面").GetRow(2).GetCell(0).StringCellValue);
+                    NPOI.SS.UserModel.ISheet sheet = book.GetSheet("分部分项工程量清单与计价表");
+                    Assert.Equal("010401001001", sheet.GetRow(5).GetCell(1).StringCellValue);
+                    Assert.Equal("20.0000", sheet.GetRow(5).GetCell(5).StringCellValue);
+                    Assert.Equal(string.Format("{0:F2}", ld.Qdf), sheet.GetRow(6).GetCell(7).StringCellValue);
+                }
+                File.Delete(xls);
+            }
+        }
     }
 }
