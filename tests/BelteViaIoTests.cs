@@ -444,5 +444,93 @@ namespace Tests
                 File.Delete(xls);
             }
         }
+
+        static IEnumerable<Control> Nest(Control.ControlCollection controls)
+        {
+            return controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Nest(c.Controls)));
+        }
+
+        /// <summary>Answers the next file dialog with path (Cancel when null), then runs next on the modal after it.</summary>
+        static void PickFile(string path, Action<Form> next = null)
+        {
+            OnModal(f =>
+            {
+                if (next != null)
+                    OnModal(next);
+                if (path == null)
+                {
+                    f.Close();
+                    return;
+                }
+                Nest(f.Controls).Where(c => c.GetType() == typeof(ComboBox)).ElementAt(1).Text = path;
+                Nest(f.Controls).OfType<Button>().Single(b => b.Text == "Open" || b.Text == "Save").PerformClick();
+            });
+        }
+
+        [Fact]
+        public void TenderFileIsExportedFromAProjectAndImportedBack()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "bv" + Guid.NewGuid().ToString("N") + ".gtlx");
+            string tender = Path.ChangeExtension(file, ".lnzb");
+            using (MainForm main = Start())
+            {
+                LeDocForm doc = NewUnit(main);
+                LeDoc ld = (LeDoc)Field(doc, "foLeDoc");
+                Find<TextBox>(doc, "txtGcbh").Text = "TJ-01";
+                ld.AddOtherSub(-1, 0)["mc"] = "设计变更";
+                ld.AddOtherSub(-1, 0)["mc"] = "政策调整";
+                ld.AddOtherSub(-5, 1)["mc"] = "普工";
+                AddUnit(doc, "二号楼", 50m, 10m);
+                doc.EngineeringManage.Engineering = file;
+                doc.Activate();
+                Call(main, "Run_Save");
+                doc.Close();
+
+                // J6: cancelling the file choice does nothing; choosing the saved project writes the tender file.
+                PickFile(null);
+                Call(main, "Run_ExportLnzb");
+                Assert.False(File.Exists(tender));
+                string said = null;
+                PickFile(file, f => { said = f.Text; f.Close(); });
+                Call(main, "Run_ExportLnzb");
+                Assert.Equal("提示", said);
+                DataSet read = new DataSet();
+                read.ReadXmlSchema(Path.Combine(Global.SysDataDirection, "新点招标架构(3.0).xsd"));
+                read.ReadXml(tender);
+                DataRow summary = read.Tables["JingJiBiao"].Rows.Cast<DataRow>().Single();
+                Assert.Equal("教学楼", summary["Xmmc"]);
+                Assert.Equal(new[] { "土建", "二号楼" }, read.Tables["Gcxx"].Rows.Cast<DataRow>().Select(r => (string)r["Dwgcmc"]));
+                DataRow first = read.Tables["Gcxx"].Rows[0];
+                Assert.Equal("TJ-01", first["Dwgcbh"]);
+                DataRow[] lists = first.GetChildRows("Gcxx_Qdxm")[0].GetChildRows("Qdxm_QdBt")[0].GetChildRows("QdBt_QdMx");
+                Assert.Equal(new[] { "010101002001", "010401001001" }, lists.Select(r => (string)r["Qdbm"]));
+                Assert.Equal(100m, lists[0]["Sl"]);
+                Assert.Equal("1.土壤类别;2.挖土深度;3.弃土运距", lists[0]["Xmtz"]);
+                Assert.Equal(new[] { "1", "2", "2.1", "2.2", "3", "4" }, first.GetChildRows("Gcxx_Qtxm")[0].GetChildRows("Qtxm_QtxmMx").Select(r => (string)r["Xmlb"]));
+                Assert.Equal(new[] { "设计变更", "政策调整" }, first.GetChildRows("Gcxx_Zlje")[0].GetChildRows("Zlje_ZljeMx").Select(r => (string)r["Mc"]));
+                Assert.Equal(2, first.GetChildRows("Gcxx_Csxm")[0].GetChildRows("Csxm_Csxm1")[0].GetChildRows("Csxm1_Csxm1Mx").Length);
+
+                // J5: the tender file opens as a new project with both units, their lists, features, measures and other items.
+                PickFile(tender);
+                Call(main, "Run_EpImport");
+                LeDocForm imported = (LeDocForm)main.MdiChildren.Single();
+                TreeView tree = Find<TreeView>(imported, "tvwManage");
+                Assert.Equal("教学楼", tree.Nodes[0].Text);
+                Assert.Equal(new[] { "土建", "二号楼" }, tree.Nodes[0].Nodes.Cast<TreeNode>().Select(n => n.Text));
+                tree.SelectedNode = tree.Nodes[0].Nodes[0];
+                Click(imported, "tlsManage", "tsbManageLoad");
+                LeDoc unit = (LeDoc)Field(imported, "foLeDoc");
+                Assert.Equal("TJ-01", unit.Bdbh);
+                Assert.Equal(new[] { "010101002001", "010401001001" }, unit.Ds.Tables["List"].Rows.Cast<DataRow>().Select(r => (string)r["bh"]));
+                Assert.Equal(new[] { "土壤类别", "挖土深度", "弃土运距" }, unit.Ds.Tables["Feature"].Select("qdid = " + unit.Ds.Tables["List"].Rows[0]["qdid"], "tzxh").Select(r => (string)r["tzms"]));
+                Assert.Equal(2, unit.GetMeasureView().Count);
+                Assert.Equal(new[] { "设计变更", "政策调整" }, unit.GetOtherSubView(-1).Cast<DataRowView>().Select(r => (string)r["mc"]));
+                Assert.Equal("普工", unit.Ds.Tables["OtherSub"].Select("otid = -5 and dady = 1")[0]["mc"]);
+                imported.EngineeringManage.Engineering = Path.ChangeExtension(file, ".imported.gtlx");
+                imported.Close();
+            }
+            foreach (string f in Directory.GetFiles(Path.GetDirectoryName(file), Path.GetFileNameWithoutExtension(file) + "*"))
+                File.Delete(f);
+        }
     }
 }
