@@ -486,6 +486,11 @@ namespace Tests
                 Call(main, "Run_Save");
                 doc.Close();
 
+                // J7: the code holds nothing to write for the Lntb tables; the item says so.
+                string lntb = null;
+                OnModal(f => { lntb = f.Text; f.Close(); });
+                Call(main, "Run_ExportLntb");
+                Assert.Equal("提示", lntb);
                 // J6: cancelling the file choice does nothing; choosing the saved project writes the tender file.
                 PickFile(null);
                 Call(main, "Run_ExportLnzb");
@@ -531,6 +536,163 @@ namespace Tests
             }
             foreach (string f in Directory.GetFiles(Path.GetDirectoryName(file), Path.GetFileNameWithoutExtension(file) + "*"))
                 File.Delete(f);
+        }
+
+        /// <summary>A BePro project (.gtbx) written by BePro's document class: one unit on De16, a section with two quotas.</summary>
+        static string BeProProject()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "bv" + Guid.NewGuid().ToString("N") + ".gtbx");
+            EngineeringManage project = new EngineeringManage(Path.Combine(Global.TempDirection, Guid.NewGuid().ToString()),
+                Global.SysDataDirection + "\\BeTemplate.dxgc", Global.SysDataDirection + "\\BeTemplate.dwgc", ApplicationType.Be);
+            BePro.BeDoc bd = new BePro.BeDoc();
+            bd.Load(project.Root, false);
+            bd.Gcmc = "综合楼";
+            bd.Dedh = "De16";
+            bd.Save();
+            bd.Load(project.NewEngineering("0", EngineeringType.Dwgc), false);
+            bd.Gcmc = "土建";
+            bd.Dedh = "De16";
+            bd.Qfwj = "建筑工程2016";
+            bd.Ds.Tables["Info"].Rows[0]["qfid"] = 2;
+            DataRow separate = bd.AddSeparate(0);
+            separate["mc"] = "土石方";
+            using (Quota quota = QuotaLib.CreateQuota("De16"))
+            {
+                DataRow dig = bd.AddQuota(0, (int)separate["fbid"]);
+                bd.InputQuotaItem(dig, quota.FindQuotaItem("1-1", false, false), UnaddExecuteMethod.Add);
+                dig["gcyl"] = 2m;
+                DataRow brick = bd.AddQuota((int)dig["zmid"], 0);
+                bd.InputQuotaItem(brick, quota.FindQuotaItem("4-1", false, false), UnaddExecuteMethod.Add);
+                brick["gcyl"] = 3m;
+            }
+            bd.Save();
+            project.Engineering = file;
+            project.SaveEngineering();
+            project.CloseEngineering();
+            return file;
+        }
+
+        [Fact]
+        public void BeProProjectIsImportedAsABillProject()
+        {
+            using (MainForm main = Start())
+            {
+                string gtbx = BeProProject();
+                // J8 (a): each quota of the BePro project becomes a list with that quota, priced by the fee program mapped from its fee file.
+                PickFile(gtbx);
+                Call(main, "Run_ImportBePro");
+                LeDocForm doc = (LeDocForm)main.MdiChildren.Single();
+                TreeView tree = Find<TreeView>(doc, "tvwManage");
+                Assert.Equal("综合楼", tree.Nodes[0].Text);
+                tree.SelectedNode = tree.Nodes[0].Nodes[0];
+                Click(doc, "tlsManage", "tsbManageLoad");
+                LeDoc ld = (LeDoc)Field(doc, "foLeDoc");
+                Assert.Equal("土建", ld.Gcmc);
+                Assert.Equal("LN2017", ld.Qdk);
+                Assert.Equal(2, ld.Qfid);
+                Assert.Equal(new[] { "1-1", "4-1" }, ld.Ds.Tables["Quota"].Select("", "zmid").Select(r => (string)r["bh"]));
+                DataRow[] lists = ld.Ds.Tables["List"].Select("", "qdxh");
+                Assert.Equal(2, lists.Length);
+                Assert.True((decimal)lists[1]["hj"] > 0);
+                Assert.Equal(ld.Qdf, ld.Ds.Tables["Collect"].Select("fymc = '分部分项工程费'")[0]["fees"]);
+                doc.EngineeringManage.Engineering = Path.ChangeExtension(gtbx, ".gtlx");
+                doc.Close();
+                File.Delete(gtbx);
+                File.Delete(Path.ChangeExtension(gtbx, ".gtlx"));
+            }
+        }
+
+        /// <summary>Runs SQL on a Jet file, which the programs' OleDb replacement keeps as SQLite, with the sqlite3 tool the build uses.</summary>
+        static void Sql(string file, string sql)
+        {
+            using (System.Diagnostics.Process tool = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("sqlite3", "-bail \"" + file + "\"")
+            { RedirectStandardInput = true, UseShellExecute = false }))
+            {
+                tool.StandardInput.Write(sql);
+                tool.StandardInput.Close();
+                tool.WaitForExit();
+                Assert.Equal(0, tool.ExitCode);
+            }
+        }
+
+        [Fact]
+        public void LegacyBeProFileIsImportedAsABillProject()
+        {
+            string gtb = Path.Combine(Path.GetTempPath(), "bv" + Guid.NewGuid().ToString("N") + ".gtb");
+            using (MainForm main = Start())
+            {
+                // A 2008 BePro file: the project, a unit on De16 with one section of two quotas, its fees and a measure.
+                File.Copy(Path.Combine(Global.SysDataDirection, "Template.gtb"), gtb);
+                const string info = "(gcid, parent, xh, dwgc, gcmc, gcbh, zybh, wjlb, dedh, zrdw, isss, istd, hlws, zbmc, jzmj, zbdw, bzrq, zjqz, qtmc, iszd, zdbt, " +
+                    "dyrq, dyrj, dyb5, jsdw, sgqy, bzdw, bzje, shdw, shje, sddw, sdje, gcxz, zjly, glms, beiz, bzrn, bzzh, shrn, shrq)";
+                const string quota = "(zmid, fbid, gcid, xh, dedh, debh, bm, mc, dw, dorletor, dj, drgf, dclf, djxf, hj, hrgf, hclf, hjxf, bz, rgfc, clfc, jxfc, " +
+                    "rgxs, clxs, jxxs, zmlb, csxm, tzxm, tzxx, deid, mlid, chao, xjws, ylgs)";
+                const string detail = "(dtid, zmid, gcid, clbh, clmc, cldw, cljg, scjg, jsjs, clyl, clbz, isrs, iszc, iswz, rgf, clf, jxf, tpbh, bz)";
+                Sql(gtb,
+                    "INSERT INTO Info " + info + " VALUES (1, 0, 1, 0, '实验楼', '', 0, '', 'De16', 0, 0, 0, 2, '建筑面积', 800, '平方米', '2025-03-01', 0, '', 0, '', 0, 0, 0, '市教育局', '', '', 0, '', 0, '', 0, '', '', '', '', '', '', '', '2025-03-01');" +
+                    "INSERT INTO Info " + info + " VALUES (2, 1, 1, 1, '土建', 'SY-01', 0, '', 'De16', 0, 0, 0, 2, '建筑面积', 800, '平方米', '2025-03-01', 0, '', 0, '', 0, 0, 0, '市教育局', '建工集团', '', 0, '', 0, '', 0, '', '', '', '', '李四', 'A001', '王五', '2025-03-02');" +
+                    "INSERT INTO Separate (fbid, gcid, hzfx, xh, mc, hj, hrgf, hclf, hjxf, bz) VALUES (1, 2, '', 1, '基础工程', 0, 0, 0, 0, '');" +
+                    "INSERT INTO Quota " + quota + " VALUES (1, 1, 2, 1, 'De16', '1-1', '010101003', '人工挖土方 一、二类土', '100m3', 3, 2400, 2400, 0, 0, 7200, 7200, 0, 0, '', 0, 0, 0, 1, 1, 1, 5, 0, 0, '', 1, 2, 0, 3, '');" +
+                    "INSERT INTO Quota " + quota + " VALUES (2, 1, 2, 2, 'De16', '4-1', '010301001', '砖基础 M5水泥砂浆', '10m3', 2, 3485.43, 960, 2466.93, 58.5, 6970.86, 1920, 4933.86, 117, '', 0, 0, 0, 1, 1, 1, 0, 0, 0, '', 4, 5, 0, 3, '');" +
+                    "INSERT INTO Detail " + detail + " VALUES (1, 1, 2, '0001', '综合工日', '工日', 80, 80, '', 30, 1, 0, 0, 0, 80, 0, 0, '', '');" +
+                    "INSERT INTO Detail " + detail + " VALUES (2, 2, 2, '0001', '综合工日', '工日', 80, 80, '', 12, 1, 0, 0, 0, 80, 0, 0, '', '');" +
+                    "INSERT INTO Detail " + detail + " VALUES (3, 2, 2, '1003', '标准砖 240×115×53', '千块', 380, 400, '', 5.236, 3, 0, 0, 0, 0, 380, 0, '', '');" +
+                    "INSERT INTO Cost (id, parentid, daid, gcid, sn, name, formula, rate, fee, feecode, notes, expd, print) VALUES " +
+                    "(1, 0, 1, 2, 1, '直接费', 'A', 100, 14170.86, '', '', 1, 1), (2, 0, 1, 2, 2, '措施费', '', 0, 0, '', '', 1, 1), " +
+                    "(3, 2, 1, 2, 1, '安全文明施工费', 'RGF+JXF', 12, 0, '', '', 1, 1), (4, 0, 1, 2, 3, '企业管理费', 'RGF+JXF', 15, 0, 'GLF', '', 1, 1), " +
+                    "(5, 0, 1, 2, 4, '利润', 'RGF+JXF', 10, 0, 'LR', '', 1, 1), (6, 0, 1, 2, 5, '税金', 'A', 3.48, 0, 'SJ', '', 1, 1);");
+
+                // J8 (b): the legacy file gives a project with its unit, priced on the 2008 list standard by the matching fee program.
+                PickFile(gtb);
+                Call(main, "Run_ImportBePro");
+                LeDocForm doc = (LeDocForm)main.MdiChildren.Single();
+                TreeView tree = Find<TreeView>(doc, "tvwManage");
+                Assert.Equal("实验楼", tree.Nodes[0].Text);
+                tree.SelectedNode = tree.Nodes[0].Nodes[0];
+                Click(doc, "tlsManage", "tsbManageLoad");
+                LeDoc ld = (LeDoc)Field(doc, "foLeDoc");
+                Assert.Equal("土建", ld.Gcmc);
+                Assert.Equal("LN2008", ld.Qdk);
+                Assert.Equal("李四", ld.Zjs);
+                Assert.Equal(new[] { "010101003001", "010301001001" }, ld.Ds.Tables["List"].Select("", "qdxh").Select(r => (string)r["bh"]));
+                Assert.Equal(15m, ld.Ds.Tables["CostModule"].Select("code = 'GLF'")[0]["rate"]);
+                Assert.Equal(3.48m, ld.Ds.Tables["Collect"].Select("code = 'SJ'")[0]["rate"]);
+                Assert.Equal("安全文明施工费", ld.GetMeasureView()[0]["mc"]);
+                Assert.Equal(400m, ld.Ds.Tables["Detail"].Select("clmc = '标准砖 240×115×53'")[0]["scjg"]);
+                Assert.True(ld.Qdf > 0);
+                doc.EngineeringManage.Engineering = Path.ChangeExtension(gtb, ".gtlx");
+                doc.Close();
+            }
+            File.Delete(gtb);
+            File.Delete(Path.ChangeExtension(gtb, ".gtlx"));
+        }
+
+        [Fact]
+        public void Le2008ProjectTreeIsImported()
+        {
+            string mdb = Path.Combine(Path.GetTempPath(), "bv" + Guid.NewGuid().ToString("N") + ".mdb");
+            Sql(mdb, "CREATE TABLE Info (gcid INT PRIMARY KEY, parn INT, dwgc BIT, gcmc TEXT, jsdw TEXT, sgqy TEXT, tbfr TEXT, bjy TEXT, bjzh TEXT, jzmj CURRENCY);" +
+                "INSERT INTO Info VALUES (1, -1, 0, '', '市教育局', '建工集团', '赵六', '李四', 'A001', 2400), (2, 0, 0, '一号楼', '', '', '', '', '', 1200)," +
+                " (3, 2, 1, '土建', '', '', '', '', '', 0), (4, 0, 1, '室外工程', '', '', '', '', '', 0);");
+            using (MainForm main = Start())
+            {
+                // J9: the file's project, single item and units become a new project's tree, shown in a window.
+                PickFile(null);
+                Call(main, "mnuTool_ImportLe2008_Click", null, EventArgs.Empty);
+                Assert.Empty(main.MdiChildren);
+                PickFile(mdb);
+                Call(main, "mnuTool_ImportLe2008_Click", null, EventArgs.Empty);
+                LeDocForm doc = (LeDocForm)main.MdiChildren.Single();
+                TreeNode root = Find<TreeView>(doc, "tvwManage").Nodes[0];
+                Assert.Equal(Path.GetFileNameWithoutExtension(mdb), root.Text);
+                Assert.Equal(new[] { "一号楼", "室外工程" }, root.Nodes.Cast<TreeNode>().Select(n => n.Text));
+                Assert.Equal("土建", root.Nodes[0].Nodes.Cast<TreeNode>().Single().Text);
+                Assert.Equal("李四", ((LeDoc)Field(doc, "foLeDoc")).Zjs);
+                doc.EngineeringManage.Engineering = Path.ChangeExtension(mdb, ".gtlx");
+                doc.Close();
+            }
+            File.Delete(mdb);
+            File.Delete(Path.ChangeExtension(mdb, ".gtlx"));
         }
     }
 }

@@ -88,7 +88,7 @@ namespace BelteVia
                 foreach (DataRowView drv in view)
                 {
                     string guid = manager.NewEngineering("0", EngineeringType.Dxgc);
-                    dicWhole.Add((int)drv["gcid"], guid);
+                    dicWhole.Add((int)drv["gcid"], Path.GetFileNameWithoutExtension(guid));
 
                     le.Load(guid, false);
                     le.Gcmc = (string)drv["gcmc"];
@@ -116,6 +116,9 @@ namespace BelteVia
                 }
             }
             #endregion
+
+            LeDocForm form = new LeDocForm(this, manager, manager.CreateEngineeringTree());
+            form.Show();
         }
 
         /// <summary>

@@ -78,7 +78,8 @@ INSERT INTO Rate VALUES
  (3, 2, 1, '011701001', '综合脚手架', 'RGF', 6, '', 0);
 
 CREATE TABLE CostTranslation (CostModule TEXT, ModID SMALLINT, CatID INT);
-INSERT INTO CostTranslation VALUES ('建筑工程2016', 2, 2);
+-- 套价文件的取费（模板文件、编号）对应的清单计价模板：导入时取其下各子目取费模板
+INSERT INTO CostTranslation VALUES ('建筑工程2016', 2, 1);
 
 CREATE TABLE Qdbm_CostType (Qdbm_Head TEXT, TypeAlias TEXT);
 -- 清单编码前缀对应的费用类型（子目取费模板的 TypeAlias）
