@@ -1045,14 +1045,15 @@ namespace BelteVia
         }
 
         /// <summary>
-        /// 离开单位工程的工料机汇总：价格回写过的子目重新汇总到清单，并重算措施、甲供与费用汇总
+        /// 离开单位工程的分部分项或工料机汇总：改过的子目重新汇总到清单，需要时重新分析工料机，并重算措施、甲供与费用汇总
         /// </summary>
         private void tabLeDoc_Deselected(object sender, TabControlEventArgs e)
         {
-            if (e.TabPage == foCombinePage && foLeDoc.Dwgc && foLeDoc.NeedAnalyse)
+            if (foLeDoc.Dwgc && (e.TabPage == foCombinePage || e.TabPage == tbpProject) && foLeDoc.HasChanges())
             {
                 foLeDoc.QdGather();
-                foLeDoc.Analyse();
+                if (foLeDoc.NeedAnalyse)
+                    foLeDoc.Analyse();
                 foLeDoc.CalcMeasure();
                 foLeDoc.CalcJgf();
                 foLeDoc.CalcCollect();
