@@ -143,7 +143,7 @@ namespace Tests
                 // J48: the fee program brought two measure rates; a measure from the tree, then a rate for it.
                 Page(doc, "tbpMeasure");
                 DataGridView measures = Grid(doc, "dgvMeasure");
-                Assert.Equal(Math.Round((ld.Rgf + ld.Jxf) * 16.5m / 100, 2), ld.GetMeasureView()[0]["je"]);
+                Assert.Equal(Math.Round((ld.Rgf + ld.Jxf) * 16.5m / 100, 2, MidpointRounding.AwayFromZero), ld.GetMeasureView()[0]["je"]);
                 TreeView tree = Find<TreeView>(doc, "tvwMeasure");
                 tree.SelectedNode = tree.Nodes[1].Nodes[0];
                 measures.CurrentCell = measures.Rows[1].Cells[1];
