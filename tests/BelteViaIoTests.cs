@@ -270,7 +270,7 @@ namespace Tests
                 OnModal(f =>
                 {
                     DataGridView rows = (DataGridView)f.Controls.Find("DataGridView", false)[0];
-                    Assert.Equal(new[] { "", "4-1" }, rows.Rows.Cast<DataGridViewRow>().Select(r => (string)((DataRowView)r.DataBoundItem)["debh"]));
+                    Assert.Equal(new[] { "", "4-1" }, rows.Rows.Cast<DataGridViewRow>().Select(r => (string)r.Cells["debh"].Value));
                     rows.CurrentCell = rows.Rows[1].Cells[2];
                     ((Button)f.Controls.Cast<Control>().Single(c => c.Text == "在分部分项表中定位")).PerformClick();
                 });

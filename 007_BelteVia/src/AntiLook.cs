@@ -355,7 +355,6 @@ namespace BelteVia
             // through DataBoundItem.
             DataGridView.AutoGenerateColumns = false;
             DataGridView.VirtualMode = false;
-            DataGridView.DataSource = result;
 
             DataGridView.Columns["qdbm"].DataPropertyName = "qdbm";
             DataGridView.Columns["debh"].DataPropertyName = "debh";
@@ -368,6 +367,8 @@ namespace BelteVia
                 result.DefaultView.Sort = "fbxh,qdxh";
                 DataGridView.Columns["qdxh"].DataPropertyName = "qdxh";
             }
+            // Bound after the columns are named, so every column takes its field when the rows are made.
+            DataGridView.DataSource = result;
         }
 
         private void btnPositioning_Click(object sender, EventArgs e)
