@@ -442,6 +442,17 @@ namespace Tests
                     Assert.Equal(string.Format("{0:F2}", ld.Qdf), sheet.GetRow(6).GetCell(7).StringCellValue);
                 }
                 File.Delete(xls);
+
+                // On the project the summary report lists its units.
+                decimal zzj = ld.Zzj;
+                Find<TreeView>(doc, "tvwManage").SelectedNode = Find<TreeView>(doc, "tvwManage").Nodes[0];
+                OnModal(f => f.DialogResult = DialogResult.Yes);
+                Click(doc, "tlsManage", "tsbManageLoad");
+                Page(doc, "tbpReport");
+                tree.SelectedNode = tree.Nodes[0].Nodes[0];
+                DataTable units = (DataTable)viewer.LocalReport.DataSources.Single().Value;
+                Assert.Equal("土建", units.Rows.Cast<DataRow>().Single()["gcmc"]);
+                Assert.Equal(zzj, units.Rows[0]["zzj"]);
             }
         }
 
