@@ -50,11 +50,6 @@ namespace Tests
             Application.Idle += idle;
         }
 
-        static void Close(Form form)
-        {
-            form.DialogResult = DialogResult.OK;
-        }
-
         static MainForm Start()
         {
             new Global("BelteVia");
