@@ -42,10 +42,11 @@ INSERT INTO csxm VALUES
  (5, 4, 1, '011701001', '综合脚手架', 'm2', 0, 1);
 
 CREATE TABLE CostCatalogue (ID SMALLINT PRIMARY KEY, ParentID SMALLINT, GroupLevel TEXT, Notes TEXT, Have BIT, TypeAlias TEXT, TypeFilter TEXT);
+-- TypeFilter：选用整个模板时，各子目按此条件取用其中一种取费
 INSERT INTO CostCatalogue VALUES
  (1, 0, '2017清单计价', '', 0, NULL, NULL),
- (2, 1, '建筑工程', '一般计税法', 1, '建筑工程', NULL),
- (3, 1, '装饰装修工程', '一般计税法', 1, '装饰装修工程', NULL);
+ (2, 1, '建筑工程', '一般计税法', 1, '建筑工程', 'dedh=''De24'''),
+ (3, 1, '装饰装修工程', '一般计税法', 1, '装饰装修工程', 'dedh=''De16''');
 
 CREATE TABLE CostRule (ID INT PRIMARY KEY, ParentID INT, CatID INT, Sn SMALLINT, Name TEXT, Formula TEXT, Rate CURRENCY, FeeCode TEXT, Notes TEXT);
 -- CatID 1 为清单计价模板（费用汇总，数字引用前面的行），2、3 为子目取费模板（按子目的人材机计费）
