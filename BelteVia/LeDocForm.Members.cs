@@ -1160,6 +1160,22 @@ namespace BelteVia
             }
         }
 
+        /// <summary>
+        /// 离开单位工程的分部分项或工料机汇总：改过的子目重新汇总到清单，需要时重新分析工料机，并重算措施、甲供与费用汇总
+        /// </summary>
+        private void tabLeDoc_Deselected(object sender, TabControlEventArgs e)
+        {
+            if (foLeDoc.Dwgc && (e.TabPage == foCombinePage || e.TabPage == tbpProject) && foLeDoc.HasChanges())
+            {
+                foLeDoc.QdGather();
+                if (foLeDoc.NeedAnalyse)
+                    foLeDoc.Analyse();
+                foLeDoc.CalcMeasure();
+                foLeDoc.CalcJgf();
+                foLeDoc.CalcCollect();
+            }
+        }
+
         private void tvwCombine_AfterSelect(object sender, TreeViewEventArgs e)
         {
             if (tabLeDoc.SelectedTab == foCombinePage)
