@@ -490,6 +490,7 @@ namespace Tests
                 doc.EngineeringManage.Engineering = file;
                 doc.Activate();
                 Call(main, "Run_Save");
+                OnModal(f => { if (f.Text == "保存") f.DialogResult = DialogResult.Yes; });
                 doc.Close();
 
                 // J7: the code holds nothing to write for the Lntb tables; the item says so.
@@ -538,6 +539,7 @@ namespace Tests
                 Assert.Equal(new[] { "设计变更", "政策调整" }, unit.GetOtherSubView(-1).Cast<DataRowView>().Select(r => (string)r["mc"]));
                 Assert.Equal("普工", unit.Ds.Tables["OtherSub"].Select("otid = -5 and dady = 1")[0]["mc"]);
                 imported.EngineeringManage.Engineering = Path.ChangeExtension(file, ".imported.gtlx");
+                OnModal(f => { if (f.Text == "保存") f.DialogResult = DialogResult.Yes; });
                 imported.Close();
             }
             foreach (string f in Directory.GetFiles(Path.GetDirectoryName(file), Path.GetFileNameWithoutExtension(file) + "*"))
@@ -602,6 +604,7 @@ namespace Tests
                 Assert.True((decimal)lists[1]["hj"] > 0);
                 Assert.Equal(ld.Qdf, ld.Ds.Tables["Collect"].Select("fymc = '分部分项工程费'")[0]["fees"]);
                 doc.EngineeringManage.Engineering = Path.ChangeExtension(gtbx, ".gtlx");
+                OnModal(f => { if (f.Text == "保存") f.DialogResult = DialogResult.Yes; });
                 doc.Close();
                 File.Delete(gtbx);
                 File.Delete(Path.ChangeExtension(gtbx, ".gtlx"));
@@ -667,6 +670,7 @@ namespace Tests
                 Assert.Equal(400m, ld.Ds.Tables["Detail"].Select("clmc = '标准砖 240×115×53'")[0]["scjg"]);
                 Assert.True(ld.Qdf > 0);
                 doc.EngineeringManage.Engineering = Path.ChangeExtension(gtb, ".gtlx");
+                OnModal(f => { if (f.Text == "保存") f.DialogResult = DialogResult.Yes; });
                 doc.Close();
             }
             File.Delete(gtb);
@@ -695,6 +699,7 @@ namespace Tests
                 Assert.Equal("土建", root.Nodes[0].Nodes.Cast<TreeNode>().Single().Text);
                 Assert.Equal("李四", ((LeDoc)Field(doc, "foLeDoc")).Zjs);
                 doc.EngineeringManage.Engineering = Path.ChangeExtension(mdb, ".gtlx");
+                OnModal(f => { if (f.Text == "保存") f.DialogResult = DialogResult.Yes; });
                 doc.Close();
             }
             File.Delete(mdb);
