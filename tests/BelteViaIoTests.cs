@@ -461,6 +461,9 @@ namespace Tests
         {
             OnModal(f =>
             {
+                // Mono's file dialog fills its folder view from a worker thread; closing it first crashes that thread.
+                System.Threading.Thread.Sleep(300);
+                Application.DoEvents();
                 if (next != null)
                     OnModal(next);
                 if (path == null)
