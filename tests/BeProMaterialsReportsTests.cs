@@ -140,6 +140,17 @@ namespace Tests
             return Doc.Ds.Tables[table].Select("", sort);
         }
 
+        // Lets the form's background price lookups finish and report back: the test ends only after they have.
+        void Settle()
+        {
+            foreach (string worker in new[] { "AsyncPrice", "AsyncPriceTree", "AsyncCostModule" })
+                while (Field<System.ComponentModel.BackgroundWorker>(doc, worker).IsBusy)
+                {
+                    System.Threading.Thread.Sleep(20);
+                    Application.DoEvents();
+                }
+        }
+
         // Runs an action on the next dialog of type T once it shows.
         void OnDialog<T>(Action<T> act) where T : Form
         {
@@ -204,6 +215,7 @@ namespace Tests
             Assert.Equal(new[] { "标准砖 240×115×53", "水泥砂浆 M5", "水" }, Enumerable.Range(1, 3).Select(r => grid.Cell(r, 2).Text));
             Tab("tbpCollect");
             Assert.Equal(1047.20m, Doc.Cc);
+            Settle();
         }
 
         [Fact]
@@ -231,6 +243,7 @@ namespace Tests
             Tab("tbpCollect");
             Assert.Equal(10000m, Doc.Qtf);
             Assert.Equal(19949.30m, Doc.Sbf);
+            Settle();
         }
 
         [Fact]
@@ -249,6 +262,7 @@ namespace Tests
             Assert.Equal("tbpProject", Find<TabControl>("tabBeDoc").SelectedTab.Name);
             Assert.Equal(2, Find<FlexCell.Grid>("grdSepQut").ActiveCell.Row);
             Assert.Equal("标准砖 240×115×53", Find<DataGridView>("dgvDetail").CurrentCell.Value);
+            Settle();
         }
 
         [Fact]
@@ -270,6 +284,7 @@ namespace Tests
             Assert.Equal(new[] { 60m }, listed);
             Assert.Equal(100m, (decimal)Doc.Ds.Tables["Detail"].Select("clbh='0001'").Single()["cljg"]);
             Assert.Equal(17427.15m + 60 * 20, Doc.A);
+            Settle();
         }
 
         [Fact]
@@ -306,6 +321,7 @@ namespace Tests
             OnFileDialog(xls);
             Click("tlsCombine", "tsbImportXls");
             Assert.Equal(new[] { "水泵:7000", "闸阀 DN50:1040" }, Rows("Equip", "xhao").Select(r => r["clmc"] + ":" + (decimal)r["hjje"]));
+            Settle();
         }
 
         [Fact]
@@ -329,6 +345,7 @@ namespace Tests
             Find<TextBox>("txtSeekPrice").Text = "水泥";
             Find<Button>("btnSeekPrice").PerformClick();
             Assert.Equal(new[] { "水泥 32.5", "水泥 42.5" }, list.Items.Cast<ListViewItem>().Select(i => i.Text));
+            Settle();
         }
 
         [Fact]
@@ -344,6 +361,7 @@ namespace Tests
             Assert.Equal("建筑工程2024/一般计税法/一类工程", Doc.Qfms);
             Assert.Equal(6, Find<DataGridView>("dgvCollect").Rows.Count);
 
+            Find<FlexCell.Grid>("grdSepQut").Range(2, 3, 2, 3).SelectCells();    // a bill row in use before the project loads
             Materials("cl");
             doc.EngineeringManage.Engineering = Path.Combine(dir, "项目.gtbx");
             Click("tlsCombine", "tsbWholeCombine");    // the unit is saved and the project's analysis opens
@@ -360,6 +378,7 @@ namespace Tests
                 Click("tlsManage", "tsbManageLoad");
                 Assert.Equal(410m, (decimal)Doc.Ds.Tables["Combine"].Select("clbh='De24.1003'").Single()["scjg"]);
             }
+            Settle();
         }
 
         [Fact]
@@ -463,6 +482,7 @@ namespace Tests
             Assert.Equal("合    计||||||46754.30|14300.00|24669.30|7785.00", line("分部分项工程预算表", 6));
             Assert.Equal("1|标准砖 240×115×53|千块|52.3600|380.00|400.00|20.00|1047.20", line("材料价差表", 3));
             Assert.Equal("合    计|||||||1047.20", line("材料价差表", 4));
+            Settle();
         }
 
         [Fact]

@@ -122,7 +122,7 @@ namespace FlexCell
         private int editRow, editCol;
         private string editStart;
         private bool extendLastCol;
-        internal bool selecting, settingWidth;
+        internal bool selecting, settingWidth, settingRows;
         private Rectangle lastSel;
         private Point dragFrom, dragTo;
 
@@ -146,7 +146,7 @@ namespace FlexCell
             dgv.CurrentCellChanged += (s, e) =>
             {
                 dgv.Invalidate(); // moves the border drawn round the active cell
-                RowColChange?.Invoke(this, new RowColChangeEventArgs(dgv.CurrentCellAddress.Y + 1, dgv.CurrentCellAddress.X + 1));
+                if (!settingRows) RowColChange?.Invoke(this, new RowColChangeEventArgs(dgv.CurrentCellAddress.Y + 1, dgv.CurrentCellAddress.X + 1));
             };
             dgv.SelectionChanged += (s, e) => { if (!selecting) RaiseSelChange(); };
             dgv.CellPainting += OnCellPainting;
@@ -166,7 +166,8 @@ namespace FlexCell
         public int Rows
         {
             get { return dgv.RowCount + 1; }
-            set { dgv.RowCount = Math.Max(value - 1, 0); }
+            // Rows set by the program move the active cell without a RowColChange: the user did not move.
+            set { settingRows = true; dgv.RowCount = Math.Max(value - 1, 0); settingRows = false; }
         }
 
         public int Cols
