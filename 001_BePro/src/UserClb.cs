@@ -45,11 +45,11 @@ namespace BePro
 			// In virtual mode, unbound cells get their values from CellValueNeeded. The price
 			// column is left without a DataPropertyName below, so it always goes through the rate.
 			dgvUserClb.VirtualMode = true;
-			dgvUserClb.DataSource = tableUserCl;
 
 			dgvUserClb.Columns["clbh"].DataPropertyName = "clbh";
 			dgvUserClb.Columns["clmc"].DataPropertyName = "clmc";
             dgvUserClb.Columns["cldw"].DataPropertyName = "cldw";
+			dgvUserClb.DataSource = tableUserCl;
 
             // This raises SelectedIndexChanged, which sets the rate and the price header before
             // the grid is first drawn.
