@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using BePro;
 using TelneLix;
 using Xunit;
+using static Tests.Ui;
 
 // The programs' classes keep their settings in static members (Global, QuotaLib, ...), so the tests run one at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -15,22 +16,6 @@ namespace Tests
 {
     public class BeProTests
     {
-        static void Call(object target, string method, params object[] args)
-        {
-            target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target, args);
-        }
-
-        static T Find<T>(Form form, string name) where T : Control
-        {
-            return (T)form.Controls.Find(name, true).Single();
-        }
-
-        static void Click(Form form, string strip, string button)
-        {
-            Find<ToolStrip>(form, strip).Items[button].PerformClick();
-            Application.DoEvents();
-        }
-
         [Fact]
         public void NewProjectWithSingleAndUnitSavesAndOpensWithSameTree()
         {

@@ -8,6 +8,7 @@ using System.Windows.Forms;
 using BelteVia;
 using TelneLix;
 using Xunit;
+using static Tests.Ui;
 
 namespace Tests
 {
@@ -18,25 +19,9 @@ namespace Tests
     /// </summary>
     public class BelteViaBillTests
     {
-        static object Call(object target, string method, params object[] args)
-        {
-            return target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(target, args);
-        }
-
         static T Field<T>(object target, string name)
         {
             return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
-        }
-
-        static T Find<T>(Form form, string name) where T : Control
-        {
-            return (T)form.Controls.Find(name, true).Single();
-        }
-
-        static void Click(Form form, string strip, string button)
-        {
-            Find<ToolStrip>(form, strip).Items[button].PerformClick();
-            Application.DoEvents();
         }
 
         static readonly List<string> Messages = new List<string>();

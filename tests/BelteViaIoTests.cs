@@ -8,6 +8,7 @@ using System.Windows.Forms;
 using BelteVia;
 using TelneLix;
 using Xunit;
+using static Tests.Ui;
 
 namespace Tests
 {
@@ -16,22 +17,6 @@ namespace Tests
         static object Field(object target, string name)
         {
             return target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
-        }
-
-        static object Call(object target, string method, params object[] args)
-        {
-            return target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(target, args);
-        }
-
-        static T Find<T>(Form form, string name) where T : Control
-        {
-            return (T)form.Controls.Find(name, true).Single();
-        }
-
-        static void Click(Form form, string strip, string button)
-        {
-            Find<ToolStrip>(form, strip).Items[button].PerformClick();
-            Application.DoEvents();
         }
 
         /// <summary>Runs act on the next modal form (dialog or message box) once it is shown.</summary>

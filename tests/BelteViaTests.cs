@@ -7,27 +7,12 @@ using System.Windows.Forms;
 using BelteVia;
 using TelneLix;
 using Xunit;
+using static Tests.Ui;
 
 namespace Tests
 {
     public class BelteViaTests
     {
-        static void Call(object target, string method, params object[] args)
-        {
-            target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target, args);
-        }
-
-        static T Find<T>(Form form, string name) where T : Control
-        {
-            return (T)form.Controls.Find(name, true).Single();
-        }
-
-        static void Click(Form form, string strip, string button)
-        {
-            Find<ToolStrip>(form, strip).Items[button].PerformClick();
-            Application.DoEvents();
-        }
-
         [Fact]
         public void NewProjectWithSingleAndUnitSavesAndOpensWithSameTree()
         {
