@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Runtime.InteropServices;
+using System.Threading;
 using System.Windows.Forms;
 using TelneLix;
 
@@ -23,6 +25,9 @@ namespace BePro
             public string lpData;
         }
 
+        [DllImport("user32.dll")]
+        private static extern IntPtr SendMessage(IntPtr hWnd, int msg, IntPtr wParam, ref COPYDATASTRUCT lParam);
+
         /// <summary>
         /// 工料机剪贴板，各文档共用
         /// </summary>
@@ -31,6 +36,21 @@ namespace BePro
         [STAThread]
         private static void Main(string[] args)
         {
+            //已在运行时，把要打开的文件交给正在运行的主窗体（MainForm.WndProc），本次启动结束
+            bool firstStart;
+            Mutex running = new Mutex(true, "BePro", out firstStart);
+            if (!firstStart && args.Length > 0)
+            {
+                Process current = Process.GetCurrentProcess();
+                foreach (Process other in Process.GetProcessesByName(current.ProcessName))
+                {
+                    if (other.Id == current.Id || other.MainWindowHandle == IntPtr.Zero)
+                        continue;
+                    COPYDATASTRUCT cd = new COPYDATASTRUCT { lpData = args[0], cbData = (args[0].Length + 1) * 2 };
+                    SendMessage(other.MainWindowHandle, 0x4A, new IntPtr(0x01010001), ref cd);
+                    return;
+                }
+            }
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
             new Global("BePro");
@@ -60,6 +80,7 @@ namespace BePro
             if (args.Length > 0)
                 mainForm.GtbxInStartArgs = args[0];
             Application.Run(mainForm);
+            GC.KeepAlive(running);
         }
     }
 }

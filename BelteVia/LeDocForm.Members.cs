@@ -317,7 +317,7 @@ namespace BelteVia
                 dialog.OverwritePrompt = false;
                 DirectoryInfo info = new DirectoryInfo(foManager.DeCompressDirection);
                 // 新建项目以项目名称为文件名，导入的项目以解压目录名（去掉"$"）为文件名
-                dialog.FileName = info.Parent.FullName == new DirectoryInfo(Global.TempDirection).FullName ? foEngineeringRoot.Text + ".gtlx" : info.Name.Substring(1);
+                dialog.FileName = info.Parent.FullName == Global.TempDirection ? foEngineeringRoot.Text + ".gtlx" : info.Name.Substring(1);
                 while (dialog.ShowDialog() == DialogResult.OK)
                 {
                     FileInfo file = new FileInfo(dialog.FileName);
@@ -394,7 +394,7 @@ namespace BelteVia
             else
             {
                 DirectoryInfo di = new DirectoryInfo(foManager.DeCompressDirection);
-                if (di.Parent.FullName != new DirectoryInfo(Global.TempDirection).FullName)
+                if (di.Parent.FullName != Global.TempDirection)
                 {
                     en = di.Name;
                 }

@@ -111,7 +111,8 @@ namespace TelneLix
         {
             get
             {
-                return applicationStartupPath + @"\Temp";
+                // Built with the platform's separator, so that it equals DirectoryInfo.Parent.FullName of a working folder.
+                return System.IO.Path.Combine(applicationStartupPath, "Temp");
             }
         }
 

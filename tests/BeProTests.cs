@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using BePro;
 using TelneLix;
@@ -47,19 +48,27 @@ namespace Tests
                 BeDocForm doc = (BeDocForm)main.MdiChildren.Single();
                 Application.DoEvents();
                 Find<TextBox>(doc, "txtGcmc").Text = "教学楼";
+                Assert.Equal("未命名 ：教学楼", doc.Text);
                 Click(doc, "tlsManage", "tsbManageDxgc");
                 Find<TextBox>(doc, "txtGcmc").Text = "一号楼";
                 Click(doc, "tlsManage", "tsbManageDwgc");
                 Find<TextBox>(doc, "txtGcmc").Text = "土建";
 
-                doc.EngineeringManage.Engineering = file;
+                // The first save offers the project's name.
+                string offered = null;
+                OnFileDialog(file, name => offered = name);
                 doc.Activate();
                 Call(main, "Run_Save");
+                Assert.Equal("教学楼.gtbx", offered);
                 Assert.True(File.Exists(file));
                 doc.Close();
                 Assert.Empty(main.MdiChildren);
 
-                Call(main, "OpenBeDoc", file);
+                // Opened as a second start hands it to the running window: WM_COPYDATA with the path.
+                IntPtr data = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(Program.COPYDATASTRUCT)));
+                Marshal.StructureToPtr(new Program.COPYDATASTRUCT { lpData = file, cbData = (file.Length + 1) * 2 }, data, false);
+                Call(main, "WndProc", Message.Create(main.Handle, 0x4A, new IntPtr(0x01010001), data));
+                Marshal.FreeHGlobal(data);
                 EngineeringNode root = (EngineeringNode)Find<TreeView>(main.MdiChildren.Single(), "tvwManage").Nodes[0];
                 Assert.Equal("教学楼", root.Gcmc);
                 EngineeringNode single = (EngineeringNode)root.Nodes.Cast<TreeNode>().Single();

@@ -34,15 +34,19 @@ namespace Tests
                 Call(main, "Run_New");
                 LeDocForm doc = (LeDocForm)main.MdiChildren.Single();
                 Find<TextBox>(doc, "txtGcmc").Text = "教学楼";
+                Assert.Equal("未命名 ：教学楼", doc.Text);
                 Click(doc, "tlsManage", "tsbManageDxgc");
                 Find<TextBox>(doc, "txtGcmc").Text = "一号楼";
                 Click(doc, "tlsManage", "tsbManageDwgc");
                 Find<TextBox>(doc, "txtGcmc").Text = "土建";
                 Assert.Equal(2, Find<DataGridView>(doc, "dgvSepLstQut").Rows.Count);
 
-                doc.EngineeringManage.Engineering = file;
+                // The first save offers the project's name.
+                string offered = null;
+                OnFileDialog(file, name => offered = name);
                 doc.Activate();
                 Call(main, "Run_Save");
+                Assert.Equal("教学楼.gtlx", offered);
                 Assert.True(File.Exists(file));
                 doc.Close();
                 Assert.Empty(main.MdiChildren);

@@ -125,7 +125,7 @@ namespace BePro
             txtBeiz.Text = foBeDoc.Beiz;
             // For a new, unsaved project root opened from a Temp folder with an unknown quota
             // code, this falls back to the first quota and writes that value back to the document.
-            if (cmbDedh.SelectedValue == null && cmbDedh.Items.Count > 0 && Engineering == "" && foManager.DeCompressDirection.Contains("\\Temp\\") &&
+            if (cmbDedh.SelectedValue == null && cmbDedh.Items.Count > 0 && Engineering == "" && new DirectoryInfo(foManager.DeCompressDirection).Parent.FullName == Global.TempDirection &&
                 en.Type == EngineeringType.Root)
             {
                 cmbDedh.SelectedIndex = 0;
