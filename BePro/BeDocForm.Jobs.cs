@@ -487,8 +487,9 @@ namespace BePro
 
         private void dgvDetail_DataError(object sender, DataGridViewDataErrorEventArgs e)
         {
-            // 屏蔽表格默认的错误提示框
+            // 屏蔽表格默认的错误提示框；撤销无法转换的输入，单元格保留原值（Mono 不理会 Cancel）
             e.Cancel = false;
+            dgvDetail.CancelEdit();
         }
 
         /// <summary>

@@ -302,6 +302,8 @@ namespace Tests
                 tools.Items["tsbToDoc"].PerformClick();
                 grid.CurrentCell = grid.Rows[0].Cells[1];
                 tools.Items["tsbToDoc"].PerformClick();
+                grid.CurrentCell = grid.Rows[grid.NewRowIndex].Cells[1];    // the empty new row adds nothing
+                tools.Items["tsbToDoc"].PerformClick();
                 dialog.Close();
             });
             Click("tlsCombine", "tsbUserClb");
@@ -352,6 +354,13 @@ namespace Tests
         public void WholeProjectPricesGoBackToTheUnitsAndAUnitCopiesAnotherUnitsFees()
         {
             ChooseFees(0);
+            // The first unit's fees get a row inserted before 工程造价 and counted in it.
+            DataGridView fees = Find<DataGridView>("dgvCollect");
+            fees.CurrentCell = fees.Rows[4].Cells["fymc"];
+            Click("tlsCost", "tsbCollectInsertRow");
+            foreach (var cell in new Dictionary<string, object> { { "fymc", "安全文明施工费" }, { "jsgs", "A" }, { "rate", 2m }, { "code", "AQCS" } })
+                fees.CurrentRow.Cells[cell.Key].Value = cell.Value;
+            fees.Rows[6].Cells["jsgs"].Value = "A+GLF+LR+SJ+AQCS";
             NewUnit(null);
             Quota(2, "4-1", "5");
             Tab("tbpCollect");
@@ -359,7 +368,8 @@ namespace Tests
             Assert.Equal(2, copy.Nodes.Count);    // the first unit and 其它项目...
             Call(doc, "tvwCostModule_NodeMouseDoubleClick", copy, new TreeNodeMouseClickEventArgs(copy.Nodes[0], MouseButtons.Left, 2, 0, 0));
             Assert.Equal("建筑工程2024/一般计税法/一类工程", Doc.Qfms);
-            Assert.Equal(6, Find<DataGridView>("dgvCollect").Rows.Count);
+            Assert.Equal(new[] { "直接费", "其中：人工费", "管理费", "利润", "税金", "安全文明施工费", "工程造价" }, fees.Rows.Cast<DataGridViewRow>().Select(r => ((string)r.Cells["fymc"].Value).Trim()));
+            Assert.Equal(24939.13m, Doc.Zzj);    // A 19227.15, 28% and 22% of A1 6600, 9% tax and 2% of A
 
             Find<FlexCell.Grid>("grdSepQut").Range(2, 3, 2, 3).SelectCells();    // a bill row in use before the project loads
             Materials("cl");
@@ -406,6 +416,15 @@ namespace Tests
 
             Find<CheckBox>("chkNoChange").Checked = true;
             Assert.Equal(59691m, Doc.Zzj);
+
+            // The sub-row 其中：人工费 is deleted and the grid repaints the rows that stay with no error.
+            Exception thrown = null;
+            System.Threading.ThreadExceptionEventHandler keep = (sender, e) => thrown = e.Exception;
+            Application.ThreadException += keep;
+            fees.CurrentCell = fees.Rows[1].Cells["fymc"];
+            Click("tlsCost", "tsbCollectDeleteRow");
+            Application.ThreadException -= keep;
+            Assert.Null(thrown);
         }
 
         [Fact]

@@ -547,6 +547,11 @@ namespace Tests
             Detail.CurrentCell = Detail.Rows[0].Cells["dr_clyl"];
             Detail.Rows[0].Cells["dr_clyl"].Value = 13m;
             Assert.Equal(new[] { "4-1调", "3955.43" }, new[] { Cell(2, 2), Cell(2, 7) });
+            // Letters typed as a quantity are refused when the edit ends: the quantity stays and the grid goes on.
+            Detail.BeginEdit(true);
+            Detail.EditingControl.Text = "abc";
+            Detail.EndEdit();
+            Assert.Equal("13.000", Detail.Rows[0].Cells["dr_clyl"].EditedFormattedValue);
             // A row is added and given a material by its code; a code not in the book is refused.
             Click("tsbDrAppend");
             Detail.CurrentRow.Cells["dr_clbh"].Value = "X99";

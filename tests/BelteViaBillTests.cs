@@ -509,6 +509,12 @@ namespace Tests
 
                 // Materials: add water from the book's material list, change the labour's amount, then restore and delete.
                 pages.SelectedTab = Find<TabPage>(doc, "tpgDetail");
+                // Letters typed as an amount are refused when the edit ends: the amount stays and the grid goes on.
+                details.CurrentCell = details.Rows[0].Cells["dr_clyl"];
+                details.BeginEdit(true);
+                details.EditingControl.Text = "abc";
+                details.EndEdit();
+                Assert.Equal("30.000", details.Rows[0].Cells["dr_clyl"].EditedFormattedValue);
                 Click(doc, "tlsDetail", "tsbDrAppend");
                 details.CurrentCell = details.Rows[1].Cells["dr_clbh"];
                 LibraryQuota(doc, "12", "1004");

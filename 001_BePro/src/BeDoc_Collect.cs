@@ -254,7 +254,7 @@ namespace BePro
         {
             // 依据当前总（分部）ID，找到表项
             string filter = string.Format("dady={0}", dady);
-            using (DataView dv = new DataView(tableCollect, filter, "", DataViewRowState.CurrentRows))
+            using (DataView dv = new DataView(tableCollect, filter, "fyxh", DataViewRowState.CurrentRows))
                 foreach (DataRowView drv in dv)
                 {
                     CostItem costItem = new CostItem(drv["fymc"], drv["jsgs"], drv["rate"], drv["code"],

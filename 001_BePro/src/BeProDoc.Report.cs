@@ -65,7 +65,7 @@ namespace BePro
 
         private void dgvCollect_CellFormatting(object sender, DataGridViewCellFormattingEventArgs e)
         {
-            if (e.RowIndex >= 0)
+            if (e.RowIndex >= 0 && this.dgvCollect.Rows[e.RowIndex].DataBoundItem != null)
             {
                 if (e.ColumnIndex == 1)
                 {

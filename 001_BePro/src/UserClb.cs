@@ -83,7 +83,7 @@ namespace BePro
 
 		private void tsbToDoc_Click(object sender, EventArgs e)
 		{
-			if (dgvUserClb.CurrentRow != null)
+			if (dgvUserClb.CurrentRow != null && dgvUserClb.CurrentRow.IsNewRow == false)
 			{
 				DataRowView dr = dgvUserClb.CurrentRow.DataBoundItem as DataRowView;
 				if (dr != null)

@@ -543,8 +543,10 @@ namespace BelteVia
         private void dgvDetail_DataError(object sender, DataGridViewDataErrorEventArgs e)
         {
             // Leaving Cancel false keeps the grid from showing its default error dialog for
-            // conversion errors.
+            // conversion errors; the edit is cancelled so the cell keeps its old value (Mono
+            // ignores Cancel).
             e.Cancel = false;
+            dgvDetail.CancelEdit();
         }
 
         private void tabProject_SelectedIndexChanged(object sender, EventArgs e)
