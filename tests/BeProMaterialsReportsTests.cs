@@ -474,15 +474,22 @@ namespace Tests
         {
             ChooseFees(0);
             Edit(Materials("cl"), 1, 6, "400");
+            Edit(Materials("cl"), 1, 11, "True");    // the brick is supplied by the client
             Tab("tbpReport");
             Find<Button>("btnExcel").PerformClick();
             Application.DoEvents();
             Assert.Contains(messages, m => m.Contains("未发现星桥加密狗"));
 
-            // Behind the key check: the dialog btnExcel opens, with the reports ticked in the tree.
+            // Behind the key check: the dialog btnExcel opens, with the reports ticked in the tree, here also the fee
+            // program, the two-column material summary and the client-supplied materials (unticked again after).
+            TreeView reports = Find<TreeView>("tvwReport");
+            List<ReportNode> more = reports.Nodes.Cast<ReportNode>().SelectMany(n => n.Nodes.Cast<ReportNode>().Prepend(n))
+                .Where(n => new[] { "dw2-0", "dw5-1", "dw9-1" }.Contains(n.Rdlc)).ToList();
+            more.ForEach(n => n.Checked = true);
             List<string> ticked = new List<string>();
-            foreach (ReportNode node in Find<TreeView>("tvwReport").Nodes)
+            foreach (ReportNode node in reports.Nodes)
                 Call(doc, "RecursiveReportTreeChecked", node, ticked);
+            more.ForEach(n => n.Checked = false);
             string xls = Path.Combine(dir, "土建.xls");
             using (ExportXls export = new ExportXls(Doc, doc, ticked, EngineeringType.Dwgc))
             {
@@ -501,6 +508,9 @@ namespace Tests
             Assert.Equal("合    计||||||46754.30|14300.00|24669.30|7785.00", line("分部分项工程预算表", 6));
             Assert.Equal("1|标准砖 240×115×53|千块|52.3600|380.00|400.00|20.00|1047.20", line("材料价差表", 3));
             Assert.Equal("合    计|||||||1047.20", line("材料价差表", 4));
+            Assert.Equal("5|工程造价|A+GLF+LR+SJ||58755.69|ZZJ", line("取费程序表", 8));
+            Assert.Equal("De24.1003|标准砖 240×115×53|千块|52.3600|400.00|De24.1004|水|m3|10.5000|5.00", line("材料汇总表（双栏）", 3));
+            Assert.Equal("De24.1003|标准砖 240×115×53|千块|52.3600|400.00|20944.00", line("甲供材料表", 3));
             Settle();
         }
 
