@@ -302,6 +302,8 @@ namespace Tests
                 tools.Items["tsbToDoc"].PerformClick();
                 grid.CurrentCell = grid.Rows[0].Cells[1];
                 tools.Items["tsbToDoc"].PerformClick();
+                grid.CurrentCell = grid.Rows[grid.NewRowIndex].Cells[1];    // the empty new row adds nothing
+                tools.Items["tsbToDoc"].PerformClick();
                 dialog.Close();
             });
             Click("tlsCombine", "tsbUserClb");
@@ -352,6 +354,13 @@ namespace Tests
         public void WholeProjectPricesGoBackToTheUnitsAndAUnitCopiesAnotherUnitsFees()
         {
             ChooseFees(0);
+            // The first unit's fees get a row inserted before 工程造价 and counted in it.
+            DataGridView fees = Find<DataGridView>("dgvCollect");
+            fees.CurrentCell = fees.Rows[4].Cells["fymc"];
+            Click("tlsCost", "tsbCollectInsertRow");
+            foreach (var cell in new Dictionary<string, object> { { "fymc", "安全文明施工费" }, { "jsgs", "A" }, { "rate", 2m }, { "code", "AQCS" } })
+                fees.CurrentRow.Cells[cell.Key].Value = cell.Value;
+            fees.Rows[6].Cells["jsgs"].Value = "A+GLF+LR+SJ+AQCS";
             NewUnit(null);
             Quota(2, "4-1", "5");
             Tab("tbpCollect");
@@ -359,7 +368,8 @@ namespace Tests
             Assert.Equal(2, copy.Nodes.Count);    // the first unit and 其它项目...
             Call(doc, "tvwCostModule_NodeMouseDoubleClick", copy, new TreeNodeMouseClickEventArgs(copy.Nodes[0], MouseButtons.Left, 2, 0, 0));
             Assert.Equal("建筑工程2024/一般计税法/一类工程", Doc.Qfms);
-            Assert.Equal(6, Find<DataGridView>("dgvCollect").Rows.Count);
+            Assert.Equal(new[] { "直接费", "其中：人工费", "管理费", "利润", "税金", "安全文明施工费", "工程造价" }, fees.Rows.Cast<DataGridViewRow>().Select(r => ((string)r.Cells["fymc"].Value).Trim()));
+            Assert.Equal(24939.13m, Doc.Zzj);    // A 19227.15, 28% and 22% of A1 6600, 9% tax and 2% of A
 
             Find<FlexCell.Grid>("grdSepQut").Range(2, 3, 2, 3).SelectCells();    // a bill row in use before the project loads
             Materials("cl");
@@ -406,6 +416,15 @@ namespace Tests
 
             Find<CheckBox>("chkNoChange").Checked = true;
             Assert.Equal(59691m, Doc.Zzj);
+
+            // The sub-row 其中：人工费 is deleted and the grid repaints the rows that stay with no error.
+            Exception thrown = null;
+            System.Threading.ThreadExceptionEventHandler keep = (sender, e) => thrown = e.Exception;
+            Application.ThreadException += keep;
+            fees.CurrentCell = fees.Rows[1].Cells["fymc"];
+            Click("tlsCost", "tsbCollectDeleteRow");
+            Application.ThreadException -= keep;
+            Assert.Null(thrown);
         }
 
         [Fact]
@@ -455,15 +474,22 @@ namespace Tests
         {
             ChooseFees(0);
             Edit(Materials("cl"), 1, 6, "400");
+            Edit(Materials("cl"), 1, 11, "True");    // the brick is supplied by the client
             Tab("tbpReport");
             Find<Button>("btnExcel").PerformClick();
             Application.DoEvents();
             Assert.Contains(messages, m => m.Contains("未发现星桥加密狗"));
 
-            // Behind the key check: the dialog btnExcel opens, with the reports ticked in the tree.
+            // Behind the key check: the dialog btnExcel opens, with the reports ticked in the tree, here also the fee
+            // program, the two-column material summary and the client-supplied materials (unticked again after).
+            TreeView reports = Find<TreeView>("tvwReport");
+            List<ReportNode> more = reports.Nodes.Cast<ReportNode>().SelectMany(n => n.Nodes.Cast<ReportNode>().Prepend(n))
+                .Where(n => new[] { "dw2-0", "dw5-1", "dw9-1" }.Contains(n.Rdlc)).ToList();
+            more.ForEach(n => n.Checked = true);
             List<string> ticked = new List<string>();
-            foreach (ReportNode node in Find<TreeView>("tvwReport").Nodes)
+            foreach (ReportNode node in reports.Nodes)
                 Call(doc, "RecursiveReportTreeChecked", node, ticked);
+            more.ForEach(n => n.Checked = false);
             string xls = Path.Combine(dir, "土建.xls");
             using (ExportXls export = new ExportXls(Doc, doc, ticked, EngineeringType.Dwgc))
             {
@@ -482,6 +508,9 @@ namespace Tests
             Assert.Equal("合    计||||||46754.30|14300.00|24669.30|7785.00", line("分部分项工程预算表", 6));
             Assert.Equal("1|标准砖 240×115×53|千块|52.3600|380.00|400.00|20.00|1047.20", line("材料价差表", 3));
             Assert.Equal("合    计|||||||1047.20", line("材料价差表", 4));
+            Assert.Equal("5|工程造价|A+GLF+LR+SJ||58755.69|ZZJ", line("取费程序表", 8));
+            Assert.Equal("De24.1003|标准砖 240×115×53|千块|52.3600|400.00|De24.1004|水|m3|10.5000|5.00", line("材料汇总表（双栏）", 3));
+            Assert.Equal("De24.1003|标准砖 240×115×53|千块|52.3600|400.00|20944.00", line("甲供材料表", 3));
             Settle();
         }
 
