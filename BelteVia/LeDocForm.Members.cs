@@ -1077,6 +1077,9 @@ namespace BelteVia
         #region 其它项目
         private void dgvOther_RowEnter(object sender, DataGridViewCellEventArgs e)
         {
+            // A row being removed has no bound item any more.
+            if (dgvOther.Rows[e.RowIndex].DataBoundItem == null)
+                return;
             DataRow other = ((DataRowView)dgvOther.Rows[e.RowIndex].DataBoundItem).Row;
             dgvOtherSub.DataSource = foLeDoc.GetOtherSubView(other);
             chkOtherHaveSub.CheckedChanged -= chkOtherHaveSub_CheckedChanged;

@@ -481,16 +481,8 @@ namespace Tests
         {
             NewUnit();
             Type(2, 2, "1-1");
-            string xls = Path.Combine(Path.GetTempPath(), "bill" + Guid.NewGuid().ToString("N") + ".xlsx");
-            var book = new NPOI.XSSF.UserModel.XSSFWorkbook();
-            var sheet = book.CreateSheet("预算");
-            object[][] rows = { new object[] { "序号", "编号", "名称", "单位", "工程量" }, new object[] { 1, "1-2", "人工挖土方 三类土", "100m3", 1.5 },
-                new object[] { "", "分部", "砌筑工程" }, new object[] { 2, "4-1", "砖基础", "10m3", 2 }, new object[] { 3, "X-9", "自编子目", "m3", 4 } };
-            for (int r = 0; r < rows.Length; r++)
-                for (int c = 0; c < rows[r].Length; c++)
-                    if (rows[r][c] is string) (sheet.GetRow(r) ?? sheet.CreateRow(r)).CreateCell(c).SetCellValue((string)rows[r][c]);
-                    else (sheet.GetRow(r) ?? sheet.CreateRow(r)).CreateCell(c).SetCellValue(Convert.ToDouble(rows[r][c]));
-            using (FileStream fs = File.Create(xls)) book.Write(fs);
+            string xls = Ui.Workbook("预算", new object[] { "序号", "编号", "名称", "单位", "工程量" }, new object[] { 1, "1-2", "人工挖土方 三类土", "100m3", 1.5 },
+                new object[] { "", "分部", "砌筑工程" }, new object[] { 2, "4-1", "砖基础", "10m3", 2 }, new object[] { 3, "X-9", "自编子目", "m3", 4 });
             // The file is chosen in the open dialog, then the import dialog reads it.
             answers.Add(f =>
             {

@@ -160,19 +160,21 @@ namespace Tests
         }
 
         /// <summary>
-        /// Picks the guide for a list in the list catalogue, and waits for the guide tree it fills in the background.
+        /// Picks the guide for a list (or the measures of a measure node) in the list catalogue, and waits for the guide
+        /// tree it fills in the background; gives its quota (or measure) of that code.
         /// </summary>
         static TreeNode Guide(LeDocForm doc, string qdbm, string debh)
         {
             TreeView catalogue = Find<TreeView>(doc, "tvwListCatalogue");
-            catalogue.SelectedNode = catalogue.Nodes.Find(qdbm, true).Single();
             TreeView guide = Find<TreeView>(doc, "tvwGuide");
+            guide.Nodes.Clear();
+            catalogue.SelectedNode = catalogue.Nodes.Find(qdbm, true).Single();
             for (int i = 0; i < 100 && guide.GetNodeCount(true) == 0; i++)
             {
                 System.Threading.Thread.Sleep(20);
                 Application.DoEvents();
             }
-            return Nest(guide.Nodes).OfType<GuideCkzmNode>().First(n => n.Debh == debh);
+            return Nest(guide.Nodes).First(n => n is GuideCkzmNode ? ((GuideCkzmNode)n).Debh == debh : n is MeasureNode && ((MeasureNode)n).Csxm.Qdbm == debh);
         }
 
         static IEnumerable<TreeNode> Nest(TreeNodeCollection nodes)
@@ -387,6 +389,13 @@ namespace Tests
                 Row(doc, v => (string)v["mc"] == "土石方工程");
                 Click(doc, "tlsProject", "tsbSlqDelete");
                 Assert.Equal(new[] { "砌筑工程", "010401001001", "4-1" }, Bill(doc).Select(b => b.Split(' ')[0]));
+
+                // The catalogue's measure node lists the measures in the guide; two go in as lists after the current one.
+                Row(doc, v => (string)v["bh"] == "010401001001");
+                TreeNode safety = Guide(doc, "8", "011707001");
+                DoubleClick(doc, "tvwGuide_NodeMouseDoubleClick", safety);
+                DoubleClick(doc, "tvwGuide_NodeMouseDoubleClick", safety.NextNode);
+                Assert.Equal(new[] { "011707001 安全文明施工 1 0 0", "011707002 夜间施工 1 0 0" }, Bill(doc).Skip(3));
                 Discard(doc);
             }
         }
@@ -648,6 +657,27 @@ namespace Tests
                 Call(doc, "dgvSepLstQut_CellBeginEdit", grid, edit);
                 Assert.True(edit.Cancel);
                 Assert.Contains("试用版清单数量超过限制行数", Messages.Last());
+
+                // Behind the key check: an Excel bill, chosen in the wizard, replaces the sections with its own.
+                string xls = Workbook("清单", new object[] { "序号", "项目编码", "定额编号", "项目名称", "项目特征", "计量单位", "工程量" },
+                    new object[] { 1, "010101002001", "1-1", "挖一般土方", "三类土", "m3", 100 }, new object[] { "", "A.4", "", "砌筑工程" },
+                    new object[] { 2, "010401001001", "4-1", "砖基础", "M5水泥砂浆", "m3", 20 });
+                Dialogs.Enqueue(form =>
+                {
+                    Nest(form.Controls).OfType<Button>().Single(b => b.Text == "浏览…").PerformClick();
+                    Nest(form.Controls).OfType<Button>().Single(b => b.Text == "导入").PerformClick();
+                });
+                Dialogs.Enqueue(form =>
+                {
+                    System.Threading.Thread.Sleep(300);
+                    Application.DoEvents();
+                    Nest(form.Controls).Where(c => c.GetType() == typeof(ComboBox)).ElementAt(1).Text = xls;
+                    Nest(form.Controls).OfType<Button>().Single(b => b.Text == "Open").PerformClick();
+                });
+                Call(doc, "ImportExcelList");
+                File.Delete(xls);
+                Assert.Equal(new[] { "0 0 4125", "010101002001 挖一般土方 100 41.25 4125", "1-1 人工挖土方 一、二类土 1 4125 4125",
+                    "A.4 砌筑工程 0 0 8380.12", "010401001001 砖基础 20 419.01 8380.2", "4-1 砖基础 M5水泥砂浆 2 4190.06 8380.12" }, Bill(doc));
                 Discard(doc);
             }
         }

@@ -172,6 +172,25 @@ namespace Tests
                 others.CurrentCell = others.Rows[0].Cells[1];
                 Click(doc, "tlsOther", "tsbDelOther");
                 Assert.Equal(6, others.Rows.Count);
+                // Two items; the last, moved up so that it is no longer last, is deleted and the project saves.
+                Click(doc, "tlsOther", "tsbAddOther");
+                Click(doc, "tlsOther", "tsbAddOther");
+                ((DataRowView)others.Rows[6].DataBoundItem)["je"] = 300m;
+                ((DataRowView)others.Rows[7].DataBoundItem)["je"] = 200m;
+                others.CurrentCell = others.Rows[7].Cells[1];
+                Click(doc, "tlsOther", "tsbOtherRowUp");
+                others.CurrentCell = others.Rows[6].Cells[1];
+                Click(doc, "tlsOther", "tsbDelOther");
+                Assert.Equal(new[] { "1", "2", "2.1", "2.2", "3", "4", "5" }, others.Rows.Cast<DataGridViewRow>().Select(r => (string)r.Cells[0].Value));
+                Assert.Equal(3300m, ld.Qtf);
+                string file = Path.Combine(Path.GetTempPath(), "bv" + Guid.NewGuid().ToString("N") + ".gtlx");
+                doc.EngineeringManage.Engineering = file;
+                doc.Activate();
+                Call(main, "Run_Save");
+                LeDoc saved = new LeDoc();
+                saved.Load(doc.EngineeringManage.DeCompressDirection + "\\" + ((EngineeringNode)Find<TreeView>(doc, "tvwManage").Nodes[0].Nodes[0]).FileName, false);
+                Assert.Equal(3300m, saved.Qtf);
+                File.Delete(file);
             }
         }
 
@@ -534,8 +553,8 @@ namespace Tests
                 File.Delete(f);
         }
 
-        /// <summary>A BePro project (.gtbx) written by BePro's document class: one unit on De16, a section with two quotas.</summary>
-        static string BeProProject()
+        /// <summary>A BePro project (.gtbx) written by BePro's document class: one unit on the book, a section with two quotas.</summary>
+        static string BeProProject(string dedh)
         {
             string file = Path.Combine(Path.GetTempPath(), "bv" + Guid.NewGuid().ToString("N") + ".gtbx");
             EngineeringManage project = new EngineeringManage(Path.Combine(Global.TempDirection, Guid.NewGuid().ToString()),
@@ -543,16 +562,16 @@ namespace Tests
             BePro.BeDoc bd = new BePro.BeDoc();
             bd.Load(project.Root, false);
             bd.Gcmc = "综合楼";
-            bd.Dedh = "De16";
+            bd.Dedh = dedh;
             bd.Save();
             bd.Load(project.NewEngineering("0", EngineeringType.Dwgc), false);
             bd.Gcmc = "土建";
-            bd.Dedh = "De16";
-            bd.Qfwj = "建筑工程2016";
+            bd.Dedh = dedh;
+            bd.Qfwj = "建筑工程20" + dedh.Substring(2);
             bd.Ds.Tables["Info"].Rows[0]["qfid"] = 2;
             DataRow separate = bd.AddSeparate(0);
             separate["mc"] = "土石方";
-            using (Quota quota = QuotaLib.CreateQuota("De16"))
+            using (Quota quota = QuotaLib.CreateQuota(dedh))
             {
                 DataRow dig = bd.AddQuota(0, (int)separate["fbid"]);
                 bd.InputQuotaItem(dig, quota.FindQuotaItem("1-1", false, false), UnaddExecuteMethod.Add);
@@ -571,10 +590,12 @@ namespace Tests
         [Fact]
         public void BeProProjectIsImportedAsABillProject()
         {
+            foreach (string dedh in new[] { "De16", "De24" })
             using (MainForm main = Start())
             {
-                string gtbx = BeProProject();
-                // J8 (a): each quota of the BePro project becomes a list with that quota, priced by the fee program mapped from its fee file.
+                string gtbx = BeProProject(dedh);
+                // J8 (a): each quota of the BePro project becomes a list with that quota, priced by the fee program mapped from its fee file;
+                // a 2024 book keeps the template's list standard.
                 PickFile(gtbx);
                 Call(main, "Run_ImportBePro");
                 LeDocForm doc = (LeDocForm)main.MdiChildren.Single();
@@ -660,6 +681,32 @@ namespace Tests
                 doc.EngineeringManage.Engineering = Path.ChangeExtension(gtb, ".gtlx");
                 OnModal(f => { if (f.Text == "保存") f.DialogResult = DialogResult.Yes; });
                 doc.Close();
+                File.Delete(Path.ChangeExtension(gtb, ".gtlx"));
+
+                // A .gtb written by BePro's own Save As .gtb, which leaves out the compiler and reviewer, imports too.
+                string gtbx = BeProProject("De24");
+                EngineeringManage bePro = new EngineeringManage(gtbx, Path.Combine(Global.TempDirection, Guid.NewGuid().ToString()),
+                    Global.SysDataDirection + "\\BeTemplate.dxgc", Global.SysDataDirection + "\\BeTemplate.dwgc", ApplicationType.Be);
+                File.Copy(Path.Combine(Global.SysDataDirection, "Template.gtb"), gtb, true);
+                using (BePro.MainForm beProMain = new BePro.MainForm())
+                    typeof(BePro.MainForm).GetMethod("SaveAsGtb", BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { typeof(EngineeringManage), typeof(string) }, null)
+                        .Invoke(beProMain, new object[] { bePro, gtb });
+                bePro.CloseEngineering();
+                PickFile(gtb);
+                Call(main, "Run_ImportBePro");
+                doc = (LeDocForm)main.MdiChildren.Single();
+                tree = Find<TreeView>(doc, "tvwManage");
+                Assert.Equal("综合楼", tree.Nodes[0].Text);
+                tree.SelectedNode = tree.Nodes[0].Nodes[0];
+                Click(doc, "tlsManage", "tsbManageLoad");
+                ld = (LeDoc)Field(doc, "foLeDoc");
+                Assert.Equal("土建", ld.Gcmc);
+                Assert.Equal(new[] { "1-1", "4-1" }, ld.Ds.Tables["Quota"].Select("", "zmid").Select(r => (string)r["bh"]));
+                Assert.True(ld.Qdf > 0);
+                doc.EngineeringManage.Engineering = Path.ChangeExtension(gtb, ".gtlx");
+                OnModal(f => { if (f.Text == "保存") f.DialogResult = DialogResult.Yes; });
+                doc.Close();
+                File.Delete(gtbx);
             }
             File.Delete(gtb);
             File.Delete(Path.ChangeExtension(gtb, ".gtlx"));

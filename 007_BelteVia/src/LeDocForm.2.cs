@@ -1008,7 +1008,10 @@ namespace BelteVia
     private void foLeDoc_QuotaCalcCompleted(DataRow quota)
     {
       // Only the shown figures are refreshed, and only when the finished quota is the one being
-      // shown; errors while refreshing are dropped so the calculation event does not fail.
+      // shown; errors while refreshing are dropped so the calculation event does not fail. An
+      // empty bill (the Excel import deletes all sections first) shows none.
+      if (dgvSepLstQut.CurrentRow == null)
+        return;
       DataRowView row = (DataRowView)dgvSepLstQut.CurrentRow.DataBoundItem;
       DataRow slq = foLeDoc.GetSlqDataRow(row);
       if (slq == quota)

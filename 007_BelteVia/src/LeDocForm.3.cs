@@ -22,7 +22,12 @@ namespace BelteVia
                 MessageBox.Show("     未发现明远软件加密狗，请正确插入！  ", "提示", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 return;
             }
+            ImportExcelList();
+        }
 
+        ///<summary>加密狗检查之后：由向导读入Excel清单，替换全部分部分项</summary>
+        private void ImportExcelList()
+        {
             // Column defaults of "" and 0 let the loop below cast cells without null checks. It
             // also means an empty unit and a zero quantity are what mark a heading row.
             using (DataTable PP = new DataTable())

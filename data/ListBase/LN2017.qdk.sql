@@ -8,7 +8,7 @@ INSERT INTO zydh VALUES (0, '2024定额指引', 'De24', 'De24;De16');
 CREATE TABLE dedh (dedh TEXT, zybh TINYINT, zydh TINYINT);
 INSERT INTO dedh VALUES ('De24', 1, 0), ('De24', 2, 0);
 
--- 清单目录：mllx 0 专业根，2 章，3 节；have 表示节点下有清单项
+-- 清单目录：mllx 0 专业根，2 章，3 节，6 措施（指引列出措施项目）；have 表示节点下有清单项
 CREATE TABLE qdml (ID INT PRIMARY KEY, parentID INT, zybh TINYINT, mllx TINYINT, mlmc TEXT, have BIT);
 INSERT INTO qdml VALUES
  (1, 0, 1, 0, '建筑工程', 0),
@@ -16,7 +16,9 @@ INSERT INTO qdml VALUES
  (3, 2, 1, 3, 'A.1.1 土方工程', 1),
  (4, 1, 1, 2, 'A.4 砌筑工程', 0),
  (5, 4, 1, 3, 'A.4.1 砖砌体', 1),
- (6, 0, 2, 0, '装饰装修工程', 0);
+ (6, 0, 2, 0, '装饰装修工程', 0),
+ (7, 1, 1, 2, 'A.17 措施项目', 0),
+ (8, 7, 1, 6, '通用措施项目', 0);
 
 CREATE TABLE qdxm (ID INT PRIMARY KEY, mlid INT, qdbm TEXT COLLATE NOCASE, qdmc TEXT, qddw TEXT, gcnr TEXT, xmtz TEXT, jsgz TEXT);
 INSERT INTO qdxm VALUES
@@ -80,7 +82,7 @@ INSERT INTO Rate VALUES
 
 CREATE TABLE CostTranslation (CostModule TEXT, ModID SMALLINT, CatID INT);
 -- 套价文件的取费（模板文件、编号）对应的清单计价模板：导入时取其下各子目取费模板
-INSERT INTO CostTranslation VALUES ('建筑工程2016', 2, 1);
+INSERT INTO CostTranslation VALUES ('建筑工程2016', 2, 1), ('建筑工程2024', 2, 1);
 
 CREATE TABLE Qdbm_CostType (Qdbm_Head TEXT, TypeAlias TEXT);
 -- 清单编码前缀对应的费用类型（子目取费模板的 TypeAlias）

@@ -2,7 +2,7 @@
 CREATE TABLE Info (gcid INT PRIMARY KEY, parent INT, xh INT, dwgc BIT, gcmc TEXT, gcbh TEXT, zybh TINYINT, wjlb TEXT, dedh TEXT,
  zrdw BIT, isss BIT, istd BIT, hlws TINYINT, zbmc TEXT, jzmj REAL, zbdw TEXT, bzrq DATETIME, zjqz BIT, qtmc TEXT, iszd BIT, zdbt TEXT,
  dyrq BIT, dyrj BIT, dyb5 BIT, jsdw TEXT, sgqy TEXT, bzdw TEXT, bzje CURRENCY, shdw TEXT, shje CURRENCY, sddw TEXT, sdje CURRENCY,
- gcxz TEXT, zjly TEXT, glms TEXT, beiz TEXT, bzrn TEXT, bzzh TEXT, shrn TEXT, shrq DATETIME);
+ gcxz TEXT, zjly TEXT, glms TEXT, beiz TEXT, bzrn TEXT DEFAULT '', bzzh TEXT DEFAULT '', shrn TEXT DEFAULT '', shrq DATETIME DEFAULT CURRENT_TIMESTAMP);
 
 CREATE TABLE Data (id INT PRIMARY KEY, gcid INT, dedh TEXT, typefilter CHAR(100), qfwj TEXT, qfid INT, qfms TEXT,
  a CURRENCY, a1 CURRENCY, a2 CURRENCY, a3 CURRENCY, b CURRENCY, c CURRENCY, c1 CURRENCY, c2 CURRENCY, c3 CURRENCY, cc CURRENCY,
