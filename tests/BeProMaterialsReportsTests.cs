@@ -8,6 +8,7 @@ using System.Windows.Forms;
 using BePro;
 using TelneLix;
 using Xunit;
+using static Tests.Ui;
 
 namespace Tests
 {
@@ -66,18 +67,6 @@ namespace Tests
             main.Dispose();
             answer.Dispose();
             Directory.Delete(dir, true);
-        }
-
-        static object Call(object target, string method, params object[] args)
-        {
-            return target.GetType().GetMethod(method, Any).Invoke(target, args);
-        }
-
-        static T Field<T>(object target, string name)
-        {
-            Type type = target.GetType();
-            while (type.GetField(name, Any) == null) type = type.BaseType;
-            return (T)type.GetField(name, Any).GetValue(target);
         }
 
         T Find<T>(string name) where T : Control
@@ -161,21 +150,6 @@ namespace Tests
                 if (form == null) return;
                 timer.Dispose();
                 act(form);
-            };
-        }
-
-        // Answers the next file dialog with a path, as typed into its file name box.
-        void OnFileDialog(string path)
-        {
-            Timer timer = new Timer { Interval = 300, Enabled = true };
-            timer.Tick += delegate
-            {
-                Form form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "DialogForm");
-                if (form == null) return;
-                timer.Dispose();
-                FileDialog dialog = Field<FileDialog>(form, "owner");
-                Field<ComboBox>(dialog, "fileNameComboBox").Text = path;
-                Field<Button>(dialog, "openSaveButton").PerformClick();
             };
         }
 

@@ -9,6 +9,7 @@ using System.Xml.Linq;
 using BePro;
 using TelneLix;
 using Xunit;
+using static Tests.Ui;
 
 namespace Tests
 {
@@ -80,15 +81,6 @@ namespace Tests
         {
             try { return target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).First(x => x.Name == method && x.GetParameters().Length == args.Length).Invoke(target, args); }
             catch (TargetInvocationException e) { throw e.InnerException; }
-        }
-
-        static T Field<T>(object target, string name)
-        {
-            for (Type t = target.GetType(); ; t = t.BaseType)
-            {
-                FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-                if (f != null) return (T)f.GetValue(target);
-            }
         }
 
         T Find<T>(string name) where T : class => doc.Controls.Find(name, true).FirstOrDefault() as T ?? Field<T>(doc, name);

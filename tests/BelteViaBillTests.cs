@@ -19,11 +19,6 @@ namespace Tests
     /// </summary>
     public class BelteViaBillTests
     {
-        static T Field<T>(object target, string name)
-        {
-            return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
-        }
-
         static readonly List<string> Messages = new List<string>();
         static readonly Queue<Action<Form>> Dialogs = new Queue<Action<Form>>();
         static bool answering;
