@@ -455,10 +455,10 @@ namespace Tests
             Assert.Contains(messages, m => m.Contains("未发现星桥加密狗"));
 
             // Behind the key check: the dialog btnExcel opens, with the reports ticked in the tree, here also the fee
-            // program, the two-column material summary and the client-supplied materials (unticked again after).
+            // program, the two-column material and machine summaries and the client-supplied materials (unticked again after).
             TreeView reports = Find<TreeView>("tvwReport");
             List<ReportNode> more = reports.Nodes.Cast<ReportNode>().SelectMany(n => n.Nodes.Cast<ReportNode>().Prepend(n))
-                .Where(n => new[] { "dw2-0", "dw5-1", "dw9-1" }.Contains(n.Rdlc)).ToList();
+                .Where(n => new[] { "dw2-0", "dw5-1", "dw6-1", "dw9-1" }.Contains(n.Rdlc)).ToList();
             more.ForEach(n => n.Checked = true);
             List<string> ticked = new List<string>();
             foreach (ReportNode node in reports.Nodes)
@@ -485,6 +485,7 @@ namespace Tests
             Assert.Equal("5|工程造价|A+GLF+LR+SJ||58755.69|ZZJ", line("取费程序表", 8));
             Assert.Equal("De24.1003|标准砖 240×115×53|千块|52.3600|400.00|De24.1004|水|m3|10.5000|5.00", line("材料汇总表（双栏）", 3));
             Assert.Equal("De24.1003|标准砖 240×115×53|千块|52.3600|400.00|20944.00", line("甲供材料表", 3));
+            Assert.Equal("De24.3001|履带式单斗挖掘机 1m3|台班|6.0000|1200.00|De24.3002|灰浆搅拌机 200L|台班|3.9000|150.00", line("机械台班汇总表（双栏）", 3));
             Settle();
         }
 
