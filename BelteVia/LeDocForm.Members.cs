@@ -109,6 +109,7 @@ namespace BelteVia
             column.DataSource = table;
             column.ValueMember = valueMember;
             column.DisplayMember = "describe";
+            column.DataGridView.CellValueChanged += Common.ComboColumn_CellValueChanged;
         }
 
         /// <summary>
@@ -1107,6 +1108,9 @@ namespace BelteVia
         private void tsbDelOther_Click(object sender, EventArgs e)
         {
             foLeDoc.DelOther(CurrentRow(dgvOther));
+            // 删除的行已不再进入，此处显示新的当前行
+            if (dgvOther.CurrentRow != null)
+                dgvOther_RowEnter(dgvOther, new DataGridViewCellEventArgs(0, dgvOther.CurrentRow.Index));
         }
 
         private void tsbOtherRowUp_Click(object sender, EventArgs e)

@@ -380,13 +380,15 @@ namespace Tests
             added.Cells["fymc"].Value = "安全文明施工费";
             added.Cells["jsgs"].Value = "A";
             added.Cells["rate"].Value = 2m;
-            added.Cells["code"].Value = "AQCS";
-            Assert.Equal(935.09m, (decimal)added.Cells["fees"].Value);
+            Pick(fees, added, "code", "安全措施费");    // a picked code is stored as its code and its fee reaches its column
+            Assert.Equal(935.09m, (decimal)Doc.Ds.Tables["Info"].Rows[0]["aqcs"]);
             DataGridViewCell total = fees.Rows.Cast<DataGridViewRow>().Single(r => (string)r.Cells["fymc"].Value == "工程造价").Cells["jsgs"];
             total.Value = "A+GLF+LR+SJ+";    // a formula that does not parse: the fee is 0 and the row marked
             Assert.Equal(0m, Doc.Zzj);
             total.Value = "A+GLF+LR+SJ+AQCS";
             Assert.Equal(59690.78m, Doc.Zzj);
+            Pick(fees, fees.Rows[1], "code", "措施项目费");
+            Assert.Equal(fees.Rows[1].Cells["fees"].Value, Doc.Ds.Tables["Info"].Rows[0]["csf"]);
 
             Find<CheckBox>("chkNoChange").Checked = true;
             Assert.Equal(59691m, Doc.Zzj);

@@ -548,7 +548,7 @@ namespace Tests
                 cost["fymc"] = "风险费";
                 cost["jsgs"] = "RGF";
                 cost["rate"] = 5m;
-                cost["code"] = "FX";
+                Pick(costs, costs.Rows[costs.Rows.Count - 1], "lqc_code", "风  险");
                 Assert.Equal(181.5m, (decimal)quota["fx"]);
                 costs.CurrentCell = costs.Rows[costs.Rows.Count - 1].Cells[0];
                 Click(doc, "tlsDetail", "tsbDrRowUp");

@@ -182,6 +182,10 @@ namespace Tests
                 others.CurrentCell = others.Rows[6].Cells[1];
                 Click(doc, "tlsOther", "tsbDelOther");
                 Assert.Equal(new[] { "1", "2", "2.1", "2.2", "3", "4", "5" }, others.Rows.Cast<DataGridViewRow>().Select(r => (string)r.Cells[0].Value));
+                // 有明细 and the detail grid show the new current row.
+                DataRowView current = (DataRowView)others.CurrentRow.DataBoundItem;
+                Assert.Equal((bool)current["have"], Find<CheckBox>(doc, "chkOtherHaveSub").Checked);
+                Assert.Equal("otid = " + current["otid"], ((DataView)Grid(doc, "dgvOtherSub").DataSource).RowFilter);
                 Assert.Equal(3300m, ld.Qtf);
                 string file = Path.Combine(Path.GetTempPath(), "bv" + Guid.NewGuid().ToString("N") + ".gtlx");
                 doc.EngineeringManage.Engineering = file;
@@ -360,6 +364,8 @@ namespace Tests
                 added["jsgs"] = "QDF";
                 added["rate"] = 2m;
                 Assert.Equal(Math.Round(ld.Qdf * 0.02m, 2), added["fees"]);
+                Pick(rows, rows.Rows[3], "code", "安全文明*");
+                Assert.Equal("AQWM", added["code"]);
                 Assert.Equal(zzj + (decimal)added["fees"] + Math.Round((decimal)added["fees"] * 0.09m, 2), ld.Zzj, 0);
                 // A formula naming nothing known counts 0.
                 added["jsgs"] = "QDF+XYZ";
@@ -607,6 +613,8 @@ namespace Tests
                 Assert.Equal("土建", ld.Gcmc);
                 Assert.Equal("LN2017", ld.Qdk);
                 Assert.Equal(2, ld.Qfid);
+                Assert.Equal("建筑工程", Find<ComboBox>(doc, "cmbZybh").Text);    // BePro's profession 0, with its list catalogue
+                Assert.NotEmpty(Find<TreeView>(doc, "tvwListCatalogue").Nodes);
                 Assert.Equal(new[] { "1-1", "4-1" }, ld.Ds.Tables["Quota"].Select("", "zmid").Select(r => (string)r["bh"]));
                 DataRow[] lists = ld.Ds.Tables["List"].Select("", "qdxh");
                 Assert.Equal(2, lists.Length);

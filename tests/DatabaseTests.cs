@@ -83,7 +83,7 @@ namespace Tests
         {
             using (ListBase listBase = new ListBase(Data("ListBase", "LN2017.qdk")))
             {
-                ListCatalogueNode root = listBase.ListCatalogue(1);
+                ListCatalogueNode root = listBase.ListCatalogue(0);
                 Assert.Equal(new[] { "A.1 土石方工程", "A.4 砌筑工程", "A.17 措施项目" }, root.Nodes.Cast<TreeNode>().Select(n => n.Text));
                 TreeNode section = root.Nodes[0].Nodes[0];
                 Assert.Equal(new[] { "［010101001］平整场地", "［010101002］挖一般土方" }, section.Nodes.Cast<TreeNode>().Select(n => n.Text));

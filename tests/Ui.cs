@@ -6,7 +6,7 @@ using System.Windows.Forms;
 
 namespace Tests
 {
-    /// <summary>What the tests do to the programs' forms as a user would: press a tool button, find a control, answer a file dialog, run a handler; and the Excel file a user would bring.</summary>
+    /// <summary>What the tests do to the programs' forms as a user would: press a tool button, find a control, answer a file dialog, pick in a combo cell, run a handler; and the Excel file a user would bring.</summary>
     static class Ui
     {
         public static object Call(object target, string method, params object[] args)
@@ -46,6 +46,16 @@ namespace Tests
         {
             Find<ToolStrip>(form, strip).Items[button].PerformClick();
             Application.DoEvents();
+        }
+
+        // Picks the shown text in a grid's combo cell through its editing box, as a user picks it.
+        public static void Pick(DataGridView grid, DataGridViewRow row, string column, string shown)
+        {
+            grid.CurrentCell = row.Cells[column];
+            grid.BeginEdit(true);
+            ComboBox box = (ComboBox)grid.EditingControl;
+            box.SelectedIndex = box.FindStringExact(shown);
+            grid.EndEdit();
         }
 
         /// <summary>Writes a new .xlsx in the temp folder with one sheet, a row per array: strings as text, others as numbers.</summary>

@@ -251,6 +251,7 @@ namespace BePro
             colJsjs.DataSource = foBeDoc.TzxmJsjsEnum;
             colJsjs.ValueMember = "jsjs";
             colJsjs.DisplayMember = "Describe";
+            dgvDetail.CellValueChanged += Common.ComboColumn_CellValueChanged;
 
             tvwCombine.ExpandAll();
 
@@ -280,6 +281,7 @@ namespace BePro
             colCode.DataSource = foBeDoc.CollectCodeEnum;
             colCode.ValueMember = "Code";
             colCode.DisplayMember = "Describe";
+            dgvCollect.CellValueChanged += Common.ComboColumn_CellValueChanged;
 
             // -----------------------------------------------
 

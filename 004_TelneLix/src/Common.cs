@@ -1,6 +1,8 @@
 using System;
+using System.Data;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Windows.Forms;
 using System.Xml.Linq;
 
 namespace TelneLix
@@ -250,6 +252,27 @@ namespace TelneLix
                 return propertyInfo != null;
             }
             return false; 
+        }
+
+        /// <summary>
+        /// Mono 的组合框单元格结束编辑时存入所选项的显示文本，此处换回该项的值
+        /// </summary>
+        public static void ComboColumn_CellValueChanged(object sender, DataGridViewCellEventArgs e)
+        {
+            DataGridView grid = (DataGridView)sender;
+            DataGridViewComboBoxColumn column = e.RowIndex < 0 ? null : grid.Columns[e.ColumnIndex] as DataGridViewComboBoxColumn;
+            if (column != null)
+            {
+                DataGridViewCell cell = grid[e.ColumnIndex, e.RowIndex];
+                foreach (DataRow choice in ((DataTable)column.DataSource).Rows)
+                {
+                    if (choice[column.DisplayMember].Equals(cell.Value) && !choice[column.ValueMember].Equals(cell.Value))
+                    {
+                        cell.Value = choice[column.ValueMember];
+                        return;
+                    }
+                }
+            }
         }
         #endregion
     }

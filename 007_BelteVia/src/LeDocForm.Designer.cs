@@ -13,6 +13,8 @@ namespace BelteVia
 		protected override void Dispose(bool disposing)
 		{
 			if (disposing && (components != null)) {
+				// 焦点先离开页面（Mono 移除含焦点的页面会出错）
+				tvwManage.Select();
 				components.Dispose();
 			}
 			base.Dispose(disposing);

@@ -1,24 +1,24 @@
 -- 清单库 LN2017：专业、定额指引、清单目录与清单项、措施项目、计价模板与费率；数据为示例。
 CREATE TABLE zylb (zybh TINYINT PRIMARY KEY, zylb TEXT, keys TEXT);
-INSERT INTO zylb VALUES (1, '建筑工程', '0101;0104'), (2, '装饰装修工程', '0111;0112');
+INSERT INTO zylb VALUES (0, '建筑工程', '0101;0104'), (1, '装饰装修工程', '0111;0112');
 
 CREATE TABLE zydh (zydh TINYINT PRIMARY KEY, zymc TEXT, mrde TEXT, kxde TEXT);
 INSERT INTO zydh VALUES (0, '2024定额指引', 'De24', 'De24;De16');
 
 CREATE TABLE dedh (dedh TEXT, zybh TINYINT, zydh TINYINT);
-INSERT INTO dedh VALUES ('De24', 1, 0), ('De24', 2, 0);
+INSERT INTO dedh VALUES ('De24', 0, 0), ('De24', 1, 0);
 
 -- 清单目录：mllx 0 专业根，2 章，3 节，6 措施（指引列出措施项目）；have 表示节点下有清单项
 CREATE TABLE qdml (ID INT PRIMARY KEY, parentID INT, zybh TINYINT, mllx TINYINT, mlmc TEXT, have BIT);
 INSERT INTO qdml VALUES
- (1, 0, 1, 0, '建筑工程', 0),
- (2, 1, 1, 2, 'A.1 土石方工程', 0),
- (3, 2, 1, 3, 'A.1.1 土方工程', 1),
- (4, 1, 1, 2, 'A.4 砌筑工程', 0),
- (5, 4, 1, 3, 'A.4.1 砖砌体', 1),
- (6, 0, 2, 0, '装饰装修工程', 0),
- (7, 1, 1, 2, 'A.17 措施项目', 0),
- (8, 7, 1, 6, '通用措施项目', 0);
+ (1, 0, 0, 0, '建筑工程', 0),
+ (2, 1, 0, 2, 'A.1 土石方工程', 0),
+ (3, 2, 0, 3, 'A.1.1 土方工程', 1),
+ (4, 1, 0, 2, 'A.4 砌筑工程', 0),
+ (5, 4, 0, 3, 'A.4.1 砖砌体', 1),
+ (6, 0, 1, 0, '装饰装修工程', 0),
+ (7, 1, 0, 2, 'A.17 措施项目', 0),
+ (8, 7, 0, 6, '通用措施项目', 0);
 
 CREATE TABLE qdxm (ID INT PRIMARY KEY, mlid INT, qdbm TEXT COLLATE NOCASE, qdmc TEXT, qddw TEXT, gcnr TEXT, xmtz TEXT, jsgz TEXT);
 INSERT INTO qdxm VALUES
@@ -40,8 +40,8 @@ INSERT INTO csxm VALUES
  (1, 0, -1, '', '通用措施项目', '', 0, 0),
  (2, 1, -1, '011707001', '安全文明施工', '项', 1, 1),
  (3, 1, -1, '011707002', '夜间施工', '项', 1, 0),
- (4, 0, 1, '', '建筑工程措施项目', '', 0, 0),
- (5, 4, 1, '011701001', '综合脚手架', 'm2', 0, 1);
+ (4, 0, 0, '', '建筑工程措施项目', '', 0, 0),
+ (5, 4, 0, '011701001', '综合脚手架', 'm2', 0, 1);
 
 CREATE TABLE CostCatalogue (ID SMALLINT PRIMARY KEY, ParentID SMALLINT, GroupLevel TEXT, Notes TEXT, Have BIT, TypeAlias TEXT, TypeFilter TEXT);
 -- TypeFilter：选用整个模板时，各子目按此条件取用其中一种取费
@@ -77,8 +77,8 @@ INSERT INTO CostRule VALUES
 CREATE TABLE Rate (ID INT PRIMARY KEY, CatID INT, Zybh SMALLINT, Csbm TEXT COLLATE NOCASE, Name TEXT, Formula TEXT, Rate CURRENCY, Notes TEXT, csxm BIT);
 INSERT INTO Rate VALUES
  (1, 1, -1, '011707001', '安全文明施工费', 'RGF+JXF', 16.5, '', 1),
- (2, 2, 1, '011707002', '夜间施工增加费', 'RGF', 1.5, '', 1),
- (3, 2, 1, '011701001', '综合脚手架', 'RGF', 6, '', 0);
+ (2, 2, 0, '011707002', '夜间施工增加费', 'RGF', 1.5, '', 1),
+ (3, 2, 0, '011701001', '综合脚手架', 'RGF', 6, '', 0);
 
 CREATE TABLE CostTranslation (CostModule TEXT, ModID SMALLINT, CatID INT);
 -- 套价文件的取费（模板文件、编号）对应的清单计价模板：导入时取其下各子目取费模板
