@@ -535,6 +535,8 @@ namespace Tests
             Quota(5, "4-3", "1");
             Assert.Single(Doc.Ds.Tables["Detail"].Select("clbh='5001'"));
             Assert.Single(Rows("Other", "xhao"));
+            Quota(4, "", "");    // the first cover's quota code cleared: its other-material line goes with it
+            Assert.Empty(Rows("Other", "xhao"));
 
             ((ToolStripButton)tools.Single(t => t.Name == "tsbAutoTurnDorletor")).Checked = true;
             Quota(2, "4-1", "250");    // 250 m3 in a 10m3 quota

@@ -624,6 +624,7 @@ namespace BePro
                         view2.Delete();
                     }
                 }
+                this.ClearRelatedOther((int)quota["zmid"]);
                 this.CalcQuota(quota);
                 this.Gather();
             }
