@@ -779,6 +779,11 @@ namespace BePro
                     int zmid = (int)deleted["zmid"];
                     int dtid = (int)deleted["dtid"];
                     DataRow currentQuota = deleted.GetParentRow("QuotaDetail");
+                    DataRow shownDetail = DetailResolveTable.Rows.Find(new object[] { DetailOrResolve.Detail, dtid });
+                    if (shownDetail != null)
+                    {
+                        ClearResolveRows(shownDetail);
+                    }
                     deleted.Delete();
 
                     // The rows after the deleted one are renumbered to close the gap. For example,
