@@ -12,7 +12,7 @@ namespace BePro {
 		/// </summary>
 		private DataRowView MatchingGlj(BasicGlj glj) {
 			string filter = string.Format("clbz={0} and cljg={1} and clmc='{2}' and cldw='{3}'",
-				glj.Clbz, glj.Cljg, glj.Clmc, glj.Cldw);
+				glj.Clbz, glj.Cljg, (glj.Clmc ?? "").Replace("'", "''"), (glj.Cldw ?? "").Replace("'", "''"));
 			DataTable[] dts = new DataTable[] { Ds.Tables["Detail"], Ds.Tables["Resolve"], Ds.Tables["Again"] };
 			foreach (DataTable dt in dts) {
 				using (DataView dv = new DataView(dt, filter, "", DataViewRowState.CurrentRows)) {
@@ -357,10 +357,10 @@ namespace BePro {
 			DataRow dr = stabs.Rows.Add(0, 0, 0, 0, 0, 0, 0, 0);
 			QuotaInfo bi = QuotaLib.QuotaInfoDictionary[(string)adjust["dedh"]];
 			string strJxjx = bi.Jxjx;
-			// A trailing comma is appended so the last category code ends with a separator like
-			// the others.
+			// A comma is added on both sides so each category code can be matched as ",n," and
+			// does not match only part of a longer number.
 			if (strJxjx.Length > 0) {
-				strJxjx += ',';
+				strJxjx = "," + strJxjx + ",";
 			}
 			decimal rgf = 0, clf = 0, jxf = 0, djj = 0;
 			string dedh = (string)adjust["dedh"];
@@ -377,7 +377,7 @@ namespace BePro {
 							rgf += (decimal)drTemp["hrgf"];
 							clf += (decimal)drTemp["hclf"];
 							jxf += (decimal)drTemp["hjxf"];
-							if (strJxjx.Contains(drTemp["zmlb"].ToString() + ',')) {
+							if (strJxjx.Contains("," + drTemp["zmlb"] + ",")) {
 								djj += (decimal)drTemp["hjxf"];
 							}
 						}
