@@ -327,8 +327,8 @@ namespace BePro
                                 {
                                     drvQuery["type"] = drvDefine["type"];
                                     drvQuery["hzbz"] = (bool)true;
-                                    // The totals use hj before the standard adjustment, so shares
-                                    // come from unadjusted amounts.
+                                    // The totals start from hj before the standard adjustment,
+                                    // which is added to them once it is applied.
                                     DictionaryAddValue(dicTypeHj, (string)drvQuery["type"], (decimal)drvQuery["hj"]);
                                 }
                             }
@@ -350,6 +350,10 @@ namespace BePro
                     if (this.CalcAdjustForQuotaedPrice(drv))
                     {
                         drv["hj"] = (decimal)drv["hj"] + (decimal)drv["tzrg"] + (decimal)drv["tzcl"] + (decimal)drv["tzjx"];
+                        if (dicTypeHj.ContainsKey((string)drv["type"]))
+                        {
+                            DictionaryAddValue(dicTypeHj, (string)drv["type"], (decimal)drv["tzrg"] + (decimal)drv["tzcl"] + (decimal)drv["tzjx"]);
+                        }
                         drv["hrgf"] = (decimal)drv["hrgf"] + (decimal)drv["tzrg"];
                         drv["hclf"] = (decimal)drv["hclf"] + (decimal)drv["tzcl"];
                         drv["hjxf"] = (decimal)drv["hjxf"] + (decimal)drv["tzjx"];
@@ -734,9 +738,9 @@ namespace BePro
                     }
                     if (jxjx.Length > 0)
                     {
-                        // A trailing comma is added so each zmlb can be matched as "n," and does
-                        // not match only part of a longer number.
-                        jxjx = jxjx + ",";
+                        // A comma is added on both sides so each zmlb can be matched as ",n," and
+                        // does not match only part of a longer number.
+                        jxjx = "," + jxjx + ",";
                     }
                     string[] zmids = ((string)drvQuota["tzxx"]).Split(',');
                     // tzxx holds a comma-separated list of zmids, and the adjustment applies only
@@ -753,7 +757,7 @@ namespace BePro
                         quota["人工费"] = quota["hrgf"];
                         quota["材料费"] = quota["hclf"];
                         quota["机械费"] = quota["hjxf"];
-                        if (jxjx.Contains(string.Format("{0},", quota["zmlb"])))
+                        if (jxjx.Contains(string.Format(",{0},", quota["zmlb"])))
                         {
                             quota["吊装机械费"] = quota["hjxf"];
                             quota["垂直机械费"] = quota["hjxf"];
@@ -777,7 +781,7 @@ namespace BePro
                                     quota.Row.Table.Columns["formula"].Expression = (string)drv["jsjs"];
 
                                 }
-                                catch (EvaluateException)
+                                catch (InvalidExpressionException)
                                 {//如果出错，退而执行零值计算
                                     quota.Row.Table.Columns["formula"].Expression = "Zero";
                                 }
