@@ -69,7 +69,7 @@ namespace BePro
                     {
                         string[] arr = temp.Substring(1).Split('.');
                         string zmlb = arr[0];
-                        string quotaName = arr[1];
+                        string quotaName = arr.Length > 1 ? arr[1] : "";
                         byte code = QuotaLib.TranslateZmlb(zmlb);
                         // Only the four totals hj, hrgf, hclf and hjxf are mapped; any other name
                         // is left as written and will usually make the expression fail.
