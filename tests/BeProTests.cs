@@ -64,6 +64,18 @@ namespace Tests
                 doc.Close();
                 Assert.Empty(main.MdiChildren);
 
+                // A second project's name typed as "x.txt" while "x.txt.gtbx" exists is refused; that file stays.
+                string copy = Path.ChangeExtension(file, ".txt.gtbx"), other = Path.ChangeExtension(file, ".2.gtbx");
+                File.Copy(file, copy);
+                OnFileDialog(Path.ChangeExtension(file, ".txt"), name => OnFileDialog(other));
+                Call(main, "Run_New");
+                Call(main, "Run_Save");
+                Assert.True(File.Exists(other));
+                Assert.Equal(File.ReadAllBytes(file), File.ReadAllBytes(copy));
+                main.MdiChildren.Single().Close();
+                File.Delete(other);
+                File.Delete(copy);
+
                 // Opened as a second start hands it to the running window: WM_COPYDATA with the path.
                 IntPtr data = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(Program.COPYDATASTRUCT)));
                 Marshal.StructureToPtr(new Program.COPYDATASTRUCT { lpData = file, cbData = (file.Length + 1) * 2 }, data, false);

@@ -422,7 +422,9 @@ namespace BePro
             FileInfo pfInfo;
             while (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
-                pfInfo = new System.IO.FileInfo(dialog.FileName);
+                // Appends .gtbx when the user typed another extension, for example "a.txt" becomes
+                // "a.txt.gtbx".
+                pfInfo = new System.IO.FileInfo(dialog.FileName + (System.IO.Path.GetExtension(dialog.FileName) != ".gtbx" ? ".gtbx" : ""));
                 // Overwrite prompts are disabled, so existing files are refused here instead; an
                 // existing project is never replaced.
                 if (pfInfo.Exists)
@@ -433,9 +435,7 @@ namespace BePro
                     dialog.FileName = "";
                     continue;
                 }
-                // Appends .gtbx when the user typed another extension, for example "a.txt" becomes
-                // "a.txt.gtbx".
-                foManager.Engineering = pfInfo.FullName + (pfInfo.Extension != ".gtbx" ? ".gtbx" : "");
+                foManager.Engineering = pfInfo.FullName;
                 Global.SaveOpenPath(pfInfo.DirectoryName);
                 break;
             }
@@ -480,9 +480,8 @@ namespace BePro
 
             if (!pResult)
             {
-                // The base result is discarded; false is returned whenever navigation did not
-                // handle the key.
-                base.ProcessCmdKey(ref msg, keyData);
+                // When navigation did not handle the key, the base result is returned.
+                pResult = base.ProcessCmdKey(ref msg, keyData);
             }
 
             return pResult;
