@@ -336,6 +336,7 @@ namespace BePro {
             if (e.Col == 1)
             {
                 box.DropDownWidth = 0;
+                box.Items.Clear();
                 box.Items.Add("直接费A");
                 box.Items.Add("特直费B");
                 box.Items.Add("措施费C");
