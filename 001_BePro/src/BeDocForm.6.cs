@@ -150,7 +150,7 @@ namespace BePro
                 // because QuotaClipBoard_Paste works relative to the row at that position. The
                 // selection covers as many rows as were on the clipboard; for example, 3 entries
                 // pasted at grid row 7 select rows 7 to 9 in column 0.
-                for (int j = i; j < this.grdSepQut.Rows; j++)
+                for (int j = Math.Max(i, 1); j < this.grdSepQut.Rows; j++)
                 {
                     DataRowView sqdrv = foBeDoc.SeparateQuotaTable.DefaultView[j - 1];
                     DataRow sqdr = foBeDoc.GetSeparateQuotaDataRow(sqdrv);
