@@ -332,7 +332,7 @@ namespace BePro
                     DataView viewCmbOth = CmbOthView(sType);
                     DataRowView drCmbOth = viewCmbOth[e.Row - 1];
                     byte clbz = (byte)drCmbOth["clbz"];
-					string gljbh = (string)drCmbOth["clbs"];
+					string gljbh = (string)drCmbOth["clbh"];
                     // History is written only for material rows (clbz 3) that have a code, and
                     // only when the actual price differs from the list price.
                     if (clbz == 3 && gljbh.Length > 0) {
