@@ -23,9 +23,11 @@ namespace BePro
                 // Detached so the assignments below, which write back into the same row, do not
                 // re-enter this handler.
                 Ds.Tables["Collect"].ColumnChanged -= new DataColumnChangeEventHandler(CollectColumn_Changed);
+                try
+                {
                 if (e.Column.ColumnName == "fymc" || e.Column.ColumnName == "jsgs" || e.Column.ColumnName == "code" || e.Column.ColumnName == "beiz")
                 {
-                    if (e.ProposedValue == null)
+                    if (e.ProposedValue == null || Convert.IsDBNull(e.ProposedValue))
                         e.Row[e.Column] = "";
                     if (e.Column.ColumnName == "fymc")
                     {
@@ -44,7 +46,11 @@ namespace BePro
                 // remark edits do not.
                 if (e.Column.ColumnName == "jsgs" || e.Column.ColumnName == "rate" || e.Column.ColumnName == "code")
                     SummaryCollect();
+                }
+                finally
+                {
                 Ds.Tables["Collect"].ColumnChanged += new DataColumnChangeEventHandler(CollectColumn_Changed);
+                }
             }
         }
 
@@ -411,6 +417,8 @@ namespace BePro
 
                         // 对分部小计设置统计标志
                         Dictionary<int, string> reserveDedh = new Dictionary<int, string>();
+                        try
+                        {
                         using (DataView dvQuota = new DataView(Ds.Tables["Quota"], "", "", DataViewRowState.CurrentRows))
                         {
                             // Tb开头的定额代号临时替换为专业前缀
@@ -425,7 +433,7 @@ namespace BePro
                                 // be claimed by only the first category whose filter matches it.
                                 drv["hzbz"] = false;
                                 string dedh = (string)drv["dedh"];
-                                if (dedh.Substring(0, 2) == "Tb")
+                                if (dedh.StartsWith("Tb", StringComparison.Ordinal))
                                 {
                                     reserveDedh.Add((int)drv["zmid"], dedh);
                                     drv["dedh"] = prefix + dedh.Substring(2);
@@ -468,6 +476,9 @@ namespace BePro
                         Ds.Tables["Info"].Rows[0]["aqcs"] = sumSccl;
                         Ds.Tables["Info"].Rows[0]["gf"] = sumQtf;
                         Ds.Tables["Info"].Rows[0]["sj"] = sumSbf;
+                        }
+                        finally
+                        {
 
                         // 还原Tb开头的定额代号
                         if (reserveDedh.Count > 0)
@@ -484,6 +495,7 @@ namespace BePro
 
                         // 恢复定额表的列改变事件
                         Ds.Tables["Quota"].ColumnChanged += new DataColumnChangeEventHandler(QuotaColumn_Changed);
+                        }
                     }
                 }
             }
