@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Threading;
 using System.Windows.Forms;
 using TelneLix;
 
@@ -358,16 +357,6 @@ namespace BePro
         }
 
         /// <summary>
-        /// This overload matches ParameterizedThreadStart, so the write-back can run on its own
-        /// thread.
-        /// </summary>
-        private void WriteBackCombine(object combine)
-        {
-            DataRow combineRow = combine as DataRow;
-            WriteBackCombine(combineRow);
-        }
-
-        /// <summary>
         /// 重写定额工料机的优先价格
         /// </summary>
         public void RewriteLabourPrice()
@@ -499,7 +488,7 @@ namespace BePro
                                                     {
                                                         // This must run before ysjg is overwritten. It uses
                                                         // the new cljg against the old ysjg, and that
-                                                        // difference is added to the parent's original
+                                                        // difference is added to the parent's current
                                                         // price.
                                                         decimal caic = ((decimal)zbf["cljg"] - (decimal)zbf["ysjg"])
                                                             * (decimal)zbf["clyl"];
@@ -508,11 +497,11 @@ namespace BePro
 
                                                         DataRow rsRow = zbf.GetParentRow("ResolveAgain");
 
-                                                        // The parent price is rebuilt from its original
-                                                        // value plus the rounded difference, so repeated
-                                                        // revisions do not pile up.
+                                                        // The parent price is its current value plus the
+                                                        // rounded difference, so earlier revisions and
+                                                        // sibling changes are kept.
                                                         DetailOriginalValue origin = GetDetailOriginalValue(rsRow);
-                                                        rsRow["cljg"] = origin.Cljg + Math.Round(caic, 2, MidpointRounding.AwayFromZero);
+                                                        rsRow["cljg"] = (decimal)rsRow["cljg"] + Math.Round(caic, 2, MidpointRounding.AwayFromZero);
 
                                                         string[] marks = ((string)rsRow["blog"]).Split(new char[] { ';' });
                                                         if (marks.Length == 6)
@@ -787,15 +776,13 @@ namespace BePro
                         // "no override".
                         e.Row["yssj"] = (decimal)e.Row["scjg"] == (decimal)e.Row["cljg"] ? 0 : (object)e.Row["scjg"];
 
-                        // The write-back to the source rows runs on a separate thread.
-                        Thread t = new Thread(new ParameterizedThreadStart(WriteBackCombine));
-                        t.Start(e.Row);
+                        // The write-back to the source rows runs on the calling thread.
+                        WriteBackCombine(e.Row);
                     }
                 }
                 else if (e.Column.ColumnName == "iszc" && Dwgc)
                 {
-                    Thread t = new Thread(new ParameterizedThreadStart(WriteBackCombine));
-                    t.Start(e.Row);
+                    WriteBackCombine(e.Row);
                 }
 
                 // Reattaching both handlers restores normal per-cell recalculation.
