@@ -72,7 +72,7 @@ namespace BePro
                     DataRowView dro = (DataRowView)this.dgvCollect.Rows[e.RowIndex].DataBoundItem;
                     // Rows with code "ZZJ" are drawn bold; a null code gives Regular since the
                     // cast yields null.
-                    e.CellStyle.Font = new Font(this.dgvCollect.Font, (((string)dro["code"]) == "ZZJ") ? FontStyle.Bold : FontStyle.Regular);
+                    e.CellStyle.Font = new Font(this.dgvCollect.Font, ((dro["code"] as string) == "ZZJ") ? FontStyle.Bold : FontStyle.Regular);
                 }
                 else if (e.ColumnIndex == 2)
                 {
