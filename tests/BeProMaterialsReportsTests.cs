@@ -496,6 +496,9 @@ namespace Tests
         {
             ChooseFees(0);
             Find<TextBox>("txtGcmc").Text = "土建";
+            FlexCell.Grid other = Materials("Other");    // an other material, which the .gtb keeps in its own table
+            Click("tlsCombine", "tsbCombineRowAdd");
+            Edit(other, 1, 1, "钢管");
             string gtb = Path.Combine(dir, "旧版.gtb");
             OnFileDialog(gtb);
             main.GetType().GetMethod("SaveAsGtb", Any, null, Type.EmptyTypes, null).Invoke(main, null);
@@ -511,6 +514,7 @@ namespace Tests
             Assert.Equal(new[] { "4-1:10", "1-3:2" }, Rows("Quota", "zmid").Select(r => r["bh"] + ":" + (decimal)r["gcyl"]));
             Assert.Equal("建筑工程2024/一般计税法/一类工程", Doc.Qfms);
             Assert.Equal(58755.69m, Doc.Zzj);
+            Assert.Equal("钢管", Rows("Other", "xhao").Single()["clmc"]);
 
             // A file that is no .gtb database is refused.
             string bad = Path.Combine(dir, "坏.gtb");

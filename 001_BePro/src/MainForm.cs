@@ -1835,9 +1835,9 @@ namespace BePro
                 oleDbDataAdapter.FillSchema(_ds, SchemaType.Source, "Resolve");
                 oleDbDataAdapter.SelectCommand.CommandText = "SELECT * FROM Combine WHERE Cbid = 0";
                 oleDbDataAdapter.FillSchema(_ds, SchemaType.Source, "Combine");
-                oleDbDataAdapter.SelectCommand.CommandText = "SELECT * FROM Combine WHERE Qtid = 0";
+                oleDbDataAdapter.SelectCommand.CommandText = "SELECT * FROM Other WHERE Qtid = 0";
                 oleDbDataAdapter.FillSchema(_ds, SchemaType.Source, "Other");
-                oleDbDataAdapter.SelectCommand.CommandText = "SELECT * FROM Combine WHERE Sbid = 0";
+                oleDbDataAdapter.SelectCommand.CommandText = "SELECT * FROM Sbb WHERE Sbid = 0";
                 oleDbDataAdapter.FillSchema(_ds, SchemaType.Source, "Sbb");
                 oleDbDataAdapter.SelectCommand.CommandText = "SELECT * FROM Cost WHERE ID = 0";
                 oleDbDataAdapter.FillSchema(_ds, SchemaType.Source, "Cost");
@@ -3583,7 +3583,7 @@ namespace BePro
                         string clmc = (string)cbrow["clmc"];
                         if ((byte)cbrow["clbz"] == 3 && (bool)cbrow["isjx"])
                         {
-                            clmc = clmc.Replace("（机械中）", "");
+                            clmc = clmc.Replace("(机械中)", "");
                         }
 
                         command_cb.Parameters.Clear();

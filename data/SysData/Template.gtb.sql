@@ -25,12 +25,10 @@ CREATE TABLE Detail (dtid INT PRIMARY KEY, zmid INT, gcid INT, clbh TEXT, clmc T
 CREATE TABLE Resolve (rsid INT PRIMARY KEY, dtid INT, zmid INT, gcid INT, clbh TEXT, clmc TEXT, cldw TEXT, cljg CURRENCY,
  scjg CURRENCY, clyl DOUBLE, clbz TINYINT, iszc BIT, iswz BIT, bz TEXT);
 
--- qtid 与 sbid 供导入时按 Combine 的结构读取 Other、Sbb（WHERE Qtid = 0 / Sbid = 0）
 CREATE TABLE Combine (cbid INTEGER PRIMARY KEY, gcid INT, clbh TEXT, clmc TEXT, cldw TEXT, clyl DOUBLE, cljg CURRENCY, scjg CURRENCY,
- cc CURRENCY, clbz TINYINT, iszc BIT, isqd BIT, iswz BIT, isdy BIT, isjg BIT, bz TEXT, blog TEXT, yssj CURRENCY DEFAULT 0,
- qtid INT, sbid INT);
+ cc CURRENCY, clbz TINYINT, iszc BIT, isqd BIT, iswz BIT, isdy BIT, isjg BIT, bz TEXT, blog TEXT, yssj CURRENCY DEFAULT 0);
 
-CREATE TABLE Other (gcid INT, xh SMALLINT, clbh TEXT, clmc TEXT, cldw TEXT, cljg CURRENCY, clyl DOUBLE, hjje CURRENCY, zmid INT,
+CREATE TABLE Other (qtid INTEGER PRIMARY KEY, gcid INT, xh SMALLINT, clbh TEXT, clmc TEXT, cldw TEXT, cljg CURRENCY, clyl DOUBLE, hjje CURRENCY, zmid INT,
  ylyz DOUBLE, bz TEXT);
 
-CREATE TABLE Sbb (gcid INT, xh SMALLINT, clmc TEXT, cldw TEXT, cljg CURRENCY, clyl DOUBLE, hjje CURRENCY, bz TEXT);
+CREATE TABLE Sbb (sbid INTEGER PRIMARY KEY, gcid INT, xh SMALLINT, clmc TEXT, cldw TEXT, cljg CURRENCY, clyl DOUBLE, hjje CURRENCY, bz TEXT);
