@@ -278,10 +278,16 @@ namespace Tests
                 tools.Items["tsbToDoc"].PerformClick();
                 grid.CurrentCell = grid.Rows[grid.NewRowIndex].Cells[1];    // the empty new row adds nothing
                 tools.Items["tsbToDoc"].PerformClick();
+                tools.Items.OfType<ToolStripComboBox>().Single().SelectedIndex = 1;    // a price typed without tax is kept with it
+                grid.CurrentCell = grid.Rows[0].Cells["cljg"];
+                grid.BeginEdit(true);
+                grid.EditingControl.Text = "100";
+                grid.EndEdit();
                 dialog.Close();
             });
             Click("tlsCombine", "tsbUserClb");
             Assert.Equal(new[] { "密封胶:12.5", "防水卷材:35" }, Rows("Other", "xhao").Select(r => r["clmc"] + ":" + r["cljg"]));
+            Assert.Contains("<cljg>117", File.ReadAllText(Path.Combine(Global.UserDataDirection, "UserClb.xml")));
 
             // An equipment table from Excel: the heading row and a row whose quantity is not a number stay out.
             string xls = Path.Combine(dir, "设备.xls");

@@ -183,7 +183,7 @@ namespace BePro
 		private void dgvUserClb_CellValueChanged(object sender, DataGridViewCellEventArgs e)
 		{
 			// The price column has no binding, so the typed value is written into the data row
-			// here, as entered. Text that does not convert to a decimal is ignored and leaves the
+			// here, multiplied by the rate. Text that does not convert to a decimal is ignored and leaves the
 			// stored price unchanged.
 			if (e.RowIndex > -1 && e.ColumnIndex == dgvUserClb.Columns["cljg"].Index)
 			{
@@ -191,7 +191,7 @@ namespace BePro
 				object cljg = dgvUserClb[e.ColumnIndex, e.RowIndex].EditedFormattedValue;
 				try
 				{
-					dr["cljg"] = Convert.ToDecimal(cljg);
+					dr["cljg"] = Convert.ToDecimal(cljg) * rate;
 				}
 				catch
 				{ }
