@@ -27,6 +27,7 @@ namespace Tests
             EngineeringNode unit = manager.AddEngineering(single, EngineeringType.Dwgc, new[] { "gcmc" }, new[] { "gxrq" });
             manager.RenameGcmc(unit, "土建");
             Assert.Null(manager.AddEngineering(unit, EngineeringType.Dwgc, new string[0], new string[0]));
+            Assert.Null(manager.AddEngineering(single, EngineeringType.Dxgc, new string[0], new string[0]));
 
             string file = Dir("project") + ".gtbx";
             manager.Engineering = file;

@@ -569,6 +569,8 @@ namespace TelneLix
             if (parent.Type != EngineeringType.Dwgc)
             {
                 string newFile = NewEngineering(parent.Gcid, type);
+                if (newFile == "")
+                    return newNode;
                 FileInfo fi = new FileInfo(newFile);
                 string fileName = fi.Name.Replace(fi.Extension, "");
                 // The file name without its extension is the new id. The new node shows the
