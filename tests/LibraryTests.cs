@@ -54,6 +54,7 @@ namespace Tests
             Assert.Equal("壹仟贰佰叁拾肆元伍角陆分", Common.ConvertToCapitalRMB(1234.56m));
             Assert.Equal("壹仟零伍元叁角", Common.ConvertToCapitalRMB(1005.30m));
             Assert.Equal("壹拾万元", Common.ConvertToCapitalRMB(100000m));
+            Assert.Equal("壹亿元", Common.ConvertToCapitalRMB(100000000m));
         }
     }
 }

@@ -124,6 +124,7 @@ namespace TelneLix
             // ends as "元".
             result = result.Replace("零亿", "亿");
             result = result.Replace("零万", "万");
+            result = result.Replace("亿万", "亿");
             result = result.Replace("零元", "元");
             result = result.Replace("零/", "");
             result = result.Replace("/", "");
