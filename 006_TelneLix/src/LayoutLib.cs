@@ -230,7 +230,10 @@ namespace TelneLix
                             int width = Convert.ToInt32(sle.Attribute("width").Value);
 
                             // The column is looked up by its Name, the same key used when saving.
-                            list.Columns[column].Width = width;
+                            if (list.Columns.Contains(column))
+                            {
+                                list.Columns[column].Width = width;
+                            }
                         }
                     }
                     else if (type == "FlexCell.Grid")
