@@ -844,14 +844,17 @@ namespace BelteVia
             }
             else if (e.Column.ColumnName == "aqwm")
             {
-                // When a row is locked, aqwm is cleared on every row the view returns, so that at
-                // most one row keeps the lock.
+                // When a row is locked, aqwm is cleared on every other row the view returns, so that
+                // at most one row keeps the lock.
                 if ((bool)e.Row["aqwm"])
                 {
                     // 默认锁定行唯一
                     foreach (DataRowView drv in new DataView(Ds.Tables["Measure"], "aqwm = true", "", DataViewRowState.CurrentRows))
                     {
-                        drv["aqwm"] = false;
+                        if (drv.Row != e.Row)
+                        {
+                            drv["aqwm"] = false;
+                        }
                     }
                 }
 
