@@ -5,6 +5,7 @@ using System.ComponentModel;
 using Microsoft.Reporting.WinForms;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using TelneLix;
 
 namespace BelteVia
@@ -58,7 +59,7 @@ namespace BelteVia
                 {
                     if (drv.CreateChildView("ListQuota").Count == 0)
                     {
-                        string bh = ((string)drv["bh"]).Substring(0, 2);
+                        string bh = ((string)drv["bh"]).PadRight(2).Substring(0, 2);
                         // List items with no quota rows are removed, except those whose bh starts
                         // with "01" or "AB".
                         if (bh != "01" && bh != "AB")
@@ -108,7 +109,7 @@ namespace BelteVia
                 }
                 // For anything other than Tj17, the total left after the JZZS/JZTS quantities are
                 // also zeroed is taken away. Only the amount those rows contribute remains.
-                result -= (doc.Qdf + doc.Csf + doc.Qtf + doc.Gf - tj);
+                result -= (doc.Qdf + doc.Csf + doc.Qtf + doc.Gf + tj);
             }
 
             return result;
@@ -206,7 +207,7 @@ namespace BelteVia
                 {
                     if (drv.CreateChildView("ListQuota").Count == 0)
                     {
-                        string bh = ((string)drv["bh"]).Substring(0, 2);
+                        string bh = ((string)drv["bh"]).PadRight(2).Substring(0, 2);
                         // A list item is deleted only if it has no quota rows and its bh starts
                         // with one of the given prefixes. Later calls see these deletions as well.
                         if (prefix.Contains(bh))
@@ -235,7 +236,10 @@ namespace BelteVia
             Ds.Tables["Collect"].ColumnChanged -= new DataColumnChangeEventHandler(CollectColumn_Changed);
             DataRow current = ds.Tables["Collect"].Rows.Find(fyid);
             if (current == null)
+            {
+                Ds.Tables["Collect"].ColumnChanged += new DataColumnChangeEventHandler(CollectColumn_Changed);
                 return null;
+            }
             int fyxh = (int)current["fyxh"];
             int dady = (int)current["dady"];
 
@@ -352,7 +356,7 @@ namespace BelteVia
                         // 顺序号新增序号解决成本调整处理
                         if (newXsxh.Length > 0 && jsgs.Contains("+" + newXsxh))
                         {
-                            jsgs = jsgs.Replace("+" + newXsxh, "+0+" + newXsxh);
+                            jsgs = Regex.Replace(jsgs, @"\+" + Regex.Escape(newXsxh) + @"(?![\d.])", "+0+" + newXsxh);
                         }
 
                         // Every operator and bracket is wrapped in ';' so that Split leaves
