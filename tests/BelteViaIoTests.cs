@@ -666,7 +666,9 @@ namespace Tests
                     "INSERT INTO Cost (id, parentid, daid, gcid, sn, name, formula, rate, fee, feecode, notes, expd, print) VALUES " +
                     "(1, 0, 1, 2, 1, '直接费', 'A', 100, 14170.86, '', '', 1, 1), (2, 0, 1, 2, 2, '措施费', '', 0, 0, '', '', 1, 1), " +
                     "(3, 2, 1, 2, 1, '安全文明施工费', 'RGF+JXF', 12, 0, '', '', 1, 1), (4, 0, 1, 2, 3, '企业管理费', 'RGF+JXF', 15, 0, 'GLF', '', 1, 1), " +
-                    "(5, 0, 1, 2, 4, '利润', 'RGF+JXF', 10, 0, 'LR', '', 1, 1), (6, 0, 1, 2, 5, '税金', 'A', 3.48, 0, 'SJ', '', 1, 1);");
+                    "(5, 0, 1, 2, 4, '利润', 'RGF+JXF', 10, 0, 'LR', '', 1, 1), (6, 0, 1, 2, 5, '税金', 'A', 3.48, 0, 'SJ', '', 1, 1), " +
+                    "(7, 0, 1, 2, 6, '增值税', 'A', 9, 0, '', '', 1, 1);" +
+                    "INSERT INTO Other (gcid, xh, clbh, clmc, cldw, cljg, clyl, hjje, zmid, ylyz, bz) VALUES (2, 1, '', '铸铁井盖', '套', 0, 0, 0, 1, 1, '');");
 
                 // J8 (b): the legacy file gives a project with its unit, priced on the 2008 list standard by the matching fee program.
                 PickFile(gtb);
@@ -685,6 +687,7 @@ namespace Tests
                 Assert.Equal(3.48m, ld.Ds.Tables["Collect"].Select("code = 'SJ'")[0]["rate"]);
                 Assert.Equal("安全文明施工费", ld.GetMeasureView()[0]["mc"]);
                 Assert.Equal(400m, ld.Ds.Tables["Detail"].Select("clmc = '标准砖 240×115×53'")[0]["scjg"]);
+                Assert.Single(ld.Ds.Tables["Detail"].Select("clmc = '铸铁井盖'"));    // the other material linked to 1-1
                 Assert.True(ld.Qdf > 0);
                 doc.EngineeringManage.Engineering = Path.ChangeExtension(gtb, ".gtlx");
                 OnModal(f => { if (f.Text == "保存") f.DialogResult = DialogResult.Yes; });

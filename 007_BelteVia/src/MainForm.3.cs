@@ -144,6 +144,9 @@ namespace BelteVia
                     // and the PrimaryKey[0] access rely on.
                     oledbAdapter.MissingSchemaAction = MissingSchemaAction.AddWithKey;
 
+                    oledbAdapter.SelectCommand.CommandText = "SELECT * FROM Info WHERE Gcid = 0";
+                    oledbAdapter.FillSchema(ds, SchemaType.Source, "Info");
+
                     oledbAdapter.SelectCommand.CommandText = "SELECT * FROM Separate WHERE Gcid = 0";
                     oledbAdapter.FillSchema(ds, SchemaType.Source, "Separate");
                     ds.Tables["Separate"].Columns["lb"].DefaultValue = "分部";
@@ -191,8 +194,7 @@ namespace BelteVia
                 }
             }
 
-            // The relation names an "Info" table that this method never loads, so the table must
-            // already be in ds.
+            // The relations below rest on the "Info" table whose schema was loaded above.
             ds.Relations.Add("InfoSeparate",
                         ds.Tables["Info"].Columns["Gcid"],
                         ds.Tables["Separate"].Columns["Gcid"]);
@@ -655,12 +657,11 @@ namespace BelteVia
                 oledbAdapter.SelectCommand.CommandText = "SELECT * FROM Combine WHERE Cbid = 0";
                 oledbAdapter.FillSchema(ds, SchemaType.Source, "Combine");
 
-                // Other and Sbb are built from Combine's schema but named after their own tables.
-                // ImportBeProReadGTB later fills them from the tables with those names.
-                oledbAdapter.SelectCommand.CommandText = "SELECT * FROM Combine WHERE Qtid = 0";
+                // ImportBeProReadGTB later fills Other and Sbb from the tables with those names.
+                oledbAdapter.SelectCommand.CommandText = "SELECT * FROM Other WHERE Qtid = 0";
                 oledbAdapter.FillSchema(ds, SchemaType.Source, "Other");
 
-                oledbAdapter.SelectCommand.CommandText = "SELECT * FROM Combine WHERE Sbid = 0";
+                oledbAdapter.SelectCommand.CommandText = "SELECT * FROM Sbb WHERE Sbid = 0";
                 oledbAdapter.FillSchema(ds, SchemaType.Source, "Sbb");
 
                 oledbAdapter.SelectCommand.CommandText = "SELECT * FROM Cost WHERE ID = 0";
@@ -793,14 +794,13 @@ namespace BelteVia
                         // Matching is by substring in key order, so a name containing both "管理"
                         // and "利润" counts only toward GLF. "税金" and "增值税" both map to SJ;
                         // whichever matches first wins and removes its own key. The other key
-                        // stays, so a later row matching it would call rates.Add("SJ") again and
-                        // throw.
+                        // stays, and a later row matching it leaves the SJ rate already taken.
                         if (((string)view["name"]).Contains(pair.Key))
                         {
-                            rates.Add(pair.Value, Convert.ToDecimal(view["rate"]));
+                            if (!rates.ContainsKey(pair.Value))
+                                rates.Add(pair.Value, Convert.ToDecimal(view["rate"]));
                             // Removing the matched key means each of 管理/利润/税金 takes its rate from
-                            // the first Cost row whose name contains it. Without the removal,
-                            // rates.Add would throw on a second matching row. The removal is safe
+                            // the first Cost row whose name contains it. The removal is safe
                             // inside the foreach only because the loop breaks at once.
                             keyPairs.Remove(pair.Key);
                             break;
