@@ -492,7 +492,7 @@ namespace TelneLix
 						if (hlx.Wjrx)
 						{
 							int pos = quotaItem.Xmmc.LastIndexOf(" "); 
-							string hasNamePart = quotaItem.Xmmc.Substring(pos);
+							string hasNamePart = (pos > -1) ? quotaItem.Xmmc.Substring(pos) : "";
 							hlx.Clmc = hlx.Clmc.Trim() + hasNamePart;
 						}
 						hlx.Wjrx = true;
