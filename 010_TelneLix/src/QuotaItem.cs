@@ -372,8 +372,8 @@ namespace TelneLix
                     }
                     hlx.Clmc = (string)dr["clmc"];
                     hlx.Cldw = (string)dr["cldw"];
-                    hlx.Cljg = (decimal)dr["cljg"];
-                    hlx.Clyl = (decimal)dr["clyl"];
+                    hlx.Cljg = dr.IsNull("cljg") ? 0M : (decimal)dr["cljg"];
+                    hlx.Clyl = dr.IsNull("clyl") ? 0M : (decimal)dr["clyl"];
                     hlx.Wjfs = methodFinal;
                     i++;
                 }
@@ -406,6 +406,7 @@ namespace TelneLix
                 this.Derg = Math.Round(this.Derg / rate, 2, MidpointRounding.AwayFromZero);
                 this.Decl = Math.Round(this.Decl / rate, 2, MidpointRounding.AwayFromZero);
                 this.Dejx = Math.Round(this.Dejx / rate, 2, MidpointRounding.AwayFromZero);
+                this.Zhfy = Math.Round(this.Zhfy / rate, 2, MidpointRounding.AwayFromZero);
                 this.Rgfc = Math.Round(this.Rgfc / rate, 2, MidpointRounding.AwayFromZero);
                 this.Clfc = Math.Round(this.Clfc / rate, 2, MidpointRounding.AwayFromZero);
                 this.Jxfc = Math.Round(this.Jxfc / rate, 2, MidpointRounding.AwayFromZero);
