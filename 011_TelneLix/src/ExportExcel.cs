@@ -597,11 +597,11 @@ namespace TelneLix
                                     if (columns.Contains(relational_field) && columns[relational_field].DataType == typeof(int))
                                     {
                                         int param = (int)rowview[relational_field];
-                                        // Sub-detail rows start at the current row, and any later
-                                        // cells in the same band are shifted down by the number of
-                                        // sub rows already written. The relation column must be an
-                                        // int.
-                                        sub_padding += FillSubDetail(child, param, endrow + 1, sheet, dict_style);
+                                        // Sub-detail rows start below what the band has written so
+                                        // far, and any later cells in the same band start below
+                                        // them. The relation column must be an int.
+                                        endrow += FillSubDetail(child, param, endrow + 1, sheet, dict_style);
+                                        sub_padding = endrow + 1 - rownum;
                                     }
                                 }
                             }
