@@ -321,14 +321,15 @@ namespace BelteVia
                 dialog.FileName = info.Parent.FullName == Global.TempDirection ? foEngineeringRoot.Text + ".gtlx" : info.Name.Substring(1);
                 while (dialog.ShowDialog() == DialogResult.OK)
                 {
-                    FileInfo file = new FileInfo(dialog.FileName);
+                    // A name typed with another extension gets .gtlx added, and is refused when that file exists.
+                    FileInfo file = new FileInfo(dialog.FileName + (Path.GetExtension(dialog.FileName) != ".gtlx" ? ".gtlx" : ""));
                     if (file.Exists)
                     {
                         MessageBox.Show(string.Format("项目“{0}”已存在，请重新命名。", file.Name.Replace(".gtlx", "")), "提示", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                         dialog.FileName = "";
                         continue;
                     }
-                    foManager.Engineering = file.FullName + (file.Extension != ".gtlx" ? ".gtlx" : "");
+                    foManager.Engineering = file.FullName;
                     Global.SaveOpenPath(file.DirectoryName);
                     break;
                 }

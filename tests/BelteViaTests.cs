@@ -51,6 +51,21 @@ namespace Tests
                 doc.Close();
                 Assert.Empty(main.MdiChildren);
 
+                // A second project's name typed as "x.txt" while "x.txt.gtlx" exists is refused; that file stays.
+                string copy = Path.ChangeExtension(file, ".txt.gtlx"), other = Path.ChangeExtension(file, ".2.gtlx");
+                File.Copy(file, copy);
+                OnFileDialog(Path.ChangeExtension(file, ".txt"), name => OnFileDialog(other));
+                Timer ok = new Timer { Interval = 200, Enabled = true };    // the refusal's message box is answered
+                ok.Tick += delegate { Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm")?.Close(); };
+                Call(main, "Run_New");
+                Call(main, "Run_Save");
+                ok.Dispose();
+                Assert.True(File.Exists(other));
+                Assert.Equal(File.ReadAllBytes(file), File.ReadAllBytes(copy));
+                main.MdiChildren.Single().Close();
+                File.Delete(other);
+                File.Delete(copy);
+
                 Call(main, "OpenLeDoc", file);
                 EngineeringNode root = (EngineeringNode)Find<TreeView>(main.MdiChildren.Single(), "tvwManage").Nodes[0];
                 Assert.Equal("教学楼", root.Gcmc);
