@@ -345,7 +345,7 @@ namespace BelteVia
                     (e.Column.ColumnName == "beiz"))
                 {
                     // Null text columns are stored as an empty string.
-                    if (e.ProposedValue == null)
+                    if (e.ProposedValue == null || Convert.IsDBNull(e.ProposedValue))
                         e.Row[e.Column] = "";
                     if (e.Column.ColumnName == "fymc")
                     {
