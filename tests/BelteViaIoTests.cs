@@ -143,6 +143,9 @@ namespace Tests
                 OnModal(f => f.Close());
                 third["gs"] = "RGF+ABC";
                 Assert.Equal(0m, third["je"]);
+                OnModal(f => f.Close());
+                third["gs"] = "@1";    // a category token without its item too
+                Assert.Equal(0m, third["je"]);
                 measures.CurrentCell = measures.Rows[1].Cells[1];
                 Click(doc, "tlsMeasure", "tlsDelMeasure");
                 Assert.Equal(2, ld.GetMeasureView().Count);

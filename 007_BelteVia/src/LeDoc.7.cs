@@ -207,7 +207,7 @@ namespace BelteVia
             // added to the helper row from the Separate table.
             name = "fb" + name.Substring(1).Replace('.', '_');
           }
-          else if (name.StartsWith("@"))//指定类别工料机合计
+          else if (name.StartsWith("@") && name.Contains("."))//指定类别工料机合计
           {
             string[] items = name.Substring(1).Split('.');//类别、小项 //例如：@0.hj、@0.rgf
             string zmlb = items[0];//类别
@@ -225,7 +225,7 @@ namespace BelteVia
               calculate.Rows[0][name] = SummarySpecifiedQuota(exp, xm);
             }
           }
-          else if (name.StartsWith("!"))//指定特定章合计
+          else if (name.StartsWith("!") && name.Contains("."))//指定特定章合计
           {
             string[] items = name.Substring(1).Split('.');//章、小项
             string zh = items[0];//章
