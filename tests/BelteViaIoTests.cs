@@ -120,7 +120,7 @@ namespace Tests
             {
                 LeDocForm doc = NewUnit(main);
                 LeDoc ld = (LeDoc)Field(doc, "foLeDoc");
-                // J48: the fee program brought two measure rates; a measure from the tree, then a rate for it.
+                // The fee program brought two measure rates; a measure from the tree, then a rate for it.
                 Page(doc, "tbpMeasure");
                 DataGridView measures = Grid(doc, "dgvMeasure");
                 Assert.Equal(Math.Round((ld.Rgf + ld.Jxf) * 16.5m / 100, 2, MidpointRounding.AwayFromZero), ld.GetMeasureView()[0]["je"]);
@@ -151,7 +151,7 @@ namespace Tests
                 Assert.Equal(2, ld.GetMeasureView().Count);
                 Assert.Equal(ld.Csf1, ld.GetMeasureView().Cast<DataRowView>().Sum(r => (decimal)r["je"]));
 
-                // J49: the template's provisional sum, daywork and an added item.
+                // The template's provisional sum, daywork and an added item.
                 Page(doc, "tbpOther");
                 DataGridView others = Grid(doc, "dgvOther");
                 Assert.Equal(new[] { "1", "2", "2.1", "2.2", "3", "4" }, others.Rows.Cast<DataGridViewRow>().Select(r => (string)r.Cells[0].Value));
@@ -215,7 +215,7 @@ namespace Tests
                 LeDoc ld = (LeDoc)Field(doc, "foLeDoc");
                 DataRow brickList = ld.Ds.Tables["List"].Select("bh = '010401001001'")[0];
                 decimal before = (decimal)brickList["hj"], qdf = ld.Qdf;
-                // J50: the materials page lists the bricks at 380; the user types 400.
+                // The materials page lists the bricks at 380; the user types 400.
                 Page(doc, "tbpCombine");
                 FlexCell.Grid grid = Find<FlexCell.Grid>(doc, "grdCombine");
                 Assert.Equal("标准砖 240×115×53", grid.Cell(1, 3).Text);
@@ -239,7 +239,7 @@ namespace Tests
                 Grid(doc, "dgvOther").CurrentCell = Grid(doc, "dgvOther").Rows[2].Cells[1];
                 Assert.Equal("水泥砂浆 M5", Grid(doc, "dgvOtherSub").Rows[0].Cells["os_mc"].Value);
 
-                // J51: back to the book price, then the history price again.
+                // Back to the book price, then the history price again.
                 Page(doc, "tbpCombine");
                 grid.Range(1, 7, 1, 7).SelectCells();
                 ToolStripMenuItem price = (ToolStripMenuItem)((ContextMenuStrip)Field(doc, "cmsCombine")).Items["cmiCombinePrice"];
@@ -248,7 +248,7 @@ namespace Tests
                 Menu(doc, "cmiCombinePrice_DropDownItemClicked", price.DropDownItems["ddiPriceHistory"]);
                 Assert.Equal("400.00", grid.Cell(1, 7).Text);
 
-                // J52: the market price of the quarter, without tax and with tax.
+                // The market price of the quarter, without tax and with tax.
                 Find<TextBox>(doc, "txtSeekPrice").Text = "砖";
                 Find<Button>(doc, "btnSeekPrice").PerformClick();
                 ListView prices = Find<ListView>(doc, "lvwPrice");
@@ -269,7 +269,7 @@ namespace Tests
             {
                 LeDocForm doc = NewUnit(main);
                 LeDoc ld = (LeDoc)Field(doc, "foLeDoc");
-                // J53: the bricks come from quota 4-1; 定位 jumps to it in the bill.
+                // The bricks come from quota 4-1; 定位 jumps to it in the bill.
                 Page(doc, "tbpCombine");
                 FlexCell.Grid grid = Find<FlexCell.Grid>(doc, "grdCombine");
                 grid.Range(1, 3, 1, 3).SelectCells();
@@ -284,7 +284,7 @@ namespace Tests
                 Assert.Equal("tbpProject", Find<TabControl>(doc, "tabLeDoc").SelectedTab.Name);
                 Assert.Equal("4-1", Grid(doc, "dgvSepLstQut").CurrentRow.Cells["slq_bh"].Value);
 
-                // J54: the labour tool is for the 2008-2016 books; on De24 it only explains.
+                // The labour tool is for the 2008-2016 books; on De24 it only explains.
                 Page(doc, "tbpCombine");
                 string said = null;
                 OnModal(f => { said = f.Text; f.Close(); });
@@ -306,7 +306,7 @@ namespace Tests
                 Assert.True((decimal)digList["hj"] > dig);
                 ld.Dedh = "De24";
 
-                // J55: a second unit; on the project the bricks of both units are one row, re-priced for both.
+                // A second unit; on the project the bricks of both units are one row, re-priced for both.
                 AddUnit(doc, "二号楼", 50m, 10m);
                 // From the unit's materials, 整体工料机 saves it and shows the project's.
                 string file = Path.Combine(Path.GetTempPath(), "bv" + Guid.NewGuid().ToString("N") + ".gtlx");
@@ -343,7 +343,7 @@ namespace Tests
                 Page(doc, "tbpCollect");
                 DataGridView rows = Grid(doc, "dgvCollect");
                 Func<string, DataRow> fee = name => ld.Ds.Tables["Collect"].Select(string.Format("fymc = '{0}'", name))[0];
-                // J56: the fee program brought the summary; choosing the template again asks first, No keeps the rows.
+                // The fee program brought the summary; choosing the template again asks first, No keeps the rows.
                 TreeView modules = Find<TreeView>(doc, "tvwCollectModule");
                 modules.SelectedNode = modules.Nodes[0].Nodes[0];
                 fee("税金")["rate"] = 3m;
@@ -357,7 +357,7 @@ namespace Tests
                 decimal zzj = ld.Zzj;
                 Assert.Equal((decimal)fee("工程造价")["fees"], zzj);
 
-                // J57: a row inserted after 其他项目费 renumbers the later rows, and the sums that ran over its place take it in.
+                // A row inserted after 其他项目费 renumbers the later rows, and the sums that ran over its place take it in.
                 rows.CurrentCell = rows.Rows[2].Cells["fymc"];
                 Click(doc, "tlsCollect", "tsbCollectInsertRow");
                 Assert.Equal("1+2+3+4+5", fee("税金")["jsgs"]);
@@ -398,7 +398,7 @@ namespace Tests
                 Page(doc, "tbpReport");
                 TreeView tree = Find<TreeView>(doc, "tvwReport");
                 Microsoft.Reporting.WinForms.ReportViewer viewer = Find<Microsoft.Reporting.WinForms.ReportViewer>(doc, "reportViewer");
-                // J58: the bid version lists the priced reports; the bill report shows the lists with 4-place quantities.
+                // The bid version lists the priced reports; the bill report shows the lists with 4-place quantities.
                 Assert.Equal("单位工程费用汇总表", tree.Nodes[0].Nodes[1].Text);
                 tree.SelectedNode = tree.Nodes[0].Nodes[2];
                 Assert.EndsWith("tb2-0.rdlc", viewer.LocalReport.ReportPath);
@@ -412,7 +412,7 @@ namespace Tests
                 Find<RadioButton>(doc, "rdbQdbj").Checked = true;
                 tree.Nodes[0].Nodes[6].Checked = true;
 
-                // J59, J60: without a key printing and export refuse.
+                // Without a key printing and export refuse.
                 int refused = 0;
                 OnModal(f => { refused++; f.Close(); });
                 Find<Button>(doc, "btnPrints").PerformClick();
@@ -509,12 +509,12 @@ namespace Tests
                 OnModal(f => { if (f.Text == "保存") f.DialogResult = DialogResult.Yes; });
                 doc.Close();
 
-                // J7: the code holds nothing to write for the Lntb tables; the item says so.
+                // The code holds nothing to write for the Lntb tables; the item says so.
                 string lntb = null;
                 OnModal(f => { lntb = f.Text; f.Close(); });
                 Call(main, "Run_ExportLntb");
                 Assert.Equal("提示", lntb);
-                // J6: cancelling the file choice does nothing; choosing the saved project writes the tender file.
+                // Cancelling the file choice does nothing; choosing the saved project writes the tender file.
                 PickFile(null);
                 Call(main, "Run_ExportLnzb");
                 Assert.False(File.Exists(tender));
@@ -538,7 +538,7 @@ namespace Tests
                 Assert.Equal(new[] { "设计变更", "政策调整" }, first.GetChildRows("Gcxx_Zlje")[0].GetChildRows("Zlje_ZljeMx").Select(r => (string)r["Mc"]));
                 Assert.Equal(2, first.GetChildRows("Gcxx_Csxm")[0].GetChildRows("Csxm_Csxm1")[0].GetChildRows("Csxm1_Csxm1Mx").Length);
 
-                // J5: the tender file opens as a new project with both units, their lists, features, measures and other items.
+                // The tender file opens as a new project with both units, their lists, features, measures and other items.
                 PickFile(tender);
                 Call(main, "Run_EpImport");
                 LeDocForm imported = (LeDocForm)main.MdiChildren.Single();
@@ -603,7 +603,7 @@ namespace Tests
             using (MainForm main = Start())
             {
                 string gtbx = BeProProject(dedh);
-                // J8 (a): each quota of the BePro project becomes a list with that quota, priced by the fee program mapped from its fee file;
+                // Each quota of the BePro project becomes a list with that quota, priced by the fee program mapped from its fee file;
                 // a 2024 book keeps the template's list standard.
                 PickFile(gtbx);
                 Call(main, "Run_ImportBePro");
@@ -673,7 +673,7 @@ namespace Tests
                     "(7, 0, 1, 2, 6, '增值税', 'A', 9, 0, '', '', 1, 1);" +
                     "INSERT INTO Other (gcid, xh, clbh, clmc, cldw, cljg, clyl, hjje, zmid, ylyz, bz) VALUES (2, 1, '', '铸铁井盖', '套', 0, 0, 0, 1, 1, '');");
 
-                // J8 (b): the legacy file gives a project with its unit, priced on the 2008 list standard by the matching fee program.
+                // The legacy file gives a project with its unit, priced on the 2008 list standard by the matching fee program.
                 PickFile(gtb);
                 Call(main, "Run_ImportBePro");
                 LeDocForm doc = (LeDocForm)main.MdiChildren.Single();
@@ -735,7 +735,7 @@ namespace Tests
                 " (3, 2, 1, '土建', '', '', '', '', '', 0), (4, 0, 1, '室外工程', '', '', '', '', '', 0);");
             using (MainForm main = Start())
             {
-                // J9: the file's project, single item and units become a new project's tree, shown in a window.
+                // The file's project, single item and units become a new project's tree, shown in a window.
                 PickFile(null);
                 Call(main, "mnuTool_ImportLe2008_Click", null, EventArgs.Empty);
                 Assert.Empty(main.MdiChildren);
