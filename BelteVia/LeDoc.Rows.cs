@@ -214,12 +214,12 @@ namespace BelteVia
 					row["qdxh"] = (short)row["qdxh"] + 1;
 				}
 			}
-			DataRow row1 = ds.Tables["List"].NewRow();
-			row1["qdxh"] = (short)(t + 1);
-			row1["fbid"] = fbid;
-			ds.Tables["List"].Rows.Add(row1);
-			SepLstQutTable.Rows.Add(1, row1["qdid"], sn, row1["qdxh"], 0, "", "", "", 0, 0, 0, "", false, 0);
-			return row1;
+			DataRow newList = ds.Tables["List"].NewRow();
+			newList["qdxh"] = (short)(t + 1);
+			newList["fbid"] = fbid;
+			ds.Tables["List"].Rows.Add(newList);
+			SepLstQutTable.Rows.Add(1, newList["qdid"], sn, newList["qdxh"], 0, "", "", "", 0, 0, 0, "", false, 0);
+			return newList;
 		}
 		
 		public DataRow AddQuota(int zmid, int qdid)
@@ -252,16 +252,16 @@ namespace BelteVia
 					row["zmxh"] = (short)row["zmxh"] + 1;
 				}
 			}
-			DataRow row1 = ds.Tables["Quota"].NewRow();
-			row1["zmxh"] = (short)(t + 1);
-			row1["qdid"] = qdid;
+			DataRow newQuota = ds.Tables["Quota"].NewRow();
+			newQuota["zmxh"] = (short)(t + 1);
+			newQuota["qdid"] = qdid;
 			// A new quota starts in the document's own quota library.
-			row1["dedh"] = Dedh;
-			ds.Tables["Quota"].Rows.Add(row1);
-			SepLstQutTable.Rows.Add(2, row1["zmid"], fsn, ssn, row1["zmxh"], "", "", "", 0, 0, 0, "", false, 0);
+			newQuota["dedh"] = Dedh;
+			ds.Tables["Quota"].Rows.Add(newQuota);
+			SepLstQutTable.Rows.Add(2, newQuota["zmid"], fsn, ssn, newQuota["zmxh"], "", "", "", 0, 0, 0, "", false, 0);
 			list["gather"] = true;
 			QdGather();
-			return row1;
+			return newQuota;
 		}
 		
 		public DataRow AddDetail(DataRow quota, bool addInDtRs)
@@ -428,11 +428,11 @@ namespace BelteVia
 				// Resolve display rows are matched by dtxh alone and removed before the detail
 				// row.
 				string fil = String.Format("dtxh = {0}", tsn);
-				using (DataView view2 = new DataView(DetailResolveTable, fil, "", DataViewRowState.CurrentRows))
+				using (DataView resolveView = new DataView(DetailResolveTable, fil, "", DataViewRowState.CurrentRows))
 				{
-					foreach (DataRowView row2 in view2)
+					foreach (DataRowView resolveRow in resolveView)
 					{
-						row2.Delete();
+						resolveRow.Delete();
 					}
 				}
 				deleted.Delete();
