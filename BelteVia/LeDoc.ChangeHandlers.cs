@@ -212,8 +212,8 @@ namespace BelteVia
 					// On OK the unit price is entered directly, so all norm items are removed.
 					using (DataView view = CostModuleViewForDirectDj(changedRow)) {
 						using (DirectDj dlg = new DirectDj(changedRow, view, false)) {
-							DialogResult flag = dlg.ShowDialog();
-							if (flag == DialogResult.OK) {
+							DialogResult result = dlg.ShowDialog();
+							if (result == DialogResult.OK) {
 								DataRow[] quotas = changedRow.GetChildRows("ListQuota");
 								foreach (DataRow quota in quotas) {
 									// Deleting a source row does not go through the column-changed
@@ -328,9 +328,9 @@ namespace BelteVia
 						foreach (DataRow row in rows) {
 							rowInView = SepLstQutTable.Rows.Find(new object[2] { 1, row["qdid"] });
 							rowInView["fbxh"] = e.ProposedValue;
-							DataRow[] rows2 = row.GetChildRows(ds.Relations["ListQuota"]);
-							foreach (DataRow row2 in rows2) {
-								rowInView = SepLstQutTable.Rows.Find(new object[2] { 2, row2["zmid"] });
+							DataRow[] quotas = row.GetChildRows(ds.Relations["ListQuota"]);
+							foreach (DataRow quota in quotas) {
+								rowInView = SepLstQutTable.Rows.Find(new object[2] { 2, quota["zmid"] });
 								rowInView["fbxh"] = e.ProposedValue;
 							}
 						}
@@ -419,8 +419,8 @@ namespace BelteVia
 		{
 			using (DataView view = CostModuleViewForDirectDj(list)) {
 				using (DirectDj dlg = new DirectDj(list, view, true)) {
-					DialogResult flag = dlg.ShowDialog();
-					if (flag == DialogResult.OK) {
+					DialogResult result = dlg.ShowDialog();
+					if (result == DialogResult.OK) {
 						DataRow parent = list.GetParentRow("SeparateList");
 						parent["gather"] = true;
 						QdGather();
@@ -612,8 +612,8 @@ namespace BelteVia
 				case "clbh":
 					using (Quota zmAccess = QuotaLib.CreateQuota((string)parentRow["dedh"])) {
 						Glj gljInfo = zmAccess.FindGlj((string)changedRow["clbh"]);
-						bool flag = InputGljToResolve(changedRow, gljInfo);
-						if (!flag) {
+						bool inputOk = InputGljToResolve(changedRow, gljInfo);
+						if (!inputOk) {
 							// 如果不成功则撤消输入
 							changedRow["clbh"] = original;
 						}
