@@ -388,13 +388,13 @@ namespace BelteVia
 						// Project list rows are found by the key (2, mid), then by their sort
 						// position, so the row can be made current.
 						DataRow dr = foLeDoc.SepLstQutTable.Rows.Find(new object[] { 2, mid });
-						int row1 = foLeDoc.SepLstQutTable.DefaultView.Find(new object[] { dr["fbxh"], dr["qdxh"], dr["zmxh"] });
-						dgvSepLstQut.CurrentCell = dgvSepLstQut.Rows[row1].Cells["slq_bh"];
+						int iFoundIndex = foLeDoc.SepLstQutTable.DefaultView.Find(new object[] { dr["fbxh"], dr["qdxh"], dr["zmxh"] });
+						dgvSepLstQut.CurrentCell = dgvSepLstQut.Rows[iFoundIndex].Cells["slq_bh"];
 						int iDisplayRows = dgvSepLstQut.Rows.GetRowCount(DataGridViewElementStates.Displayed);
 						// This scrolls so the found row sits roughly mid-screen. For example, with
 						// 20 rows visible, row 50 scrolls so row 40 is first. Rows near the top
 						// are not scrolled.
-						int iFirstIndex = row1 - iDisplayRows / 2;
+						int iFirstIndex = iFoundIndex - iDisplayRows / 2;
 						if (iFirstIndex > 0)
 						{
 							dgvSepLstQut.FirstDisplayedScrollingRowIndex = iFirstIndex;
