@@ -195,38 +195,38 @@ internal class ExportXls : Form
         foLeDoc = ledoc;
         fmLeDoc = fmdoc;
         this.list_checked = list_checked;
-        string text;
+        string nameSuffix;
         if (type == TelneLix.EngineeringType.Dwgc)
         {
             // The string converts implicitly to an XName, which picks the matching template
             // element in ExportExcel.xml at export time.
             bookxname = baojia ? "qd_dwbj" : "qd_dwbz";
-            text = ((!baojia) ? "（清单编制）" : "（清单报价）");
+            nameSuffix = ((!baojia) ? "（清单编制）" : "（清单报价）");
             Text = ((!baojia) ? "导出（单位工程）清单编制" : "导出（单位工程）清单报价");
         }
         else
         {
             bookxname = (type == TelneLix.EngineeringType.Root) ? "qd_gcxm" : "qd_dxgc";
-            text = ((type != TelneLix.EngineeringType.Root) ? "（单项汇总）" : "（项目汇总）");
+            nameSuffix = ((type != TelneLix.EngineeringType.Root) ? "（单项汇总）" : "（项目汇总）");
             Text = ((type == TelneLix.EngineeringType.Root) ? "导出（工程项目）报价汇总" : "导出（单项工程）报价汇总");
         }
 
         // A folder chosen earlier through Browse takes precedence over the general open path.
-        string text2 = (string.IsNullOrEmpty(Global.ExportXlsDir)
+        string folder = (string.IsNullOrEmpty(Global.ExportXlsDir)
             ? Global.ReadOpenPath()
             : Global.ExportXlsDir);
         // Strips characters Windows forbids in file names: '*' becomes 'X', '"' becomes a space,
         // and the rest are dropped.
-        string text3 = foLeDoc.Gcmc.Replace("*", "X");
-        text3 = text3.Replace("\\", "");
-        text3 = text3.Replace("/", "");
-        text3 = text3.Replace(":", "");
-        text3 = text3.Replace("?", "");
-        text3 = text3.Replace("<", "");
-        text3 = text3.Replace(">", "");
-        text3 = text3.Replace("|", "");
-        text3 = text3.Replace('"', ' ');
-        txtXlsPath.Text = System.IO.Path.Combine(text2, text3 + text + ".xlsx");
+        string safeName = foLeDoc.Gcmc.Replace("*", "X");
+        safeName = safeName.Replace("\\", "");
+        safeName = safeName.Replace("/", "");
+        safeName = safeName.Replace(":", "");
+        safeName = safeName.Replace("?", "");
+        safeName = safeName.Replace("<", "");
+        safeName = safeName.Replace(">", "");
+        safeName = safeName.Replace("|", "");
+        safeName = safeName.Replace('"', ' ');
+        txtXlsPath.Text = System.IO.Path.Combine(folder, safeName + nameSuffix + ".xlsx");
         // Attached after the designer has set Checked, so the initial state does not rewrite the
         // path. One handler covers both radio buttons, because toggling either one changes
         // rdbXlsx.Checked.
@@ -244,7 +244,7 @@ internal class ExportXls : Form
         // next click only closes the dialog.
         if (btnExport.Text == "导出")
         {
-            bool flag = false;
+            bool fileInUse = false;
             // Opening an existing file exclusively (FileShare.None) detects a lock held by another
             // program; any failure to open is treated as "in use" and blocks the export.
             if (System.IO.File.Exists(txtXlsPath.Text))
@@ -256,7 +256,7 @@ internal class ExportXls : Form
                 }
                 catch
                 {
-                    flag = true;
+                    fileInUse = true;
                 }
                 finally
                 {
@@ -264,7 +264,7 @@ internal class ExportXls : Form
                 }
             }
 
-            if (!flag)
+            if (!fileInUse)
             {
                 string filename = Global.SysDataDirection + "\\ExportExcel.xml";
                 System.Xml.Linq.XElement content = System.Xml.Linq.XElement.Load(filename);
@@ -347,12 +347,12 @@ internal class ExportXls : Form
 
     private void ExcelTypeChanged(object sender, System.EventArgs e)
     {
-        string text = (rdbXlsx.Checked ? ".xlsx" : ".xls");
+        string extension = (rdbXlsx.Checked ? ".xlsx" : ".xls");
         System.IO.FileInfo fileInfo = new System.IO.FileInfo(txtXlsPath.Text);
-        if (fileInfo.Extension != text)
+        if (fileInfo.Extension != extension)
         {
-            string text2 = fileInfo.Name.Replace(fileInfo.Extension, text);
-            txtXlsPath.Text = string.Format("{0}\\{1}", (object)fileInfo.DirectoryName, (object)text2);
+            string newName = fileInfo.Name.Replace(fileInfo.Extension, extension);
+            txtXlsPath.Text = string.Format("{0}\\{1}", fileInfo.DirectoryName, newName);
         }
     }
 
@@ -413,15 +413,15 @@ internal class ExportXls : Form
                 case "#zjs_zjy":
                     {
                         // The separator is added only when both parts are non-empty.
-                        string text2 = ((foLeDoc.Zjs.Length > 0 && foLeDoc.Zjy.Length > 0) ? "、" : "");
-                        result = foLeDoc.Zjs + text2 + foLeDoc.Zjy;
+                        string separator = ((foLeDoc.Zjs.Length > 0 && foLeDoc.Zjy.Length > 0) ? "、" : "");
+                        result = foLeDoc.Zjs + separator + foLeDoc.Zjy;
                         return result;
                     }
                 case "#zjs_zgzh":
                     {
-                        string text = foLeDoc.Zjs;
-                        string text2 = ((foLeDoc.Zgzh.Length > 0) ? ("[" + foLeDoc.Zgzh + "]") : "");
-                        result = text + text2;
+                        string zjs = foLeDoc.Zjs;
+                        string zgzh = ((foLeDoc.Zgzh.Length > 0) ? ("[" + foLeDoc.Zgzh + "]") : "");
+                        result = zjs + zgzh;
                         return result;
                     }
             }
