@@ -310,8 +310,8 @@ namespace BelteVia
                         string path0 = gtlx.NewEngineering(dady, EngineeringType.Dxgc);
                         // The gcid attribute is required. If it is missing, the cast yields null
                         // and the Value access throws.
-                        XmlNode item0 = (XmlAttribute)xn.Attributes.GetNamedItem("gcid");
-                        string file0 = ((XmlAttribute)item0).Value + ".dxgc";
+                        XmlNode gcidNode = (XmlAttribute)xn.Attributes.GetNamedItem("gcid");
+                        string file0 = ((XmlAttribute)gcidNode).Value + ".dxgc";
                         FileInfo fileInfo0 = new FileInfo(path0);
                         // The source file name is the key. A gcid appearing twice in the index
                         // makes Add throw.
