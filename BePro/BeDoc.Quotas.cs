@@ -23,11 +23,11 @@ namespace BePro
                 // Mirror rows are keyed by {band, id}. Band 0 rows mirror Separate rows by fbid
                 // and band 1 rows mirror Quota rows by zmid, as the Adds in AddSeparate and
                 // AddQuota build them.
-                DataRow row = this.SeparateQuotaTable.Rows.Find(new object[] { 0, e.Row["fbid"] });
-                if (row != null)
+                DataRow mirror = this.SeparateQuotaTable.Rows.Find(new object[] { 0, e.Row["fbid"] });
+                if (mirror != null)
                 {
-                    row[e.Column.ColumnName] = e.ProposedValue;
-                    this.SepQutTableChangeEvent((int)row["xh"], e.Column.ColumnName);
+                    mirror[e.Column.ColumnName] = e.ProposedValue;
+                    this.SepQutTableChangeEvent((int)mirror["xh"], e.Column.ColumnName);
                     // Band 1 mirror rows carry their own copy of the section's fbxh, so
                     // renumbering a section must also be pushed to each child item's mirror.
                     if (e.Column.ColumnName.ToLower() == "fbxh")
@@ -37,8 +37,8 @@ namespace BePro
                         {
                             // This Find result is not checked, so every child Quota row must have
                             // a band 1 mirror or the next line throws.
-                            row = this.SeparateQuotaTable.Rows.Find(new object[] { 1, child["zmid"] });
-                            row["fbxh"] = e.ProposedValue;
+                            mirror = this.SeparateQuotaTable.Rows.Find(new object[] { 1, child["zmid"] });
+                            mirror["fbxh"] = e.ProposedValue;
                         }
                     }
                 }
@@ -51,11 +51,11 @@ namespace BePro
             if (this.SeparateQuotaTable.Columns.Contains(e.Column.ColumnName))
             {
                 this.SeparateQuotaTable.ColumnChanged -= new DataColumnChangeEventHandler(this.SeparateQuotaTableColumn_Changed);
-                DataRow row = this.SeparateQuotaTable.Rows.Find(new object[] { 1, e.Row["zmid"] });
-                if (row != null)
+                DataRow mirror = this.SeparateQuotaTable.Rows.Find(new object[] { 1, e.Row["zmid"] });
+                if (mirror != null)
                 {
-                    row[e.Column.ColumnName] = e.ProposedValue;
-                    this.SepQutTableChangeEvent((int)row["xh"], e.Column.ColumnName);
+                    mirror[e.Column.ColumnName] = e.ProposedValue;
+                    this.SepQutTableChangeEvent((int)mirror["xh"], e.Column.ColumnName);
                 }
                 this.SeparateQuotaTable.ColumnChanged += new DataColumnChangeEventHandler(this.SeparateQuotaTableColumn_Changed);
             }
@@ -178,7 +178,7 @@ namespace BePro
 
         public int GetSeparateXh(int fbxh)
         {
-            int num = 0;
+            int xh = 0;
             // The section's header mirror is the only row with zmxh 0. The method returns 0 when
             // the section has no mirror.
             string filter = string.Format("fbxh={0} and zmxh=0", fbxh);
@@ -186,15 +186,15 @@ namespace BePro
             {
                 if (view.Count > 0)
                 {
-                    num = (int)view[0]["xh"];
+                    xh = (int)view[0]["xh"];
                 }
             }
-            return num;
+            return xh;
         }
 
         public int GetCurrentSepLastXh(int fbxh)
         {
-            int num = 0;
+            int xh = 0;
             string filter = string.Format("fbxh={0}", fbxh);
             // With zmxh descending, the first row is the section's last item. The header (zmxh 0)
             // is returned only when the section has no items, and 0 when nothing matches.
@@ -202,75 +202,75 @@ namespace BePro
             {
                 if (view.Count > 0)
                 {
-                    num = (int)view[0]["xh"];
+                    xh = (int)view[0]["xh"];
                 }
             }
-            return num;
+            return xh;
         }
 
         public DataRow AddSeparate(int fbid)
         {
-            DataRow row;
-            int num = 0;
+            DataRow separate;
+            int fbxh = 0;
             // An fbid of 0 or less inserts at the top, after fbxh 0. A positive fbid inserts right
             // after that section, and a missing or deleted section returns null.
             if (fbid > 0)
             {
-                row = Ds.Tables["Separate"].Rows.Find(fbid);
-                if ((row == null) || (row.RowState == DataRowState.Deleted))
+                separate = Ds.Tables["Separate"].Rows.Find(fbid);
+                if ((separate == null) || (separate.RowState == DataRowState.Deleted))
                 {
                     return null;
                 }
-                num = (int)row["fbxh"];
+                fbxh = (int)separate["fbxh"];
             }
-            // Every later section moves down by one to free position num + 1. For example,
+            // Every later section moves down by one to free position fbxh + 1. For example,
             // inserting after section 2 turns 3, 4 into 4, 5.
-            string filter = string.Format("fbxh > {0}", num);
+            string filter = string.Format("fbxh > {0}", fbxh);
             using (DataView view = new DataView(Ds.Tables["Separate"], filter, "", DataViewRowState.CurrentRows))
             {
-                foreach (DataRowView view2 in view)
+                foreach (DataRowView sectionView in view)
                 {
-                    view2["fbxh"] = (int)view2["fbxh"] + 1;
+                    sectionView["fbxh"] = (int)sectionView["fbxh"] + 1;
                 }
             }
-            row = Ds.Tables["Separate"].NewRow();
-            row["fbxh"] = num + 1;
-            row["dedh"] = "A";
-            Ds.Tables["Separate"].Rows.Add(row);
+            separate = Ds.Tables["Separate"].NewRow();
+            separate["fbxh"] = fbxh + 1;
+            separate["dedh"] = "A";
+            Ds.Tables["Separate"].Rows.Add(separate);
             // Header mirrors always get band 0 and zmxh 0, which GetSeparateXh and
             // GetCurrentSepLastXh rely on.
-            this.SeparateQuotaTable.Rows.Add(new object[] { 0, row["fbid"], row["fbxh"], 0, 0, "A", "", "", "", 0, 0, 0, "", false, 0 });
+            this.SeparateQuotaTable.Rows.Add(new object[] { 0, separate["fbid"], separate["fbxh"], 0, 0, "A", "", "", "", 0, 0, 0, "", false, 0 });
             this.SortSeparateQuotaTable();
-            return row;
+            return separate;
         }
 
         public void DelSeparate(DataRow deleted)
         {
             if ((deleted != null) && (deleted.RowState != DataRowState.Deleted))
             {
-                int num = (int)deleted["fbxh"];
+                int fbxh = (int)deleted["fbxh"];
                 // Deleting first keeps this row out of the CurrentRows view used for renumbering
                 // below.
                 deleted.Delete();
-                string filter = string.Format("fbxh = {0}", num);
+                string filter = string.Format("fbxh = {0}", fbxh);
                 // The header and every item mirror with this fbxh are removed. The Quota rows
                 // themselves are not deleted here.
                 using (DataView view = new DataView(this.SeparateQuotaTable, filter, "", DataViewRowState.CurrentRows))
                 {
-                    foreach (DataRowView view2 in view)
+                    foreach (DataRowView mirrorView in view)
                     {
-                        view2.Delete();
+                        mirrorView.Delete();
                     }
                 }
-                // Sections from num onward are renumbered consecutively to close the gap. Deleting
+                // Sections from fbxh onward are renumbered consecutively to close the gap. Deleting
                 // 3 from 1, 2, 4, 5 leaves 1, 2, 3, 4.
-                filter = string.Format("fbxh >= {0}", num);
-                using (DataView view3 = new DataView(Ds.Tables["Separate"], filter, "fbxh", DataViewRowState.CurrentRows))
+                filter = string.Format("fbxh >= {0}", fbxh);
+                using (DataView laterView = new DataView(Ds.Tables["Separate"], filter, "fbxh", DataViewRowState.CurrentRows))
                 {
-                    foreach (DataRowView view4 in view3)
+                    foreach (DataRowView sectionView in laterView)
                     {
-                        view4["fbxh"] = num;
-                        num++;
+                        sectionView["fbxh"] = fbxh;
+                        fbxh++;
                     }
                 }
                 this.Gather();
@@ -281,19 +281,19 @@ namespace BePro
 
         public DataRow AddQuota(int zmid, int fbid, bool tailAdd)
         {
-            DataRow row;
-            int num = 0x0;
+            DataRow afterQuota;
+            int zmxh = 0x0;
             // Inserting after an existing item takes that item's section and position, and tailAdd
             // is ignored.
             if (zmid > 0x0)
             {
-                row = Ds.Tables["Quota"].Rows.Find(zmid);
-                if (row == null)
+                afterQuota = Ds.Tables["Quota"].Rows.Find(zmid);
+                if (afterQuota == null)
                 {
                     return null;
                 }
-                num = (int)row["zmxh"];
-                fbid = (int)row["fbid"];
+                zmxh = (int)afterQuota["zmxh"];
+                fbid = (int)afterQuota["fbid"];
                 tailAdd = false;
             }
             else
@@ -303,43 +303,43 @@ namespace BePro
                     return null;
                 }
             }
-            DataRow row2 = Ds.Tables["Separate"].Rows.Find(fbid);
-            if (row2 == null)
+            DataRow separate = Ds.Tables["Separate"].Rows.Find(fbid);
+            if (separate == null)
             {
                 return null;
             }
-            int num2 = (int)row2["fbxh"];
+            int fbxh = (int)separate["fbxh"];
             if (tailAdd)
             {
                 // A tail add goes to position count + 1, which assumes zmxh runs 1..count without
                 // gaps.
                 using (DataView view = new DataView(Ds.Tables["Quota"], string.Format("fbid={0}", fbid), "", DataViewRowState.CurrentRows))
                 {
-                    num = view.Count;
+                    zmxh = view.Count;
                 }
             }
             else
             {
-                // Items after position num move down by one and the new item takes num + 1. With
-                // zmid 0 and no tail add, num is 0, so the item goes first.
-                using (DataView view2 = new DataView(Ds.Tables["Quota"], string.Format("fbid={0} and zmxh>{1}", fbid, num), "", DataViewRowState.CurrentRows))
+                // Items after position zmxh move down by one and the new item takes zmxh + 1. With
+                // zmid 0 and no tail add, zmxh is 0, so the item goes first.
+                using (DataView laterView = new DataView(Ds.Tables["Quota"], string.Format("fbid={0} and zmxh>{1}", fbid, zmxh), "", DataViewRowState.CurrentRows))
                 {
-                    foreach (DataRowView view3 in view2)
+                    foreach (DataRowView itemView in laterView)
                     {
-                        view3["zmxh"] = (int)view3["zmxh"] + 1;
+                        itemView["zmxh"] = (int)itemView["zmxh"] + 1;
                     }
                 }
             }
-            DataRow row3 = Ds.Tables["Quota"].NewRow();
-            row3["zmxh"] = num + 1;
-            row3["fbid"] = fbid;
-            row3["dedh"] = this.Dedh;
-            Ds.Tables["Quota"].Rows.Add(row3);
+            DataRow quota = Ds.Tables["Quota"].NewRow();
+            quota["zmxh"] = zmxh + 1;
+            quota["fbid"] = fbid;
+            quota["dedh"] = this.Dedh;
+            Ds.Tables["Quota"].Rows.Add(quota);
             // The item mirror copies the section's fbxh at creation. SeparateColumn_Changed keeps
             // it current afterwards.
-            this.SeparateQuotaTable.Rows.Add(new object[] { 1, row3["zmid"], num2, row3["zmxh"], 0, this.Dedh, "", "", "", 0, 0, 0, "", false, 0 });
+            this.SeparateQuotaTable.Rows.Add(new object[] { 1, quota["zmid"], fbxh, quota["zmxh"], 0, this.Dedh, "", "", "", 0, 0, 0, "", false, 0 });
             this.SortSeparateQuotaTable();
-            return row3;
+            return quota;
         }
 
         public DataRow AddQuota(int zmid, int fbid)
@@ -361,56 +361,56 @@ namespace BePro
         {
             if ((deleted != null) && (deleted.RowState != DataRowState.Deleted))
             {
-                int num = (int)deleted["zmxh"];
-                int num2 = (int)deleted["zmid"];
-                int num3 = (int)deleted["fbid"];
+                int zmxh = (int)deleted["zmxh"];
+                int zmid = (int)deleted["zmid"];
+                int fbid = (int)deleted["fbid"];
                 // The parent is read before Delete because a deleted row's current values can no
                 // longer be accessed.
                 DataRow parentRow = deleted.GetParentRow("SeparateQuota");
                 deleted.Delete();
                 // Later items in the same section close the gap. Deleting 2 from 1, 2, 3, 4 leaves
                 // 1, 2, 3.
-                using (DataView view = new DataView(Ds.Tables["Quota"], string.Format("fbid={0} and zmxh>{1}", num3, num), "zmxh", DataViewRowState.CurrentRows))
+                using (DataView view = new DataView(Ds.Tables["Quota"], string.Format("fbid={0} and zmxh>{1}", fbid, zmxh), "zmxh", DataViewRowState.CurrentRows))
                 {
-                    foreach (DataRowView view2 in view)
+                    foreach (DataRowView itemView in view)
                     {
-                        view2["zmxh"] = num;
-                        num++;
+                        itemView["zmxh"] = zmxh;
+                        zmxh++;
                     }
                 }
-                DataRow row2 = this.SeparateQuotaTable.Rows.Find(new object[] { 1, num2 });
-                row2.Delete();
+                DataRow mirror = this.SeparateQuotaTable.Rows.Find(new object[] { 1, zmid });
+                mirror.Delete();
                 this.SortSeparateQuotaTable();
                 // The section is flagged for regathering and the document for analysis.
                 parentRow["gather"] = true;
                 this.NeedAnalyse = true;
-                this.ClearRelatedOther(num2);
+                this.ClearRelatedOther(zmid);
                
             }
         }
 
         public void DelMultipleQuota(List<DataRowView> separateQuotas)
         {
-            List<DataRow> list = new List<DataRow>();
-            List<DataRow> list2 = new List<DataRow>();
+            List<DataRow> separates = new List<DataRow>();
+            List<DataRow> quotas = new List<DataRow>();
             foreach (DataRowView view in separateQuotas)
             {
                 DataRow separateQuotaDataRow = GetSeparateQuotaDataRow(view);
                 if ((byte)view["band"] == 0)
                 {
-                    list.Add(separateQuotaDataRow);
+                    separates.Add(separateQuotaDataRow);
                 }
                 else
                 {
-                    list2.Add(separateQuotaDataRow);
+                    quotas.Add(separateQuotaDataRow);
                 }
             }
             // A lone section selected on its own is refused while any of its items has a bh.
-            if (((list2.Count == 0) && (list.Count == 1)) && (list[0].GetChildRows("SeparateQuota").Length > 0))
+            if (((quotas.Count == 0) && (separates.Count == 1)) && (separates[0].GetChildRows("SeparateQuota").Length > 0))
             {
-                foreach (DataRow row2 in list[0].GetChildRows("SeparateQuota"))
+                foreach (DataRow quota in separates[0].GetChildRows("SeparateQuota"))
                 {
-                    if (((string)row2["bh"]) != "")
+                    if (((string)quota["bh"]) != "")
                     {
                         MessageBox.Show("    此分部包含有已录入的定额，如要删除请先删除其中的子目。", "提示", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                         return;
@@ -419,9 +419,9 @@ namespace BePro
             }
             // One confirmation covers the whole selection as soon as any selected item has a bh.
             // Answering No cancels every deletion.
-            foreach (DataRow row3 in list2)
+            foreach (DataRow quota in quotas)
             {
-                if (((string)row3["bh"]) != "")
+                if (((string)quota["bh"]) != "")
                 {
                     if (MessageBox.Show("    是否确定要删除选择的行？", "确认", MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation) != DialogResult.No)
                     {
@@ -432,44 +432,44 @@ namespace BePro
             }
             // Items are deleted before sections, so a section emptied by this selection can be
             // removed at the length check below.
-            foreach (DataRow row4 in list2)
+            foreach (DataRow quota in quotas)
             {
-                this.DelQuota(row4);
+                this.DelQuota(quota);
             }
-            foreach (DataRow row5 in list)
+            foreach (DataRow separate in separates)
             {
-                if (row5.GetChildRows("SeparateQuota").Length > 0)
+                if (separate.GetChildRows("SeparateQuota").Length > 0)
                 {
-                    bool flag = true;
-                    foreach (DataRow row6 in row5.GetChildRows("SeparateQuota"))
+                    bool allBlank = true;
+                    foreach (DataRow quota in separate.GetChildRows("SeparateQuota"))
                     {
-                        if (((string)row6["bh"]) != "")
+                        if (((string)quota["bh"]) != "")
                         {
-                            flag = false;
+                            allBlank = false;
                             break;
                         }
                     }
                     // A selected section's items are deleted only when all of them are blank.
                     // Otherwise the section stays.
-                    if (flag)
+                    if (allBlank)
                     {
-                        foreach (DataRow row7 in row5.GetChildRows("SeparateQuota"))
+                        foreach (DataRow quota in separate.GetChildRows("SeparateQuota"))
                         {
-                            this.DelQuota(row7);
+                            this.DelQuota(quota);
                         }
                     }
                 }
-                if (row5.GetChildRows("SeparateQuota").Length == 0)
+                if (separate.GetChildRows("SeparateQuota").Length == 0)
                 {
-                    this.DelSeparate(row5);
+                    this.DelSeparate(separate);
                 }
             }
             // Every tzxm item is recalculated after the deletions, before the final Gather.
-            using (DataView view2 = new DataView(Ds.Tables["Quota"], "tzxm=true", "", DataViewRowState.CurrentRows))
+            using (DataView tzxmView = new DataView(Ds.Tables["Quota"], "tzxm=true", "", DataViewRowState.CurrentRows))
             {
-                foreach (DataRowView view3 in view2)
+                foreach (DataRowView tzxmRowView in tzxmView)
                 {
-                    this.CalcQuota(view3.Row);
+                    this.CalcQuota(tzxmRowView.Row);
                 }
             }
       
@@ -850,31 +850,31 @@ namespace BePro
 
         public bool QuotaMoveUp(DataRow current)
         {
-            bool flag = false;
-            int num = (int)current["zmxh"];
-            if (num > 1)
+            bool canMoveUp = false;
+            int zmxh = (int)current["zmxh"];
+            if (zmxh > 1)
             {
-                DataRow row = null;
+                DataRow previous = null;
                 string filter = string.Format("fbid = {0}", (int)current["fbid"]);
                 using (DataView view = new DataView(Ds.Tables["Quota"], filter, "zmxh", DataViewRowState.CurrentRows))
                 {
-                    // Find needs the view to be sorted on zmxh. When no item holds num - 1,
+                    // Find needs the view to be sorted on zmxh. When no item holds zmxh - 1,
                     // nothing is swapped, yet the table is still re-sorted and true returned.
-                    int num2 = view.Find(num - 1);
-                    if (num2 > -1)
+                    int index = view.Find(zmxh - 1);
+                    if (index > -1)
                     {
-                        row = view[num2].Row;
+                        previous = view[index].Row;
                     }
                 }
-                if (row != null)
+                if (previous != null)
                 {
-                    row["zmxh"] = num;
-                    current["zmxh"] = num - 1;
+                    previous["zmxh"] = zmxh;
+                    current["zmxh"] = zmxh - 1;
                 }
                 this.SortSeparateQuotaTable();
-                flag = true;
+                canMoveUp = true;
             }
-            return flag;
+            return canMoveUp;
         }
     }
 }
