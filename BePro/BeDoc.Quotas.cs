@@ -478,7 +478,7 @@ namespace BePro
 
         public void InputQuotaItem(DataRow quota, QuotaItem item, UnaddExecuteMethod unaddExecuteMethod)
         {
-            DataRow[] rowArray;
+            DataRow[] oldDetails;
             if (((quota != null) && (quota.RowState != DataRowState.Deleted)) && (item != null))
             {
                 if (this.Zrdw)
@@ -487,16 +487,16 @@ namespace BePro
                 }
                 if (item.HasUnadd())
                 {
-                    DataTable table = item.UnaddTable();
+                    DataTable unaddTable = item.UnaddTable();
                     // The dialog is shown only for BySet; SyncUnadd runs for every method.
                     if (unaddExecuteMethod == UnaddExecuteMethod.BySet)
                     {
-                        using (AskUnadd add = new AskUnadd(table, item.Rate))
+                        using (AskUnadd askUnadd = new AskUnadd(unaddTable, item.Rate))
                         {
-                            add.ShowDialog();
+                            askUnadd.ShowDialog();
                         }
                     }
-                    item.SyncUnadd(table, unaddExecuteMethod);
+                    item.SyncUnadd(unaddTable, unaddExecuteMethod);
                 }
                 // Coefficients are reset to 1 each time an item is loaded.
                 quota["rgxs"] = 1;
@@ -523,10 +523,10 @@ namespace BePro
                     quota["fclr"] = unchecked((int)0xffff0000);
                 }
                 // Existing detail lines and their related-other entries are replaced, not merged.
-                rowArray = quota.GetChildRows("QuotaDetail");
-                foreach (DataRow row in rowArray)
+                oldDetails = quota.GetChildRows("QuotaDetail");
+                foreach (DataRow oldDetail in oldDetails)
                 {
-                    row.Delete();
+                    oldDetail.Delete();
                 }
                 this.ClearRelatedOther((int)quota["zmid"]);
                 foreach (Hlx hlx in item.Hlxs)
@@ -619,9 +619,9 @@ namespace BePro
                 string filter = string.Format("zmid={0}", quota["zmid"]);
                 using (DataView view = new DataView(Ds.Tables["Detail"], filter, "", DataViewRowState.CurrentRows))
                 {
-                    foreach (DataRowView view2 in view)
+                    foreach (DataRowView detailView in view)
                     {
-                        view2.Delete();
+                        detailView.Delete();
                     }
                 }
                 this.ClearRelatedOther((int)quota["zmid"]);
@@ -650,11 +650,11 @@ namespace BePro
                 detail["tpbh"] = glj.Tpbh;
                 if (((glj.Clbz == 3) || (glj.Clbz == 1)) || (glj.Clbz == 4))
                 {
-                    DataRowView view2 = this.MatchingGlj(glj);
-                    if (view2 != null)
+                    DataRowView matchedGlj = this.MatchingGlj(glj);
+                    if (matchedGlj != null)
                     {
-                        detail["yssj"] = view2["yssj"];
-                        detail["iszc"] = view2["iszc"];
+                        detail["yssj"] = matchedGlj["yssj"];
+                        detail["iszc"] = matchedGlj["iszc"];
                     }
                 }
                 // iszc survives only on clbz 3 details.
@@ -662,9 +662,9 @@ namespace BePro
                 {
                     detail["iszc"] = false;
                 }
-                foreach (DataRow row in detail.GetChildRows("DetailResolve"))
+                foreach (DataRow oldResolve in detail.GetChildRows("DetailResolve"))
                 {
-                    row.Delete();
+                    oldResolve.Delete();
                 }
                 foreach (Fjx fjx in glj.Fjxs)
                 {
@@ -675,15 +675,15 @@ namespace BePro
                 this.Gather();
                 // Resolve rows use the same {band, id} key shape, with band 0 for the detail's own
                 // row.
-                DataRow row4 = DetailResolveTable.Rows.Find(new object[] { 0, detail["dtid"] });
-                if (row4 != null)
+                DataRow detailResolveRow = DetailResolveTable.Rows.Find(new object[] { 0, detail["dtid"] });
+                if (detailResolveRow != null)
                 {
                     DataRow[] childRows = detail.GetChildRows("DetailResolve");
-                    row4["have_tail"] = (childRows.Length > 0);
-                    this.ClearResolveRows(row4);
-                    if (!((bool)row4["clps_hide"]))
+                    detailResolveRow["have_tail"] = (childRows.Length > 0);
+                    this.ClearResolveRows(detailResolveRow);
+                    if (!((bool)detailResolveRow["clps_hide"]))
                     {
-                        this.FillDtRsByResolve(row4);
+                        this.FillDtRsByResolve(detailResolveRow);
                     }
                 }
               
@@ -692,7 +692,7 @@ namespace BePro
 
         public bool InputGljToResolve(DataRow resolve, Glj glj)
         {
-            bool flag = false;
+            bool accepted = false;
             // Only non-iswz glj with Clbz below 5 are accepted. Under a clbz 4 detail only pure
             // glj pass; otherwise only Clbz 1 or 3 pass.
             if (((glj != null) && !glj.Iswz) && (glj.Clbz < 5))
@@ -703,17 +703,17 @@ namespace BePro
                     if (this.Bcp_IsPure(glj))
                     {
                         this.GljWriteToResolve(resolve, glj);
-                        flag = true;
+                        accepted = true;
                     }
-                    return flag;
+                    return accepted;
                 }
                 if ((glj.Clbz == 1) || (glj.Clbz == 3))
                 {
                     this.GljWriteToResolve(resolve, glj);
-                    flag = true;
+                    accepted = true;
                 }
             }
-            return flag;
+            return accepted;
         }
 
         private void GljWriteToResolve(DataRow resolve, Glj glj)
@@ -729,22 +729,22 @@ namespace BePro
                 resolve["isrs"] = glj.Isrs;
                 resolve["iswz"] = glj.Iswz;
                 resolve["iszc"] = false;
-                foreach (DataRow row in resolve.GetChildRows("ResolveAgain"))
+                foreach (DataRow oldAgain in resolve.GetChildRows("ResolveAgain"))
                 {
-                    row.Delete();
+                    oldAgain.Delete();
                 }
                 foreach (Fjx fjx in glj.Fjxs)
                 {
-                    DataRow row2 = this.AddAgain(resolve);
-                    row2["clbh"] = fjx.Clbh;
-                    row2["clmc"] = fjx.Clmc;
-                    row2["cldw"] = fjx.Cldw;
-                    row2["cljg"] = fjx.Cljg;
-                    row2["clyl"] = fjx.Clyl;
-                    row2["clbz"] = fjx.Clbz;
-                    row2["iswz"] = fjx.Iswz;
-                    row2["iszc"] = false;
-                    row2["ysjg"] = fjx.Cljg;
+                    DataRow again = this.AddAgain(resolve);
+                    again["clbh"] = fjx.Clbh;
+                    again["clmc"] = fjx.Clmc;
+                    again["cldw"] = fjx.Cldw;
+                    again["cljg"] = fjx.Cljg;
+                    again["clyl"] = fjx.Clyl;
+                    again["clbz"] = fjx.Clbz;
+                    again["iswz"] = fjx.Iswz;
+                    again["iszc"] = false;
+                    again["ysjg"] = fjx.Cljg;
                 }
                 this.CalcPrice(resolve.GetParentRow("DetailResolve"));
                 this.Gather();
@@ -757,19 +757,19 @@ namespace BePro
         /// </summary>
         private bool Bcp_IsPure(Glj glj)
         {
-            bool flag = true;
+            bool isPure = true;
             if (glj.Clbz == 4)
             {
                 foreach (Fjx fjx in glj.Fjxs)
                 {
                     if (fjx.Clbz != 3)
                     {
-                        flag = false;
+                        isPure = false;
                         break;
                     }
                 }
             }
-            return flag;
+            return isPure;
         }
 
         public QuotaItem ExtractQuotaItem(DataRow quota)
@@ -795,51 +795,51 @@ namespace BePro
                     Chao = (byte)quota["chao"],
                     Xjws = (byte)quota["xjws"]
                 };
-                DataRow[] rowArray = quota.GetChildRows("QuotaDetail");
-                foreach (DataRow row in rowArray)
+                DataRow[] details = quota.GetChildRows("QuotaDetail");
+                foreach (DataRow detail in details)
                 {
-                    Hlx item2 = new Hlx(row["clbh"] as string)
+                    Hlx hlx = new Hlx(detail["clbh"] as string)
                     {
-                        Clmc = (string)row["clmc"],
-                        Cldw = (string)row["cldw"],
-                        Cljg = (decimal)row["cljg"],
-                        Jsjs = (string)row["jsjs"],
-                        Clyl = (decimal)row["clyl"],
-                        Clbz = (byte)row["clbz"] == 5 ? Convert.ToByte(3) : (byte)row["clbz"],
-                        Iswz = (bool)row["iswz"],
-                        Isrs = (bool)row["isrs"],
-                        Wjrx = (byte)row["clbz"] == 5,
-                        Rgf = (decimal)row["rgf"],
-                        Clf = (decimal)row["clf"],
-                        Jxf = (decimal)row["jxf"],
-                        Tpbh = (string)row["tpbh"]
+                        Clmc = (string)detail["clmc"],
+                        Cldw = (string)detail["cldw"],
+                        Cljg = (decimal)detail["cljg"],
+                        Jsjs = (string)detail["jsjs"],
+                        Clyl = (decimal)detail["clyl"],
+                        Clbz = (byte)detail["clbz"] == 5 ? Convert.ToByte(3) : (byte)detail["clbz"],
+                        Iswz = (bool)detail["iswz"],
+                        Isrs = (bool)detail["isrs"],
+                        Wjrx = (byte)detail["clbz"] == 5,
+                        Rgf = (decimal)detail["rgf"],
+                        Clf = (decimal)detail["clf"],
+                        Jxf = (decimal)detail["jxf"],
+                        Tpbh = (string)detail["tpbh"]
                     };
-                    item.Hlxs.Add(item2);
-                    foreach (DataRow row2 in row.GetChildRows("DetailResolve"))
+                    item.Hlxs.Add(hlx);
+                    foreach (DataRow resolve in detail.GetChildRows("DetailResolve"))
                     {
-                        Fjx iox2 = new Fjx(row2["clbh"] as string)
+                        Fjx fjx = new Fjx(resolve["clbh"] as string)
                         {
-                            Clmc = (string)row2["clmc"],
-                            Cldw = (string)row2["cldw"],
-                            Cljg = (decimal)row2["cljg"],
-                            Clyl = (decimal)row2["clyl"],
-                            Clbz = (byte)row2["clbz"],
-                            Iswz = (bool)row2["iswz"],
-                            Isrs = (bool)row2["isrs"]
+                            Clmc = (string)resolve["clmc"],
+                            Cldw = (string)resolve["cldw"],
+                            Cljg = (decimal)resolve["cljg"],
+                            Clyl = (decimal)resolve["clyl"],
+                            Clbz = (byte)resolve["clbz"],
+                            Iswz = (bool)resolve["iswz"],
+                            Isrs = (bool)resolve["isrs"]
                         };
-                        item2.Fjxs.Add(iox2);
-                        foreach (DataRow row3 in row2.GetChildRows("ResolveAgain"))
+                        hlx.Fjxs.Add(fjx);
+                        foreach (DataRow again in resolve.GetChildRows("ResolveAgain"))
                         {
-                            Erx iox3 = new Erx(row3["clbh"] as string)
+                            Erx erx = new Erx(again["clbh"] as string)
                             {
-                                Clmc = (string)row3["clmc"],
-                                Cldw = (string)row3["cldw"],
-                                Cljg = (decimal)row3["cljg"],
-                                Clyl = (decimal)row3["clyl"],
-                                Clbz = (byte)row3["clbz"],
-                                Iswz = (bool)row3["iswz"]
+                                Clmc = (string)again["clmc"],
+                                Cldw = (string)again["cldw"],
+                                Cljg = (decimal)again["cljg"],
+                                Clyl = (decimal)again["clyl"],
+                                Clbz = (byte)again["clbz"],
+                                Iswz = (bool)again["iswz"]
                             };
-                            iox2.Erxs.Add(iox3);
+                            fjx.Erxs.Add(erx);
                         }
                     }
                 }
