@@ -23,16 +23,16 @@ namespace BePro
             // then clbz 0 rows by cbid, matching the order MergeMultiCombine uses.
             using (DataView dv = new DataView(Ds.Tables["Combine"], "clbz > 0", "clbh", DataViewRowState.CurrentRows))
             {
-                int num = 0;
+                int xhao = 0;
                 foreach (DataRowView rowv in dv)
                 {
-                    rowv["xhao"] = ++num;
+                    rowv["xhao"] = ++xhao;
                 }
                 dv.RowFilter = "clbz = 0";
                 dv.Sort = "cbid";
                 foreach (DataRowView rowv in dv)
                 {
-                    rowv["xhao"] = ++num;
+                    rowv["xhao"] = ++xhao;
                 }
             }
             Ds.Tables["Combine"].ColumnChanging += new DataColumnChangeEventHandler(CombineColumn_Changing);
@@ -142,7 +142,7 @@ namespace BePro
 
             using (DataView dvCombine = new DataView(Ds.Tables["Combine"], "clbz>0", "clbh", DataViewRowState.CurrentRows))
             {
-                int num = 0;
+                int xhao = 0;
                 decimal totalCaic = 0;
                 foreach (DataRowView rowv in dvCombine)
                 {
@@ -164,7 +164,7 @@ namespace BePro
                         rowv["isdy"] = ((decimal)rowv["caic"]) != 0;
                         totalCaic += (decimal)rowv["caic"];
                     }
-                    rowv["xhao"] = ++num;
+                    rowv["xhao"] = ++xhao;
                 }
                 
                 // Numbering goes by clbh for coded rows (clbz > 0), then continues by cbid for
@@ -176,7 +176,7 @@ namespace BePro
                     row["caic"] = decimal.Round((((decimal)row["scjg"]) - ((decimal)row["cljg"]))*((decimal)row["clyl"]),2,MidpointRounding.AwayFromZero);
                     totalCaic += (decimal)row["caic"];
                     row["isdy"] = true;
-                    row["xhao"] = ++num;
+                    row["xhao"] = ++xhao;
                 }
                 // Info "cc" holds the total of every row's difference, clbz 0 rows included.
                 Ds.Tables["Info"].Rows[0]["cc"] = totalCaic;
@@ -342,11 +342,11 @@ namespace BePro
             // numbers may repeat after sorting.
             var newCost = from pair in dicCost orderby pair.Value descending select pair;
 
-            int num = 0;
+            int xhao = 0;
             foreach (KeyValuePair<int, decimal> item in newCost)
             {
                 DataRow row = Ds.Tables["Combine"].Rows.Find(item.Key);
-                row["xhao"] = ++num;
+                row["xhao"] = ++xhao;
             }
         }        
 
@@ -378,16 +378,16 @@ namespace BePro
                 {
                     // hjje is rounded to 2 places, away from zero. The qtf total is then summed
                     // over all current Other rows.
-                    e.Row["hjje"] = decimal.Round(Convert.ToDecimal((decimal) (((decimal) e.Row["cljg"]) * ((decimal) e.Row["clyl"]))), 2, MidpointRounding.AwayFromZero);
-                    decimal num = 0M;
-                    using (DataView view = new DataView(this.Ds.Tables["Other"], "", "xhao", DataViewRowState.CurrentRows))
+                    e.Row["hjje"] = decimal.Round(Convert.ToDecimal(((decimal) e.Row["cljg"]) * ((decimal) e.Row["clyl"])), 2, MidpointRounding.AwayFromZero);
+                    decimal qtf = 0M;
+                    using (DataView dvOther = new DataView(this.Ds.Tables["Other"], "", "xhao", DataViewRowState.CurrentRows))
                     {
-                        foreach (DataRowView view2 in view)
+                        foreach (DataRowView otherView in dvOther)
                         {
-                            num += (decimal) ((decimal) view2["hjje"]);
+                            qtf += (decimal) otherView["hjje"];
                         }
                     }
-                    this.Ds.Tables["Info"].Rows[0]["qtf"] = num;
+                    this.Ds.Tables["Info"].Rows[0]["qtf"] = qtf;
                 }
                 this.Ds.Tables["Other"].ColumnChanged += new DataColumnChangeEventHandler(this.OtherColumn_Changed);
             }
@@ -400,31 +400,31 @@ namespace BePro
         /// </summary>
         public DataRow AddOther(DataRow other)
         {
-            int num;
+            int prevXhao;
             this.Ds.Tables["Other"].ColumnChanged -= new DataColumnChangeEventHandler(this.OtherColumn_Changed);
             if (other != null)
             {
-                num = Convert.ToInt32(other["xhao"]);
-                using (DataView view = new DataView(this.Ds.Tables["Other"], string.Format("xhao > {0}", num), "xhao", DataViewRowState.CurrentRows))
+                prevXhao = Convert.ToInt32(other["xhao"]);
+                using (DataView dvOther = new DataView(this.Ds.Tables["Other"], string.Format("xhao > {0}", prevXhao), "xhao", DataViewRowState.CurrentRows))
                 {
-                    foreach (DataRowView view2 in view)
+                    foreach (DataRowView otherView in dvOther)
                     {
-                        view2["xhao"] = Convert.ToInt32(view2["xhao"]) + 1;
+                        otherView["xhao"] = Convert.ToInt32(otherView["xhao"]) + 1;
                     }
                 }
             }
             else
             {
-                using (DataView view3 = new DataView(this.Ds.Tables["Other"], "", "", DataViewRowState.CurrentRows))
+                using (DataView dvOther = new DataView(this.Ds.Tables["Other"], "", "", DataViewRowState.CurrentRows))
                 {
-                    num = view3.Count;
+                    prevXhao = dvOther.Count;
                 }
             }
-            DataRow row = this.Ds.Tables["Other"].NewRow();
-            row["xhao"] = num + 1;
-            this.Ds.Tables["Other"].Rows.Add(row);
+            DataRow newRow = this.Ds.Tables["Other"].NewRow();
+            newRow["xhao"] = prevXhao + 1;
+            this.Ds.Tables["Other"].Rows.Add(newRow);
             this.Ds.Tables["Other"].ColumnChanged += new DataColumnChangeEventHandler(this.OtherColumn_Changed);
-            return row;
+            return newRow;
         }
 
         public void DelOther(DataRow deleted)
@@ -451,37 +451,37 @@ namespace BePro
                 deleted.Delete();
                 // The remaining rows are renumbered 1..n in their present order, and qtf is
                 // re-summed without the deleted row.
-                int num = 1;
-                decimal num2 = 0M;
+                int xhao = 1;
+                decimal qtf = 0M;
                 this.Ds.Tables["Other"].ColumnChanged -= new DataColumnChangeEventHandler(this.OtherColumn_Changed);
-                using (DataView view = new DataView(this.Ds.Tables["Other"], "", "xhao", DataViewRowState.CurrentRows))
+                using (DataView dvOther = new DataView(this.Ds.Tables["Other"], "", "xhao", DataViewRowState.CurrentRows))
                 {
-                    foreach (DataRowView view2 in view)
+                    foreach (DataRowView otherView in dvOther)
                     {
-                        view2["xhao"] = num;
-                        num++;
-                        num2 += (decimal) ((decimal) view2["hjje"]);
+                        otherView["xhao"] = xhao;
+                        xhao++;
+                        qtf += (decimal) otherView["hjje"];
                     }
                 }
                 this.Ds.Tables["Other"].ColumnChanged += new DataColumnChangeEventHandler(this.OtherColumn_Changed);
-                this.Ds.Tables["Info"].Rows[0]["qtf"] = num2;
+                this.Ds.Tables["Info"].Rows[0]["qtf"] = qtf;
             }
         }
 
         public bool OtherRowMoveUp(DataRow other)
         {
-            int num = Convert.ToInt32(other["xhao"]);
+            int xhao = Convert.ToInt32(other["xhao"]);
             // Rows swap xhao with their neighbour. This depends on numbering having no gaps; if
             // there is a gap, no move is made and false is returned.
-            if (num > 1)
+            if (xhao > 1)
             {
-                using (DataView view = new DataView(this.Ds.Tables["Other"], "", "xhao", DataViewRowState.CurrentRows))
+                using (DataView dvOther = new DataView(this.Ds.Tables["Other"], "", "xhao", DataViewRowState.CurrentRows))
                 {
-                    int index = view.Find(num - 1);
+                    int index = dvOther.Find(xhao - 1);
                     if (index > -1)
                     {
-                        view[index]["xhao"] = num;
-                        other["xhao"] = num - 1;
+                        dvOther[index]["xhao"] = xhao;
+                        other["xhao"] = xhao - 1;
                         return true;
                     }
                 }
@@ -491,14 +491,14 @@ namespace BePro
 
         public bool OtherRowMoveDn(DataRow other)
         {
-            int num = Convert.ToInt32(other["xhao"]);
-            using (DataView view = new DataView(this.Ds.Tables["Other"], "", "xhao", DataViewRowState.CurrentRows))
+            int xhao = Convert.ToInt32(other["xhao"]);
+            using (DataView dvOther = new DataView(this.Ds.Tables["Other"], "", "xhao", DataViewRowState.CurrentRows))
             {
-                int index = view.Find(num + 1);
+                int index = dvOther.Find(xhao + 1);
                 if (index > -1)
                 {
-                    view[index]["xhao"] = num;
-                    other["xhao"] = num + 1;
+                    dvOther[index]["xhao"] = xhao;
+                    other["xhao"] = xhao + 1;
                     return true;
                 }
             }
@@ -508,48 +508,48 @@ namespace BePro
         public void OtherOrderByQuota()
         {
             this.Ds.Tables["Other"].ColumnChanged -= new DataColumnChangeEventHandler(this.OtherColumn_Changed);
-            int num = 0;
-            using (DataView view = new DataView(this.Ds.Tables["Other"], "", "qtid", DataViewRowState.CurrentRows))
+            int xhao = 0;
+            using (DataView dvOther = new DataView(this.Ds.Tables["Other"], "", "qtid", DataViewRowState.CurrentRows))
             {
-                Dictionary<int, int> dictionary = new Dictionary<int, int>();
-                foreach (DataRowView view2 in view)
+                Dictionary<int, int> zmidByQtid = new Dictionary<int, int>();
+                foreach (DataRowView otherView in dvOther)
                 {
                     // Every row is reset to 0 first. Rows linked to a quota are then numbered in
                     // section (fbxh) and quota (zmxh) order, and unlinked rows, still at 0, are
                     // numbered last in qtid order.
-                    view2["xhao"] = 0;
-                    if (Convert.ToString(view2["blog"]) != "")
+                    otherView["xhao"] = 0;
+                    if (Convert.ToString(otherView["blog"]) != "")
                     {
-                        string[] strArray = Convert.ToString(view2["blog"]).Split(new char[] { ';' });
+                        string[] entries = Convert.ToString(otherView["blog"]).Split(new char[] { ';' });
                         // Only the first blog entry's zmid decides where a merged row is placed.
-                        string[] strArray2 = strArray[0].Split(new char[] { ':' });
-                        dictionary.Add(Convert.ToInt32(view2["qtid"]), Convert.ToInt32(strArray2[3]));
+                        string[] fields = entries[0].Split(new char[] { ':' });
+                        zmidByQtid.Add(Convert.ToInt32(otherView["qtid"]), Convert.ToInt32(fields[3]));
                     }
                 }
-                using (DataView view3 = new DataView(this.Ds.Tables["Separate"], "", "fbxh", DataViewRowState.CurrentRows))
+                using (DataView dvSeparate = new DataView(this.Ds.Tables["Separate"], "", "fbxh", DataViewRowState.CurrentRows))
                 {
                     try
                     {
-                        foreach (DataRowView view4 in view3)
+                        foreach (DataRowView separateView in dvSeparate)
                         {
-                            using (DataView view5 = view4.CreateChildView("SeparateQuota"))
+                            using (DataView dvQuota = separateView.CreateChildView("SeparateQuota"))
                             {
-                                view5.Sort = "zmxh";
-                                foreach (DataRowView view6 in view5)
+                                dvQuota.Sort = "zmxh";
+                                foreach (DataRowView quotaView in dvQuota)
                                 {
-                                    int value = Convert.ToInt32(view6["zmid"]);
-                                    if (dictionary.ContainsValue(value))
+                                    int zmid = Convert.ToInt32(quotaView["zmid"]);
+                                    if (zmidByQtid.ContainsValue(zmid))
                                     {
-                                        foreach (KeyValuePair<int, int> pair in dictionary)
+                                        foreach (KeyValuePair<int, int> pair in zmidByQtid)
                                         {
-                                            if (pair.Value == value)
+                                            if (pair.Value == zmid)
                                             {
                                                 // The view is sorted by qtid, so Find takes qtid,
                                                 // which is the dictionary key.
-                                                int index = view.Find(pair.Key);
+                                                int index = dvOther.Find(pair.Key);
                                                 if (index > -1)
                                                 {
-                                                    view[index]["xhao"] = ++num;
+                                                    dvOther[index]["xhao"] = ++xhao;
                                                 }
                                             }
                                         }
@@ -560,13 +560,13 @@ namespace BePro
                     }
                     finally
                     {
-                        view3.Dispose();
+                        dvSeparate.Dispose();
                     }
                 }
-                view.RowFilter = "xhao=0";
-                foreach (DataRowView view7 in view)
+                dvOther.RowFilter = "xhao=0";
+                foreach (DataRowView otherView in dvOther)
                 {
-                    view7["xhao"] = ++num;
+                    otherView["xhao"] = ++xhao;
                 }
             }
             this.Ds.Tables["Other"].ColumnChanged += new DataColumnChangeEventHandler(this.OtherColumn_Changed);
@@ -577,25 +577,25 @@ namespace BePro
             decimal clyl = decimal.Round(hlx.Clyl, 4, MidpointRounding.AwayFromZero);
             // The Other quantity is quota gcyl × rounded per-unit usage, rounded to 3 places.
             // Example: gcyl 2.5 × 1.2345 = 3.08625, which gives 3.086.
-            decimal num2 = decimal.Round(Convert.ToDecimal((decimal) (((decimal) quota["gcyl"]) * clyl)), 3, MidpointRounding.AwayFromZero);
-            string otherBlog = string.Format("{0}:{1}:{2}:{3};", new object[] { clyl, num2, Convert.ToInt32(detail["dtid"]), Convert.ToInt32(quota["zmid"]) });
-            using (DataView view = new DataView(this.Ds.Tables["Other"], "blog<>''", "clmc,cldw,cljg", DataViewRowState.CurrentRows))
+            decimal otherClyl = decimal.Round(Convert.ToDecimal(((decimal) quota["gcyl"]) * clyl), 3, MidpointRounding.AwayFromZero);
+            string otherBlog = string.Format("{0}:{1}:{2}:{3};", new object[] { clyl, otherClyl, Convert.ToInt32(detail["dtid"]), Convert.ToInt32(quota["zmid"]) });
+            using (DataView dvOther = new DataView(this.Ds.Tables["Other"], "blog<>''", "clmc,cldw,cljg", DataViewRowState.CurrentRows))
             {
                 // Linked rows with the same name, unit and price are merged, and their quantity
                 // and blog entries are added together.
-                int index = view.Find(new object[] { hlx.Clmc, hlx.Cldw, hlx.Cljg });
+                int index = dvOther.Find(new object[] { hlx.Clmc, hlx.Cldw, hlx.Cljg });
                 if (index > -1)
                 {
-                    view[index]["clyl"] = Convert.ToDecimal(view[index]["clyl"]) + num2;
-                    view[index]["blog"] = view[index]["blog"] + otherBlog;
+                    dvOther[index]["clyl"] = Convert.ToDecimal(dvOther[index]["clyl"]) + otherClyl;
+                    dvOther[index]["blog"] = dvOther[index]["blog"] + otherBlog;
                 }
                 else
                 {
-                    DataRow other = this.AddOther((DataRow) null);
+                    DataRow other = this.AddOther(null);
                     other["clmc"] = hlx.Clmc;
                     other["cldw"] = hlx.Cldw;
                     other["cljg"] = hlx.Cljg;
-                    other["clyl"] = num2;
+                    other["clyl"] = otherClyl;
                     other["blog"] = otherBlog;
                     other["beiz"] = "关联项";
                 }
@@ -604,30 +604,30 @@ namespace BePro
 
         private void ClearRelatedOther(int zmid)
         {
-            bool flag = false;
-            using (DataView view = new DataView(this.Ds.Tables["Other"], "blog<>''", "", DataViewRowState.CurrentRows))
+            bool deleted = false;
+            using (DataView dvOther = new DataView(this.Ds.Tables["Other"], "blog<>''", "", DataViewRowState.CurrentRows))
             {
-                foreach (DataRowView view2 in view)
+                foreach (DataRowView otherView in dvOther)
                 {
                     // The match on ":zmid;" hits only the last blog field, which is zmid, so a
                     // dtid equal to zmid is not mistaken for it.
-                    if (Convert.ToString(view2["blog"]).Contains(string.Format(":{0};", zmid)))
+                    if (Convert.ToString(otherView["blog"]).Contains(string.Format(":{0};", zmid)))
                     {
                         string fix = "";
-                        string[] strArray = Convert.ToString(view2["blog"]).Split(new char[] { ';' });
-                        foreach (string str2 in strArray)
+                        string[] entries = Convert.ToString(otherView["blog"]).Split(new char[] { ';' });
+                        foreach (string entry in entries)
                         {
-                            if (str2 != "")
+                            if (entry != "")
                             {
-                                string[] strArray2 = str2.Split(new char[] { ':' });
-                                if (Convert.ToInt32(strArray2[3]) == zmid)
+                                string[] fields = entry.Split(new char[] { ':' });
+                                if (Convert.ToInt32(fields[3]) == zmid)
                                 {
-                                    decimal num = Convert.ToDecimal(strArray2[1]);
-                                    view2["clyl"] = Convert.ToDecimal(view2["clyl"]) - num;
+                                    decimal entryClyl = Convert.ToDecimal(fields[1]);
+                                    otherView["clyl"] = Convert.ToDecimal(otherView["clyl"]) - entryClyl;
                                 }
                                 else
                                 {
-                                    fix = fix + str2 + ";";
+                                    fix = fix + entry + ";";
                                 }
                             }
                         }
@@ -635,25 +635,25 @@ namespace BePro
                         // gaps.
                         if (fix == "")
                         {
-                            view2.Delete();
-                            flag = true;
+                            otherView.Delete();
+                            deleted = true;
                         }
                         else
                         {
-                            view2["blog"] = fix;
+                            otherView["blog"] = fix;
                         }
                     }
                 }
             }
-            if (flag)
+            if (deleted)
             {
-                using (DataView view3 = new DataView(this.Ds.Tables["Other"], "", "xhao", DataViewRowState.CurrentRows))
+                using (DataView dvOther = new DataView(this.Ds.Tables["Other"], "", "xhao", DataViewRowState.CurrentRows))
                 {
-                    int num3 = 1;
-                    foreach (DataRowView view4 in view3)
+                    int xhao = 1;
+                    foreach (DataRowView otherView in dvOther)
                     {
-                        view4["xhao"] = num3;
-                        num3++;
+                        otherView["xhao"] = xhao;
+                        xhao++;
                     }
                 }
             }
@@ -661,40 +661,40 @@ namespace BePro
 
         private void SynchronizeRelatedOther_GcylChanged(DataRow quota)
         {
-            int num = Convert.ToInt32(quota["zmid"]);
-            using (DataView view = new DataView(this.Ds.Tables["Other"], "blog <> ''", "", DataViewRowState.CurrentRows))
+            int zmid = Convert.ToInt32(quota["zmid"]);
+            using (DataView dvOther = new DataView(this.Ds.Tables["Other"], "blog <> ''", "", DataViewRowState.CurrentRows))
             {
-                foreach (DataRowView view2 in view)
+                foreach (DataRowView otherView in dvOther)
                 {
-                    if (Convert.ToString(view2["blog"]).Contains(string.Format(":{0};", num)))
+                    if (Convert.ToString(otherView["blog"]).Contains(string.Format(":{0};", zmid)))
                     {
-                        string str = "";
-                        decimal num2 = 0M;
-                        string[] strArray = Convert.ToString(view2["blog"]).Split(new char[] { ';' });
-                        foreach (string str2 in strArray)
+                        string blog = "";
+                        decimal clyl = 0M;
+                        string[] entries = Convert.ToString(otherView["blog"]).Split(new char[] { ';' });
+                        foreach (string entry in entries)
                         {
-                            if (str2 != "")
+                            if (entry != "")
                             {
-                                string[] strArray2 = str2.Split(new char[] { ':' });
-                                if (Convert.ToInt32(strArray2[3]) == num)
+                                string[] fields = entry.Split(new char[] { ':' });
+                                if (Convert.ToInt32(fields[3]) == zmid)
                                 {
-                                    decimal num3 = Convert.ToDecimal(strArray2[0]);
+                                    decimal unitClyl = Convert.ToDecimal(fields[0]);
                                     // Only entries for this quota are recomputed from their stored
                                     // per-unit usage. The others keep their stored totals, and the
                                     // row quantity is the sum of all totals.
-                                    decimal num4 = decimal.Round(Convert.ToDecimal((decimal) (((decimal) quota["gcyl"]) * num3)), 3, MidpointRounding.AwayFromZero);
-                                    num2 += num4;
-                                    str = str + string.Format("{0}:{1}:{2}:{3};", new object[] { num3, num4, strArray2[2], num });
+                                    decimal entryClyl = decimal.Round(Convert.ToDecimal(((decimal) quota["gcyl"]) * unitClyl), 3, MidpointRounding.AwayFromZero);
+                                    clyl += entryClyl;
+                                    blog = blog + string.Format("{0}:{1}:{2}:{3};", new object[] { unitClyl, entryClyl, fields[2], zmid });
                                 }
                                 else
                                 {
-                                    num2 += Convert.ToDecimal(strArray2[1]);
-                                    str = str + str2 + ";";
+                                    clyl += Convert.ToDecimal(fields[1]);
+                                    blog = blog + entry + ";";
                                 }
                             }
                         }
-                        view2["clyl"] = num2;
-                        view2["blog"] = str;
+                        otherView["clyl"] = clyl;
+                        otherView["blog"] = blog;
                     }
                 }
             }
@@ -702,41 +702,41 @@ namespace BePro
 
         private void SynchronizeRelatedOther_ClylChanged(DataRow _quota, DataRow detail)
         {
-            int num = Convert.ToInt32(_quota["zmid"]);
-            int num2 = Convert.ToInt32(detail["dtid"]);
-            using (DataView view = new DataView(this.Ds.Tables["Other"], "blog <> ''", "", DataViewRowState.CurrentRows))
+            int zmid = Convert.ToInt32(_quota["zmid"]);
+            int dtid = Convert.ToInt32(detail["dtid"]);
+            using (DataView dvOther = new DataView(this.Ds.Tables["Other"], "blog <> ''", "", DataViewRowState.CurrentRows))
             {
-                foreach (DataRowView view2 in view)
+                foreach (DataRowView otherView in dvOther)
                 {
-                    string str2;
+                    string blog;
                     // Only the first Other row linked to this detail/quota pair is updated,
                     // because of the break below.
-                    if (Convert.ToString(view2["blog"]).Contains(string.Format(":{0}:{1};", num2, num)))
+                    if (Convert.ToString(otherView["blog"]).Contains(string.Format(":{0}:{1};", dtid, zmid)))
                     {
-                        str2 = "";
-                        decimal num3 = 0M;
-                        string[] strArray = Convert.ToString(view2["blog"]).Split(new char[] { ';' });
-                        foreach (string str3 in strArray)
+                        blog = "";
+                        decimal clyl = 0M;
+                        string[] entries = Convert.ToString(otherView["blog"]).Split(new char[] { ';' });
+                        foreach (string entry in entries)
                         {
-                            if (str3 != "")
+                            if (entry != "")
                             {
-                                string[] strArray2 = str3.Split(new char[] { ':' });
-                                if (Convert.ToInt32(strArray2[2]) == num2)
+                                string[] fields = entry.Split(new char[] { ':' });
+                                if (Convert.ToInt32(fields[2]) == dtid)
                                 {
-                                    decimal num4 = decimal.Round(Convert.ToDecimal(detail["clyl"]), 4, MidpointRounding.AwayFromZero);
-                                    decimal num5 = decimal.Round(Convert.ToDecimal((decimal) (((decimal) _quota["gcyl"]) * num4)), 3, MidpointRounding.AwayFromZero);
-                                    num3 += num5;
-                                    str2 = str2 + string.Format("{0}:{1}:{2}:{3};", new object[] { num4, num5, num2, num });
+                                    decimal unitClyl = decimal.Round(Convert.ToDecimal(detail["clyl"]), 4, MidpointRounding.AwayFromZero);
+                                    decimal entryClyl = decimal.Round(Convert.ToDecimal(((decimal) _quota["gcyl"]) * unitClyl), 3, MidpointRounding.AwayFromZero);
+                                    clyl += entryClyl;
+                                    blog = blog + string.Format("{0}:{1}:{2}:{3};", new object[] { unitClyl, entryClyl, dtid, zmid });
                                 }
                                 else
                                 {
-                                    num3 += Convert.ToDecimal(strArray2[1]);
-                                    str2 = str2 + str3 + ";";
+                                    clyl += Convert.ToDecimal(fields[1]);
+                                    blog = blog + entry + ";";
                                 }
                             }
                         }
-                        view2["clyl"] = num3;
-                        view2["blog"] = str2;
+                        otherView["clyl"] = clyl;
+                        otherView["blog"] = blog;
                         break;
                     }
                 }
@@ -746,23 +746,23 @@ namespace BePro
         private void RelatedOther_To_Detail(DataRow other)
         {
             string[] blog = Convert.ToString(other["blog"]).Split(new char[] { ';' });
-            foreach (string str in blog)
+            foreach (string entry in blog)
             {
-                if (str != "")
+                if (entry != "")
                 {
-                    DataRow row = this.Ds.Tables["Detail"].Rows.Find(Convert.ToInt32(str.Split(new char[] { ':' })[2]));
-                    if (row != null)
+                    DataRow detail = this.Ds.Tables["Detail"].Rows.Find(Convert.ToInt32(entry.Split(new char[] { ':' })[2]));
+                    if (detail != null)
                     {
                         string[] detBlog;
-                        row.BeginEdit();
-                        row["clmc"] = other["clmc"];
-                        row["cldw"] = other["cldw"];
-                        row["cljg"] = other["cljg"];
-                        detBlog = Convert.ToString(row["blog"]).Split(new char[] { ';' });
+                        detail.BeginEdit();
+                        detail["clmc"] = other["clmc"];
+                        detail["cldw"] = other["cldw"];
+                        detail["cljg"] = other["cljg"];
+                        detBlog = Convert.ToString(detail["blog"]).Split(new char[] { ';' });
                         // The detail row's blog is rebuilt with the new name, unit and price. Its
                         // other fields are kept, so that blog must have at least 10 ';' parts.
-                        row["blog"] = this.GenerateDetailBlog(detBlog[0], other["clmc"], other["cldw"], other["cljg"], detBlog[4], detBlog[5], detBlog[6], detBlog[7], detBlog[8], detBlog[9]);
-                        row.EndEdit();
+                        detail["blog"] = this.GenerateDetailBlog(detBlog[0], other["clmc"], other["cldw"], other["cljg"], detBlog[4], detBlog[5], detBlog[6], detBlog[7], detBlog[8], detBlog[9]);
+                        detail.EndEdit();
                     }
                 }
             }
@@ -785,16 +785,16 @@ namespace BePro
                 {
                     // This mirrors OtherColumn_Changed for equipment, with the total kept in Info
                     // "sbf" and no link to detail rows.
-                    e.Row["hjje"] = decimal.Round(Convert.ToDecimal((decimal) (((decimal) e.Row["cljg"]) * ((decimal) e.Row["clyl"]))), 2, MidpointRounding.AwayFromZero);
-                    decimal num = 0M;
-                    using (DataView view = new DataView(this.Ds.Tables["Equip"], "", "xhao", DataViewRowState.CurrentRows))
+                    e.Row["hjje"] = decimal.Round(Convert.ToDecimal(((decimal) e.Row["cljg"]) * ((decimal) e.Row["clyl"])), 2, MidpointRounding.AwayFromZero);
+                    decimal sbf = 0M;
+                    using (DataView dvEquip = new DataView(this.Ds.Tables["Equip"], "", "xhao", DataViewRowState.CurrentRows))
                     {
-                        foreach (DataRowView view2 in view)
+                        foreach (DataRowView equipView in dvEquip)
                         {
-                            num += (decimal) ((decimal) view2["hjje"]);
+                            sbf += (decimal) equipView["hjje"];
                         }
                     }
-                    this.Ds.Tables["Info"].Rows[0]["sbf"] = num;
+                    this.Ds.Tables["Info"].Rows[0]["sbf"] = sbf;
                 }
                 this.Ds.Tables["Equip"].ColumnChanged += new DataColumnChangeEventHandler(this.EquipColumn_Changed);
             }
