@@ -297,7 +297,7 @@ namespace BePro
                             // "c".
                             node.Text = String.Format("费用汇总表（{0}）"
                                 , foBeDoc.Qfms.Substring(foBeDoc.Qfms.LastIndexOf('/') + 1));
-                            ReportNode node0 = (ReportNode)node.Nodes[0];
+                            ReportNode templateNode = (ReportNode)node.Nodes[0];
                             foreach (DataRowView drv in dv)
                             {
                                 string name = string.Format("单位工程费用表（{0}）", drv["name"]);
@@ -305,19 +305,19 @@ namespace BePro
                                 // The first matching row reuses the template child; each further
                                 // row gets a copy with the same Rdlc, Table, Infeed and Gcyl but
                                 // its own type in Tag.
-                                if (node0.Tag == null)
+                                if (templateNode.Tag == null)
                                 {
-                                    node0.Tag = (string)drv["type"];
-                                    node0.Text = name;
-                                    node0.Checked = node.Checked;
+                                    templateNode.Tag = (string)drv["type"];
+                                    templateNode.Text = name;
+                                    templateNode.Checked = node.Checked;
                                 }
                                 else
                                 {
-                                    ReportNode node1 = new ReportNode(name
-                                        , node0.Rdlc, node0.Table, node0.Infeed, node0.Gcyl);
-                                    node1.Tag = (string)drv["type"];
-                                    node1.Checked = node.Checked;
-                                    node.Nodes.Add(node1);
+                                    ReportNode copyNode = new ReportNode(name
+                                        , templateNode.Rdlc, templateNode.Table, templateNode.Infeed, templateNode.Gcyl);
+                                    copyNode.Tag = (string)drv["type"];
+                                    copyNode.Checked = node.Checked;
+                                    node.Nodes.Add(copyNode);
                                 }
                             }
                         }
@@ -329,28 +329,28 @@ namespace BePro
             // saved state: only when the fee or the material quantity is non-zero.
             if (foBeDoc.Dwgc == true)
             {
-                foreach (ReportNode node1 in root.Nodes)
+                foreach (ReportNode topNode in root.Nodes)
                 {
-                    if (node1.Table == "Qtcl")
+                    if (topNode.Table == "Qtcl")
                     {
-                        node1.Checked = foBeDoc.Qtf != 0;
+                        topNode.Checked = foBeDoc.Qtf != 0;
                     }
-                    else if (node1.Table == "Sbmx")
+                    else if (topNode.Table == "Sbmx")
                     {
-                        node1.Checked = foBeDoc.Sbf != 0;
+                        topNode.Checked = foBeDoc.Sbf != 0;
                     }
-                    else if (node1.Table == "Zycl")
+                    else if (topNode.Table == "Zycl")
                     {
                         using (DataView dv = new DataView(this.foBeDoc.Ds.Tables["Combine"], "iszc=true And clyl<>0", "xhao", DataViewRowState.CurrentRows))
                         {
-                            node1.Checked = dv.Count > 0;
+                            topNode.Checked = dv.Count > 0;
                         }
                     }
-                    else if (node1.Table == "Jgcl")
+                    else if (topNode.Table == "Jgcl")
                     {
                         using (DataView dv = new DataView(this.foBeDoc.Ds.Tables["Combine"], "isjg=true And clyl<>0", "xhao", DataViewRowState.CurrentRows))
                         {
-                            node1.Checked = dv.Count > 0;
+                            topNode.Checked = dv.Count > 0;
                         }
                     }
                 }
