@@ -61,22 +61,22 @@ namespace BePro
                                 // rows, 1 for a cost-type heading and 2 for the rows under that
                                 // heading.
                                 ReportDs.Fyhz.Rows.Add("", dataRowView["name"], "", 0, 0, "", "", 1);
-                                string filterString1 = string.Format("type='{0}' And isdy=true", dataRowView["type"]);
-                                using (var dataView1 = new DataView(foBeDoc.Ds.Tables["Collect"], filterString1,
+                                string collectFilter = string.Format("type='{0}' And isdy=true", dataRowView["type"]);
+                                using (var collectView = new DataView(foBeDoc.Ds.Tables["Collect"], collectFilter,
                                     "index",
                                     DataViewRowState.CurrentRows))
                                 {
-                                    foreach (DataRowView dataRowView1 in dataView1)
+                                    foreach (DataRowView collectRow in collectView)
                                     {
-                                        var xsxh = ((string) dataRowView1["xsxh"]).Trim();
-                                        var jsgs = ((string) dataRowView1["jsgs"]).Trim().ToUpper();
-                                        var code = ((string) dataRowView1["code"]).Trim().ToUpper();
-                                        var rate = (decimal) dataRowView1["rate"] == 100
+                                        var xsxh = ((string) collectRow["xsxh"]).Trim();
+                                        var jsgs = ((string) collectRow["jsgs"]).Trim().ToUpper();
+                                        var code = ((string) collectRow["code"]).Trim().ToUpper();
+                                        var rate = (decimal) collectRow["rate"] == 100
                                             ? 0
-                                            : (decimal) dataRowView1["rate"];
-                                        ReportDs.Fyhz.Rows.Add(xsxh, dataRowView1["fymc"], jsgs, rate,
-                                            dataRowView1["fees"],
-                                            code, dataRowView1["beiz"], 2);
+                                            : (decimal) collectRow["rate"];
+                                        ReportDs.Fyhz.Rows.Add(xsxh, collectRow["fymc"], jsgs, rate,
+                                            collectRow["fees"],
+                                            code, collectRow["beiz"], 2);
                                     }
                                 }
                             }
@@ -111,19 +111,19 @@ namespace BePro
                         {
                             ReportDs.Qfcx.Rows.Add("", dataRowView["name"], "", 0, 0, "", 0, groupIndex);
                             var filterString = string.Format("type='{0}' And isdy=true", dataRowView["type"]);
-                            using (var dataView1 = new DataView(foBeDoc.Ds.Tables["Collect"], filterString, "index",
+                            using (var collectView = new DataView(foBeDoc.Ds.Tables["Collect"], filterString, "index",
                                 DataViewRowState.CurrentRows))
                             {
-                                foreach (DataRowView dataRowView1 in dataView1)
+                                foreach (DataRowView collectRow in collectView)
                                 {
-                                    var xsxh = ((string) dataRowView1["xsxh"]).Trim();
-                                    var jsgs = ((string) dataRowView1["jsgs"]).Trim().ToUpper();
-                                    var code = ((string) dataRowView1["code"]).Trim().ToUpper();
-                                    var rate = (decimal) dataRowView1["rate"] == 100
+                                    var xsxh = ((string) collectRow["xsxh"]).Trim();
+                                    var jsgs = ((string) collectRow["jsgs"]).Trim().ToUpper();
+                                    var code = ((string) collectRow["code"]).Trim().ToUpper();
+                                    var rate = (decimal) collectRow["rate"] == 100
                                         ? 0
-                                        : (decimal) dataRowView1["rate"];
+                                        : (decimal) collectRow["rate"];
                                     var clrow = code == "ZZJ" ? (byte) 2 : (byte) 1;
-                                    ReportDs.Qfcx.Rows.Add(xsxh, dataRowView1["fymc"], jsgs, rate, dataRowView1["fees"],
+                                    ReportDs.Qfcx.Rows.Add(xsxh, collectRow["fymc"], jsgs, rate, collectRow["fees"],
                                         code, clrow, groupIndex);
                                 }
                             }
@@ -148,12 +148,12 @@ namespace BePro
                             var bh = "分部" + (string) dataRowView["bh"];
                             ReportDs.Fbfx.Rows.Add(++index, bh, dataRowView["mc"], "", 0, 0, 0, 0, 0, dataRowView["hj"],
                                 dataRowView["hrgf"], dataRowView["hclf"], dataRowView["hjxf"], 0);
-                            var dataView1 = dataRowView.CreateChildView("SeparateQuota");
-                            dataView1.Sort = "zmxh";
-                            foreach (DataRowView dataRowView1 in dataView1)
+                            var quotaView = dataRowView.CreateChildView("SeparateQuota");
+                            quotaView.Sort = "zmxh";
+                            foreach (DataRowView quotaRow in quotaView)
                             {
-                                var name = (string) dataRowView1["mc"];
-                                var dedh = (string) dataRowView1["dedh"];
+                                var name = (string) quotaRow["mc"];
+                                var dedh = (string) quotaRow["dedh"];
                                 // Only 4-character codes are checked. A quota from another
                                 // discipline gets that discipline's label before its name; e.g.
                                 // with Dedh starting "Tj", a dedh of "Az12" yields "(安装)" + name.
@@ -165,10 +165,10 @@ namespace BePro
                                         if (sbmap.ContainsKey(gldedh))
                                             name = sbmap[gldedh] + name;
                                 }
-                                ReportDs.Fbfx.Rows.Add(++index, dataRowView1["bh"], name, dataRowView1["dw"],
-                                    dataRowView1["gcyl"],
-                                    dataRowView1["dj"], dataRowView1["drgf"], dataRowView1["dclf"], dataRowView1["djxf"],
-                                    dataRowView1["hj"], dataRowView1["hrgf"], dataRowView1["hclf"], dataRowView1["hjxf"],
+                                ReportDs.Fbfx.Rows.Add(++index, quotaRow["bh"], name, quotaRow["dw"],
+                                    quotaRow["gcyl"],
+                                    quotaRow["dj"], quotaRow["drgf"], quotaRow["dclf"], quotaRow["djxf"],
+                                    quotaRow["hj"], quotaRow["hrgf"], quotaRow["hclf"], quotaRow["hjxf"],
                                     1);
                             }
                         }
@@ -265,7 +265,7 @@ namespace BePro
                     ReportDs.Cl_2.Clear();
                     // Two-up layout: items are paired into one row, the earlier item with the next
                     // one. With 5 items the rows are (1,2), (3,4) and then 5 alone.
-                    var flag = false;
+                    var hasLeft = false;
                     using (var dataView = new DataView(foBeDoc.Ds.Tables["Combine"],
                         "(clbz=0) Or (clbz>2 And clyl<>0)",
                         "xhao", DataViewRowState.CurrentRows))
@@ -273,11 +273,11 @@ namespace BePro
                         var arrLeft = new object[0];
                         foreach (DataRowView dataRowView in dataView)
                         {
-                            if (!flag)
+                            if (!hasLeft)
                                 arrLeft = new object[]
                                 { dataRowView["clbh"], dataRowView["clmc"], dataRowView["cldw"], dataRowView["clyl"], dataRowView["scjg"] }
                                 ;
-                            if (flag)
+                            if (hasLeft)
                             {
                                 var arrRate = new object[]
                                 { dataRowView["clbh"], dataRowView["clmc"], dataRowView["cldw"], dataRowView["clyl"], dataRowView["scjg"] }
@@ -288,7 +288,7 @@ namespace BePro
                                 // only adds a row when an item was left without a partner.
                                 arrLeft = new object[0];
                             }
-                            flag = !flag;
+                            hasLeft = !hasLeft;
                         }
                         if (arrLeft.Length > 0)
                             ReportDs.Cl_2.Rows.Add(arrLeft);
@@ -306,21 +306,21 @@ namespace BePro
                     break;
                 case "Jx_2":
                     ReportDs.Jx_2.Clear();
-                    // flag was declared in the Cl_2 section and shares the switch scope, so it
+                    // hasLeft was declared in the Cl_2 section and shares the switch scope, so it
                     // must be reset here before the pairing starts again.
-                    flag = false;
+                    hasLeft = false;
                     using (var dataView = new DataView(foBeDoc.Ds.Tables["Combine"], "clbz=2 and clyl<>0", "xhao",
                         DataViewRowState.CurrentRows))
                     {
                         var arrLeft = new object[0];
                         foreach (DataRowView dataRowView in dataView)
                         {
-                            if (!flag)
+                            if (!hasLeft)
                                 arrLeft =
                                     new object[]
                                     { dataRowView["clbh"], dataRowView["clmc"], dataRowView["cldw"], dataRowView["clyl"], dataRowView["cljg"] }
                                     ;
-                            if (flag)
+                            if (hasLeft)
                             {
                                 var arrRate = new object[]
                                 { dataRowView["clbh"], dataRowView["clmc"], dataRowView["cldw"], dataRowView["clyl"], dataRowView["cljg"] }
@@ -329,7 +329,7 @@ namespace BePro
                                 ReportDs.Jx_2.Rows.Add(arrTemp);
                                 arrLeft = new object[0];
                             }
-                            flag = !flag;
+                            hasLeft = !hasLeft;
                         }
                         if (arrLeft.Length > 0)
                             ReportDs.Jx_2.Rows.Add(arrLeft);
@@ -395,27 +395,27 @@ namespace BePro
                             // The project total adds only division-level bjje, so quota rows are
                             // not counted twice.
                             gcjg += (decimal) dataRowView["bjje"];
-                            var dataView1 = dataRowView.CreateChildView(dataSet.Relations["SeparateQuota"]);
-                            dataView1.Sort = "zmxh";
-                            foreach (DataRowView dataRowView1 in dataView1)
+                            var quotaView = dataRowView.CreateChildView(dataSet.Relations["SeparateQuota"]);
+                            quotaView.Sort = "zmxh";
+                            foreach (DataRowView quotaRow in quotaView)
                             {
-                                var gcyl = (decimal) dataRowView1["gcyl"];
+                                var gcyl = (decimal) quotaRow["gcyl"];
                                 dataRow = ReportDs.Dwbj.NewRow();
                                 dataRow["xh"] = ++xh;
-                                dataRow["bh"] = dataRowView1["bh"];
-                                dataRow["mc"] = dataRowView1["mc"];
-                                dataRow["dw"] = dataRowView1["dw"];
+                                dataRow["bh"] = quotaRow["bh"];
+                                dataRow["mc"] = quotaRow["mc"];
+                                dataRow["dw"] = quotaRow["dw"];
                                 dataRow["gcyl"] = gcyl;
-                                dataRow["hj"] = dataRowView1["bjje"];
-                                dataRow["hjzc"] = dataRowView1["zcf"];
+                                dataRow["hj"] = quotaRow["bjje"];
+                                dataRow["hjzc"] = quotaRow["zcf"];
                                 // The installation part is whatever remains of the quoted amount
                                 // after the main material fee.
-                                dataRow["hjaz"] = (decimal) dataRowView1["bjje"] - (decimal) dataRowView1["zcf"];
-                                dataRow["cc"] = dataRowView1["cc"];
+                                dataRow["hjaz"] = (decimal) quotaRow["bjje"] - (decimal) quotaRow["zcf"];
+                                dataRow["cc"] = quotaRow["cc"];
                                 // A zero quantity would make the divisions throw
                                 // DivideByZeroException, so all three unit prices are written as 0
                                 // instead; e.g. hj 1200 and gcyl 4 give dj 300.
-                                if ((decimal) dataRowView1["gcyl"] != 0)
+                                if ((decimal) quotaRow["gcyl"] != 0)
                                 {
                                     dataRow["dj"] = (decimal) dataRow["hj"]/gcyl;
                                     dataRow["djzc"] = (decimal) dataRow["hjzc"]/gcyl;
@@ -432,13 +432,13 @@ namespace BePro
                             }
                         }
                     }
-                    var dataRow1 = ReportDs.Dwbj.NewRow();
+                    var totalRow = ReportDs.Dwbj.NewRow();
                     // band marks the row kind: 0 for a division, 1 for a quota line and 2 for this
                     // closing project total.
-                    dataRow1["band"] = 2;
-                    dataRow1["mc"] = "工程总价";
-                    dataRow1["hj"] = gcjg;
-                    ReportDs.Dwbj.Rows.Add(dataRow1);
+                    totalRow["band"] = 2;
+                    totalRow["mc"] = "工程总价";
+                    totalRow["hj"] = gcjg;
+                    ReportDs.Dwbj.Rows.Add(totalRow);
                 }
             }
             // fmw is created only when showWait is true, so it must only be closed under the same
