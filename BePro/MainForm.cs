@@ -1469,8 +1469,8 @@ namespace BePro
                         // restarts at 0 in every Separate.
                         int daady = 0;
 
-                        DataView dataView1 = new DataView(_ds.Tables["Separate"], "", "xh", DataViewRowState.CurrentRows);
-                        foreach (DataRowView separate in dataView1)
+                        DataView separateView = new DataView(_ds.Tables["Separate"], "", "xh", DataViewRowState.CurrentRows);
+                        foreach (DataRowView separate in separateView)
                         {
                             DataRow new_fb = gtbx.AddSeparate(daady);
                             daady = (int)new_fb["fbid"];
@@ -1478,9 +1478,9 @@ namespace BePro
 
                             int daadx = 0;
 
-                            DataView dataView2 = separate.CreateChildView("SeparateQuota");
-                            dataView2.Sort = "xh";
-                            foreach (DataRowView quota in dataView2)
+                            DataView quotaView = separate.CreateChildView("SeparateQuota");
+                            quotaView.Sort = "xh";
+                            foreach (DataRowView quota in quotaView)
                             {
                                 // Must run before ImportBeProQuota and ImportBeProDetail copy the
                                 // row values.
@@ -1494,15 +1494,15 @@ namespace BePro
                                 dictionaryZmid.Add((int)quota["zmid"], daadx);
                                 this.ImportBeProQuota(quota, new_zm);
 
-                                DataView dataView3 = quota.CreateChildView("QuotaDetail");
-                                foreach (DataRowView detail in dataView3)
+                                DataView detailView = quota.CreateChildView("QuotaDetail");
+                                foreach (DataRowView detail in detailView)
                                 {
                                     DataRow new_cl = gtbx.AddDetail(new_zm, false);
                                     dictionaryDtid.Add((int)detail["dtid"], (int)new_cl["dtid"]);
                                     this.ImportBeProDetail(detail, new_cl);
 
-                                    DataView dataView4 = detail.CreateChildView("DetailResolve");
-                                    foreach (DataRowView resolve in dataView4)
+                                    DataView resolveView = detail.CreateChildView("DetailResolve");
+                                    foreach (DataRowView resolve in resolveView)
                                     {
                                         DataRow new_rslv = gtbx.AddResolve(new_cl);
                                         dictionaryRsid.Add((int)resolve["rsid"], (int)new_rslv["rsid"]);
@@ -1511,7 +1511,7 @@ namespace BePro
                                 }
                             }
                         }
-                        dataView1.Dispose();
+                        separateView.Dispose();
                         #endregion
 
                         #region 指定原定额为暂估项
@@ -1549,15 +1549,15 @@ namespace BePro
                         this.ImportBeProEquip(_ds.Tables["Sbb"], gtbx.Ds.Tables["Equip"]);
 
                         #region 工程取费
-                        DataView dataView5 = new DataView(_ds.Tables["Data"], "", "", DataViewRowState.CurrentRows);
-                        foreach (DataRowView dataItem in dataView5)
+                        DataView dataTableView = new DataView(_ds.Tables["Data"], "", "", DataViewRowState.CurrentRows);
+                        foreach (DataRowView dataItem in dataTableView)
                         {
                             // Each Data row's fee tree starts at ParentID 0 and is tagged with
                             // that row's dedh.
                             this.ImportBeProCollect(dataItem.Row, _ds.Tables["Cost"], 0, gtbx.Ds.Tables["Collect"], 0);
                             gtbx.OrderCollect(this.ValidStr(dataItem["dedh"]), 0, "", 0);
                         }
-                        dataView5.Dispose();
+                        dataTableView.Dispose();
                         #endregion
 
                         // Runs once the Combine rows exist, since it follows their blogs into
@@ -2018,8 +2018,8 @@ namespace BePro
             {
                 foreach (DataRowView combineRowView in combineViewA1B1C1_YQGZC)
                 {
-                    string[] s = combineRowView["blog"].ToString().Split(',');
-                    foreach (string item in s)
+                    string[] entries = combineRowView["blog"].ToString().Split(',');
+                    foreach (string item in entries)
                     {
                         if (item.Length > 0)
                         {
@@ -2176,15 +2176,15 @@ namespace BePro
                         sumRgf = decimal.Round(sumRgf, 2, MidpointRounding.AwayFromZero);
                         sumClf = decimal.Round(sumClf, 2, MidpointRounding.AwayFromZero);
 
-                        string[] index = bz.Split(';');
+                        string[] bzFields = bz.Split(';');
                         decimal jxf = 0m;
-                        if (index.Length == 10)
+                        if (bzFields.Length == 10)
                         {
                             // Machine cost is the remainder. Example: field 3 = 100, labour 30.004
                             // (rounded to 30.00) and material 45.50 give jxf 24.50. A ten-field bz
                             // also gets fields 7–9 rewritten with these three values.
-                            jxf = Convert.ToDecimal(index[3]) - sumRgf - sumClf; //计算机械费
-                            quotaDetail["bz"] = string.Format("{0};{1};{2};{3};{4};{5};{6};{7:F2};{8:F2};{9:F2}", index[0], index[1], index[2], index[3], index[4], index[5], index[6], sumRgf, sumClf, jxf);
+                            jxf = Convert.ToDecimal(bzFields[3]) - sumRgf - sumClf; //计算机械费
+                            quotaDetail["bz"] = string.Format("{0};{1};{2};{3};{4};{5};{6};{7:F2};{8:F2};{9:F2}", bzFields[0], bzFields[1], bzFields[2], bzFields[3], bzFields[4], bzFields[5], bzFields[6], sumRgf, sumClf, jxf);
                         }
                         else
                         {
@@ -2200,13 +2200,13 @@ namespace BePro
                     }
                     else
                     {
-                        string[] index = bz.Split(';');
-                        if (index.Length == 10)
+                        string[] bzFields = bz.Split(';');
+                        if (bzFields.Length == 10)
                         {
                             decimal fj = Convert.ToDecimal(quotaDetail["rgf"]);
                             // Labour rows get only field 7 replaced, by their rgf with four
                             // decimals (possibly just spread above). Fields 8 and 9 are kept.
-                            quotaDetail["bz"] = string.Format("{0};{1};{2};{3};{4};{5};{6};{7:F4};{8:F2};{9:F2}", index[0], index[1], index[2], index[3], index[4], index[5], index[6], fj, index[8], index[9]);
+                            quotaDetail["bz"] = string.Format("{0};{1};{2};{3};{4};{5};{6};{7:F4};{8:F2};{9:F2}", bzFields[0], bzFields[1], bzFields[2], bzFields[3], bzFields[4], bzFields[5], bzFields[6], fj, bzFields[8], bzFields[9]);
                         }
                     }
                 }
@@ -2395,9 +2395,9 @@ namespace BePro
 
             // Rows with clbz > 0 are numbered first, in clbh order, and rows with clbz 0 follow,
             // so xhao forms one unbroken run.
-            using (DataView dataView1 = new DataView(gtbCombine, "clbz > 0", "clbh", DataViewRowState.CurrentRows))
+            using (DataView codedView = new DataView(gtbCombine, "clbz > 0", "clbh", DataViewRowState.CurrentRows))
             {
-                foreach (DataRowView oldCombine in dataView1)
+                foreach (DataRowView oldCombine in codedView)
                 {
                     DataRow newCombine = gtbxCombine.NewRow();
                     newCombine["xhao"] = ++xhao;
@@ -2450,9 +2450,9 @@ namespace BePro
                 }
             }
 
-            using (DataView dataView2 = new DataView(gtbCombine, "clbz = 0", "", DataViewRowState.CurrentRows))
+            using (DataView uncodedView = new DataView(gtbCombine, "clbz = 0", "", DataViewRowState.CurrentRows))
             {
-                foreach (DataRowView oldCombine in dataView2)
+                foreach (DataRowView oldCombine in uncodedView)
                 {
                     DataRow newCombine = gtbxCombine.NewRow();
                     newCombine["xhao"] = ++xhao;
@@ -2490,14 +2490,14 @@ namespace BePro
                 {
                     string[] dex = item.Split(':');
                     string header = dex[0];
-                    string[] str = header.Split('.');
-                    int index = Convert.ToInt32(str[1]);
+                    string[] codePart = header.Split('.');
+                    int index = Convert.ToInt32(codePart[1]);
                     if (index < 0)
                     {
                         //定额行－＞一缩分项行－>父行
-                        DataRow row1 = _ds.Tables["Resolve"].Rows.Find(Math.Abs(index));
-                        DataRow row2 = row1.GetParentRow("DetailResolve");
-                        if ((byte)row2["clbz"] == 2)
+                        DataRow resolveRow = _ds.Tables["Resolve"].Rows.Find(Math.Abs(index));
+                        DataRow detailRow = resolveRow.GetParentRow("DetailResolve");
+                        if ((byte)detailRow["clbz"] == 2)
                         {
                             return true;
                         }
@@ -2525,14 +2525,14 @@ namespace BePro
                 {
                     string[] dex = item.Split(':');
                     string header = dex[0];
-                    string[] str = header.Split('.');
-                    int zmIndex = Convert.ToInt32(str[0]);
+                    string[] codePart = header.Split('.');
+                    int zmIndex = Convert.ToInt32(codePart[0]);
                     // Only entries whose quota was copied survive. The quota map holds every Quota
                     // row read for this gcid.
                     if (dictionaryZmid.ContainsKey(zmIndex))
                     {
                         string bm = dex[1];
-                        int index = Convert.ToInt32(str[1]);
+                        int index = Convert.ToInt32(codePart[1]);
 
                         //条件1:正分项行
                         if (index >= 0)
@@ -2547,10 +2547,10 @@ namespace BePro
                         else
                         {
                             //条件2:key2映射存在
-                            int index1 = Math.Abs(index);
-                            if (dictionaryRsid.ContainsKey(index1))
+                            int oldRsid = Math.Abs(index);
+                            if (dictionaryRsid.ContainsKey(oldRsid))
                             {
-                                int rsid = dictionaryRsid[index1];
+                                int rsid = dictionaryRsid[oldRsid];
                                 string cljgmc = (string)_combine["clmc"];
                                 // The lookup uses the new rsid, so it reads the Resolve row that
                                 // ImportBeProResolve added to the new document. Every mapped rsid
@@ -2567,15 +2567,15 @@ namespace BePro
                                 }
                                 else//遍历子again，寻找相同cljgmc
                                 {
-                                    foreach (DataRow row in resolveRow.GetChildRows("ResolveAgain"))
+                                    foreach (DataRow againRow in resolveRow.GetChildRows("ResolveAgain"))
                                     {
-                                        if ((string)row["clmc"] == cljgmc)
+                                        if ((string)againRow["clmc"] == cljgmc)
                                         {
                                             // Again links also carry a negative quota id, as in
                                             // "-3:-12:0.8;". ImportBeProSynchronizeYssjIszc reads
                                             // a negative first field as the third level. Only the
                                             // first Again row with the same name is linked.
-                                            newBlog += string.Format("-{0}:-{1}:{2};", dictionaryZmid[zmIndex], (int)row["agid"], bm);
+                                            newBlog += string.Format("-{0}:-{1}:{2};", dictionaryZmid[zmIndex], (int)againRow["agid"], bm);
                                             break;
                                         }
                                     }
@@ -2734,9 +2734,9 @@ namespace BePro
         {
             int xhao = 0;
 
-            using (DataView dataView2 = new DataView(gtbSbb, "", "xh", DataViewRowState.CurrentRows))
+            using (DataView sbbView = new DataView(gtbSbb, "", "xh", DataViewRowState.CurrentRows))
             {
-                foreach (DataRowView oldEquip in dataView2)
+                foreach (DataRowView oldEquip in sbbView)
                 {
                     DataRow newEquip = gtbxEquip.NewRow();
                     newEquip["xhao"] = ++xhao;
@@ -2816,9 +2816,9 @@ namespace BePro
                     {
                         if (item != "")
                         {
-                            string[] index = item.Split(':');
-                            int qdid = System.Convert.ToInt32(index[0]);
-                            int ysid = System.Convert.ToInt32(index[1]);
+                            string[] fields = item.Split(':');
+                            int qdid = System.Convert.ToInt32(fields[0]);
+                            int ysid = System.Convert.ToInt32(fields[1]);
 
                             if (qdid >= 0)
                             {
@@ -3059,10 +3059,10 @@ namespace BePro
 
                 int topGcid = gcid++;
                 int xhao = 1;
-                foreach (TelneLix.EngineeringNode item2 in item.Nodes)
+                foreach (TelneLix.EngineeringNode childNode in item.Nodes)
                 {
                     this.SaveAsGtb_InsertInfo(connection, gcid, topGcid, xhao++, true);
-                    dictionary.Add(path + item2.FileName, gcid++);
+                    dictionary.Add(path + childNode.FileName, gcid++);
                 }
             }
         }
@@ -3403,10 +3403,10 @@ namespace BePro
                     {
                         if (zmid != "")
                         {
-                            int index = Convert.ToInt32(zmid);
-                            if (dict_zmid.ContainsKey(index))
+                            int oldZmid = Convert.ToInt32(zmid);
+                            if (dict_zmid.ContainsKey(oldZmid))
                             {
-                                bm += ((bm != "") ? "," : "") + dict_zmid[index].ToString();
+                                bm += ((bm != "") ? "," : "") + dict_zmid[oldZmid].ToString();
                             }
                         }
                     }
