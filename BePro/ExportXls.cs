@@ -196,35 +196,35 @@ namespace BePro
 			// Selects the section of ExportExcel.xml. Unit work uses ys_dwgc and summaries use
 			// ys_gchz.
 			this.bookxname = "ys_dwgc";
-			string empty = "";
+			string summarySuffix = "";
 			base.Text = "单位工程导出为Excel";
 			if (!this.foBeDoc.Dwgc)
 			{
 				this.bookxname = "ys_gchz";
-				empty = ((type == TelneLix.EngineeringType.Root) ? "（项目汇总）" : "（单项汇总）");
+				summarySuffix = ((type == TelneLix.EngineeringType.Root) ? "（项目汇总）" : "（单项汇总）");
 				base.Text = ((type == TelneLix.EngineeringType.Root) ? "工程项目汇总导出为Excel" : "单项工程汇总导出为Excel");
 			}
-			string empty2;
+			string folder;
 			if (string.IsNullOrEmpty(Global.ExportXlsDir))
 			{
-				empty2 = Global.ReadOpenPath();
+				folder = Global.ReadOpenPath();
 			}
 			else
 			{
-				empty2 = Global.ExportXlsDir;
+				folder = Global.ExportXlsDir;
 			}
 			// Removes the characters Windows forbids in file names. '*' becomes 'X' and '"'
 			// becomes a space, so "A*B" gives "A X B" only for quotes and "AXB" for the star.
-			string str = this.foBeDoc.Gcmc.Replace("*", "X");
-			str = str.Replace("\\", "");
-			str = str.Replace("/", "");
-			str = str.Replace(":", "");
-			str = str.Replace("?", "");
-			str = str.Replace("<", "");
-			str = str.Replace(">", "");
-			str = str.Replace("|", "");
-			str = str.Replace('"', ' ');
-			this.txtXlsPath.Text = Path.Combine(empty2, str + empty + ".xlsx");
+			string safeName = this.foBeDoc.Gcmc.Replace("*", "X");
+			safeName = safeName.Replace("\\", "");
+			safeName = safeName.Replace("/", "");
+			safeName = safeName.Replace(":", "");
+			safeName = safeName.Replace("?", "");
+			safeName = safeName.Replace("<", "");
+			safeName = safeName.Replace(">", "");
+			safeName = safeName.Replace("|", "");
+			safeName = safeName.Replace('"', ' ');
+			this.txtXlsPath.Text = Path.Combine(folder, safeName + summarySuffix + ".xlsx");
 			// Attached after the path is built, so setting Checked in InitializeComponent does not
 			// rewrite it. Toggling either radio button changes rdbXlsx, so one handler covers
 			// both.
@@ -233,15 +233,15 @@ namespace BePro
 
 		private void btnBrowse_Click(object sender, EventArgs e)
 		{
-			string text = "Excel 文件(*.xlsx)|*.xlsx";
+			string filter = "Excel 文件(*.xlsx)|*.xlsx";
 			if (this.rdb_Xls.Checked)
 			{
-				text = "Excel 97-2003文件(*.xls)|*.xls";
+				filter = "Excel 97-2003文件(*.xls)|*.xls";
 			}
 			SaveFileDialog saveFileDialog = new SaveFileDialog();
 			FileInfo fileInfo = new FileInfo(this.txtXlsPath.Text);
 			saveFileDialog.InitialDirectory = fileInfo.DirectoryName;
-			saveFileDialog.Filter = text;
+			saveFileDialog.Filter = filter;
 			saveFileDialog.FilterIndex = 1;
 			saveFileDialog.Title = "导出文件";
 			saveFileDialog.OverwritePrompt = false;
@@ -260,7 +260,7 @@ namespace BePro
 			// become "完成".
 			if (this.btnExport.Text == "导出")
 			{
-				bool flag = false;
+				bool inUse = false;
 				if (System.IO.File.Exists(this.txtXlsPath.Text))
 				{
 					FileStream fileStream = null;
@@ -273,7 +273,7 @@ namespace BePro
 					}
 					catch (Exception)
 					{
-						flag = true;
+						inUse = true;
 					}
 					finally
 					{
@@ -283,15 +283,15 @@ namespace BePro
 						}
 					}
 				}
-				if (flag)
+				if (inUse)
 				{
 					MessageBox.Show("  导出文件已存在且被其他程序打开，请关闭它或修改文件名！", "异常", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 				}
 				else
 				{
 					string fileName = Global.SysDataDirection + "\\ExportExcel.xml";
-					XElement xElement = XElement.Load(fileName);
-					XElement uniSequence = xElement.Element(this.bookxname);
+					XElement exportConfig = XElement.Load(fileName);
+					XElement uniSequence = exportConfig.Element(this.bookxname);
 					ExportExcel exportExcel = new ExportExcel(uniSequence, this.list_checked, this.txtXlsPath.Text, this.fmBeDoc.ReportDs, new ExportExcel.TranSharpCodeHandle(this.TranSharpCode), new ExportExcel.FillReportTableHandle(this.FillReportTable));
 					exportExcel.PerformExport();
 					this.btnOpenFile.Visible = true;
@@ -382,18 +382,18 @@ namespace BePro
 			{
 				// Lowered first, so codes match regardless of case.
 				code = code.ToLower();
-				string a = code;
-				if (a == "#hlws")
+				string key = code;
+				if (key == "#hlws")
 				{
 					result = this.foBeDoc.Hlws;
 					return result;
 				}
-				else if (a == "#zzj_chinese")
+				else if (key == "#zzj_chinese")
 				{
 					result = Common.ConvertToCapitalRMB(this.foBeDoc.Zzj);
 					return result;
 				}
-				else if (a == "#fmbt")
+				else if (key == "#fmbt")
 				{
 					if (this.fmBeDoc.chkNameTitle.Checked)
 					{
@@ -402,7 +402,7 @@ namespace BePro
 					}
 					if (this.foBeDoc.Dwgc)
 					{
-						string[] array = new string[]
+						string[] specialties = new string[]
 						{
 							"土建",
 							"装饰",
@@ -412,7 +412,7 @@ namespace BePro
 							"矿山"
 						};
 						// Zybh indexes the six specialties, so it must be 0 to 5.
-						result = string.Format("{0}工程{1}", array[(int)this.foBeDoc.Zybh], this.foBeDoc.Wjlb);
+						result = string.Format("{0}工程{1}", specialties[(int)this.foBeDoc.Zybh], this.foBeDoc.Wjlb);
 					}
 					else
 					{
@@ -420,34 +420,34 @@ namespace BePro
 					}
 					return result;
 				}
-				else if (a == "#jjzb_nounit")
+				else if (key == "#jjzb_nounit")
 				{
 					// Cost per unit area, e.g. 100000 / 250 = 400. A zero area gives 0 instead of
 					// dividing by zero.
 					result = ((this.foBeDoc.Jzmj > 0m) ? (this.foBeDoc.Zzj / this.foBeDoc.Jzmj) : 0m);
 					return result;
 				}
-				else if (a == "#bzyj")
+				else if (key == "#bzyj")
 				{
 					result = TelneLix.QuotaLib.QuotaInfoDictionary[this.foBeDoc.Dedh].Demc;
 					return result;
 				}
-				else if (a == "#today")
+				else if (key == "#today")
 				{
 					result = DateTime.Today.ToLongDateString();
 					return result;
 				}
-				else if (a == "#yshbs")
+				else if (key == "#yshbs")
 				{
 					result = (this.fmBeDoc.chkPrintSoft.Checked ? "〈预算好帮手制作〉" : "");
 					return result;
 				}
-				else if (a == "#dyrq")
+				else if (key == "#dyrq")
 				{
 					result = (this.fmBeDoc.chkPrintDate.Checked ? DateTime.Today.ToLongDateString() : "");
 					return result;
 				}
-				else if (a == "#zjf_a123")
+				else if (key == "#zjf_a123")
 				{
 					result = string.Format("直接费合计：{0}元    其中人工：{1}元    材料：{2}元    机械：{3}元", new object[]
 					{
@@ -460,10 +460,10 @@ namespace BePro
 				}
 				// Fallback: "#gcmc" reads the property "Gcmc" by reflection. DateTime values
 				// become long date strings. An unknown name yields null.
-				string text2 = code.Substring(1, 1).ToUpper() + code.Substring(2);
-				if (Common.ContainProperty(this.foBeDoc, text2))
+				string propertyName = code.Substring(1, 1).ToUpper() + code.Substring(2);
+				if (Common.ContainProperty(this.foBeDoc, propertyName))
 				{
-					result = this.foBeDoc.GetType().GetProperty(text2).GetValue(this.foBeDoc, null);
+					result = this.foBeDoc.GetType().GetProperty(propertyName).GetValue(this.foBeDoc, null);
 					if (result != null && result.GetType() == typeof(DateTime))
 					{
 						result = ((DateTime)result).ToLongDateString();
