@@ -156,13 +156,13 @@ namespace BePro
                         dv.RowFilter = "dj<>0";
                         foreach (DataRowView drvQuota in dv)
                         {
-                            string s = (string)drvQuota["dedh"];
+                            string dedh = (string)drvQuota["dedh"];
                             // Substring(0, 2) throws when dedh is shorter than two characters.
                             // Codes starting with "Tb" get the profession prefix instead, so
                             // "Tb1-5" becomes "Az1-5" when gczy is "Az".
-                            if (s.Substring(0, 2) == "Tb")
+                            if (dedh.Substring(0, 2) == "Tb")
                             {
-                                s = gczy + s.Substring(2);
+                                dedh = gczy + dedh.Substring(2);
                             }
 
                             decimal zcf = new decimal(0);
@@ -189,7 +189,7 @@ namespace BePro
                             DataRow drQuota = dataSet.Tables["Quota"].NewRow();
                             drQuota["zmid"] = drvQuota["zmid"];
                             drQuota["fbid"] = drvQuota["fbid"];
-                            drQuota["dedh"] = s;
+                            drQuota["dedh"] = dedh;
                             drQuota["chao"] = drvQuota["chao"];
                             drQuota["zmlb"] = drvQuota["zmlb"];
                             drQuota["zmxh"] = drvQuota["zmxh"];
@@ -326,7 +326,7 @@ namespace BePro
                                 foreach (DataRowView drvQuery in dvQuery)
                                 {
                                     drvQuery["type"] = drvDefine["type"];
-                                    drvQuery["hzbz"] = (bool)true;
+                                    drvQuery["hzbz"] = true;
                                     // The totals start from hj before the standard adjustment,
                                     // which is added to them once it is applied.
                                     DictionaryAddValue(dicTypeHj, (string)drvQuery["type"], (decimal)drvQuery["hj"]);
@@ -472,7 +472,7 @@ namespace BePro
 
             // Added rows take negative zmids -1, -2 and so on, so they never clash with real item
             // ids. zmxh holds the matching positive sequence.
-            int zmid2 = 0;
+            int addedZmid = 0;
             //常用材料
             using (DataView dv = new DataView(Ds.Tables["Combine"], "clbz = 0", "", DataViewRowState.CurrentRows))
             {
@@ -482,16 +482,16 @@ namespace BePro
                     // blank entries are skipped.
                     if ((decimal)drv["caic"] != 0 || (string)drv["clmc"] != "")
                     {
-                        DataRow dr2 = dataSet.Tables["Quota"].NewRow();
-                        dr2["zmid"] = --zmid2;
-                        dr2["fbid"] = 0;
-                        dr2["zmxh"] = Math.Abs(zmid2);
-                        dr2["mc"] = drv["clmc"];
-                        dr2["dw"] = drv["cldw"];
-                        dr2["gcyl"] = drv["clyl"];
-                        dr2["cc"] = drv["caic"];
-                        dr2["type"] = cslb;
-                        dataSet.Tables["Quota"].Rows.Add(dr2);
+                        DataRow drAddQuota = dataSet.Tables["Quota"].NewRow();
+                        drAddQuota["zmid"] = --addedZmid;
+                        drAddQuota["fbid"] = 0;
+                        drAddQuota["zmxh"] = Math.Abs(addedZmid);
+                        drAddQuota["mc"] = drv["clmc"];
+                        drAddQuota["dw"] = drv["cldw"];
+                        drAddQuota["gcyl"] = drv["clyl"];
+                        drAddQuota["cc"] = drv["caic"];
+                        drAddQuota["type"] = cslb;
+                        dataSet.Tables["Quota"].Rows.Add(drAddQuota);
                     }
                 }
             }
@@ -503,16 +503,16 @@ namespace BePro
                 {
                     if ((decimal)drvOther["hjje"] != 0 || (string)drvOther["clmc"] != "")
                     {
-                        DataRow dr2 = dataSet.Tables["Quota"].NewRow();
-                        dr2["zmid"] = --zmid2;
-                        dr2["fbid"] = 0;
-                        dr2["zmxh"] = Math.Abs(zmid2);
-                        dr2["mc"] = drvOther["clmc"];
-                        dr2["dw"] = drvOther["cldw"];
-                        dr2["gcyl"] = drvOther["clyl"];
-                        dr2["qtf"] = drvOther["hjje"];
-                        dr2["type"] = cslb;
-                        dataSet.Tables["Quota"].Rows.Add(dr2);
+                        DataRow drAddQuota = dataSet.Tables["Quota"].NewRow();
+                        drAddQuota["zmid"] = --addedZmid;
+                        drAddQuota["fbid"] = 0;
+                        drAddQuota["zmxh"] = Math.Abs(addedZmid);
+                        drAddQuota["mc"] = drvOther["clmc"];
+                        drAddQuota["dw"] = drvOther["cldw"];
+                        drAddQuota["gcyl"] = drvOther["clyl"];
+                        drAddQuota["qtf"] = drvOther["hjje"];
+                        drAddQuota["type"] = cslb;
+                        dataSet.Tables["Quota"].Rows.Add(drAddQuota);
                     }
                 }
             }
@@ -524,24 +524,24 @@ namespace BePro
                 {
                     if ((decimal)drv["hjje"] != 0 || (string)drv["clmc"] != "")
                     {
-                        DataRow dr2 = dataSet.Tables["Quota"].NewRow();
-                        dr2["zmid"] = --zmid2;
-                        dr2["fbid"] = 0;
-                        dr2["zmxh"] = Math.Abs(zmid2);
-                        dr2["mc"] = drv["clmc"];
-                        dr2["dw"] = drv["cldw"];
-                        dr2["gcyl"] = drv["clyl"];
-                        dr2["sbf"] = drv["hjje"];
-                        dr2["type"] = cslb;
-                        dataSet.Tables["Quota"].Rows.Add(dr2);
+                        DataRow drAddQuota = dataSet.Tables["Quota"].NewRow();
+                        drAddQuota["zmid"] = --addedZmid;
+                        drAddQuota["fbid"] = 0;
+                        drAddQuota["zmxh"] = Math.Abs(addedZmid);
+                        drAddQuota["mc"] = drv["clmc"];
+                        drAddQuota["dw"] = drv["cldw"];
+                        drAddQuota["gcyl"] = drv["clyl"];
+                        drAddQuota["sbf"] = drv["hjje"];
+                        drAddQuota["type"] = cslb;
+                        dataSet.Tables["Quota"].Rows.Add(drAddQuota);
                     }
                 }
 
             }
 
-            // zmid2 is still 0 only when none of the three loops added a row. The empty
+            // addedZmid is still 0 only when none of the three loops added a row. The empty
             // pseudo-section is then removed.
-            if (zmid2 == 0)//没有记录则删除添加的材料
+            if (addedZmid == 0)//没有记录则删除添加的材料
             {
                 drAdd.Delete();
             }
@@ -684,32 +684,32 @@ namespace BePro
             decimal dblZcf = 0.0M;
             // Sub-rows with clbz 3 count only when they are main materials. Rows with other clbz
             // values are ignored.
-            foreach (DataRow drv in detail.GetChildRows("DetailResolve"))
+            foreach (DataRow drResolve in detail.GetChildRows("DetailResolve"))
             {
-                switch ((byte)drv["clbz"])
+                switch ((byte)drResolve["clbz"])
                 {
                     case 3:
-                        if ((bool)drv["iszc"])
+                        if ((bool)drResolve["iszc"])
                         {
-                            dblZcf += ((decimal)drv["cljg"]) * ((decimal)drv["clyl"]);
+                            dblZcf += ((decimal)drResolve["cljg"]) * ((decimal)drResolve["clyl"]);
                         }
                         break;
                     case 4:
                         // An isrs row is broken down once more, and each sub-item is weighted by
                         // both its own usage and its parent's usage.
-                        if ((bool)drv["isrs"])
+                        if ((bool)drResolve["isrs"])
                         {
-                            foreach (DataRow subdr in drv.GetChildRows("ResolveAgain"))
+                            foreach (DataRow drAgain in drResolve.GetChildRows("ResolveAgain"))
                             {
-                                if ((bool)subdr["iszc"])
+                                if ((bool)drAgain["iszc"])
                                 {
-                                    dblZcf += ((decimal)subdr["cljg"]) * ((decimal)drv["clyl"]) * ((decimal)subdr["clyl"]);
+                                    dblZcf += ((decimal)drAgain["cljg"]) * ((decimal)drResolve["clyl"]) * ((decimal)drAgain["clyl"]);
                                 }
                             }
                         }
-                        else if ((bool)drv["iszc"])
+                        else if ((bool)drResolve["iszc"])
                         {
-                            dblZcf += ((decimal)drv["cljg"]) * ((decimal)drv["clyl"]);
+                            dblZcf += ((decimal)drResolve["cljg"]) * ((decimal)drResolve["clyl"]);
                         }
                         break;
                 }
@@ -720,7 +720,7 @@ namespace BePro
         //计取标准调整的值
         private bool CalcAdjustForQuotaedPrice(DataRowView quota)
         {
-            bool flag = false;
+            bool adjusted = false;
             // dedh is placed in quotes without escaping, so a dedh that contains a quote breaks
             // the filter. The match uses the remapped code stored in the new table.
             string filter = string.Format("dedh = '{0}' and chao = {1} and tzxm = true",
@@ -813,17 +813,17 @@ namespace BePro
                         quota["tzrg"] = (decimal)quota["tzrg"] + drgf;
                         quota["tzcl"] = (decimal)quota["tzcl"] + dclf;
                         quota["tzjx"] = (decimal)quota["tzjx"] + djxf;
-                        flag = true;
+                        adjusted = true;
                     }
                 }
             }
-            return flag;
+            return adjusted;
         }
 
         //定额单价方式的计算
         private decimal ScanCostForQuotaedPrice(DataTable tableCost, string type, int dady, DataRowView quota)
         {
-            decimal f = new decimal(0);
+            decimal fees = new decimal(0);
 
             // Fee items are handled in fyxh order. Each one's children are done first, and their
             // sum is passed in as dblSub.
@@ -834,10 +834,10 @@ namespace BePro
                     //该费用的所有子科目费用之和
                     decimal dblSub = this.ScanCostForQuotaedPrice(tableCost, type, (int)drvCost["fyid"], quota);
                     //计算该费用的费用
-                    f += this.CalcCostRowForQuotaedPrice(drvCost, dblSub, quota);
+                    fees += this.CalcCostRowForQuotaedPrice(drvCost, dblSub, quota);
                 }
             }
-            return f;
+            return fees;
         }
 
         #endregion
