@@ -57,7 +57,7 @@ namespace BePro
                     decimal jxdx = (decimal)drvQuota["gcyl"] * (decimal)drvQuota["jxxs"];//工程的机械单项
                     // The array is indexed by clbz - 1: 1 takes the labour factor, 2 the machine
                     // factor, and 3 and 4 both take the material factor.
-                    decimal[] arr = new decimal[] { rgdx, jxdx, clyl, clyl };
+                    decimal[] usageByClbz = new decimal[] { rgdx, jxdx, clyl, clyl };
 
                     DataView dv = drvQuota.CreateChildView(Ds.Relations["QuotaDetail"]);
                     // The filter clbz<5 keeps clbz - 1 inside the four-element array.
@@ -67,7 +67,7 @@ namespace BePro
                     {
                         byte clbz = (byte)drv["clbz"];
                         // For example, gcyl 10 and clxs 1.2 give xmyl 12 for a material row.
-                        decimal xmyl = arr[clbz - 1];//工程的材料用量
+                        decimal xmyl = usageByClbz[clbz - 1];//工程的材料用量
 
                         bool ValuedResolve = false;
                         bool ValuedAgain = false;
@@ -324,7 +324,7 @@ namespace BePro
         private void WriteBackCombine(DataRow combine)
         {
             string[] marks;
-            int id, tmp, absId;
+            int id, dtid, absId;
             string blog = (string)combine["blog"];
             // Each entry is "itemId:detailId:quantity[:labourCost]". The signs of the first two
             // ids select the source table.
@@ -334,11 +334,11 @@ namespace BePro
                 {
                     marks = mark.Split(new char[] { ':' });
                     id = Convert.ToInt32(marks[0]);
-                    tmp = Convert.ToInt32(marks[1]);
-                    absId = Math.Abs(tmp);
+                    dtid = Convert.ToInt32(marks[1]);
+                    absId = Math.Abs(dtid);
 
                     DataTable combineZBF = Ds.Tables["Detail"];
-                    if (tmp < 0)
+                    if (dtid < 0)
                     {
                         if (id > 0)
                             combineZBF = Ds.Tables["Resolve"];
