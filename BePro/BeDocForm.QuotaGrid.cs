@@ -146,16 +146,16 @@ namespace BePro {
                 int index = e.Row - 1;
                 if (index < this.foBeDoc.SeparateQuotaTable.DefaultView.Count)
                 {
-                    DataRowView view = this.foBeDoc.SeparateQuotaTable.DefaultView[index];
+                    DataRowView drv = this.foBeDoc.SeparateQuotaTable.DefaultView[index];
                     switch (e.Col)
                     {
                         case 1:
-                            if (((byte) view["band"]) == 0)
+                            if (((byte) drv["band"]) == 0)
                             {
                                 // For a division row, dedh holds a single letter that is shown as
                                 // its full category label. Any other value leaves the cell text as
                                 // it is.
-                                switch ((string) view["dedh"])
+                                switch ((string) drv["dedh"])
                                 {
                                     case "A":
                                         e.Text = "直接费A";
@@ -174,25 +174,25 @@ namespace BePro {
                             {
                                 // For an item row, adjustment items (tzxm) show "调整"; other items
                                 // show their dedh value.
-                                e.Text = ((bool) view["tzxm"]) ? "调整" : ((string) view["dedh"]);
+                                e.Text = ((bool) drv["tzxm"]) ? "调整" : ((string) drv["dedh"]);
                             }
                             break;
 
                         case 2:
-                            e.Text = (string) view["bh"];
+                            e.Text = (string) drv["bh"];
                             break;
 
                         case 3:
-                            e.Text = (string) view["mc"];
+                            e.Text = (string) drv["mc"];
                             break;
 
                         case 4:
-                            e.Text = (string) view["dw"];
+                            e.Text = (string) drv["dw"];
                             break;
 
                         case 5:
                         {
-                            decimal quantity = (decimal) view["gcyl"];
+                            decimal quantity = (decimal) drv["gcyl"];
                             // Zero values are shown blank so that empty quantities, prices and
                             // amounts don't fill the grid with zeros. For example, 0 is shown as
                             // "" and 12.5 as "12.5000".
@@ -201,18 +201,18 @@ namespace BePro {
                         }
                         case 6:
                         {
-                            decimal price = (decimal) view["dj"];
+                            decimal price = (decimal) drv["dj"];
                             e.Text = (price == 0M) ? "" : ($"{price:F2}");
                             break;
                         }
                         case 7:
                         {
-                            decimal amount = (decimal) view["hj"];
+                            decimal amount = (decimal) drv["hj"];
                             e.Text = (amount == 0M) ? "" : ($"{amount:F2}");
                             break;
                         }
                         case 8:
-                            e.Text = (string) view["beiz"];
+                            e.Text = (string) drv["beiz"];
                             break;
                     }
                     e.Changed = true;
@@ -230,41 +230,41 @@ namespace BePro {
         {
             if (((e.Row > 0) && (e.Col > 0)) && !this.DogIllegalAndQuotaTooMany())
             {
-                DataRowView view = this.foBeDoc.SeparateQuotaTable.DefaultView[e.Row - 1];
+                DataRowView drv = this.foBeDoc.SeparateQuotaTable.DefaultView[e.Row - 1];
                 switch (e.Col)
                 {
                     case 2:
-                        view["bh"] = e.Text;
+                        drv["bh"] = e.Text;
                         // Clearing the code re-runs the row-entry logic so the toolbars and detail
                         // pane refresh for the cleared row.
                         if (e.Text == "")
                         {
-                            this.SepQutGridEnterRow(view);
+                            this.SepQutGridEnterRow(drv);
                         }
                         break;
 
                     case 3:
-                        view["mc"] = e.Text;
+                        drv["mc"] = e.Text;
                         break;
 
                     case 4:
-                        view["dw"] = e.Text;
+                        drv["dw"] = e.Text;
                         break;
 
                     case 5:
                     {
                         // An empty quantity is stored as 0, and 0 is shown blank. Text that
                         // doesn't parse leaves the stored value unchanged.
-                        string s = string.IsNullOrEmpty(e.Text) ? "0" : e.Text;
+                        string text = string.IsNullOrEmpty(e.Text) ? "0" : e.Text;
                         decimal result = 0M;
-                        if (decimal.TryParse(s, out result))
+                        if (decimal.TryParse(text, out result))
                         {
-                            view["gcyl"] = result;
+                            drv["gcyl"] = result;
                         }
                         break;
                     }
                     case 8:
-                        view["beiz"] = e.Text;
+                        drv["beiz"] = e.Text;
                         break;
                 }
                 e.Cancel = true;
@@ -346,12 +346,12 @@ namespace BePro {
         private void SepQutGrid_ComboClik(object Sender, ComboClickEventArgs e)
         {
             int activeRow = this.grdSepQut.ActiveCell.Row;
-            DataRowView view = this.foBeDoc.SeparateQuotaTable.DefaultView[activeRow - 1];
+            DataRowView drv = this.foBeDoc.SeparateQuotaTable.DefaultView[activeRow - 1];
             string displayText = this.grdSepQut.Cell(activeRow, 1).DisplayText;
             // Stores the category letter taken from the fourth character of the chosen label. This
             // depends on the three labels in ComboDropDown having the letter at index 3, for
             // example "直接费A" gives "A".
-            view["dedh"] = displayText.Substring(3, 1);
+            drv["dedh"] = displayText.Substring(3, 1);
         }
 
         private void SepQutGrid_ButtonClick(object sender, ButtonClickEventArgs e)
@@ -392,17 +392,17 @@ namespace BePro {
                 int row = grid.ActiveCell.Row;
                 if (col == 2)
                 {
-                    DataRowView view = this.foBeDoc.SeparateQuotaTable.DefaultView[row - 1];
-                    if (((byte) view["band"]) == 1)
+                    DataRowView rowView = this.foBeDoc.SeparateQuotaTable.DefaultView[row - 1];
+                    if (((byte) rowView["band"]) == 1)
                     {
                         // Pressing Enter on an item code that differs from the stored code moves
                         // to the quantity cell and re-runs the row-entry logic. The change is
                         // committed through SetCellText. If the code is unchanged, Enter simply
                         // moves down to the next row's code cell.
-                        if (grid.ActiveCell.Text != ((string) view["bh"]))
+                        if (grid.ActiveCell.Text != ((string) rowView["bh"]))
                         {
                             grid.Range(row, 5, row, 5).SelectCells();
-                            this.SepQutGridEnterRow(view);
+                            this.SepQutGridEnterRow(rowView);
                             e.Handled = true;
                             return;
                         }
@@ -594,8 +594,8 @@ namespace BePro {
 
                 case "fclr":
                 {
-                    DataRowView view2 = this.foBeDoc.SeparateQuotaTable.DefaultView[iRow - 1];
-                    this.grdSepQut.Range(iRow, 1, iRow, 8).ForeColor = Color.FromArgb((int) view2["fclr"]);
+                    DataRowView rowView = this.foBeDoc.SeparateQuotaTable.DefaultView[iRow - 1];
+                    this.grdSepQut.Range(iRow, 1, iRow, 8).ForeColor = Color.FromArgb((int) rowView["fclr"]);
                     return;
                 }
             }
@@ -609,7 +609,7 @@ namespace BePro {
         /// </summary>
         private void tsbAddSeparate_Click(object sender, EventArgs e)
         {
-            DataRow row = null;
+            DataRow newSeparate = null;
             if (this.grdSepQut.Rows > 1)
             {
                 int activeRow = this.grdSepQut.ActiveCell.Row;
@@ -617,17 +617,17 @@ namespace BePro {
                 {
                     DataRowView drv = this.foBeDoc.SeparateQuotaTable.DefaultView[activeRow - 1];
                     DataRow separateQuotaDataRow = this.foBeDoc.GetSeparateQuotaDataRow(drv);
-                    row = this.foBeDoc.AddSeparate((int) separateQuotaDataRow["fbid"]);
+                    newSeparate = this.foBeDoc.AddSeparate((int) separateQuotaDataRow["fbid"]);
                 }
             }
             else
             {
-                row = this.foBeDoc.AddSeparate(0);
+                newSeparate = this.foBeDoc.AddSeparate(0);
             }
-            if (row != null)
+            if (newSeparate != null)
             {
-                this.foBeDoc.AddQuota(0, (int) row["fbid"]);
-                int separateXh = this.foBeDoc.GetSeparateXh((int) row["fbxh"]);
+                this.foBeDoc.AddQuota(0, (int) newSeparate["fbid"]);
+                int separateXh = this.foBeDoc.GetSeparateXh((int) newSeparate["fbxh"]);
                 if (separateXh < this.grdSepQut.Rows)
                 {
                     this.grdSepQut.InsertRow(separateXh, 2);
@@ -693,8 +693,8 @@ namespace BePro {
                 for (int i = this.grdSepQut.Selection.FirstRow; i <= this.grdSepQut.Selection.LastRow; i++)
                 {
                     // This runs before the deletion, while grid rows still match view rows.
-                    DataRowView item = this.foBeDoc.SeparateQuotaTable.DefaultView[i - 1];
-                    drvList.Add(item);
+                    DataRowView selectedRow = this.foBeDoc.SeparateQuotaTable.DefaultView[i - 1];
+                    drvList.Add(selectedRow);
                 }
                 this.foBeDoc.DelMultipleQuota(drvList);
                 this.grdSepQut.AutoRedraw = false;
@@ -875,13 +875,13 @@ namespace BePro {
                     QuotaItem sourceItem = this.foBeDoc.ExtractQuotaItem(separateQuotaDataRow);
                     if (sourceItem != null)
                     {
-                        using (SaveAsUserQuota quota = new SaveAsUserQuota(sourceItem))
+                        using (SaveAsUserQuota saveDialog = new SaveAsUserQuota(sourceItem))
                         {
-                            if (quota.ShowDialog() == DialogResult.OK)
+                            if (saveDialog.ShowDialog() == DialogResult.OK)
                             {
                                 // When sync is ticked, the row takes the code and name entered in
                                 // the save dialog.
-                                if (quota.chkSync.Checked)
+                                if (saveDialog.chkSync.Checked)
                                 {
                                     separateQuotaDataRow["bh"] = sourceItem.Debh;
                                     separateQuotaDataRow["mc"] = sourceItem.Xmmc;
@@ -889,10 +889,10 @@ namespace BePro {
                                 // The user rate is appended to the file for the item's rate book,
                                 // and the list is shown again if that book's level-3 list is on
                                 // screen, so the new entry appears.
-                                using (UserQuota quota2 = new UserQuota(Global.UserQuotaFile(sourceItem.Dedh)))
+                                using (UserQuota userQuota = new UserQuota(Global.UserQuotaFile(sourceItem.Dedh)))
                                 {
-                                    quota2.Add(sourceItem);
-                                    quota2.Save();
+                                    userQuota.Add(sourceItem);
+                                    userQuota.Save();
                                 }
                                 QuotaCatalogueNode selectedNode = this.tvwQuotaCatalogue.SelectedNode as QuotaCatalogueNode;
                                 if ((selectedNode != null) && ((selectedNode.Type == QuotaCatalogueNodeType.UserQuota) && (selectedNode.Dedh == sourceItem.Dedh)))
@@ -927,8 +927,8 @@ namespace BePro {
                     int lastRow = this.grdSepQut.Selection.LastRow;
                     for (int i = firstRow; i <= lastRow; i++)
                     {
-                        DataRowView view = this.foBeDoc.SeparateQuotaTable.DefaultView[i - 1];
-                        DataRow separateQuotaDataRow = this.foBeDoc.GetSeparateQuotaDataRow(view);
+                        DataRowView drv = this.foBeDoc.SeparateQuotaTable.DefaultView[i - 1];
+                        DataRow separateQuotaDataRow = this.foBeDoc.GetSeparateQuotaDataRow(drv);
                         // The colour goes to every selected row's data row. The grid picks it up
                         // through the fclr change event, not here.
                         separateQuotaDataRow["fclr"] = dialog.Color.ToArgb();
