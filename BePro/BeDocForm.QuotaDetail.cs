@@ -103,9 +103,9 @@ namespace BePro
                 for (int i = grdSepQut.Selection.FirstRow; i <= grdSepQut.Selection.LastRow; i++)
                 {
                     DataRowView drv = foBeDoc.SeparateQuotaTable.DefaultView[i - 1];
-                    DataRow item = foBeDoc.GetSeparateQuotaDataRow(drv);
-                    if (item.Table.TableName == "Quota" && (string)item["bh"] != "")
-                        qutRows.Add(item);
+                    DataRow sqRow = foBeDoc.GetSeparateQuotaDataRow(drv);
+                    if (sqRow.Table.TableName == "Quota" && (string)sqRow["bh"] != "")
+                        qutRows.Add(sqRow);
                 }
                 QuotaClipBoard board = ((MainForm)MdiParent).global_QuotaClipBoard;
                 foBeDoc.QuotaClipBoard_Copy(qutRows, board);
@@ -156,8 +156,8 @@ namespace BePro
                     DataRow sqdr = foBeDoc.GetSeparateQuotaDataRow(sqdrv);
                     if (sqdr == dr)
                     {
-                        int temp = board.QuotaEntryCollection.Count - 1;
-                        grdSepQut.Range(j, 0, j + temp, 0).SelectCells();
+                        int lastOffset = board.QuotaEntryCollection.Count - 1;
+                        grdSepQut.Range(j, 0, j + lastOffset, 0).SelectCells();
                     }
                 }
                 grdSepQut.AutoRedraw = true;
@@ -369,29 +369,29 @@ namespace BePro
                 zmid = (int)qutRow["zmid"];
                 qutRow["gcyl"] = dr["gcyl"];
                 string dedh = foBeDoc.Dedh;
-                string temp = (string)dr["xmmc"];
+                string xmmc = (string)dr["xmmc"];
                 // Full-width brackets are normalised first, so that tags such as (土建) match either
                 // form. A tag swaps the first two characters of the document's dedh for the
                 // discipline prefix; for example, a dedh of "Tj2017" with (装饰) becomes "Zs2017".
-                temp = temp.Replace("（", "(");
-                temp = temp.Replace("）", ")");
-                if (temp.Contains("(土建)"))
+                xmmc = xmmc.Replace("（", "(");
+                xmmc = xmmc.Replace("）", ")");
+                if (xmmc.Contains("(土建)"))
                 {
                     dedh = "Tj" + dedh.Substring (2);
                 }
-                else if (temp.Contains("(装饰)"))
+                else if (xmmc.Contains("(装饰)"))
                 {
                     dedh = "Zs" + dedh.Substring(2);
                 }
-                else if (temp.Contains("(安装)"))
+                else if (xmmc.Contains("(安装)"))
                 {
                     dedh = "Az" + dedh.Substring(2);
                 }
-                else if (temp.Contains("(市政)"))
+                else if (xmmc.Contains("(市政)"))
                 {
                     dedh = "Sz" + dedh.Substring(2);
                 }
-                else if (temp.Contains("(园林)"))
+                else if (xmmc.Contains("(园林)"))
                 {
                     dedh = "Yl" + dedh.Substring(2);
                 }
@@ -470,8 +470,8 @@ namespace BePro
                 case "cmiDorletorFormula":
                     // Column 5 is the cell whose button opens the quantity formula; the click is
                     // simulated for the active row.
-                    Grid.ButtonClickEventArgs e1 = new Grid.ButtonClickEventArgs(this.grdSepQut.ActiveCell.Row, 5);
-                    SepQutGrid_ButtonClick(this.grdSepQut, e1);
+                    Grid.ButtonClickEventArgs buttonArgs = new Grid.ButtonClickEventArgs(this.grdSepQut.ActiveCell.Row, 5);
+                    SepQutGrid_ButtonClick(this.grdSepQut, buttonArgs);
                     break;
                 case "cmiSaveAsUserQuota": tsbSaveAsUserQuota.PerformClick(); break;
                 case "cmiCopyQuota": CopyQuota(); break;
@@ -775,19 +775,19 @@ namespace BePro
                     }
                     using (Pen gridLinePen = new Pen(dgvDetail.GridColor))
                     {
-                        using (Pen gridLinePen2 = new Pen(dgvDetail.GridColor))
+                        using (Pen dottedPen = new Pen(dgvDetail.GridColor))
                         {
-                            gridLinePen2.DashStyle = System.Drawing.Drawing2D.DashStyle.Dot;
+                            dottedPen.DashStyle = System.Drawing.Drawing2D.DashStyle.Dot;
                             e.Graphics.DrawLine(gridLinePen, e.CellBounds.Left, e.CellBounds.Top, e.CellBounds.Left, e.CellBounds.Bottom - 1);
                             e.Graphics.DrawLine(gridLinePen, e.CellBounds.Right - 1, e.CellBounds.Top, e.CellBounds.Right - 1, e.CellBounds.Bottom - 1);
-                            e.Graphics.DrawLine(gridLinePen2, e.CellBounds.Right - 9, e.CellBounds.Bottom - 11, e.CellBounds.Right - 1, e.CellBounds.Bottom - 11);
+                            e.Graphics.DrawLine(dottedPen, e.CellBounds.Right - 9, e.CellBounds.Bottom - 11, e.CellBounds.Right - 1, e.CellBounds.Bottom - 11);
                             if (!(bool)drv["have_tail"])
                             {
-                                e.Graphics.DrawLine(gridLinePen2, e.CellBounds.Right - 11, e.CellBounds.Top, e.CellBounds.Right - 11, e.CellBounds.Bottom);
+                                e.Graphics.DrawLine(dottedPen, e.CellBounds.Right - 11, e.CellBounds.Top, e.CellBounds.Right - 11, e.CellBounds.Bottom);
                             }
                             else
                             {
-                                e.Graphics.DrawLine(gridLinePen2, e.CellBounds.Right - 11, e.CellBounds.Top, e.CellBounds.Right - 11, e.CellBounds.Bottom - 10);
+                                e.Graphics.DrawLine(dottedPen, e.CellBounds.Right - 11, e.CellBounds.Top, e.CellBounds.Right - 11, e.CellBounds.Bottom - 10);
                                 e.Graphics.DrawLine(gridLinePen, e.CellBounds.Left, e.CellBounds.Bottom - 1, e.CellBounds.Right - 1, e.CellBounds.Bottom - 1);
                             }
                             e.Handled = true;
