@@ -188,32 +188,32 @@ namespace BePro {
 			string filter = string.Format("zmid={0} And jsjs=''", quota["zmid"]);
 			using (DataView dv = new DataView(Ds.Tables["Detail"], filter, "", DataViewRowState.CurrentRows)) {
 				foreach (DataRowView drv in dv) {
-					decimal a = (decimal)drv["cljg"], b = (decimal)drv["clyl"], c = a * b;
+					decimal cljg = (decimal)drv["cljg"], clyl = (decimal)drv["clyl"], amount = cljg * clyl;
 					switch ((byte)drv["clbz"]) {
 						case 1://人
 							if ((bool)drv["iswz"]) {
 								// For these rows the labour cost is rounded per line before it is
 								// summed. Other lines are summed unrounded and rounded only at
 								// line 223.
-								rgf += decimal.Round((decimal)drv["rgf"] * b, 2, MidpointRounding.AwayFromZero);
+								rgf += decimal.Round((decimal)drv["rgf"] * clyl, 2, MidpointRounding.AwayFromZero);
 							} else {
-								rgf += c;
+								rgf += amount;
 							}
 							break;
 						case 2://仪
-							jxf += c;
+							jxf += amount;
 							break;
 						case 3://机
 						case 6://混
-							clf += c;
+							clf += amount;
 							break;
 						case 4://预
 							if ((bool)drv["isrs"]) {
-								rgf += (decimal)drv["rgf"] * b;
-								clf += (decimal)drv["clf"] * b;
-								jxf += (decimal)drv["jxf"] * b;
+								rgf += (decimal)drv["rgf"] * clyl;
+								clf += (decimal)drv["clf"] * clyl;
+								jxf += (decimal)drv["jxf"] * clyl;
 							} else {
-								clf += c;
+								clf += amount;
 							}
 							break;
 						case 7://主俺机
@@ -224,15 +224,15 @@ namespace BePro {
 					if ((byte)drv["clbz"] >= 7) {
 						continue;
 					}
-					string blogs = (string)drv["blog"];
-					if (blogs != "") {
-						string[] strs = blogs.Split(";".ToCharArray());
+					string blog = (string)drv["blog"];
+					if (blog != "") {
+						string[] blogFields = blog.Split(";".ToCharArray());
 						// Index 5 of the ten-field blog is the original quantity. A difference
 						// above 0.0001 counts as an adjusted quantity.
-						if (Math.Abs((decimal)drv["clyl"] - Convert.ToDecimal(strs[5])) > 0.0001m) {
+						if (Math.Abs((decimal)drv["clyl"] - Convert.ToDecimal(blogFields[5])) > 0.0001m) {
 							tzmx = true;
 						}
-						if ((string)drv["clbh"] != Convert.ToString(strs[0])) {
+						if ((string)drv["clbh"] != Convert.ToString(blogFields[0])) {
 							tzrl = true;
 							if ((string)drv["tpbh"] != "") {
 								days = days + (days == "" ? "" : "/") + (string)drv["tpbh"];
@@ -261,14 +261,14 @@ namespace BePro {
 				if (qfno != "") {
 					decimal jsxs = 0;
 					// The code needs at least two characters; a shorter non-empty value throws.
-					string sown = qfno.Substring(2);
-					if (sown == "17") {
+					string dedhYear = qfno.Substring(2);
+					if (dedhYear == "17") {
 						jsxs = 0.16m;
 						if ((byte)quota["zmlb"] == 5)
 							jsxs = 0.056m;
 						if ((byte)quota["zmlb"] == 6)
 							jsxs = 0.240m;
-					} else if (sown == "24") {
+					} else if (dedhYear == "24") {
 						jsxs = 0.18m;
 						if ((byte)quota["zmlb"] == 5)
 							jsxs = 0.063m;
@@ -277,16 +277,16 @@ namespace BePro {
 					}
 					// Example: drgf 100 and djxf 50 with a factor of 0.16 give 24.00. Any other
 					// code leaves the factor at 0.
-					decimal v = decimal.Round(((decimal)quota["drgf"] + (decimal)quota["djxf"]) * jsxs, 2, MidpointRounding.AwayFromZero);
+					decimal clyl = decimal.Round(((decimal)quota["drgf"] + (decimal)quota["djxf"]) * jsxs, 2, MidpointRounding.AwayFromZero);
 					string[] originalVal = ((string)hlojs["blog"]).Split(";".ToCharArray());
 					decimal originalCljg = Convert.ToDecimal(originalVal[5]);
 					// A result within 0.02 of the stored original snaps back to it, so that
 					// rounding noise does not alter the quantity.
-					if (Math.Abs(v - originalCljg) < 0.02m) {
-						v = originalCljg;
+					if (Math.Abs(clyl - originalCljg) < 0.02m) {
+						clyl = originalCljg;
 					}
-					hlojs["clyl"] = v;
-					jsf = v * (decimal)hlojs["cljg"];
+					hlojs["clyl"] = clyl;
+					jsf = clyl * (decimal)hlojs["cljg"];
 				}
 			}
 
@@ -369,16 +369,16 @@ namespace BePro {
 			string[] tzxxs = tzxx.Split(",".ToCharArray());
 			foreach (string tzxm in tzxxs) {
 				if (!string.IsNullOrEmpty(tzxm)) {
-					DataRow drTemp = Ds.Tables["Quota"].Rows.Find(Convert.ToInt32(tzxm));
-					if (drTemp != null && drTemp.RowState != DataRowState.Deleted) {
+					DataRow drSource = Ds.Tables["Quota"].Rows.Find(Convert.ToInt32(tzxm));
+					if (drSource != null && drSource.RowState != DataRowState.Deleted) {
 						// Only non-adjustment items with the same dedh and chao contribute;
 						// deleted or missing ids are ignored.
-						if (!(bool)drTemp["tzxm"] && (string)drTemp["dedh"] == dedh && (byte)drTemp["chao"] == chao) {
-							rgf += (decimal)drTemp["hrgf"];
-							clf += (decimal)drTemp["hclf"];
-							jxf += (decimal)drTemp["hjxf"];
-							if (strJxjx.Contains("," + drTemp["zmlb"] + ",")) {
-								djj += (decimal)drTemp["hjxf"];
+						if (!(bool)drSource["tzxm"] && (string)drSource["dedh"] == dedh && (byte)drSource["chao"] == chao) {
+							rgf += (decimal)drSource["hrgf"];
+							clf += (decimal)drSource["hclf"];
+							jxf += (decimal)drSource["hjxf"];
+							if (strJxjx.Contains("," + drSource["zmlb"] + ",")) {
+								djj += (decimal)drSource["hjxf"];
 							}
 						}
 					}
@@ -409,19 +409,19 @@ namespace BePro {
 					} else {
 						// Example: a formula result of 1000 at quantity 5 adds 50. The quantity
 						// acts as a percentage.
-						decimal xx = (decimal)dr["Formula"] * (decimal)drv["clyl"] / 100;
+						decimal amount = (decimal)dr["Formula"] * (decimal)drv["clyl"] / 100;
 						switch ((byte)drv["clbz"]) {
 							case 1:
-								hrgf += xx;
+								hrgf += amount;
 								break;
 							case 2:
-								hjxf += xx;
+								hjxf += amount;
 								break;
 							case 5:
 							case 7:
 								break;
 							default:
-								hclf += xx;
+								hclf += amount;
 								break;
 						}
 					}
@@ -530,19 +530,19 @@ namespace BePro {
 
 		public void Gather() {
 			decimal rgf = 0, clf = 0, jxf = 0, hj = 0, rgf3 = 0, clf3 = 0, jxf3 = 0;
-			using (DataView dv0 = new DataView(Ds.Tables["Separate"], "", "", DataViewRowState.CurrentRows)) {
-				foreach (DataRowView drv in dv0) {
+			using (DataView dvSeparate = new DataView(Ds.Tables["Separate"], "", "", DataViewRowState.CurrentRows)) {
+				foreach (DataRowView drv in dvSeparate) {
 					// Only flagged sections are re-summed from their items. Every section still
 					// feeds the project totals below.
 					if ((bool)drv["gather"]) {
 						decimal hjv = 0;
 						decimal rgfv = 0, clfv = 0, jxfv = 0;
-						using (DataView dv1 = drv.CreateChildView("SeparateQuota")) {
-							foreach (DataRowView drv1 in dv1) {
-								hjv = hjv + (decimal)drv1["hj"];
-								rgfv = rgfv + (decimal)drv1["hrgf"];
-								clfv = clfv + (decimal)drv1["hclf"];
-								jxfv = jxfv + (decimal)drv1["hjxf"];
+						using (DataView dvQuota = drv.CreateChildView("SeparateQuota")) {
+							foreach (DataRowView drvQuota in dvQuota) {
+								hjv = hjv + (decimal)drvQuota["hj"];
+								rgfv = rgfv + (decimal)drvQuota["hrgf"];
+								clfv = clfv + (decimal)drvQuota["hclf"];
+								jxfv = jxfv + (decimal)drvQuota["hjxf"];
 							}
 						}
 						drv["hj"] = hjv;
@@ -587,11 +587,11 @@ namespace BePro {
 		public void ZhfyInside() {
 			// When Zhfy is set, category 7 rows get price 0; otherwise they get 1. The flag is
 			// then toggled, and everything is recalculated.
-			decimal yy = Zhfy ? 0 : 1;
+			decimal cljg = Zhfy ? 0 : 1;
 			string filter = "clbz=7";
 			using (DataView dv = new DataView(Ds.Tables["Detail"], filter, "", DataViewRowState.CurrentRows)) {
 				foreach (DataRowView drv in dv) {
-					drv["cljg"] = yy;
+					drv["cljg"] = cljg;
 				}
 			}
 
