@@ -351,10 +351,10 @@ namespace TelneLix
                         string text = string.Format("［{0}］{1}",
                             reader["qdbm"], reader["qdmc"]);
                         int id = (int)reader["ID"];
-                        ListCatalogueNode norm2Node = new ListCatalogueNode(text, id, ListCatalogueNodeType.List);
-                        norm2Node.Qdbm = (string)reader["qdbm"];
-                        norm2Node.Name = (string)reader["qdbm"];
-                        node.Nodes.Add(norm2Node);
+                        ListCatalogueNode listNode = new ListCatalogueNode(text, id, ListCatalogueNodeType.List);
+                        listNode.Qdbm = (string)reader["qdbm"];
+                        listNode.Name = (string)reader["qdbm"];
+                        node.Nodes.Add(listNode);
                     }
                 }
             }
@@ -675,19 +675,19 @@ namespace TelneLix
                     // Splitting "8-4(1~4)" on '(', '~' and ')' gives "8-4", "1", "4" and a
                     // trailing empty string. Only the first three parts are used, and both bounds
                     // must be whole numbers or Convert throws.
-                    string[] ssrc = src.Split('(', '~', ')');
+                    string[] parts = src.Split('(', '~', ')');
                     //8-4
-                    string s1 = ssrc[0];
+                    string prefix = parts[0];
                     //1
-                    int n1 = Convert.ToInt32(ssrc[1]);
+                    int first = Convert.ToInt32(parts[1]);
                     //4
-                    int n2 = Convert.ToInt32(ssrc[2]);
+                    int last = Convert.ToInt32(parts[2]);
 
-                    // When n1 is greater than n2 the range adds nothing.
-                    for (int i = n1; i <= n2; i++)
+                    // When first is greater than last the range adds nothing.
+                    for (int i = first; i <= last; i++)
                     {
                         //8-41;8-42;...
-                        result += string.Format((result != "" ? ";" : "") + "{0}{1}", s1, i);
+                        result += string.Format((result != "" ? ";" : "") + "{0}{1}", prefix, i);
                     }
                 }
                 else
