@@ -289,28 +289,28 @@ namespace TelneLix
 			foreach (string itemProduct in itemProductArray)
 			{
 				// 处理增减状态与配置比率
-				string itemProduct2 = itemProduct;
+				string itemDebh = itemProduct;
 				bool itemSub = itemProduct.StartsWith("-");
 				if (itemSub)
 				{
-					itemProduct2 = itemProduct.Substring(1);
+					itemDebh = itemProduct.Substring(1);
 				}
 				decimal itemRate = 1;
-				int ratePos = itemProduct2.IndexOf("*");
+				int ratePos = itemDebh.IndexOf("*");
 				
 				if (ratePos > -1)
 				{
 					// The text after '*' must parse as a decimal, or Convert throws; the sign from
 					// a leading '-' is applied afterwards.
-					itemRate = Convert.ToDecimal(itemProduct2.Substring(ratePos + 1));
-					itemProduct2 = itemProduct2.Substring(0, ratePos);
+					itemRate = Convert.ToDecimal(itemDebh.Substring(ratePos + 1));
+					itemDebh = itemDebh.Substring(0, ratePos);
 				}
 				itemRate = itemRate * (itemSub ? -1 : 1);
 				
 				int deid = -1;
 				using (OleDbCommand cmd = new OleDbCommand("SELECT *, A.zynr AS xmzs FROM (deb LEFT JOIN dezy AS A ON deb.xmzs = A.zyid) WHERE Debh = @Debh", connection))
 				{
-					cmd.Parameters.Add("@Debh", OleDbType.Char, 12).Value = itemProduct2;
+					cmd.Parameters.Add("@Debh", OleDbType.Char, 12).Value = itemDebh;
 					using (OleDbDataReader rdr = cmd.ExecuteReader())
 					{
 						if (rdr.Read())
@@ -439,21 +439,21 @@ namespace TelneLix
 								// The first code adds every resource row; later codes add their
 								// quantity to an existing line with the same code, or append a new
 								// line if none exists.
-								bool AddModeAdd = (riseCount == 1);
-								if (!AddModeAdd)
+								bool appendHlx = (riseCount == 1);
+								if (!appendHlx)
 								{
-									AddModeAdd = true;
-									foreach (Hlx hlx2 in quotaItem.Hlxs)
+									appendHlx = true;
+									foreach (Hlx existingHlx in quotaItem.Hlxs)
 									{
-										if (hlx2.Clbh == hlbClbh)
+										if (existingHlx.Clbh == hlbClbh)
 										{
-											AddModeAdd = false;
-											hlx2.Clyl = hlx2.Clyl + hlbClyl;
+											appendHlx = false;
+											existingHlx.Clyl = existingHlx.Clyl + hlbClyl;
 											break;
 										}
 									}
 								}
-								if (AddModeAdd)
+								if (appendHlx)
 								{
 									Hlx hlx = new Hlx(hlbClbh, hlbClmc, hlbCldw, hlbCljg, hlbJsjs, hlbClyl, hlbClbz, hlbIswz, hlbIsrs, hlbWjrx, hlbRgf, hlbClf, hlbJxf, hlbTpbh, UnaddExecuteMethod.Add);
 									quotaItem.Hlxs.Add(hlx);
@@ -469,10 +469,10 @@ namespace TelneLix
 				switch (riseCount)
 				{
 					case 1:
-						mainDebh = itemProduct2;
+						mainDebh = itemDebh;
 						break;
 					case 2:  
-						assiDebh = itemProduct2;
+						assiDebh = itemDebh;
 						isSub = (itemRate < 0); 
 						rate = Math.Abs(itemRate);
 						break;
@@ -511,14 +511,14 @@ namespace TelneLix
 					{
 						cmd.CommandText = "SELECT hsb.bhb,clb.clmc,clb.cldw,clb.cljg,clb.clbz,clb.isrs,clb.iswz,clb.rgf,clb.clf,clb.jxf FROM hsb,clb WHERE hsb.bhb = clb.clbh AND hsb.bha = @clbh";
 						cmd.Connection = connection;
-						OleDbParameter TPBZbhPara = new OleDbParameter("@clbh", OleDbType.Char, 4);
-						cmd.Parameters.Add(TPBZbhPara);
+						OleDbParameter clbhPara = new OleDbParameter("@clbh", OleDbType.Char, 4);
+						cmd.Parameters.Add(clbhPara);
 						
 						foreach (Hlx hlx in quotaItem.Hlxs)
 						{
 							if (hlx.Clbz == 4)
 							{
-								TPBZbhPara.Value = hlx.Clbh;
+								clbhPara.Value = hlx.Clbh;
 								using (OleDbDataReader rdr = cmd.ExecuteReader())
 								{
 									if (rdr.Read())
@@ -575,8 +575,8 @@ namespace TelneLix
 							if (rdr.Read())
 							{
 								decimal mid = Convert.ToDecimal(rdr["mc_m"]) + (Convert.ToDecimal(rdr["rate"]) * rate);
-								string str3 = (mid > 0) ? mid.ToString().Trim() : "";
-								quotaItem.Xmmc = rdr["mc_l"].ToString().Trim() + str3 + rdr["mc_r"].ToString().Trim();
+								string midText = (mid > 0) ? mid.ToString().Trim() : "";
+								quotaItem.Xmmc = rdr["mc_l"].ToString().Trim() + midText + rdr["mc_r"].ToString().Trim();
 							}
 							else 
 							{
@@ -641,11 +641,11 @@ namespace TelneLix
 				{
 					while (rdr.Read())
 					{
-						byte step2Clbz = Convert.ToByte(rdr["clbz"]);
-						Fjx fjx = new Fjx((string)rdr["clbh"], ((string)rdr["clmc"]).Trim(), ((string)rdr["cldw"]).Trim(), Convert.ToDecimal(rdr["cljg"]), Convert.ToDecimal(rdr["clyl"]), step2Clbz, Convert.ToBoolean(rdr["isrs"]), Convert.ToBoolean(rdr["iswz"]));
+						byte fjxClbz = Convert.ToByte(rdr["clbz"]);
+						Fjx fjx = new Fjx((string)rdr["clbh"], ((string)rdr["clmc"]).Trim(), ((string)rdr["cldw"]).Trim(), Convert.ToDecimal(rdr["cljg"]), Convert.ToDecimal(rdr["clyl"]), fjxClbz, Convert.ToBoolean(rdr["isrs"]), Convert.ToBoolean(rdr["iswz"]));
 						// clbz 2 and 4 components get one further level of parts; Erxs does not
 						// expand deeper.
-						if ((step2Clbz == 2) || (step2Clbz == 4))
+						if ((fjxClbz == 2) || (fjxClbz == 4))
 						{
 							fjx.Erxs = Erxs((string)rdr["clbh"]);
 						}
