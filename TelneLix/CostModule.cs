@@ -85,22 +85,22 @@ namespace TelneLix
                 {
                     // GroupLevel and have must be present and non-null, because the direct casts
                     // throw on DBNull. A null notes value becomes "".
-                    CatalogueNode moduleNode = new CatalogueNode(((string)reader["GroupLevel"]).Trim(), Convert.ToInt32(reader["ID"]));
-                    moduleNode.Have = (bool)reader["have"];
-                    moduleNode.Notes = Convert.IsDBNull(reader["notes"]) ? "" : (string)reader["notes"];
-                    moduleNode.ConnectionString = connectionString;
+                    CatalogueNode childNode = new CatalogueNode(((string)reader["GroupLevel"]).Trim(), Convert.ToInt32(reader["ID"]));
+                    childNode.Have = (bool)reader["have"];
+                    childNode.Notes = Convert.IsDBNull(reader["notes"]) ? "" : (string)reader["notes"];
+                    childNode.ConnectionString = connectionString;
 
                     if (columns.Contains("TypeAlias"))
                     {
-                        moduleNode.TypeAlias = Convert.IsDBNull(reader["typealias"]) ? "" : (string)reader["typealias"];
+                        childNode.TypeAlias = Convert.IsDBNull(reader["typealias"]) ? "" : (string)reader["typealias"];
                     }
                     if (columns.Contains("TypeFilter"))
                     {
-                        moduleNode.TypeFilter = Convert.IsDBNull(reader["typefilter"]) ? "" : (string)reader["typefilter"];
+                        childNode.TypeFilter = Convert.IsDBNull(reader["typefilter"]) ? "" : (string)reader["typefilter"];
                     }
-                    node.Nodes.Add(moduleNode);
+                    node.Nodes.Add(childNode);
 
-                    AddCostModuleNode(moduleNode, connection, connectionString);
+                    AddCostModuleNode(childNode, connection, connectionString);
                 }
             }
         }
@@ -213,8 +213,8 @@ namespace TelneLix
             // The filter is applied to the in-memory table. Each level is sorted by Sn, and each
             // child list is built before the next sibling is read, which keeps the order
             // depth-first.
-            string selectText = String.Format("ParentID={0}", parent);
-            using (DataView view = new DataView(tableCost, selectText, "Sn", DataViewRowState.CurrentRows))
+            string rowFilter = String.Format("ParentID={0}", parent);
+            using (DataView view = new DataView(tableCost, rowFilter, "Sn", DataViewRowState.CurrentRows))
             {
                 foreach (DataRowView rowView in view)
                 {
