@@ -160,20 +160,20 @@ namespace TelneLix
 
 		private void QuotaPreview_Load(object sender, EventArgs e)
 		{
-			string[] strArray = new string[] { "人工", "机械", "材料", "半成品", "未计价", "设备", "综合费用" };
+			string[] clbzNames = new string[] { "人工", "机械", "材料", "半成品", "未计价", "设备", "综合费用" };
 			this.lblDebh.Text = this.quotaItem.Debh;
 			this.lblXmmc.Text = this.quotaItem.Xmmc;
 			this.lblDedw.Text = this.quotaItem.Dedw;
 			// Base price is the sum of four parts. For example, 10 + 20 + 5 + 0 gives 35.00.
-			decimal num = ((this.quotaItem.Derg + this.quotaItem.Decl) + this.quotaItem.Dejx) + this.quotaItem.Zhfy;
+			decimal dejj = ((this.quotaItem.Derg + this.quotaItem.Decl) + this.quotaItem.Dejx) + this.quotaItem.Zhfy;
 			// With no Zhfy part, the breakdown lists only the three remaining terms.
 			if (this.quotaItem.Zhfy == 0M)
 			{
-				this.lblDejj.Text = string.Format("基价：{0:F2}元({1:F2} + {2:F2} + {3:F2})", new object[] { num, this.quotaItem.Derg, this.quotaItem.Decl, this.quotaItem.Dejx });
+				this.lblDejj.Text = string.Format("基价：{0:F2}元({1:F2} + {2:F2} + {3:F2})", new object[] { dejj, this.quotaItem.Derg, this.quotaItem.Decl, this.quotaItem.Dejx });
 			}
 			else
 			{
-				this.lblDejj.Text = string.Format("基价：{0:F2}元({1:F2} + {2:F2} + {3:F2} + {4:F2})", new object[] { num, this.quotaItem.Derg, this.quotaItem.Decl, this.quotaItem.Dejx, this.quotaItem.Zhfy });
+				this.lblDejj.Text = string.Format("基价：{0:F2}元({1:F2} + {2:F2} + {3:F2} + {4:F2})", new object[] { dejj, this.quotaItem.Derg, this.quotaItem.Decl, this.quotaItem.Dejx, this.quotaItem.Zhfy });
 			}
 			foreach (TelneLix.Hlx hlx in this.quotaItem.Hlxs)
 			{
@@ -208,8 +208,8 @@ namespace TelneLix
 					{
 						item.SubItems.Add(string.Format("{0:F3}", hlx.Clyl));
 					}
-					// Clbz is a 1-based index into strArray, so values outside 1–7 throw.
-					item.SubItems.Add(strArray[hlx.Clbz - 1]);
+					// Clbz is a 1-based index into clbzNames, so values outside 1–7 throw.
+					item.SubItems.Add(clbzNames[hlx.Clbz - 1]);
 				}
 			}
 		}
