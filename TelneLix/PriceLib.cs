@@ -170,10 +170,10 @@ namespace TelneLix
                 key = key.Replace(".mdb", "");
                 // Keys for years up to 2024 keep the file's own date text. Later ones become
                 // year-month, for example a file dated in March 2025 gives "2025-03".
-                DateTime d = Convert.ToDateTime(key);
+                DateTime date = Convert.ToDateTime(key);
                 //2024年以后的文件按年-月格式命名索引
-                if (d.Year > 2024)
-                    key = string.Format("{0}-{1:00}", d.Year, d.Month);
+                if (date.Year > 2024)
+                    key = string.Format("{0}-{1:00}", date.Year, date.Month);
                 // Two files that map to the same key make Add throw, so each month may have only
                 // one file.
                 dic.Add(key, fileArray[i]);
@@ -334,20 +334,20 @@ namespace TelneLix
                     }
                     if (flsy.Length > 0)
                     {
-                        string c = "";
+                        string condition = "";
                         List<string> flsyValues = new List<string>();
                         // Usage values are separated by ';' and empty pieces are skipped. For
                         // example "a;b" gives "flsy=@flsy0 Or flsy=@flsy1", bound to "a" and "b".
-                        foreach (string s in flsy.Split(new char[] { ';' }))
+                        foreach (string flsyPart in flsy.Split(new char[] { ';' }))
                         {
-                            if (s != "")
+                            if (flsyPart != "")
                             {
-                                c += (c.Length > 0 ? " Or " : "") + String.Format("flsy=@flsy{0}", flsyValues.Count);
-                                flsyValues.Add(s.Trim());
+                                condition += (condition.Length > 0 ? " Or " : "") + String.Format("flsy=@flsy{0}", flsyValues.Count);
+                                flsyValues.Add(flsyPart.Trim());
                             }
                         }
                         //查询指令以辅材用途为条件
-                        sqlstr = "SELECT * FROM scjgb WHERE " + c;
+                        sqlstr = "SELECT * FROM scjgb WHERE " + condition;
                         using (OleDbCommand cmd = new OleDbCommand(sqlstr, cn))
                         {
                             // Parameters are added in the same index order as the placeholders
@@ -369,8 +369,8 @@ namespace TelneLix
                     }
                 }
                 //查询指令以材料名为条件
-                string sqlstr1 = "SELECT * FROM scjgb WHERE clmc = @clmc";
-                using (OleDbCommand cmd = new OleDbCommand(sqlstr1, cn))
+                string priceSql = "SELECT * FROM scjgb WHERE clmc = @clmc";
+                using (OleDbCommand cmd = new OleDbCommand(priceSql, cn))
                 {
                     //编译sql指令
                     cmd.Parameters.Add("@clmc", OleDbType.Char).Value = args.clmc;
@@ -390,22 +390,22 @@ namespace TelneLix
                 string[] words = args.clmc.Split(new char[] { ' ', '(', ')', '（', '）', '\u3000' }, StringSplitOptions.RemoveEmptyEntries);
                 // The name is split on ASCII and full-width spaces and brackets. The first piece
                 // is taken as the material and the second as the specification. For example "钢管
-                // (DN50)" gives s1 "钢管" and s2 "DN50".
-                string s1 = words[0];
-                string s2 = "";
-                if (words.Length > 1) s2 = words[1];
+                // (DN50)" gives material "钢管" and ggxh "DN50".
+                string material = words[0];
+                string ggxh = "";
+                if (words.Length > 1) ggxh = words[1];
                 //去掉规格型号中的一些文字
-                s2 = s2.Replace("MPa", "");
-                s2 = s2.Replace("[", "");
-                if (s2.Length > 0)
+                ggxh = ggxh.Replace("MPa", "");
+                ggxh = ggxh.Replace("[", "");
+                if (ggxh.Length > 0)
                 {
                     //再次按材料、规格型号查询
-                    sqlstr1 = "SELECT * FROM scjgb WHERE clmc LIKE @clmc AND clmc LIKE @ggxh";
-                    using (OleDbCommand cmd = new OleDbCommand(sqlstr1, cn))
+                    priceSql = "SELECT * FROM scjgb WHERE clmc LIKE @clmc AND clmc LIKE @ggxh";
+                    using (OleDbCommand cmd = new OleDbCommand(priceSql, cn))
                     {
                         //编译sql指令
-                        cmd.Parameters.Add("@clmc", OleDbType.Char).Value = "%" + s1 + "%";
-                        cmd.Parameters.Add("@ggxh", OleDbType.Char).Value = "%" + s2 + "%";
+                        cmd.Parameters.Add("@clmc", OleDbType.Char).Value = "%" + material + "%";
+                        cmd.Parameters.Add("@ggxh", OleDbType.Char).Value = "%" + ggxh + "%";
                         using (OleDbDataReader dr = cmd.ExecuteReader())
                         {
                             //加载数据
@@ -420,11 +420,11 @@ namespace TelneLix
 
 
                 //再次按材料查询
-                sqlstr1 = "SELECT * FROM scjgb WHERE clmc LIKE @clmc";
+                priceSql = "SELECT * FROM scjgb WHERE clmc LIKE @clmc";
                 //编译sql指令
-                using (OleDbCommand cmd = new OleDbCommand(sqlstr1, cn))
+                using (OleDbCommand cmd = new OleDbCommand(priceSql, cn))
                 {
-                    cmd.Parameters.Add("@clmc", OleDbType.Char).Value = "%" + s1 + "%";
+                    cmd.Parameters.Add("@clmc", OleDbType.Char).Value = "%" + material + "%";
                     using (OleDbDataReader dr = cmd.ExecuteReader())
                     {
                         //加载数据
@@ -439,18 +439,18 @@ namespace TelneLix
                 //最后按关键词查询
                 string keyword = "";
                 //查询关键词
-                string sqlstr2 = "SELECT * FROM Word";
-                using (OleDbCommand cmd = new OleDbCommand(sqlstr2, cn))
+                string wordSql = "SELECT * FROM Word";
+                using (OleDbCommand cmd = new OleDbCommand(wordSql, cn))
                 {
                     //逐个查找关键字
                     using (OleDbDataReader dr = cmd.ExecuteReader())
                     {
                         while (dr.Read())
                         {
-                            // The first word row whose text occurs in s1 wins, so the result
+                            // The first word row whose text occurs in material wins, so the result
                             // depends on the order in which the Word table returns its rows. Null
                             // word values would fail the cast.
-                            if (s1.Contains((string)dr["word"]))
+                            if (material.Contains((string)dr["word"]))
                             {
                                 keyword = (string)dr["word"];
                                 break;
@@ -464,8 +464,8 @@ namespace TelneLix
                 {
 
                     //按关键词查询材料名
-                    sqlstr1 = "SELECT * FROM scjgb WHERE clmc LIKE @word";
-                    using (OleDbCommand cmd = new OleDbCommand(sqlstr1, cn))
+                    priceSql = "SELECT * FROM scjgb WHERE clmc LIKE @word";
+                    using (OleDbCommand cmd = new OleDbCommand(priceSql, cn))
                     {
                         cmd.Parameters.Add("@word", OleDbType.Char).Value = "%" + keyword + "%";
                         using (OleDbDataReader dr = cmd.ExecuteReader())
@@ -506,10 +506,10 @@ namespace TelneLix
                     {
                         //编译sql指令
                         commander.Parameters.Add("@word", OleDbType.Char).Value = "%" + word + "%";
-                        using (OleDbDataReader denormalize = commander.ExecuteReader())
+                        using (OleDbDataReader reader = commander.ExecuteReader())
                         {
                             //加载数据
-                            table.Load(denormalize, LoadOption.OverwriteChanges);
+                            table.Load(reader, LoadOption.OverwriteChanges);
                         }
                     }
                     connection.Close();
