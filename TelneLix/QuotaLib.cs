@@ -23,9 +23,9 @@ namespace TelneLix
             using (OleDbConnection connection = new OleDbConnection())
             {
                 string[] quotaLibFiles = Directory.GetFiles(quotaLibPath, "*.mdb");
-                foreach (string f in quotaLibFiles)
+                foreach (string quotaLibFile in quotaLibFiles)
                 {
-                    connection.ConnectionString = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + f + ";";
+                    connection.ConnectionString = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + quotaLibFile + ";";
                     connection.Open();
                     OleDbCommand command = new OleDbCommand("SELECT * FROM Sxb", connection);
                     using (OleDbDataReader reader = command.ExecuteReader())
@@ -227,13 +227,13 @@ namespace TelneLix
         /// <returns>定额对象</returns>
         public static Quota CreateQuota(string dedh)
         {
-            Quota q = null;
+            Quota quota = null;
             if (dedh != null && QuotaInfoDictionary.ContainsKey(dedh))
             {
                 QuotaInfo qi = QuotaInfoDictionary[dedh];
-                q = new Quota(qi);
+                quota = new Quota(qi);
             }
-            return q;
+            return quota;
         }
 
         /// <summary>
@@ -250,8 +250,8 @@ namespace TelneLix
             cdebh.debh = debh;
             if (debh.Length > 4)
             {
-                char[] cs = debh.Substring(0, 4).ToCharArray();
-                string dedh = cs[0].ToString().ToUpper() + cs[1].ToString().ToLower() + cs[2].ToString() + cs[3].ToString();
+                char[] prefixChars = debh.Substring(0, 4).ToCharArray();
+                string dedh = prefixChars[0].ToString().ToUpper() + prefixChars[1].ToString().ToLower() + prefixChars[2].ToString() + prefixChars[3].ToString();
                 if (QuotaLib.QuotaInfoDictionary.ContainsKey(dedh))
                 {
                     cdebh.dedh = dedh;
@@ -268,16 +268,16 @@ namespace TelneLix
         /// <returns>章目类别</returns>
         public static byte TranslateZmlb(string alias)
         {
-            byte lb = 0;
+            byte zmlb = 0;
             using (DataView view = new DataView(QuotaLib.ZmlbEnumTable, "", "name", DataViewRowState.CurrentRows))
             {
-                int r = view.Find(alias);
-                if (r > -1)
+                int index = view.Find(alias);
+                if (index > -1)
                 {
-                    lb = (byte)view[r]["zmlb"];
+                    zmlb = (byte)view[index]["zmlb"];
                 }
             }
-            return lb;
+            return zmlb;
         }
 
         /// <summary>
@@ -303,9 +303,9 @@ namespace TelneLix
             {
                 complexunit cudedw = new complexunit(dedw);
                 complexunit cuqddw;
-                foreach (string str in qddw.Split(';'))
+                foreach (string unit in qddw.Split(';'))
                 {
-                    cuqddw = new complexunit(str);
+                    cuqddw = new complexunit(unit);
                     if (cuqddw.dw == cudedw.dw)
                     {
                         rate = cuqddw.sl / cudedw.sl;
