@@ -124,14 +124,14 @@ namespace TelneLix
         public EngineeringNode CreateEngineeringTree()
         {
             string gcmc = ExtractGcmc(Root);
-            EngineeringNode tr = new EngineeringNode(gcmc, "0", EngineeringType.Root);
+            EngineeringNode rootNode = new EngineeringNode(gcmc, "0", EngineeringType.Root);
 
             XmlDocument index = new XmlDocument();
             index.Load(Index);
             XmlElement xroot = index.DocumentElement;
-            RecurseIndexXml(xroot.FirstChild, tr);
+            RecurseIndexXml(xroot.FirstChild, rootNode);
 
-            return tr;
+            return rootNode;
         }
 
         private void RecurseIndexXml(XmlNode xn, EngineeringNode parent)
@@ -199,7 +199,7 @@ namespace TelneLix
 
         private XmlNode AddIndexNode(string parentGcid, EngineeringType type)
         {
-            XmlNode n = null;
+            XmlNode indexNode = null;
             string indexPath = DeCompressDirection + "\\index.xml";
             XmlDocument index = new XmlDocument();
             index.Load(indexPath);
@@ -223,11 +223,11 @@ namespace TelneLix
 
             if (parent != null)
             {
-                n = NewIndexNode(index, type);
-                parent.AppendChild(n);
+                indexNode = NewIndexNode(index, type);
+                parent.AppendChild(indexNode);
                 index.Save(indexPath);
             }
-            return n;
+            return indexNode;
         }
 
         private string GetGcid(XmlNode xmlNode)
@@ -293,9 +293,9 @@ namespace TelneLix
             int xhao = 0;
             foreach (EngineeringNode node in en.Nodes)
             {
-                decimal[] re = GetDecimalInfos(node, new string[] { "bzje", "shje" });
-                decimal bzje = re[0];
-                decimal shje = re[1];
+                decimal[] amounts = GetDecimalInfos(node, new string[] { "bzje", "shje" });
+                decimal bzje = amounts[0];
+                decimal shje = amounts[1];
                 // The last column is only filled when shje is nonzero; for example bzje 100 and
                 // shje 80 give 20, and shje 0 gives 0.
                 decimal hjje = shje != 0 ? bzje - shje : 0;
@@ -324,8 +324,8 @@ namespace TelneLix
 
             if (xn.Name == "dwgc")
             {
-                string f = DeCompressDirection + "\\" + xn.InnerText + ".dwgc";
-                dwgclist.Add(f);
+                string dwgcFile = DeCompressDirection + "\\" + xn.InnerText + ".dwgc";
+                dwgclist.Add(dwgcFile);
             }
             else if (xn.HasChildNodes)
             {
@@ -411,32 +411,32 @@ namespace TelneLix
                 // Every public field must be a decimal, and each Info element read or written
                 // during gathering must have the same name as a field. Adding a field here adds it
                 // to the sums and to the files with no other change.
-                foreach (FieldInfo f in typeof(LeGatherInfo).GetFields())
+                foreach (FieldInfo field in typeof(LeGatherInfo).GetFields())
                 {
-                    f.SetValue(this, (decimal)0);
+                    field.SetValue(this, (decimal)0);
                 }
             }
 
             public LeGatherInfo(LeGatherInfo gi)
             {
-                foreach (FieldInfo f in typeof(LeGatherInfo).GetFields())
+                foreach (FieldInfo field in typeof(LeGatherInfo).GetFields())
                 {
-                    decimal m = Convert.ToDecimal(f.GetValue(gi));
-                    f.SetValue(this, m);
+                    decimal value = Convert.ToDecimal(field.GetValue(gi));
+                    field.SetValue(this, value);
                 }
             }
 
 
             public static LeGatherInfo operator +(LeGatherInfo lhs, LeGatherInfo rhs)
             {
-                LeGatherInfo r = new LeGatherInfo();
-                foreach (FieldInfo f in typeof(LeGatherInfo).GetFields())
+                LeGatherInfo sum = new LeGatherInfo();
+                foreach (FieldInfo field in typeof(LeGatherInfo).GetFields())
                 {
-                    decimal m = Convert.ToDecimal(f.GetValue(lhs));
-                    decimal sm = Convert.ToDecimal(f.GetValue(rhs));
-                    f.SetValue(r, m + sm);
+                    decimal lhsValue = Convert.ToDecimal(field.GetValue(lhs));
+                    decimal rhsValue = Convert.ToDecimal(field.GetValue(rhs));
+                    field.SetValue(sum, lhsValue + rhsValue);
                 }
-                return r;
+                return sum;
             }
         }
 
@@ -451,11 +451,11 @@ namespace TelneLix
             // subtree changed, and a node with no children is written as all zeros.
             if (en.Type == EngineeringType.Dwgc)
             {
-                foreach (FieldInfo f in typeof(LeGatherInfo).GetFields())
+                foreach (FieldInfo field in typeof(LeGatherInfo).GetFields())
                 {
-                    XElement get = xinfo.Element(f.Name);
-                    decimal g = Convert.ToDecimal(get.Value);
-                    f.SetValue(lgi, g);
+                    XElement xget = xinfo.Element(field.Name);
+                    decimal amount = Convert.ToDecimal(xget.Value);
+                    field.SetValue(lgi, amount);
                 }
             }
             else
@@ -464,12 +464,12 @@ namespace TelneLix
                 {
                     lgi += RecurseLeGather(node);
                 }
-                foreach (FieldInfo f in typeof(LeGatherInfo).GetFields())
+                foreach (FieldInfo field in typeof(LeGatherInfo).GetFields())
                 {
-                    decimal g = Convert.ToDecimal(f.GetValue(lgi));
-                    XElement xget = xinfo.Element(f.Name);
+                    decimal amount = Convert.ToDecimal(field.GetValue(lgi));
+                    XElement xget = xinfo.Element(field.Name);
                     // Sums are written with two decimals, e.g. 1234.5 becomes "1234.50".
-                    xget.Value = String.Format("{0:F2}", g);
+                    xget.Value = String.Format("{0:F2}", amount);
                 }
                 xe.Save(file);
             }
@@ -490,21 +490,21 @@ namespace TelneLix
             public decimal sbf;	    //[税	金]
             public BeGatherInfo()
             {
-                foreach (FieldInfo f in typeof(BeGatherInfo).GetFields())
+                foreach (FieldInfo field in typeof(BeGatherInfo).GetFields())
                 {
-                    f.SetValue(this, (decimal)0);
+                    field.SetValue(this, (decimal)0);
                 }
             }
             public static BeGatherInfo operator +(BeGatherInfo lhs, BeGatherInfo rhs)
             {
-                BeGatherInfo r = new BeGatherInfo();
-                foreach (FieldInfo f in typeof(BeGatherInfo).GetFields())
+                BeGatherInfo sum = new BeGatherInfo();
+                foreach (FieldInfo field in typeof(BeGatherInfo).GetFields())
                 {
-                    decimal m = Convert.ToDecimal(f.GetValue(lhs));
-                    decimal sm = Convert.ToDecimal(f.GetValue(rhs));
-                    f.SetValue(r, m + sm);
+                    decimal lhsValue = Convert.ToDecimal(field.GetValue(lhs));
+                    decimal rhsValue = Convert.ToDecimal(field.GetValue(rhs));
+                    field.SetValue(sum, lhsValue + rhsValue);
                 }
-                return r;
+                return sum;
             }
         }
 
@@ -519,11 +519,11 @@ namespace TelneLix
             {
                 // Same scheme as the Le gathering: leaves are read and inner nodes are replaced by
                 // the sum of their children's fields.
-                foreach (FieldInfo f in typeof(BeGatherInfo).GetFields())
+                foreach (FieldInfo field in typeof(BeGatherInfo).GetFields())
                 {
-                    XElement xget = xinfo.Element(f.Name);
-                    decimal g = Convert.ToDecimal(xget.Value);
-                    f.SetValue(bgi, g);
+                    XElement xget = xinfo.Element(field.Name);
+                    decimal amount = Convert.ToDecimal(xget.Value);
+                    field.SetValue(bgi, amount);
                 }
             }
             else
@@ -533,11 +533,11 @@ namespace TelneLix
                     bgi += RecurseBeGather(node);
                 }
 
-                foreach (FieldInfo f in typeof(BeGatherInfo).GetFields())
+                foreach (FieldInfo field in typeof(BeGatherInfo).GetFields())
                 {
-                    decimal g = Convert.ToDecimal(f.GetValue(bgi));
-                    XElement xget = xinfo.Element(f.Name);
-                    xget.Value = String.Format("{0:F2}", g);
+                    decimal amount = Convert.ToDecimal(field.GetValue(bgi));
+                    XElement xget = xinfo.Element(field.Name);
+                    xget.Value = String.Format("{0:F2}", amount);
                 }
                 xe.Save(file);
             }
@@ -579,34 +579,34 @@ namespace TelneLix
                 parent.Nodes.Add(newNode);
 
                 //继承工程信息
-                XmlDocument pre = new XmlDocument();
-                pre.Load(DeCompressDirection + "\\" + parent.FileName);
-                XmlDocument now = new XmlDocument();
-                now.Load(newFile);
+                XmlDocument parentDoc = new XmlDocument();
+                parentDoc.Load(DeCompressDirection + "\\" + parent.FileName);
+                XmlDocument newDoc = new XmlDocument();
+                newDoc.Load(newFile);
                 // A field is inherited only when it exists in both the new file and the parent
                 // file.
-                foreach (string info in fields)
+                foreach (string fieldName in fields)
                 {
-                    string exp = "//TelneLix/Info/" + info;
-                    XmlNode n = now.SelectSingleNode(exp);
-                    if (n != null)
+                    string xpath = "//TelneLix/Info/" + fieldName;
+                    XmlNode newField = newDoc.SelectSingleNode(xpath);
+                    if (newField != null)
                     {
-                        XmlNode np = pre.SelectSingleNode(exp);
-                        if (np != null)
+                        XmlNode parentField = parentDoc.SelectSingleNode(xpath);
+                        if (parentField != null)
                         {
-                            n.InnerText = np.InnerText;
+                            newField.InnerText = parentField.InnerText;
                         }
                     }
                 }
 
                 //添加建立时间
-                foreach (string info in dates)
+                foreach (string fieldName in dates)
                 {
-                    string exp = "//TelneLix/Info/" + info;
-                    XmlNode n = now.SelectSingleNode(exp);
-                    n.InnerText = DateTime.Now.ToString("s");
+                    string xpath = "//TelneLix/Info/" + fieldName;
+                    XmlNode newField = newDoc.SelectSingleNode(xpath);
+                    newField.InnerText = DateTime.Now.ToString("s");
                 }
-                now.Save(newFile);
+                newDoc.Save(newFile);
             }
             return newNode;
         }
@@ -667,34 +667,34 @@ namespace TelneLix
         {
             if (en.Nodes.Count > 0)
             {
-                foreach (EngineeringNode eno in en.Nodes)
+                foreach (EngineeringNode child in en.Nodes)
                 {
-                    RecurseRemoveFile(eno, recycle);
+                    RecurseRemoveFile(child, recycle);
                 }
             }
 
             if (en.Type != EngineeringType.Root)
             {
-                string del = DeCompressDirection + "\\" + en.FileName;
+                string itemFile = DeCompressDirection + "\\" + en.FileName;
                 // A dxgc file is deleted outright, while a dwgc file is moved into the recycle
                 // folder so it can be restored later.
                 if (en.Type == EngineeringType.Dxgc)
                 {
-                    File.Delete(del);
+                    File.Delete(itemFile);
                 }
                 else
                 {
-                    string tname = (this.GtType == ApplicationType.Be) ? ".删除的预算" : ".删除的清单";
-                    String rname = PretreatmentFileName(ExtractGcmc(Root));
+                    string recycleSuffix = (this.GtType == ApplicationType.Be) ? ".删除的预算" : ".删除的清单";
+                    String projectName = PretreatmentFileName(ExtractGcmc(Root));
                     // Recycle name is the project name, the "#&#" separator, the item id, then the
                     // type suffix. An existing file with the same name is deleted first, because
                     // File.Move fails when the target exists.
-                    string rec = string.Format("{0}\\{1}#&#{2}{3}", recycle, rname, en.Gcid, tname);
-                    if (File.Exists(rec))
+                    string recycleFile = string.Format("{0}\\{1}#&#{2}{3}", recycle, projectName, en.Gcid, recycleSuffix);
+                    if (File.Exists(recycleFile))
                     {
-                        File.Delete(rec);
+                        File.Delete(recycleFile);
                     }
-                    File.Move(del, rec);
+                    File.Move(itemFile, recycleFile);
                 }
             }
         }
@@ -736,7 +736,7 @@ namespace TelneLix
             }
             else
             {
-                string eoo;
+                string childPrefix;
 
                 if (en.Type == EngineeringType.Dxgc)
                 {
@@ -745,19 +745,19 @@ namespace TelneLix
 
                     File.Copy(path, dest);
 
-                    eoo = String.Format("{0}{1}.", prefix, self);
+                    childPrefix = String.Format("{0}{1}.", prefix, self);
                 }
                 else
-                    eoo = prefix;
+                    childPrefix = prefix;
 
                 // Children are numbered from 0 in tree order. A copied Dxgc gets "prefix.N.dxgc"
                 // and its children "prefix.N.0.dwgc", "prefix.N.1.dwgc"; a Root copies only its
                 // children as "0", "1", and so on. For example, a root with a dxgc holding two
                 // dwgc gives 0.dxgc, 0.0.dwgc and 0.1.dwgc.
                 int index = 0;
-                foreach (EngineeringNode en2 in en.Nodes)
+                foreach (EngineeringNode child in en.Nodes)
                 {
-                    RecurseCopy(en2, eoo, index);
+                    RecurseCopy(child, childPrefix, index);
                     ++index;
                 }
             }
@@ -781,19 +781,19 @@ namespace TelneLix
             // first missing number, so the numbers written by RecurseCopy must have no gaps. The
             // "d?gc" pattern matches both .dxgc and .dwgc.
             int index = 0;
-            FileInfo[] dwgcfile = directory.GetFiles(String.Format("{0}{1}.d?gc",prefix,index));
+            FileInfo[] numberedFiles = directory.GetFiles(String.Format("{0}{1}.d?gc",prefix,index));
 
-            while (dwgcfile.Length > 0)
+            while (numberedFiles.Length > 0)
             {
 
-                EngineeringType type = dwgcfile[0].Extension == ".dwgc" ? EngineeringType.Dwgc : EngineeringType.Dxgc;
+                EngineeringType type = numberedFiles[0].Extension == ".dwgc" ? EngineeringType.Dwgc : EngineeringType.Dxgc;
                 // A dxgc cannot sit under another dxgc, so when pasting onto a Dxgc the copied
                 // dxgc itself is dropped and its dwgc children are pasted straight into the
                 // target.
                 if (parent.Type == EngineeringType.Dxgc && type == EngineeringType.Dxgc)
                 {
-                    string node2Prefix = String.Format("{0}{1}.", prefix, index);
-                    RecursePaste(parent, directory, node2Prefix);
+                    string childPrefix = String.Format("{0}{1}.", prefix, index);
+                    RecursePaste(parent, directory, childPrefix);
                 }
                 else
                 {
@@ -806,28 +806,28 @@ namespace TelneLix
 
                         // The copied file gets a freshly generated id, so pasting the same copy
                         // twice gives independent items.
-                        dwgcfile[0].CopyTo(newFile);
+                        numberedFiles[0].CopyTo(newFile);
 
                         EngineeringNode node = new EngineeringNode(
-                            ExtractGcmc(dwgcfile[0].FullName), gcid, type);
+                            ExtractGcmc(numberedFiles[0].FullName), gcid, type);
 
                         parent.Nodes.Add(node);
 
                         if (type == EngineeringType.Dxgc)
                         {
-                            string node2Prefix = String.Format("{0}{1}.", prefix, index);
-                            RecursePaste(node, directory, node2Prefix);
+                            string childPrefix = String.Format("{0}{1}.", prefix, index);
+                            RecursePaste(node, directory, childPrefix);
                         }
                     }
                 }
                 ++index;
-                dwgcfile = directory.GetFiles(String.Format("{0}{1}.d?gc", prefix, index));
+                numberedFiles = directory.GetFiles(String.Format("{0}{1}.d?gc", prefix, index));
             }
         }
 
         public List<RecyclingFileInfo> RecyclingFileInfos(string recycle)
         {
-            List<RecyclingFileInfo> rfl = new List<RecyclingFileInfo>();
+            List<RecyclingFileInfo> recyclingFiles = new List<RecyclingFileInfo>();
 
             DislodgeOverdueRecycling(recycle);
 
@@ -838,12 +838,12 @@ namespace TelneLix
             list.Columns.Add("root", typeof(string));
             list.Columns.Add("date", typeof(DateTime));
 
-            string tname = (this.GtType == ApplicationType.Be) ? ".删除的预算" : ".删除的清单";
+            string recycleSuffix = (this.GtType == ApplicationType.Be) ? ".删除的预算" : ".删除的清单";
 
-            string[] files = Directory.GetFiles(recycle + "\\", "*" + tname);
-            foreach (string f in files)
+            string[] files = Directory.GetFiles(recycle + "\\", "*" + recycleSuffix);
+            foreach (string recycledFile in files)
             {
-                FileInfo fi = new FileInfo(f);
+                FileInfo fi = new FileInfo(recycledFile);
                 // The text before "#&#" is taken as the name part; a name without the separator
                 // falls back to the text before the first dot, and a name with neither is skipped.
                 int index = fi.Name.IndexOf("#&#");
@@ -854,17 +854,17 @@ namespace TelneLix
                 if (index >= 0)
                 {
                     string dwgc = fi.Name.Substring(0, index);
-                    string root = ExtractGcmc(f);
-                    list.Rows.Add(f, root, dwgc, fi.CreationTime);
+                    string root = ExtractGcmc(recycledFile);
+                    list.Rows.Add(recycledFile, root, dwgc, fi.CreationTime);
                 }
             }
             // Entries are listed newest first by file creation time.
             DataView dv = new DataView(list, "", "date Desc", DataViewRowState.CurrentRows);
             foreach (DataRowView dr in dv)
             {
-                rfl.Add(new RecyclingFileInfo { file = (string)dr["file"], dwgc = (string)dr["dwgc"], root = (string)dr["root"], date = (DateTime)dr["date"] });
+                recyclingFiles.Add(new RecyclingFileInfo { file = (string)dr["file"], dwgc = (string)dr["dwgc"], root = (string)dr["root"], date = (DateTime)dr["date"] });
             }
-            return rfl;
+            return recyclingFiles;
         }
 
         public void Recovery(EngineeringNode parent, string recyclingFile)
@@ -890,8 +890,8 @@ namespace TelneLix
         //// 排除旧的恢复文件
         private void DislodgeOverdueRecycling(string recycle)
         {
-            string tname = (this.GtType == ApplicationType.Be) ? ".删除的预算" : ".删除的清单";
-            string[] files = Directory.GetFiles(recycle + "\\", "*" + tname);
+            string recycleSuffix = (this.GtType == ApplicationType.Be) ? ".删除的预算" : ".删除的清单";
+            string[] files = Directory.GetFiles(recycle + "\\", "*" + recycleSuffix);
             for (int i = 0; i < files.Length; ++i)
             {
                 FileInfo fi = new FileInfo(files[i]);
@@ -936,10 +936,10 @@ namespace TelneLix
                         newEn = new EngineeringNode(en.Gcmc, en.Gcid, en.Type);
                         if (en.Type == EngineeringType.Dxgc)
                         {
-                            foreach (EngineeringNode r in en.Nodes)
+                            foreach (EngineeringNode child in en.Nodes)
                             {
-                                EngineeringNode l = new EngineeringNode(r.Gcmc, r.Gcid, r.Type);
-                                newEn.Nodes.Add(l);
+                                EngineeringNode childCopy = new EngineeringNode(child.Gcmc, child.Gcid, child.Type);
+                                newEn.Nodes.Add(childCopy);
                             }
                             if (en.IsExpanded)
                                 newEn.Expand();
@@ -984,10 +984,10 @@ namespace TelneLix
                         newEn = new EngineeringNode(en.Gcmc, en.Gcid, en.Type);
                         if (en.Type == EngineeringType.Dxgc)
                         {
-                            foreach (EngineeringNode r in en.Nodes)
+                            foreach (EngineeringNode child in en.Nodes)
                             {
-                                EngineeringNode l = new EngineeringNode(r.Gcmc, r.Gcid, r.Type);
-                                newEn.Nodes.Add(l);
+                                EngineeringNode childCopy = new EngineeringNode(child.Gcmc, child.Gcid, child.Type);
+                                newEn.Nodes.Add(childCopy);
                             }
                             if (en.IsExpanded)
                                 newEn.Expand();
@@ -1014,36 +1014,36 @@ namespace TelneLix
 
         private XmlNode CloneXmlNode(XmlDocument index, XmlNode xn)
         {
-            XmlNode ner = null;
+            XmlNode clone = null;
             // Only one level is rebuilt: every child of a dxgc is recreated as a dwgc carrying the
             // child's text as its id.
             if (xn.Name == "dxgc")
             {
-                ner = index.CreateElement("dxgc");
+                clone = index.CreateElement("dxgc");
 
                 XmlAttribute att = index.CreateAttribute("gcid");
                 att.Value = xn.Attributes["gcid"].Value;
 
-                ner.Attributes.Append(att);
+                clone.Attributes.Append(att);
 
-                foreach (XmlNode cxn in xn.ChildNodes)
+                foreach (XmlNode childXn in xn.ChildNodes)
                 {
-                    XmlNode tner = index.CreateElement("dwgc");
-                    XmlText text = index.CreateTextNode(cxn.InnerText);
-                    tner.AppendChild(text);
-                    ner.AppendChild(tner);
+                    XmlNode dwgcNode = index.CreateElement("dwgc");
+                    XmlText text = index.CreateTextNode(childXn.InnerText);
+                    dwgcNode.AppendChild(text);
+                    clone.AppendChild(dwgcNode);
                     
                 }
                 
             }
             else if (xn.Name == "dwgc")
             {
-                ner = index.CreateElement("dwgc");
+                clone = index.CreateElement("dwgc");
                 XmlText text = index.CreateTextNode(xn.InnerText);
-                ner.AppendChild(text);
+                clone.AppendChild(text);
             }
 
-            return ner;
+            return clone;
         }
 
 
