@@ -104,9 +104,9 @@ namespace TelneLix
                         decimal sumval = new decimal(0);
                         foreach (XElement detail in page.Elements("detail"))
                         {
-                            decimal dv;
-                            rownum = FillDetail(detail, sheet, rownum, group, colsequence, dict_style, out dv);
-                            sumval += dv;
+                            decimal detailSum;
+                            rownum = FillDetail(detail, sheet, rownum, group, colsequence, dict_style, out detailSum);
+                            sumval += detailSum;
                         }
                         FillFoot(page, sheet, rownum, colsequence, dict_style, sumval);
 
@@ -346,8 +346,8 @@ namespace TelneLix
                     double width;
                     if (Double.TryParse(widthstr, out width))
                     {
-                        int w = (int)(width * 256) + 160;
-                        sheet.SetColumnWidth(actualIndex++, w);
+                        int widthUnits = (int)(width * 256) + 160;
+                        sheet.SetColumnWidth(actualIndex++, widthUnits);
                     }
                 }
             }
@@ -451,7 +451,7 @@ namespace TelneLix
                         string amount = _content.Replace(".", "");
                         if (cols >= amount.Length)
                         {
-                            string tmp = amount.PadLeft(cols);
+                            string paddedAmount = amount.PadLeft(cols);
                             for (int j = 0; j < cols; j++)
                             {
                                 ICell newcell = sheet.GetRow(startCol).CreateCell(j + startCell);
@@ -463,7 +463,7 @@ namespace TelneLix
                                 {
                                     newcell.CellStyle = dict_style["CS_CC12RA"];
                                 }
-                                newcell.SetCellValue(tmp.Substring(j, 1));
+                                newcell.SetCellValue(paddedAmount.Substring(j, 1));
                             }
                         }
                     }
@@ -530,12 +530,12 @@ namespace TelneLix
             string style = detail.Attribute("style").Value;
 
             List<float> rowheights = new List<float>();
-            foreach (string str in rowheight.Split('|'))
+            foreach (string heightstr in rowheight.Split('|'))
             {
-                float tmp;
-                if (Single.TryParse(str, out tmp))
+                float height;
+                if (Single.TryParse(heightstr, out height))
                 {
-                    rowheights.Add(tmp);
+                    rowheights.Add(height);
                 }
             }
 
@@ -669,10 +669,10 @@ namespace TelneLix
             string rowheight = subdetail.Attribute("rowheight").Value;
 
             List<float> rowheights = new List<float>();
-            float tmp;
-            if (Single.TryParse(rowheight, out tmp))
+            float height;
+            if (Single.TryParse(rowheight, out height))
             {
-                rowheights.Add(tmp);
+                rowheights.Add(height);
             }
 
             string rowfilter = String.Format("{0}={1}", relation, param);
@@ -858,25 +858,25 @@ namespace TelneLix
 
             content = content.Replace("-", "+-");
             content = content.Replace("*", "+*");
-            foreach (string tmp in content.Split('+'))
+            foreach (string part in content.Split('+'))
             {
-                string str = tmp;
+                string term = part;
                 string op = "";
-                if (str.StartsWith("-"))
+                if (term.StartsWith("-"))
                 {
-                    str = tmp.Substring(1);
+                    term = part.Substring(1);
                     op = "-";
                 }
-                else if (str.StartsWith("*"))
+                else if (term.StartsWith("*"))
                 {
-                    str = tmp.Substring(1);
+                    term = part.Substring(1);
                     op = "*";
                 }
 
-                if (str.StartsWith("#")) // 调用代码（特殊字符）
+                if (term.StartsWith("#")) // 调用代码（特殊字符）
                 {
                     // 委托
-                    object result = TranSharpCode(str);
+                    object result = TranSharpCode(term);
 
                     if (result != null)
                     {
@@ -903,7 +903,7 @@ namespace TelneLix
                         }
                     }
                 }
-                else if (str.StartsWith("$")) // 求和值（内部特殊字符）
+                else if (term.StartsWith("$")) // 求和值（内部特殊字符）
                 {
                     switch (op)
                     {
@@ -920,7 +920,7 @@ namespace TelneLix
                         retult += string.Format("{0:F2}", amout);
                         lastIsGross = false;
                     }
-                    retult += str;
+                    retult += term;
                 }
             }
 
@@ -950,18 +950,18 @@ namespace TelneLix
 
             field = field.Replace("-", "+-");
             field = field.Replace("*", "+*");
-            foreach (string tmp in field.Split('+'))
+            foreach (string part in field.Split('+'))
             {
-                string fieldname = tmp;
+                string fieldname = part;
                 string op = "";
-                if (tmp.StartsWith("-"))
+                if (part.StartsWith("-"))
                 {
-                    fieldname = tmp.Substring(1);
+                    fieldname = part.Substring(1);
                     op = "-";
                 }
-                else if (tmp.StartsWith("*"))
+                else if (part.StartsWith("*"))
                 {
-                    fieldname = tmp.Substring(1);
+                    fieldname = part.Substring(1);
                     op = "*";
                 }
 
@@ -1059,9 +1059,9 @@ namespace TelneLix
             if (row != null)
             {
                 // 这里无法精确计算假定中文为两倍宽度
-                int n = Encoding.Default.GetByteCount(text);
+                int byteCount = Encoding.Default.GetByteCount(text);
                 // 预设边距（每个字右侧留下10%）
-                float exWidth = n * emSize / 12 * 1.1f;
+                float exWidth = byteCount * emSize / 12 * 1.1f;
                 if (exWidth > totalWidth)
                 {
                     // 预设边距为 1
