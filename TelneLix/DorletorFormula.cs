@@ -26,18 +26,18 @@ namespace TelneLix
         private void btnCalculate_Click(object sender, EventArgs e)
         {
             // Spaces are removed everywhere, including inside notes.
-            string pdc = txtDorletorFomula.Text.Replace(" ", "");
+            string formula = txtDorletorFomula.Text.Replace(" ", "");
             // Notes in braces are cut out, e.g. "2*3{wall}+1" becomes "2*3+1". An unmatched '{'
             // stops stripping, and the rest goes to the evaluator.
-            while (pdc.Contains("{"))
+            while (formula.Contains("{"))
             {
-                int leftBrace = pdc.IndexOf("{");
+                int leftBrace = formula.IndexOf("{");
                 if (leftBrace > -1)
                 {
-                    int rightBrace = pdc.IndexOf("}", leftBrace);
+                    int rightBrace = formula.IndexOf("}", leftBrace);
                     if (rightBrace > -1)
                     {
-                        pdc = pdc.Substring(0, leftBrace) + pdc.Substring(rightBrace + 1);
+                        formula = formula.Substring(0, leftBrace) + formula.Substring(rightBrace + 1);
                     }
                     else
                     {
@@ -48,7 +48,7 @@ namespace TelneLix
 
             // If only notes or blanks were entered, the dialog closes without OK and Value is not
             // set.
-            if (pdc.Length == 0)
+            if (formula.Length == 0)
             {
                 this.Close(); return;
             }
@@ -60,7 +60,7 @@ namespace TelneLix
             dTable.Rows.Add(dTable.NewRow());
             try
             {
-                dTable.Columns["formula"].Expression = pdc;
+                dTable.Columns["formula"].Expression = formula;
                 Value = (decimal)dTable.Rows[0]["formula"];
                 DialogResult = DialogResult.OK;
                 Close();
