@@ -58,9 +58,9 @@ namespace TelneLix
                 newNode.Checked = Convert.ToBoolean(ele.Attribute("check").Value);
                 // checkmode is optional; absent or any other value keeps the constructor's
                 // CheckMode.None.
-                var cm = ele.Attribute("checkmode");
-                if (cm != null) {
-                    switch (cm.Value) {
+                var checkMode = ele.Attribute("checkmode");
+                if (checkMode != null) {
+                    switch (checkMode.Value) {
                     case "none":
                         newNode.CheckMode = CheckMode.None;
                         break;
@@ -88,10 +88,10 @@ namespace TelneLix
             var eles = from ele in typeEle.Descendants("report")
                        where ele.Attribute("rdlc").Value == rdlc
                        select ele;
-            var e = eles.FirstOrDefault();
-            if (e != null)
+            var reportEle = eles.FirstOrDefault();
+            if (reportEle != null)
             {
-                e.Attribute("check").Value = check ? "true" : "false";
+                reportEle.Attribute("check").Value = check ? "true" : "false";
             }
             // The file is rewritten even when no element matched.
             reportsEle.Save(ReportsXml);
