@@ -814,12 +814,12 @@ namespace BelteVia
             DataRow row = table.Rows.Add(0, 0, 0, 0, 0, 0, 0, 0);
 
             // The item must be present in QuotaInfoDictionary, or the indexer throws. Jxjx is a
-            // comma list of zmlb values, and each zmlb is matched against whole entries.
+            // comma list of zmlb values; with a comma added on both sides, Contains matches whole entries.
             QuotaInfo qi = QuotaLib.QuotaInfoDictionary[(string)adjust["dedh"]];
             string jxColumn = qi.Jxjx;
             if (jxColumn.Length > 0)
             {
-                jxColumn += ',';
+                jxColumn = "," + jxColumn + ",";
             }
 
             // tzxx lists the zmids this adjustment item covers. Entries are counted only when they
@@ -840,7 +840,7 @@ namespace BelteVia
                         rgfSum += (decimal)quotaRow["rgf"] * gcyl;
                         clfSum += (decimal)quotaRow["clf"] * gcyl;
                         zcfSum += feiy;
-                        if (jxColumn.Split(',').Any(s => s.Trim() == quotaRow["zmlb"].ToString()))
+                        if (jxColumn.Contains("," + quotaRow["zmlb"] + ","))
                         {
                             jxColumnSum += feiy;
                         }
