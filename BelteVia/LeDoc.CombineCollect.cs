@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Windows.Forms;
 using System.Reflection;
-using System.Threading;
 
 using FlexCell;
 
@@ -72,15 +71,6 @@ namespace BelteVia
                     }
                 }
             }
-        }
-
-        /// <summary>
-        /// Thread entry point: ParameterizedThreadStart passes the row as object.
-        /// </summary>
-        private void WriteBackCombine(object combine)
-        {
-            DataRow row = combine as DataRow;
-            WriteBackCombine(row);
         }
 
         public void WriteBackCombine(Dictionary<int, decimal> changedCombines)
