@@ -1,6 +1,6 @@
 // Stand-in for the ActiveX wrapper AxUMHCONTROLLib.AxUMHControl of the UMH USB dongle (a device).
 // There is no device here: every OperateDog call answers that no key is present.
-// CreateHandle and SetVisibleCore are overridden because Mono's AxHost throws in both (no ActiveX).
+// CreateHandle, SetVisibleCore and ProcessMnemonic are overridden because Mono's AxHost throws in them (no ActiveX).
 using System;
 using System.Windows.Forms;
 
@@ -35,6 +35,11 @@ namespace AxUMHCONTROLLib
 
         protected override void SetVisibleCore(bool value)
         {
+        }
+
+        protected override bool ProcessMnemonic(char charCode)
+        {
+            return false;
         }
     }
 }
