@@ -23,13 +23,30 @@ namespace TelneLix
             {
                 using (FileStream fs = new FileStream(userQuotaFile, FileMode.Open))
                 {
-                    IFormatter formatter = new BinaryFormatter();
+                    IFormatter formatter = new BinaryFormatter { Binder = new UserQuotaBinder() };
                     this.UserQuotaDictionary = formatter.Deserialize(fs) as Dictionary<string, QuotaItem>;
                 }
             }
             else
             {
                 this.UserQuotaDictionary = new Dictionary<string, QuotaItem>();
+            }
+        }
+
+        /// <summary>
+        /// 读取用户工料机库文件时只认可库自身的类型：本程序集的类和存放它们的字典、列表，其余类型一律拒绝
+        /// </summary>
+        private class UserQuotaBinder : SerializationBinder
+        {
+            private static readonly Type[] LibraryTypes = { typeof(Dictionary<string, QuotaItem>), typeof(KeyValuePair<string, QuotaItem>),
+                typeof(KeyValuePair<string, QuotaItem>[]), typeof(List<Hlx>), typeof(List<Fjx>), typeof(List<Erx>), EqualityComparer<string>.Default.GetType() };
+
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = Type.GetType(typeName + ", " + assemblyName);
+                if (type == null || (type.Assembly != typeof(QuotaItem).Assembly && Array.IndexOf(LibraryTypes, type) < 0))
+                    throw new SerializationException("用户工料机库文件中含有不属于库的类型：" + typeName);
+                return type;
             }
         }
 

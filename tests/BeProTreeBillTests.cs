@@ -442,6 +442,12 @@ namespace Tests
             Assert.Empty(Items.Items);
             using (var user = new UserQuota(Global.UserQuotaFile("De24")))
                 Assert.Empty(user.BasicQuotaItemList());
+            // A library file holding other types than the library's own is refused.
+            string other = Path.GetTempFileName();
+            using (FileStream stream = File.Create(other))
+                new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(stream, new System.Collections.ArrayList());
+            Assert.Throws<System.Runtime.Serialization.SerializationException>(() => new UserQuota(other));
+            File.Delete(other);
         }
 
         [Fact]
