@@ -870,8 +870,11 @@ namespace TelneLix
         public void Recovery(EngineeringNode parent, string recyclingFile)
         {
             // The restored item is always a Dwgc under the given parent and gets a new id; the
-            // file is moved, so it leaves the recycle folder.
+            // file is moved, so it leaves the recycle folder. A Dwgc parent takes no unit, and
+            // the file then stays in the recycle folder.
             XmlNode newNode = AddIndexNode(parent.Gcid, EngineeringType.Dwgc);
+            if (newNode == null)
+                return;
             string gcid = GetGcid(newNode);
             string newFile = String.Format("{0}\\{1}.{2}",
                 this.DeCompressDirection, gcid, EngineeringType.Dwgc.ToString().ToLower());

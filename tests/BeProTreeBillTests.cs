@@ -227,7 +227,12 @@ namespace Tests
             {
                 Assert.Equal(DialogResult.OK, dialog.ShowDialog());
                 foreach (string f in dialog.RecyclingFiles)
+                {
+                    // A unit takes no unit under it: the file stays in the recycle folder.
+                    doc.EngineeringManage.Recovery(civil, f);
+                    Assert.True(File.Exists(f));
                     doc.EngineeringManage.Recovery(copy, f);
+                }
             }
             Assert.Equal("土建", copy.Nodes.Cast<TreeNode>().Single().Text);
             Assert.Equal(2, doc.EngineeringManage.DwgcFileList().Count);
