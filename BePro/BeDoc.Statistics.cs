@@ -49,13 +49,14 @@ namespace BePro
                         string f = "L" + str.Replace(".", "_");
                         if (quota.Row.Table.Columns.Contains(f)) str = f;
                     }
-                    else if (str.StartsWith("$")) //是取费基价
+                    else if (str.StartsWith("$") && TelneLix.Common.IsNumeric(str.Substring(1), out v)) //是取费基价
                     {
                         //取费基价一定是容许取费条件下
                         str = str.Substring(1);
-                        // The "$" base must be a decimal, or Convert throws outside the try below.
-                        // It is multiplied by the quota's own rate and inserted as a fixed 2-place
-                        // literal, so rounding happens before the expression runs.
+                        // The "$" base is a decimal; any other "$" token is left as written, so the
+                        // expression below fails and the fee is 0. The base is multiplied by the
+                        // quota's own rate and inserted as a fixed 2-place literal, so rounding
+                        // happens before the expression runs.
                         decimal d = Convert.ToDecimal(str);
                         d = d * (decimal)quota["rate"];
                         str = string.Format("{0:F2}", decimal.Round(d, 2, MidpointRounding.AwayFromZero));
@@ -64,13 +65,13 @@ namespace BePro
                     {
                         str = "S_" + str.Substring(1).Replace(".", "_");
                     }
-                    else if (str.StartsWith("@"))
+                    else if (str.StartsWith("@") && str.Contains("."))
                     {
                         //引用指定专业类别的费用值(区分专业类别的独立费)
                         string[] tmp = str.Substring(1).Split('.');
-                        // Tokens of the form "@zmlb.header" need a dot, or tmp[1] throws. The new
-                        // column is filled only when this row's zmlb matches. Rows added with an
-                        // existing column keep whatever value it has.
+                        // Tokens of the form "@zmlb.header"; one without the dot is left as
+                        // written, so the fee is 0. The column is added once and filled for each
+                        // row whose zmlb matches.
                         string zmlb = tmp[0];
                         string tmpHeader = tmp[1];
                         byte zmlbID = TelneLix.QuotaLib.TranslateZmlb(zmlb);
@@ -79,9 +80,9 @@ namespace BePro
                         if (!quota.Row.Table.Columns.Contains(str))
                         {
                             quota.Row.Table.Columns.Add(str, typeof(decimal));
-                            if ((byte)quota["zmlb"] == zmlbID)
-                                quota[str] = quota[tmpHeader];
                         }
+                        if ((byte)quota["zmlb"] == zmlbID)
+                            quota[str] = quota[tmpHeader];
                     }
                     else  //是人材机定额指标
                     {
@@ -99,12 +100,12 @@ namespace BePro
                                 if (!quota.Row.Table.Columns.Contains(str))
                                 {
                                     quota.Row.Table.Columns.Add(str, typeof(decimal));
-                                    //只有主定额本身才可以引用人,材,机指标
-                                    if ((string)quota["dedh"] == zbCode)
-                                    {
-                                        /*1.人材机本身的引用*/
-                                        quota[str] = quota[zbHeader];
-                                    }
+                                }
+                                //只有主定额本身才可以引用人,材,机指标
+                                if ((string)quota["dedh"] == zbCode)
+                                {
+                                    /*1.人材机本身的引用*/
+                                    quota[str] = quota[zbHeader];
                                 }
                             }
                         }

@@ -410,6 +410,35 @@ namespace Tests
         }
 
         [Fact]
+        public void UnitQuoteTakesEachRowsOwnBookAndCategoryTotalsIntoItsFees()
+        {
+            foreach (int row in new[] { 2, 3 })
+            {
+                Find<FlexCell.Grid>("grdSepQut").Range(row, 3, row, 3).SelectCells();
+                Application.DoEvents();
+                Find<ComboBox>("cmbZmlb").SelectedIndex = 1;    // 脚手架（jsj）
+            }
+            ChooseFees(0);
+            DataGridView fees = Find<DataGridView>("dgvCollect");
+            fees.Rows[2].Cells["jsgs"].Value = "De24.hj";    // 管理费 28%
+            fees.Rows[3].Cells["jsgs"].Value = "@jsj.hj";    // 利润 22%
+            using (DataSet quoted = Doc.QuotaedPrice())
+            {
+                Assert.Equal(2, quoted.Tables["Quota"].Rows.Count);
+                foreach (DataRow row in quoted.Tables["Quota"].Rows)
+                {
+                    Assert.Equal(decimal.Round((decimal)row["hj"] * 0.28m, 2, MidpointRounding.AwayFromZero), row["L2"]);
+                    Assert.Equal(decimal.Round((decimal)row["hj"] * 0.22m, 2, MidpointRounding.AwayFromZero), row["L3"]);
+                }
+            }
+            // A "$" base that is no number and a category without its item count 0, as on the fee page.
+            fees.Rows[2].Cells["jsgs"].Value = "$x";
+            fees.Rows[3].Cells["jsgs"].Value = "@jsj";
+            using (DataSet quoted = Doc.QuotaedPrice())
+                Assert.All(quoted.Tables["Quota"].Rows.Cast<DataRow>(), row => Assert.Equal(0m, (decimal)row["L2"] + (decimal)row["L3"]));
+        }
+
+        [Fact]
         public void ReportsArePreviewedAndTickedAndPrintingIsRefusedWithoutAKey()
         {
             Tab("tbpInfo");
