@@ -807,10 +807,11 @@ namespace BelteVia
                         replaceCode = replaceCode.Substring(1);
                     else if (replaceCode.StartsWith("#"))
                         replaceCode = "s" + replaceCode.Substring(1).Replace(".", "_");
-                    else if (replaceCode.StartsWith("@"))
+                    else if (replaceCode.StartsWith("@") && replaceCode.Contains("."))
                     {
                         // "@sign.field" sums field over quotas of that zmlb. It is computed once
-                        // per formula and then cached as a column.
+                        // per formula and then cached as a column. A token without the dot is
+                        // left as written, so the formula counts 0.
                         string[] fromco = replaceCode.Substring(1).Split('.');
                         string zmlbSign = fromco[0];
                         string columnName = fromco[1];

@@ -373,6 +373,8 @@ namespace Tests
                 // A formula naming nothing known counts 0.
                 added["jsgs"] = "QDF+XYZ";
                 Assert.Equal(0m, added["fees"]);
+                added["jsgs"] = "QDF+@jsj";
+                Assert.Equal(0m, added["fees"]);
                 rows.CurrentCell = rows.Rows[3].Cells["fymc"];
                 Click(doc, "tlsCollect", "tsbCollectRowMoveUp");
                 Assert.Equal("3", added["xsxh"]);
