@@ -52,13 +52,11 @@ namespace BePro
                     else if (str.StartsWith("$") && TelneLix.Common.IsNumeric(str.Substring(1), out v)) //是取费基价
                     {
                         //取费基价一定是容许取费条件下
-                        str = str.Substring(1);
-                        // The "$" base is a decimal; any other "$" token is left as written, so the
-                        // expression below fails and the fee is 0. The base is multiplied by the
-                        // quota's own rate and inserted as a fixed 2-place literal, so rounding
-                        // happens before the expression runs.
-                        decimal d = Convert.ToDecimal(str);
-                        d = d * (decimal)quota["rate"];
+                        // The "$" base is a decimal, parsed into v above; any other "$" token is
+                        // left as written, so the expression below fails and the fee is 0. The
+                        // base is multiplied by the quota's own rate and inserted as a fixed
+                        // 2-place literal, so rounding happens before the expression runs.
+                        decimal d = v * (decimal)quota["rate"];
                         str = string.Format("{0:F2}", decimal.Round(d, 2, MidpointRounding.AwayFromZero));
                     }
                     else if (str.StartsWith("#")) //是增值税销项税
